@@ -1,0 +1,31 @@
+using System.Windows;
+using MiriLia.NsEnvironment.ViewModel;
+using MiriLia.NsModules.Model;
+using MiriLia.NsModules.ResourceDictionaries.View;
+
+namespace MiriLia.NsEnvironment.View
+{
+	public partial class DocumentPropertiesView : OkCancelWindow
+	{
+		public DocumentPropertiesVM ViewModel => (DocumentPropertiesVM)DataContext;
+
+		public DocumentPropertiesView(NsDocument document)
+		{
+			InitializeComponent();
+			DataContext = new DocumentPropertiesVM(document);
+		}
+
+		protected override void okButton_Click(object sender, RoutedEventArgs e)
+		{
+			// The name is written to the document before the base handler closes the dialog, so
+			// callers see the new name once it returns.
+			ViewModel.Apply();
+			base.okButton_Click(sender, e);
+		}
+
+		internal bool IsModifiedDoc()
+		{
+			return ViewModel.IsModifed;
+		}
+	}
+}

@@ -1,0 +1,14 @@
+using MiriLia.NsModules.ViewModel;
+
+namespace MiriLia.NsModules.ViewModel
+{ 
+    public class TestableAboutVM : AboutVM
+    {
+        public TestableAboutVM(MainWindowViewModel mainVM) : base(mainVM) { }
+    
+        public void TestLoadAvailableUpdates()
+        {
+            this.LoadAvailableUpdates();    
+        }
+    }
+}
