@@ -78,8 +78,8 @@ public class Plot
     public HLine AddHorizontalLine(double y, Color? color = null, float width = 1, LineStyle style = LineStyle.Solid) =>
         Add(new HLine(y, NextColor(color), width, style));
 
-    public VLine AddVerticalLine(double x, Color? color = null, float width = 1, LineStyle style = LineStyle.Solid) =>
-        Add(new VLine(x, NextColor(color), width, style));
+    public VLine AddVerticalLine(double x, Color? color = null, float width = 1) =>
+        Add(new VLine(x, NextColor(color), width, LineStyle.Solid));
 
     /// <summary>Band between two X values.</summary>
     public HSpan AddHorizontalSpan(double x1, double x2, Color? color = null) => Add(new HSpan(x1, x2, NextColor(color)));
