@@ -12,7 +12,7 @@ namespace Telerik.Windows.Controls
     /// A WPF tree view with a settable SelectedItem, a SelectionChanged event, item click events and
     /// item paths: the texts of the items from the root, joined by PathSeparator.
     /// </summary>
-    public class RadTreeView : TreeView
+    public class RadTreeView : System.Windows.Controls.TreeView
     {
         public static readonly RoutedEvent SelectionChangedEvent = EventManager.RegisterRoutedEvent(nameof(SelectionChanged),
             RoutingStrategy.Bubble, typeof(SelectionChangedEventHandler), typeof(RadTreeView));
