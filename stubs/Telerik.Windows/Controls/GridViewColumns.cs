@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
+using System.Windows.Markup;
 using System.Windows.Media;
 using Telerik.Windows.Controls.GridView;
 using Telerik.Windows.Data;
@@ -48,6 +49,8 @@ namespace Telerik.Windows.Controls
         public GridViewColumn this[string uniqueName] => this.FirstOrDefault(c => c.UniqueName == uniqueName);
     }
 
+    /// <summary>A named header over the columns whose ColumnGroupName names it; x:Name sets Name.</summary>
+    [RuntimeNameProperty(nameof(Name))]
     public class GridViewColumnGroup
     {
         public string Name { get; set; }
@@ -68,7 +71,7 @@ namespace Telerik.Windows.Controls
             typeof(bool), typeof(GridViewColumn), new PropertyMetadata(true, OnLayoutChanged));
 
         public static readonly DependencyProperty IsSelectedProperty = DependencyProperty.Register(nameof(IsSelected),
-            typeof(bool), typeof(GridViewColumn), new PropertyMetadata(false));
+            typeof(bool), typeof(GridViewColumn), new PropertyMetadata(false, (d, e) => ((GridViewColumn)d).DataControl?.RefreshColumnCells((GridViewColumn)d)));
 
         private GridViewLength _width = new GridViewLength(0, GridViewLengthUnitType.Auto);
         private Brush _background;
@@ -96,7 +99,7 @@ namespace Telerik.Windows.Controls
         /// <summary>The laid-out width of the column, that of its header cell.</summary>
         public double ActualWidth => HeaderCell?.ActualWidth ?? (Width.IsAbsolute ? Width.Value : 0);
 
-        public Brush Background { get => _background; set { _background = value; DataControl?.LayOutRows(); } }
+        public Brush Background { get => _background; set { _background = value; DataControl?.RefreshColumnCells(this); } }
         public DataTemplate CellTemplate { get => _cellTemplate; set { _cellTemplate = value; DataControl?.LayOutRows(); } }
         public Style CellStyle { get; set; }
         public StyleSelector CellStyleSelector { get; set; }

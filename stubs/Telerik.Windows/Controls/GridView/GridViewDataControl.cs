@@ -169,10 +169,16 @@ namespace Telerik.Windows.Controls.GridView
             return !args.Cancel;
         }
 
-        internal void OnColumnWidthChanged(GridViewColumn column, GridViewLength originalWidth, GridViewLength newWidth)
+        /// <summary>Gives the column's cells its current width and background again.</summary>
+        internal void RefreshColumnCells(GridViewColumn column)
         {
             foreach (var cell in HeaderRow.Cells.Concat(FooterRow.Cells).Concat(Rows().SelectMany(r => r.Cells)).Where(c => c.Column == column))
                 cell.FollowColumn();
+        }
+
+        internal void OnColumnWidthChanged(GridViewColumn column, GridViewLength originalWidth, GridViewLength newWidth)
+        {
+            RefreshColumnCells(column);
             if (_inWidthEvent) return;
             _inWidthEvent = true;
             try { ColumnWidthChanged?.Invoke(this, new ColumnWidthChangedEventArgs(column, originalWidth, newWidth)); }

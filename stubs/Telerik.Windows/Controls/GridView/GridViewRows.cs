@@ -103,7 +103,8 @@ namespace Telerik.Windows.Controls.GridView
         internal void FollowColumn()
         {
             Width = Column.Width.IsAbsolute ? Column.Width.Value : double.NaN;
-            if (Column.Background != null) Background = Column.Background;
+            var background = Column.Background ?? (Column.IsSelected ? SystemColors.HighlightBrush : null);
+            if (background != null) Background = background;
             else ClearValue(BackgroundProperty);
         }
 
