@@ -1,7 +1,6 @@
 // Stands in for Telerik UI for WPF: the docking control, its split containers, pane groups and panes, with the layout saved as XML.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -103,10 +102,12 @@ namespace Telerik.Windows.Controls
             for (int i = 0; i < savedContainers.Count && i < containers.Count; i++)
             {
                 var saved = savedContainers[i];
-                containers[i].InitialPosition = Enum.Parse<DockState>((string)saved.Attribute("InitialPosition"));
-                containers[i].Orientation = Enum.Parse<Orientation>((string)saved.Attribute("Orientation"));
-                containers[i].Width = ReadLength(saved, "Width");
-                containers[i].Height = ReadLength(saved, "Height");
+                if (Enum.TryParse((string)saved.Attribute("InitialPosition"), out DockState position))
+                    containers[i].InitialPosition = position;
+                if (Enum.TryParse((string)saved.Attribute("Orientation"), out Orientation orientation))
+                    containers[i].Orientation = orientation;
+                containers[i].Width = (double?)saved.Attribute("Width") ?? double.NaN;
+                containers[i].Height = (double?)saved.Attribute("Height") ?? double.NaN;
             }
 
             var savedGroups = root.Descendants("RadPaneGroup").ToList();
@@ -122,9 +123,9 @@ namespace Telerik.Windows.Controls
                         owner.Items.Remove(pane);
                         group.Items.Add(pane);
                     }
-                    pane.IsHidden = (bool)savedPane.Attribute("IsHidden");
+                    pane.IsHidden = (bool?)savedPane.Attribute("IsHidden") ?? false;
                 }
-                int selected = (int)savedGroups[i].Attribute("SelectedIndex");
+                int selected = (int?)savedGroups[i].Attribute("SelectedIndex") ?? -1;
                 if (selected < group.Items.Count) group.SelectedIndex = selected;
             }
         }
@@ -134,8 +135,8 @@ namespace Telerik.Windows.Controls
                 new XAttribute("Name", container.Name),
                 new XAttribute("InitialPosition", container.InitialPosition),
                 new XAttribute("Orientation", container.Orientation),
-                new XAttribute("Width", container.Width.ToString(CultureInfo.InvariantCulture)),
-                new XAttribute("Height", container.Height.ToString(CultureInfo.InvariantCulture)),
+                new XAttribute("Width", container.Width),
+                new XAttribute("Height", container.Height),
                 container.Items.OfType<object>().Select(item => item switch
                 {
                     RadSplitContainer inner => SaveContainer(inner),
@@ -147,9 +148,6 @@ namespace Telerik.Windows.Controls
                             new XAttribute("IsHidden", pane.IsHidden)))),
                     _ => null
                 }));
-
-        private static double ReadLength(XElement element, string name)
-            => double.Parse((string)element.Attribute(name), CultureInfo.InvariantCulture);
 
         /// <summary>Keeps the document host the last child, the one that fills the space the containers leave.</summary>
         private sealed class DockingChildren : UIElementCollection
