@@ -1,0 +1,48 @@
+// Stand-in for RavenDB's Raven.Client.Documents.IDocumentStore/DocumentStore: no server, the database is a folder.
+// The folder is Urls[0] (a plain path or a file:// URI) joined with Database, both set by the caller.
+using Raven.Client.Documents.BulkInsert;
+using Raven.Client.Documents.Commands;
+using Raven.Client.Documents.Session;
+
+namespace Raven.Client.Documents;
+
+public interface IDocumentStore : IDisposable
+{
+    string[] Urls { get; }
+    string Database { get; set; }
+    IDocumentStore Initialize();
+    IDocumentSession OpenSession();
+    IDocumentSession OpenSession(string database);
+    BulkInsertOperation BulkInsert(string database = null);
+}
+
+public class DocumentStore : IDocumentStore
+{
+    public string[] Urls { get; set; }
+    public string Database { get; set; }
+
+    public IDocumentStore Initialize()
+    {
+        if (Urls == null || Urls.Length == 0)
+            throw new InvalidOperationException("DocumentStore.Urls must name the folder that holds the databases");
+        return this;
+    }
+
+    internal DocumentsFolder FolderOf(string database)
+    {
+        var root = Urls[0];
+        if (Uri.TryCreate(root, UriKind.Absolute, out var uri) && uri.IsFile)
+            root = uri.LocalPath;
+        return new DocumentsFolder(Path.Combine(root, database ?? Database ?? ""));
+    }
+
+    public IDocumentSession OpenSession() => OpenSession(Database);
+
+    public IDocumentSession OpenSession(string database) => new DocumentSession(FolderOf(database));
+
+    public BulkInsertOperation BulkInsert(string database = null) => new BulkInsertOperation(FolderOf(database ?? Database));
+
+    public void Dispose()
+    {
+    }
+}
