@@ -21,7 +21,9 @@ internal sealed class TemplateTagAttribute : Attribute
         {
             // FindResource throws when the key is not found or there is no running WPF
             // application. The catch keeps the raw resource id as the tooltip in that case.
-            var key = Application.Current.FindResource(resourceIdTooltip);
+            // The WPF Application is reached by name, so the attribute builds without WPF.
+            var application = Type.GetType("System.Windows.Application, PresentationFramework").GetProperty("Current").GetValue(null);
+            var key = application.GetType().GetMethod("FindResource").Invoke(application, new object[] { resourceIdTooltip });
 
             string? k = key?.ToString();
             

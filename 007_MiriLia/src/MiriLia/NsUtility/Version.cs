@@ -28,7 +28,8 @@ namespace MiriLia.NsModules.Legacy
 
     public enum ExportType
     {
-        Word
+        Word,
+        ExportWordTemplate
     }
 
     public enum ObjTableType

@@ -14,6 +14,7 @@ using log4net;
 using System.IO;
 using Excel = Microsoft.Office.Interop.Excel;
 using Application = Microsoft.Office.Interop.Word.Application;
+using Range = Microsoft.Office.Interop.Word.Range;
 using SolvoDor;
 
 namespace MiriLia.NsModules.Legacy
@@ -56,7 +57,7 @@ namespace MiriLia.NsModules.Legacy
         /// </param>
         public ExportManager(ExportType type)
         {
-            if(type == ExportType.Word)
+            if(type == ExportType.Word || type == ExportType.ExportWordTemplate)
             {
                 // Runs before the new Application is created, so the new instance is not among
                 // those killed.
@@ -548,9 +549,8 @@ namespace MiriLia.NsModules.Legacy
                     {
                         if (shape.TextFrame.HasText != 0)
                         {
-                            // Only text boxes with more than one field are filled, and only their
-                            // first field.
-                            if (shape.TextFrame.TextRange.Fields.Count > 1)
+                            // Only the first field of a text box is filled.
+                            if (shape.TextFrame.TextRange.Fields.Count > 0)
                             {
                                 Field f = shape.TextFrame.TextRange.Fields[1];
                                 SetTemplateValue(f, report, shape);
@@ -677,7 +677,7 @@ namespace MiriLia.NsModules.Legacy
                     }
                     if(value is LegacyObjectTable tabellaLegacy)
                     {
-                        if(tabellaLegacy.Type == TypeObjectTable.Excel)
+                        if(tabellaLegacy.Type == ObjTableType.Excel)
                         {
                             AddExcel(f, tabellaLegacy.Tabella);
                         }

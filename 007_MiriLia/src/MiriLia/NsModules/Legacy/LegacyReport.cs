@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MiriLia.Data;
-using MiriLia.Standard;
-using MiriLia.Traits;
 using Newtonsoft.Json;
 
 namespace MiriLia.NsModules.Legacy

@@ -432,17 +432,17 @@ namespace MiriLia.NsModules.Legacy
         /// Segnaposto LAeq
         /// </summary>
         [Legacy.TemplateTag("", false)]
-        public const string FIELD_LAEQ = "LAeq";
+        public const string FIELD_LAEQ = "laeq";
         /// <summary>
         /// Segnaposto LA
         /// </summary>
         [Legacy.TemplateTag("", false)]
-        public const string FIELD_LA = "LA";
+        public const string FIELD_LA = "la";
         /// <summary>
         /// Segnaposto LC
         /// </summary>
         [Legacy.TemplateTag("", false)]
-        public const string FIELD_LC = "LC";
+        public const string FIELD_LC = "lc";
         /// <summary>
         /// Segnaposto LAres
         /// </summary>

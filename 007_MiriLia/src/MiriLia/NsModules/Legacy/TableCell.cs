@@ -10,10 +10,10 @@ namespace MiriLia.NsModules.Legacy
         /// </summary>
         public string TableName { get; set; } = string.Empty;
 
-        public TableCell(int colIndex,string value,string tableName)
+        public TableCell(int col,string content,string tableName)
         {
-            this.ColIndex = colIndex;
-            this.Value = value;
+            this.ColIndex = col;
+            this.Value = content;
             this.TableName = tableName;
         }
         public int ColIndex { get; set; }

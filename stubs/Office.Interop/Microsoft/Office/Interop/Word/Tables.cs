@@ -18,6 +18,8 @@ public class Table
 
     public Rows Rows => new(this);
 
+    public Range Range => new(Story, Start, End);
+
     /// <summary>Writes a table of rows x columns empty cells in place of range.</summary>
     internal static Table Create(Range range, int rows, int columns)
     {
