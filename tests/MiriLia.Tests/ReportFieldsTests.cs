@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Text.RegularExpressions;
 using Microsoft.Office.Interop.Word;
 using MiriLia.NsModules.Legacy;
 using SolvoDor;
@@ -104,5 +105,31 @@ public class ReportFieldsTests
 
         Assert.Contains(("data", "TagDataTooltip"), flags);
         Assert.DoesNotContain(flags, f => f.Item1 == "laeq");
+    }
+
+    [Theory]
+    [InlineData("NsInsulationBase")]
+    [InlineData("NsEquipment16032Base")]
+    [InlineData("NsEquipment10052Base")]
+    public void ShippedTemplates_HoldOnlyFieldsThatTheReportAnswers(string template)
+    {
+        var dir = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!Directory.Exists(Path.Combine(dir.FullName, "NsIsolation", "export"))) dir = dir.Parent;
+        string text = File.ReadAllText(Path.Combine(dir.FullName, "NsIsolation", "export", template));
+        var report = template == "NsInsulationBase" ? PartitionReport() : new ReportTemplateInsulation
+        {
+            Unit = new LegacyUnitReview(),
+            Equipment = new LegacyEquipment { LxyValues = new double[8] },
+        };
+
+        // as ExportManager fills them: the general fields first, then the report's; without a chart the plots are emptied
+        var unanswered = Regex.Matches(text, @"\[\[(\w+)\]\]").Select(m => m.Groups[1].Value).Distinct()
+            .Where(name => !name.EndsWith("plot"))
+            .Where(name =>
+            {
+                new ReportTemplateGeneral().GetField("[[" + name + "]]", out _, out _, out bool notGeneral);
+                return notGeneral && Field(report, name, out _) == null;
+            });
+        Assert.Empty(unanswered);
     }
 }
