@@ -61,6 +61,8 @@ public class DocumentSession : IDocumentSession
         id ??= idProperty?.GetValue(entity) as string;
         id ??= $"{collection}/{Guid.NewGuid()}";
         if (idProperty?.CanWrite == true) idProperty.SetValue(entity, id);
+        // A document stored again after a delete in the same session is kept.
+        _pending.RemoveAll(c => c is DeleteCommandData && string.Equals(c.Id, id, StringComparison.OrdinalIgnoreCase));
         Track(entity, id, collection, null);
     }
 
