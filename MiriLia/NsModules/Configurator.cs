@@ -1,0 +1,85 @@
+using MiriLia.NsModules.Configurazione;
+using MiriLia.NsModules.ResourceDictionaries;
+using Newtonsoft.Json;
+
+namespace MiriLia.NsModules;
+
+/// <summary>Names under which the window layouts are kept in the settings.</summary>
+public enum LayoutConfig
+{
+    SpectralResult,
+    ANALISI_DOCKING,
+}
+
+/// <summary>
+/// The user's settings, read from and saved to a JSON file in the user's application-data folder.
+/// </summary>
+public class Configurator
+{
+    private static Configurator _instance;
+
+    /// <summary>The settings file: %APPDATA%/MiriLia/settings.json.</summary>
+    public static string SettingsFile { get; set; } =
+        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MiriLia", "settings.json");
+
+    public static Configurator Instance => _instance ??= Load();
+
+    public MainSettings MainSettings { get; set; } = new();
+    public MainSettings2 MainSettings2 { get; set; } = new();
+
+    private static Configurator Load()
+    {
+        if (File.Exists(SettingsFile))
+            return JsonConvert.DeserializeObject<Configurator>(File.ReadAllText(SettingsFile)) ?? new Configurator();
+        return new Configurator();
+    }
+
+    public void Save()
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(SettingsFile));
+        File.WriteAllText(SettingsFile, JsonConvert.SerializeObject(this, Formatting.Indented));
+    }
+
+    public void AddLastUsedFile(SaveFileNameType type, string fullPath)
+    {
+        MainSettings2.LastUsedFiles[type] = new UsedFileName(fullPath);
+        Save();
+    }
+
+    public UsedFileName GetLastUsedFile(SaveFileNameType type) => MainSettings2.LastUsedFiles.GetValueOrDefault(type);
+
+    /// <summary>The folder last used for this kind of file, or the given path when there is none.</summary>
+    public static string GetInitalPath(string path, SaveFileNameType type)
+    {
+        var dir = Instance.GetLastUsedFile(type)?.Dir;
+        return string.IsNullOrEmpty(dir) ? path : dir;
+    }
+
+    public void SaveLayout(LayoutConfig layout, string xml)
+    {
+        MainSettings2.Layouts[layout] = xml;
+        Save();
+    }
+
+    public string LoadLayout(LayoutConfig layout) => MainSettings2.Layouts.GetValueOrDefault(layout);
+}
+
+public class MainSettings
+{
+    /// <summary>Index into LanguageAccepted: 0 is Italian.</summary>
+    public int Language { get; set; }
+    public List<string> LanguageAccepted { get; set; } = ["it-IT", "en-US"];
+}
+
+public class MainSettings2
+{
+    /// <summary>Base address of the update and template site; points at this machine unless set.</summary>
+    public string UrlBase { get; set; } = "http://127.0.0.1/";
+    public bool EnableLocalParsing { get; set; }
+    public bool EnableUploadMeasures { get; set; }
+    public bool EnableCsvLoadMeasures { get; set; }
+    public Dictionary<SaveFileNameType, UsedFileName> LastUsedFiles { get; set; } = new();
+    public Dictionary<LayoutConfig, string> Layouts { get; set; } = new();
+    /// <summary>The isolation program's forms settings; it reads them back as its own FormsConfig.</summary>
+    public object FormsConfigIsolation { get; set; }
+}
