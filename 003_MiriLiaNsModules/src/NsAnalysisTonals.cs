@@ -415,7 +415,7 @@ namespace MiriLia.NsModules
                             Start = pars.spettro.Timestamps[t],
                             End = pars.spettro.Timestamps[t],
                         },
-                        Metodo = MetodoCalcoloTonale.Survey,
+                        Metodo = MetodoCalcoloTonale.PerSurvayISO_1996_2_2017,
                         ValoreSpicco = (int)threshold,
                         FasceFrequenza = new List<Intervallo<double>>
                         {
@@ -493,17 +493,17 @@ namespace MiriLia.NsModules
             double retVal=double.NaN;
             switch (normativa)
             {
-                case PhonLevelNormative.UNI_ISO_226_2003:
+                case PhonLevelNormative.ISO2003_226:
                     {
                         retVal = GetLN_226_2003(Lp, lpPar);
                         break;
                     }
-                case PhonLevelNormative.UNI_226_2023:
+                case PhonLevelNormative.ISO2023_226:
                     {
                         retVal = GetLN_226_2023(Lp, lpPar);
                         break;
                     }
-                case PhonLevelNormative.UNI_226_1987:
+                case PhonLevelNormative.Lkeq_nmedia_1987_655:
                     {
                         retVal = GetLN_226_1987(Lp, lpPar);
                         break;
@@ -525,17 +525,17 @@ namespace MiriLia.NsModules
             double retVal=0;
             switch (normativa)
             {
-                case PhonLevelNormative.UNI_ISO_226_2003:
+                case PhonLevelNormative.ISO2003_226:
                     {
                         retVal = GetLp_226_2003(Ln, lpPar);
                         break;
                     }
-                case PhonLevelNormative.UNI_226_2023:
+                case PhonLevelNormative.ISO2023_226:
                     {
                         retVal = GetLp_226_2023(Ln, lpPar);
                         break;
                     }
-                case PhonLevelNormative.UNI_226_1987:
+                case PhonLevelNormative.Lkeq_nmedia_1987_655:
                     {
                         retVal = GetLp_226_1987(Ln, lpPar);
                         break;

@@ -267,13 +267,13 @@ namespace MiriLia.NsModules.ViewModel
                         // value not listed falls back to the 2023 table.
                         switch (normativaIsoFoniche)
                         {
-                            case PhonLevelNormative.Iso226_2003:
+                            case PhonLevelNormative.ISO2003_226:
                                 activeLps = Configurator.Instance.LpParameters;
                                 break;
-                            case PhonLevelNormative.Iso226_1987:
+                            case PhonLevelNormative.Lkeq_nmedia_1987_655:
                                 activeLps = Configurator.Instance.LpParameters1987;
                                 break;
-                            case PhonLevelNormative.Iso226_2023:
+                            case PhonLevelNormative.ISO2023_226:
                             default:
                                 activeLps = Configurator.Instance.LpParameters2023;
                                 break;

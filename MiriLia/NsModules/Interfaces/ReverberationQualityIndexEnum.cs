@@ -1,0 +1,13 @@
+namespace MiriLia.NsModules.Interfaces
+{
+    public enum ReverberationQualityIndexEnum
+    {
+        None,
+        BT,
+        BK,
+        Co,
+        Cu,
+        SD,
+        NL
+    }
+}

@@ -1,0 +1,27 @@
+using MiriLia.NsUtility;
+
+namespace MiriLia.NsModules.Interfaces
+{
+    /// <summary>
+    /// One tonal component: its band, when it is active and its level.
+    /// </summary>
+    public class SingolaTonale
+    {
+        public double Band { get; set; }
+        public IntervalloDateTime IntervalloAttivazione { get; set; }
+        /// <summary>Length of the measurement interval in seconds.</summary>
+        public int DurataIntervalloMisura { get; set; }
+        /// <summary>Duration of the source in seconds.</summary>
+        public double DurataSorgente { get; set; }
+        public double Intensità { get; set; }
+        public double Phon { get; set; }
+        public int ValoreSpicco { get; set; }
+        public string SorgenteId { get; set; }
+        public MetodoCalcoloTonale Metodo { get; set; }
+        public List<Intervallo<double>> FasceFrequenza { get; set; }
+        /// <summary>Set when the component is confirmed.</summary>
+        public bool Confermata { get; set; }
+        /// <summary>Seconds in which the component is active.</summary>
+        public double DurataComplessiva => IntervalloAttivazione.Durata.TotalSeconds;
+    }
+}

@@ -1,0 +1,8 @@
+namespace MiriLia.NsUtility
+{
+    public class Intervallo<T>
+    {
+        public T Start { get; set; }
+        public T End { get; set; }
+    }
+}

@@ -1,0 +1,19 @@
+namespace MiriLia.NsUtility
+{
+    public class IntervalloDateTime
+    {
+        public IntervalloDateTime()
+        {
+        }
+
+        public IntervalloDateTime(DateTime start, DateTime end)
+        {
+            Start = start;
+            End = end;
+        }
+
+        public DateTime Start { get; set; }
+        public DateTime End { get; set; }
+        public TimeSpan Durata => End - Start;
+    }
+}
