@@ -4,13 +4,6 @@ using Newtonsoft.Json;
 
 namespace MiriLia.NsModules;
 
-/// <summary>Names under which the window layouts are kept in the settings.</summary>
-public enum LayoutConfig
-{
-    SpectralResult,
-    ANALISI_DOCKING,
-}
-
 /// <summary>
 /// The user's settings, read from and saved to a JSON file in the user's application-data folder.
 /// </summary>

@@ -9,5 +9,17 @@ namespace MiriLia.NsModules
     {
         /// <summary>Standard of the equal-loudness curves used by the tonal search.</summary>
         public PhonLevelNormative Iso { get; set; }
+        /// <summary>Tonal penalties of the corrected level.</summary>
+        public PenaltyTonale PenaltyTonale { get; set; } = new PenaltyTonale();
+    }
+
+    public class PenaltyTonale
+    {
+        /// <summary>Penalty of a tonal component (dB).</summary>
+        public double Kt { get; set; }
+        /// <summary>Extra penalty of a low-frequency tonal component (dB).</summary>
+        public double Kb { get; set; }
+        /// <summary>Highest band (Hz) that counts as low frequency.</summary>
+        public double SogliaBassaFrequenza { get; set; }
     }
 }

@@ -4,5 +4,6 @@ namespace MiriLia.NsUtility
     {
         public T Start { get; set; }
         public T End { get; set; }
+        public bool Collapsed => EqualityComparer<T>.Default.Equals(Start, End);
     }
 }

@@ -8,5 +8,16 @@ namespace MiriLia.NsModules.Db
         public string Id { get; set; }
         public string measureId { get; set; }
         public string name { get; set; }
+        /// <summary>Name of the measured series (e.g. LAeq).</summary>
+        public string parameter { get; set; }
+        /// <summary>Sampling period in milliseconds.</summary>
+        public double period { get; set; }
+        /// <summary>Metadata as downloaded: its id names the document when Id is not set.</summary>
+        public MeasureDocMetadata metadata { get; set; }
+    }
+
+    public class MeasureDocMetadata
+    {
+        public string id { get; set; }
     }
 }

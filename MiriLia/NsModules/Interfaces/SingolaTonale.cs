@@ -21,6 +21,8 @@ namespace MiriLia.NsModules.Interfaces
         public List<Intervallo<double>> FasceFrequenza { get; set; }
         /// <summary>Set when the component is confirmed.</summary>
         public bool Confermata { get; set; }
+        /// <summary>Name of the time slot the component was confirmed in.</summary>
+        public string FasciaOrariaName { get; set; }
         /// <summary>Seconds in which the component is active.</summary>
         public double DurataComplessiva => IntervalloAttivazione.Durata.TotalSeconds;
     }

@@ -1,0 +1,116 @@
+using System.Drawing;
+using MiriLia.NsUtility;
+
+namespace MiriLia.NsModules.Db;
+
+public enum StatisticType
+{
+    DistribuzioneProbabilità,
+    DistribuzioneProbabilitàTemporale,
+    ProbabilitàCumulativa,
+    Percentili,
+    PercentiliBandaTemporale,
+    DensitàDiProbabilità,
+    PercentileDeiLivelli,
+    SpettroTemporale,
+    CumulativeProbability,
+    ProbabilityDensityFunction,
+    CurvePerPeriod,
+    DESCRITTIVA_SPETTRALE,
+    Heatmap,
+    Percentile,
+    SPECTRAL,
+    Spectrum,
+}
+
+/// <summary>Settings of a statistical analysis of the levels.</summary>
+public class StatisticParameters
+{
+    /// <summary>Width of the level classes in dB.</summary>
+    public decimal ClassRange { get; set; }
+    public List<TimeHistory> TimeHistories { get; set; } = new();
+    /// <summary>Length of the time slots of the per-period analyses.</summary>
+    public TimeSpan? TimeRange { get; set; }
+    /// <summary>Levels N of the percentiles LN asked for.</summary>
+    public List<double> Percentili { get; set; } = new();
+    public List<IntervalloDateTime> Maschere { get; set; } = new();
+    public List<double> Bande { get; set; } = new();
+}
+
+/// <summary>Result of a statistical analysis: class values (or percentiles) with their plot settings.</summary>
+public class AnalisiStatisticaResult
+{
+    public AnalisiStatisticaResult()
+    {
+    }
+
+    /// <summary>A result for the document, with plot settings for the given number of series.</summary>
+    public AnalisiStatisticaResult(int numeroSerie, string documentId)
+    {
+        DocumentId = documentId;
+        Color = Enumerable.Repeat(System.Drawing.Color.Black, numeroSerie).ToList();
+        Opacity = Enumerable.Repeat(1.0, numeroSerie).ToList();
+        LineWeight = Enumerable.Repeat(1, numeroSerie).ToList();
+    }
+
+    public string Id { get; set; }
+    public string DocumentId { get; set; }
+    public string Name { get; set; }
+    public StatisticType Type { get; set; }
+    public StatisticParameters Parameters { get; set; }
+    public Sorgente Sorgente { get; set; }
+    public List<CursorStatistic> Cursors { get; set; } = new();
+    public List<TimeHistory> Serie { get; set; }
+    /// <summary>Value per class (or per percentile level), in ascending key order.</summary>
+    public SortedDictionary<decimal, double> Entries { get; set; } = new();
+    /// <summary>Sample count per class.</summary>
+    public Dictionary<decimal, double> EntriesAssolute { get; set; } = new();
+    public int NumCampioni { get; set; }
+    public decimal ClassRange => Parameters?.ClassRange ?? 0;
+    /// <summary>Level LN by N.</summary>
+    public Dictionary<int, double> Percentili { get; set; } = new();
+    public AnalisiStatisticaResult ProbabilitàCumulativa { get; set; }
+    public List<TimeHistory> SpectralAnalysisPerPeriod { get; set; }
+    public List<double> Bande { get; set; }
+    /// <summary>Heat map: covered period, level range and the class × slot matrix.</summary>
+    public (IntervalloDateTime, Intervallo<double>, double[,]) TimeEntries;
+    public List<Color> Color { get; set; } = new();
+    public List<double> Opacity { get; set; } = new();
+    public List<int> LineWeight { get; set; } = new();
+}
+
+public class CursorBase
+{
+    public int Id { get; set; }
+    public CursorType Type { get; set; }
+}
+
+/// <summary>Cursor of a statistics plot that moves by steps of one class.</summary>
+public class CursorStatistic : CursorBase
+{
+    public CursorStatistic(int id, double step, CursorType type, bool soloValoriValidi, bool selezionato)
+    {
+        Id = id;
+        Step = step;
+        Type = type;
+        SoloValoriValidi = soloValoriValidi;
+        Selezionato = selezionato;
+    }
+
+    public double Step { get; set; }
+    /// <summary>True when the cursor stays on values inside the valid range.</summary>
+    public bool SoloValoriValidi { get; set; }
+    public bool Selezionato { get; set; }
+}
+
+/// <summary>Cursor of a heat map that moves by steps of one time slot.</summary>
+public class CursorStatisticHeatmap : CursorStatistic
+{
+    public CursorStatisticHeatmap(int id, TimeSpan stepTempo, CursorType type, bool soloValoriValidi, bool selezionato)
+        : base(id, stepTempo.TotalMilliseconds, type, soloValoriValidi, selezionato)
+    {
+        StepTempo = stepTempo;
+    }
+
+    public TimeSpan StepTempo { get; set; }
+}

@@ -1,0 +1,96 @@
+using MiriLia.NsUtility;
+using Raven.Client.Documents;
+using Raven.Client.Documents.Operations.TimeSeries;
+using Raven.Client.Documents.Session;
+using Raven.Client.Documents.Session.TimeSeries;
+
+namespace MiriLia.NsModules.Db;
+
+/// <summary>
+/// Access to the measurement database: documents and their time series (one per series name), kept
+/// by the RavenDB client in DatabaseFolder.
+/// </summary>
+public static class TimeSerie
+{
+    private static IDocumentStore _store;
+
+    /// <summary>The database folder: %APPDATA%/MiriLia/Database unless set.</summary>
+    public static string DatabaseFolder { get; set; } =
+        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MiriLia", "Database");
+
+    private static IDocumentStore Store
+    {
+        get
+        {
+            if (_store == null || _store.Urls[0] != DatabaseFolder)
+                _store = new DocumentStore { Urls = [DatabaseFolder], Database = "MiriLia" }.Initialize();
+            return _store;
+        }
+    }
+
+    public static IDocumentSession OpenSession() => Store.OpenSession();
+
+    public static void SaveChanges(IDocumentSession session) => session.SaveChanges();
+
+    public static void CloseSession(IDocumentSession session) => session.Dispose();
+
+    /// <summary>Stores the project document in the session, writing it at once when saveChanges.</summary>
+    public static void SaveProject(object project, bool saveChanges, IDocumentSession session)
+    {
+        session.Store(project);
+        if (saveChanges)
+            session.SaveChanges();
+    }
+
+    private static TimeSeriesEntry[] Leggi(string docId, string name, DateTime? from = null, DateTime? to = null)
+    {
+        using var session = OpenSession();
+        return session.TimeSeriesFor(docId, name).Get(from, to);
+    }
+
+    private static TimeHistory ToTimeHistory(string name, IEnumerable<TimeSeriesEntry> entries, double period)
+    {
+        var list = entries.ToList();
+        if (period == 0 && list.Count > 1)
+            period = (list[1].Timestamp - list[0].Timestamp).TotalMilliseconds;
+        return new TimeHistory
+        {
+            Name = name,
+            Period = period,
+            Timestamps = list.Select(e => e.Timestamp).ToArray(),
+            Values = list.Select(e => e.Values).ToArray()
+        };
+    }
+
+    /// <summary>
+    /// The whole series name of the document, sampled every period ms (0: read from the first two
+    /// samples). The stand-in keeps one series per name, so spectral and broadband series read alike.
+    /// </summary>
+    public static TimeHistory GetTimeHistoryByDocId4(string docId, string name, double period, bool spettrale) =>
+        ToTimeHistory(name, Leggi(docId, name), period);
+
+    /// <summary>The samples of the series that fall in the filter intervals (Start &lt; t &lt;= End).</summary>
+    public static TimeHistory GetTimeHistoryByDocId5(string docId, string name, List<IntervalloDateTime> filtro) =>
+        ToTimeHistory(name, Leggi(docId, name).Where(e => IntervalloDateTime.PointIn(filtro, e.Timestamp, false)), 0);
+
+    /// <summary>
+    /// One array of samples per interval, without the samples inside the masks.
+    /// </summary>
+    public static List<TimeSeriesEntry[]> GetAllByDocId4(string docId, string name, List<IntervalloDateTime> intervalli, List<IntervalloDateTime> maschere)
+    {
+        var entries = Leggi(docId, name);
+        return intervalli.Select(i => entries.Where(e => i.PointIn(e.Timestamp) && !IntervalloDateTime.PointIn(maschere, e.Timestamp, false)).ToArray()).ToList();
+    }
+
+    /// <summary>The samples from..to of the series name and, when given, of the reference series riferimento.</summary>
+    public static TimeSeriesDetails GetAllByDocId(string docId, string name, DateTime from, DateTime to, string riferimento)
+    {
+        var details = new TimeSeriesDetails { Id = docId, Values = new() };
+        foreach (var serie in string.IsNullOrEmpty(riferimento) ? [name] : new[] { name, riferimento })
+            details.Values[serie] = [new TimeSeriesRangeResult { From = from, To = to, Entries = Leggi(docId, serie, from, to) }];
+        return details;
+    }
+
+    public static TimeSeriesEntry[] TimeSeriesByTimeHistory(TimeHistory th) =>
+        Enumerable.Range(0, th.Count).Select(i => new TimeSeriesEntry { Timestamp = th.Timestamps[i], Values = th.Values[i] }).ToArray();
+}

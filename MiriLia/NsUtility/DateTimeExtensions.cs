@@ -1,0 +1,27 @@
+namespace MiriLia.NsUtility;
+
+public static class DateTimeExtensions
+{
+    /// <summary>True when the time of day lies in the day-time range [Start, End) of oreDiurne.</summary>
+    public static bool IsDiurno(this DateTime istante, IntervalloDateTime oreDiurne) =>
+        oreDiurne.Start.TimeOfDay <= istante.TimeOfDay && istante.TimeOfDay < oreDiurne.End.TimeOfDay;
+
+    /// <summary>Seconds since 1970-01-01 of the instant read in the given zone (UTC when none).</summary>
+    public static long DateTimeToUnixTimeStamp(this DateTime istante, TimeZoneInfo timeZone = null) =>
+        (long)(TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(istante, DateTimeKind.Unspecified), timeZone ?? TimeZoneInfo.Utc) - DateTime.UnixEpoch).TotalSeconds;
+
+    /// <summary>The instant rounded to the nearest whole second.</summary>
+    public static DateTime RoundToSecond(this DateTime istante) =>
+        new DateTime((istante.Ticks + TimeSpan.TicksPerSecond / 2) / TimeSpan.TicksPerSecond * TimeSpan.TicksPerSecond, istante.Kind);
+}
+
+public static class Facility
+{
+    /// <summary>A frequency label with the unit, in kilo from 1000 up: "125 Hz", "2 kHz".</summary>
+    public static string GetKilo(this string valore, string unità)
+    {
+        if (double.TryParse(valore, out var v) && v >= 1000)
+            return $"{v / 1000} k{unità}";
+        return $"{valore} {unità}";
+    }
+}

@@ -1,0 +1,36 @@
+using MiriLia.NsModules.Interfaces;
+
+namespace MiriLia.NsUtility;
+
+/// <summary>
+/// A daily time slot of a standard (day, evening, night...), with the Lden penalty of its levels.
+/// </summary>
+public class FasciaOraria : TimeSlot
+{
+    /// <summary>dB added to the slot's level in the Lden (e.g. 5 evening, 10 night).</summary>
+    public double LdenModifier { get; set; }
+    public string LdenModifierLabel { get; set; }
+
+    /// <summary>The parts of the interval inside the slot, one per day the slot opens in.</summary>
+    public List<IntervalliPerFasciaEGiorno> Maschera(IntervalloDateTime intervallo)
+    {
+        var ret = new List<IntervalliPerFasciaEGiorno>();
+        for (var giorno = intervallo.Start.Date.AddDays(-1); giorno <= intervallo.End.Date; giorno = giorno.AddDays(1))
+        {
+            var start = giorno + Start.TimeOfDay;
+            var end = start + TimeSpan.FromTicks(Durata);
+            if (intervallo.Start > start) start = intervallo.Start;
+            if (intervallo.End < end) end = intervallo.End;
+            if (end > start)
+                ret.Add(new IntervalliPerFasciaEGiorno { Giorno = giorno, Intervallo = new IntervalloDateTime(start, end) { Id = intervallo.Id } });
+        }
+        return ret;
+    }
+}
+
+/// <summary>The part of an interval inside a time slot on one day (the day the slot opens).</summary>
+public class IntervalliPerFasciaEGiorno
+{
+    public DateTime Giorno { get; set; }
+    public IntervalloDateTime Intervallo { get; set; }
+}
