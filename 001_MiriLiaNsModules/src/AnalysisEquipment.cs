@@ -299,7 +299,7 @@ namespace MiriLia.NsModules
             {
                 // 0.16*V/T is the Sabine absorption area, compared with A0. Example: V 50 m3, T
                 // 0.5 s gives 16 m2 against 10, so v2 rises by 10*log10(16/10), about 2.0 dB.
-                return Precision.Round(v2 - 10 * Math.Log10(T * A0 / (T0 * 0.16 * V)), 1);
+                return Precision.Round(v2 - 10 * Math.Log10(T * A0 / (0.16 * V)), 1);
             }
             return 0;
         }
@@ -325,9 +325,8 @@ namespace MiriLia.NsModules
         }
 
         /// <summary>
-        /// Energy-averages the first max readings and divides by 3 regardless of max, so the mean
-        /// is exact only when max is 3. max must not exceed Lz.Length, or the loop throws. With Lz
-        /// empty the level stays 0 and the difference from fondo decides the result.
+        /// Energy-averages the first max readings. max must not exceed Lz.Length, or the loop
+        /// throws. With Lz empty the level stays 0 and the difference from fondo decides the result.
         /// </summary>
         private double L(double[] Lz, int max, double fondo)
         {
@@ -342,7 +341,7 @@ namespace MiriLia.NsModules
                 {
                     j += Math.Pow(10, Lz[i] / 10);
                 }
-                ret = 10 * Math.Log10(j / 3);
+                ret = 10 * Math.Log10(j / max);
             }
 
             // Background correction needs the margin between signal and background. Example: 60 dB
@@ -353,14 +352,14 @@ namespace MiriLia.NsModules
             // result.
             Cx = 10 * Math.Log10(1 - Math.Pow(10, (-0.1 * Cx)));
 
-            // Within a 4 to 10 dB margin the correction is applied. Cx is negative, so subtracting
-            // it raises ret (60 becomes about 61.3 in the example). Above 10 dB the level is kept
+            // Within a 4 to 10 dB margin the correction is applied. Cx is negative, so adding it
+            // lowers ret (60 becomes about 58.7 in the example). Above 10 dB the level is kept
             // as measured.
             if ((4 <= (ret - fondo)) && ((ret - fondo) <= 10))
-                ret = ret - Cx;
+                ret = ret + Cx;
             // A margin under 4 dB means background dominates, so the band is reported as 0 instead
             // of a level.
-            if ((ret - fondo) < 4)
+            else if ((ret - fondo) < 4)
             {
                 ret = 0;
             }
@@ -443,8 +442,8 @@ namespace MiriLia.NsModules
         }
         #endregion
         /// <summary>
-        /// Adds the 500, 1000 and 2000 Hz times without averaging, so three 0.5 s values give
-        /// 10*log10(1.5/0.5), about 4.8 dB. If any of the three bands is missing, the result is 0.
+        /// Averages the 500, 1000 and 2000 Hz times, so three 0.5 s values give 0 dB. If any of the
+        /// three bands is missing, the result is 0.
         /// </summary>
         private double ReverbIndexKSurvey(Dictionary<double, double> T)
         {
@@ -452,7 +451,7 @@ namespace MiriLia.NsModules
 
             if (T.ContainsKey(500) && T.ContainsKey(1000) && T.ContainsKey(2000))
             {
-                double t = T[500] + T[1000] + T[2000];
+                double t = (T[500] + T[1000] + T[2000]) / 3;
                 ret = 10 * Math.Log10(t / T0);
             }
 
@@ -476,15 +475,14 @@ namespace MiriLia.NsModules
         #endregion
         private double AssorbimentoAcusticoSurvey(double V)
         {
-            // Lacks the factor 10 that NormAvgSpl applies to the same ratio. With A0 10, T0 0.5
-            // and V 50 the ratio is 0.625 and this returns -0.2. V of 0 yields a log of infinity
-            // and a negative V yields NaN, since neither is guarded here.
-            return Precision.Round(Math.Log10(A0 * T0 / (0.16 * V)), 1);
+            // With A0 10, T0 0.5 and V 50 the ratio is 0.625 and this returns -2.0. V of 0 yields
+            // a log of infinity and a negative V yields NaN, since neither is guarded here.
+            return Precision.Round(10 * Math.Log10(A0 * T0 / (0.16 * V)), 1);
         }
 
         private double AssorbimentoAcusticoEng(double V)
         {
-            return Precision.Round(Math.Log10(A0 * T0 / (0.16 * V)), 1);
+            return Precision.Round(10 * Math.Log10(A0 * T0 / (0.16 * V)), 1);
         }
 
 

@@ -136,7 +136,7 @@ namespace MiriLia.NsModules
 
                 if (tempiDiRiverbero.Length != 0)
                 {
-                    if (tempiDiRiverbero.FirstOrDefault(t => t == 0) == 0)
+                    if (!tempiDiRiverbero.Contains(0))
                     {
                         for (int i = 0; i < tempiDiRiverbero.Length; i++)
                         {
@@ -171,7 +171,7 @@ namespace MiriLia.NsModules
 
                 if (tempiDiRiverbero.Length != 0)
                 {
-                    if (tempiDiRiverbero.FirstOrDefault(t => t == 0) == 0 && tempiDiRiverbero.Length == Lemittente.Length && Lricevente.Length == Lemittente.Length && Lfondo.Length == Lricevente.Length)
+                    if (!tempiDiRiverbero.Contains(0) && tempiDiRiverbero.Length == Lemittente.Length && Lricevente.Length == Lemittente.Length && Lfondo.Length == Lricevente.Length)
                     {
 
                         double[] A2 = AreaAssorbimentoEquivalente(tempiDiRiverbero);
@@ -212,7 +212,7 @@ namespace MiriLia.NsModules
                 dne = new double[tempiDiRiverbero.Length];
                 if (tempiDiRiverbero.Length != 0)
                 {
-                    if (tempiDiRiverbero.FirstOrDefault(t => t == 0) == 0 && tempiDiRiverbero.Length == Lemittente.Length && Lricevente.Length == Lemittente.Length && Lfondo.Length == Lricevente.Length)
+                    if (!tempiDiRiverbero.Contains(0) && tempiDiRiverbero.Length == Lemittente.Length && Lricevente.Length == Lemittente.Length && Lfondo.Length == Lricevente.Length)
                     {
                         double[] A2 = AreaAssorbimentoEquivalente(tempiDiRiverbero);
                         double[] LRicevente = GetLivelloRicevente(Lricevente, Lfondo);
@@ -253,7 +253,7 @@ namespace MiriLia.NsModules
 
                 if (tempiDiRiverbero.Length != 0)
                 {
-                    if (tempiDiRiverbero.FirstOrDefault(t => t == 0) == 0 && tempiDiRiverbero.Length == Lemittente.Length && Lricevente.Length == Lemittente.Length && Lfondo.Length == Lricevente.Length)
+                    if (!tempiDiRiverbero.Contains(0) && tempiDiRiverbero.Length == Lemittente.Length && Lricevente.Length == Lemittente.Length && Lfondo.Length == Lricevente.Length)
                     {
 
                         double[] A2 = AreaAssorbimentoEquivalente(tempiDiRiverbero);
@@ -282,8 +282,8 @@ namespace MiriLia.NsModules
             return Rprimo;
         }
         /// <summary>
-        /// Octave energy average of third-octave values. Input with three or fewer values returns
-        /// an empty array.
+        /// Octave value −10·log10(mean 10^(−X/10)) of third-octave values. Input with three or fewer
+        /// values returns an empty array.
         /// </summary>
         public double[] Rprimo_Oct(double[] thirdValues)
         {
@@ -314,7 +314,7 @@ namespace MiriLia.NsModules
 
                 if (tempiDiRiverbero.Length != 0)
                 {
-                    if (tempiDiRiverbero.FirstOrDefault(t => t == 0) == 0 && tempiDiRiverbero.Length == Lemittente.Length && Lricevente.Length == Lemittente.Length && Lfondo.Length == Lricevente.Length)
+                    if (!tempiDiRiverbero.Contains(0) && tempiDiRiverbero.Length == Lemittente.Length && Lricevente.Length == Lemittente.Length && Lfondo.Length == Lricevente.Length)
                     {
                         double[] A2 = AreaAssorbimentoEquivalente(tempiDiRiverbero);
                         double[] LRicevente = GetLivelloRicevente(Lricevente, Lfondo);
@@ -372,7 +372,7 @@ namespace MiriLia.NsModules
 
                 if (tempiDiRiverbero.Length != 0)
                 {
-                    if (tempiDiRiverbero.FirstOrDefault(t => t == 0) == 0 && tempiDiRiverbero.Length == Lemittente.Length && Lricevente.Length == Lemittente.Length && Lfondo.Length == Lricevente.Length)
+                    if (!tempiDiRiverbero.Contains(0) && tempiDiRiverbero.Length == Lemittente.Length && Lricevente.Length == Lemittente.Length && Lfondo.Length == Lricevente.Length)
                     {
 
                         double[] A2 = AreaAssorbimentoEquivalente(tempiDiRiverbero);
@@ -412,7 +412,7 @@ namespace MiriLia.NsModules
 
                 if (tempiDiRiverbero.Length != 0)
                 {
-                    if (tempiDiRiverbero.FirstOrDefault(t => t == 0) == 0 && tempiDiRiverbero.Length == Lemittente.Length && Lricevente.Length == Lemittente.Length && Lfondo.Length == Lricevente.Length)
+                    if (!tempiDiRiverbero.Contains(0) && tempiDiRiverbero.Length == Lemittente.Length && Lricevente.Length == Lemittente.Length && Lfondo.Length == Lricevente.Length)
                     {
                         double[] A2 = AreaAssorbimentoEquivalente(tempiDiRiverbero);
                         double[] LRicevente = GetLivelloRicevente(Lricevente, Lfondo);
@@ -440,8 +440,7 @@ namespace MiriLia.NsModules
             return Dn;
         }
         /// <summary>
-        /// DnT = L1 − L2 + 10·log10(T/T0). At T = 1000 ms: 40 + 10·log10(1000/500) = 43.01 dB. No
-        /// guard on T, so a zero time is not skipped here.
+        /// DnT = L1 − L2 + 10·log10(T/T0). At T = 1000 ms: 40 + 10·log10(1000/500) = 43.01 dB.
         /// </summary>
         public double[] DnT(double[] Lemittente, double[] Lricevente, double[] Lfondo, double[] tempiDiRiverbero)
         {
@@ -453,7 +452,7 @@ namespace MiriLia.NsModules
                 DnT = new double[tempiDiRiverbero.Length];
                 if (tempiDiRiverbero.Length != 0)
                 {
-                    if (tempiDiRiverbero.FirstOrDefault(t => t == 0) == 0 && tempiDiRiverbero.Length == Lemittente.Length && Lricevente.Length == Lemittente.Length && Lfondo.Length == Lricevente.Length)
+                    if (!tempiDiRiverbero.Contains(0) && tempiDiRiverbero.Length == Lemittente.Length && Lricevente.Length == Lemittente.Length && Lfondo.Length == Lricevente.Length)
                     {
                         double[] LRicevente = GetLivelloRicevente(Lricevente, Lfondo);
 
@@ -509,7 +508,7 @@ namespace MiriLia.NsModules
 
                 if (tempiDiRiverbero.Length != 0)
                 {
-                    if (tempiDiRiverbero.FirstOrDefault(t => t == 0) == 0 && tempiDiRiverbero.Length == Lemittente.Length && Lricevente.Length == Lemittente.Length && Lfondo.Length == Lricevente.Length)
+                    if (!tempiDiRiverbero.Contains(0) && tempiDiRiverbero.Length == Lemittente.Length && Lricevente.Length == Lemittente.Length && Lfondo.Length == Lricevente.Length)
                     {
                         double[] LRicevente = GetLivelloRicevente(Lricevente, Lfondo);
 
@@ -550,9 +549,8 @@ namespace MiriLia.NsModules
 
                     for (int i = 0; i < length; i++)
                     {
-                        // The octave level is the energy sum of the three receiving-room thirds,
-                        // not the source levels.
-                        double Loct = Get_L_1m_Oct(Lricevente, i);
+                        // The octave source level is the energy sum of its three thirds.
+                        double Loct = Get_L_1m_Oct(Lemittente, i);
                         double Toct = Get_T_oct(tempiDiRiverbero, i);
                         double L2 = Get_L2_oct(tempiDiRiverbero, LRicevente, i, Toct);
                         // L2 from Get_L2_oct already includes +10·log10(Toct/T0), so this
@@ -573,8 +571,7 @@ namespace MiriLia.NsModules
             return dls_2m_n_TOct;
         }
         /// <summary>
-        /// Combines T standardization with area normalization: L1 − L2 + 10·log10(T/T0) −
-        /// 10·log10(A/A0). Bands with any zero factor return 0.
+        /// Area normalization: L1 − L2 − 10·log10(A/A0). Bands with any zero factor return 0.
         /// </summary>
         public double[] Dls_2m_n(double[] Lemittente, double[] Lricevente, double[] Lfondo, double[] tempiDiRiverbero, BuildingPartition partition)
         {
@@ -591,7 +588,7 @@ namespace MiriLia.NsModules
 
                 if (tempiDiRiverbero.Length != 0)
                 {
-                    if (tempiDiRiverbero.FirstOrDefault(t => t == 0) == 0 && tempiDiRiverbero.Length == Lemittente.Length && Lricevente.Length == Lemittente.Length && Lfondo.Length == Lricevente.Length)
+                    if (!tempiDiRiverbero.Contains(0) && tempiDiRiverbero.Length == Lemittente.Length && Lricevente.Length == Lemittente.Length && Lfondo.Length == Lricevente.Length)
                     {
                         double[] LRicevente = GetLivelloRicevente(Lricevente, Lfondo);
 
@@ -599,7 +596,7 @@ namespace MiriLia.NsModules
                         {
                             dls_2m_n[i] =
                                      T0Dvalue != 0 && A0Dvalue != 0 && tempiDiRiverbero[i] != 0 && A2[i] != 0 ?
-                                (Lemittente[i]) - (LRicevente[i]) + (A0C * Math.Log10(tempiDiRiverbero[i] / (1000 * T0Dvalue)))
+                                (Lemittente[i]) - (LRicevente[i])
                                 - (A0C * Math.Log10(A2[i] / A0Dvalue))
                                 : 0;
                         }
@@ -617,7 +614,7 @@ namespace MiriLia.NsModules
             return dls_2m_n;
         }
         /// <summary>
-        /// Octave form that subtracts the area term from the standardized octave level. Needs more
+        /// Octave form that subtracts the area term from the octave level difference. Needs more
         /// than three bands.
         /// </summary>
         public double[] Dls_2m_n_Oct(double[] Lemittente, double[] Lricevente, double[] Lfondo, double[] tempiDiRiverbero, BuildingPartition partition)
@@ -637,10 +634,10 @@ namespace MiriLia.NsModules
 
                     for (int i = 0; i < length; i++)
                     {
-                        double Loct = Get_L_1m_Oct(Lricevente, i);
+                        double Loct = Get_L_1m_Oct(Lemittente, i);
                         double Toct = Get_T_oct(tempiDiRiverbero, i);
-                        double L2 = Get_L2_oct(tempiDiRiverbero, LRicevente, i, Toct);
-                        double A2 = CalcolaAreaPerSingolaBanda(tempiDiRiverbero[i], Ricevente.Volume);
+                        double L2 = Get_L_1m_Oct(LRicevente, i);
+                        double A2 = CalcolaAreaPerSingolaBanda(Toct, Ricevente.Volume);
                         dls_2m_n_Oct[i] = (Loct) - (L2 + (A0C * Math.Log10(A2 / A0D)));
                     }
                 }
@@ -671,7 +668,7 @@ namespace MiriLia.NsModules
 
                 if (tempiDiRiverbero.Length != 0)
                 {
-                    if (tempiDiRiverbero.FirstOrDefault(t => t == 0) == 0 && Lfondo.Length == Lricevente.Length && Lfondo.Length == tempiDiRiverbero.Length)
+                    if (!tempiDiRiverbero.Contains(0) && Lfondo.Length == Lricevente.Length && Lfondo.Length == tempiDiRiverbero.Length)
                     {
                         double[] LRicevente = GetLivelloRicevente(Lricevente, Lfondo);
 
@@ -714,8 +711,8 @@ namespace MiriLia.NsModules
             return Lprimo_n_Oct;
         }
         /// <summary>
-        /// Standardized level L2 + 10·log10(T/T0): 1000 ms adds 3.01 dB. Zero T gives 0 for that
-        /// band.
+        /// Standardized level L2 − 10·log10(T/T0): 1000 ms removes 3.01 dB. A zero T gives 0 in
+        /// every band.
         /// </summary>
         public double[] Lprimo_nT(double[] Lricevente, double[] Lfondo, double[] tempiDiRiverbero, BuildingPartition partition)
         {
@@ -728,7 +725,7 @@ namespace MiriLia.NsModules
 
                 if (tempiDiRiverbero.Length != 0)
                 {
-                    if (tempiDiRiverbero.FirstOrDefault(t => t == 0) == 0 && Lfondo.Length == Lricevente.Length && Lfondo.Length == tempiDiRiverbero.Length)
+                    if (!tempiDiRiverbero.Contains(0) && Lfondo.Length == Lricevente.Length && Lfondo.Length == tempiDiRiverbero.Length)
                     {
 
                         double[] LRicevente = GetLivelloRicevente(Lricevente, Lfondo);
@@ -738,7 +735,7 @@ namespace MiriLia.NsModules
                             Lprimo_nT[i] =
                                T0Dvalue != 0 && tempiDiRiverbero[i] != 0
                                ?
-                                   LRicevente[i] + (A0C * Math.Log10(tempiDiRiverbero[i] / (1000 * T0Dvalue)))
+                                   LRicevente[i] - (A0C * Math.Log10(tempiDiRiverbero[i] / (1000 * T0Dvalue)))
                                : 0;
 
                         }
@@ -786,7 +783,7 @@ namespace MiriLia.NsModules
 
                 if (tempiDiRiverbero.Length != 0)
                 {
-                    if (tempiDiRiverbero.FirstOrDefault(t => t == 0) == 0 && Lfondo.Length == Lricevente.Length && tempiDiRiverbero.Length == Lfondo.Length)
+                    if (!tempiDiRiverbero.Contains(0) && Lfondo.Length == Lricevente.Length && tempiDiRiverbero.Length == Lfondo.Length)
                     {
                         double[] LRicevente = GetLivelloRicevente(Lricevente, Lfondo);
                         double[] A2 = AreaAssorbimentoEquivalente(tempiDiRiverbero);
@@ -979,16 +976,18 @@ namespace MiriLia.NsModules
             while (Double.IsFinite(sommaSfavorevoli) && (sfavorevoleSeEccede ? sommaSfavorevoli < maxScostamento : sommaSfavorevoli > maxScostamento))
             {
 
-                reference = IncrementaRiferimento(reference, -1);
-                sommaSfavorevoli = SommaSfavorevoli(reference, index, sfavorevoleSeEccede);
-
+                Dictionary<double, double> candidato = IncrementaRiferimento(reference, -1);
+                sommaSfavorevoli = SommaSfavorevoli(candidato, index, sfavorevoleSeEccede);
+                // In impact mode a step that takes the sum past the limit is not kept.
+                if (!sfavorevoleSeEccede || sommaSfavorevoli <= maxScostamento) reference = candidato;
             }
 
             return reference;
         }
         /// <summary>
-        /// Each candidate is kept only if it still meets the limit, so the result is the last shift
-        /// before crossing. The loop ends on the first candidate that crosses.
+        /// Each candidate is kept only if it still meets the limit (sum not above it), so the result
+        /// is the last shift before crossing. In impact mode every step is kept until the sum is
+        /// within the limit.
         /// </summary>
         private Dictionary<double, double> AvvicinaDalBasso(double maxScostamento, Dictionary<double, double> reference, Dictionary<double, double> index, ref double sommaSfavorevoli, bool sfavorevoleSeEccede)
         {
@@ -999,7 +998,7 @@ namespace MiriLia.NsModules
                 // parameter.
                 sommaSfavorevoli = SommaSfavorevoli(csopia, index, sfavorevoleSeEccede); ;
 
-                if (sfavorevoleSeEccede ? sommaSfavorevoli > maxScostamento : sommaSfavorevoli < maxScostamento)
+                if (sfavorevoleSeEccede || sommaSfavorevoli <= maxScostamento)
                 {
                     reference = csopia;
                 }
@@ -1239,7 +1238,7 @@ namespace MiriLia.NsModules
             }
         }
         /// <summary>
-        /// Energy mean: three thirds of 60 dB give 60 dB, while 60, 60 and 50 give 58.72 dB.
+        /// Insulation mean: three thirds of 60 dB give 60 dB, while 60, 60 and 50 give 53.98 dB.
         /// </summary>
         private static void OctaveAverage(double[] thirdValues, ref double[] ret)
         {
@@ -1252,9 +1251,9 @@ namespace MiriLia.NsModules
                 for (int i = 0; i < lenOct; i++)
                 {
 
-                    ret[i] = A0C * Math.Log10(Math.Pow(A0C, thirdValues[i * 3] / A0C) / 3
-                                   + Math.Pow(A0C, thirdValues[(i * 3) + 1] / A0C) / 3
-                                   + Math.Pow(A0C, thirdValues[(i * 3) + 2] / A0C) / 3);
+                    ret[i] = -A0C * Math.Log10(Math.Pow(A0C, -thirdValues[i * 3] / A0C) / 3
+                                   + Math.Pow(A0C, -thirdValues[(i * 3) + 1] / A0C) / 3
+                                   + Math.Pow(A0C, -thirdValues[(i * 3) + 2] / A0C) / 3);
 
                 }
             }

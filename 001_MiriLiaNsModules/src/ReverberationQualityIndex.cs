@@ -104,9 +104,9 @@ namespace MiriLia.NsModules
         public ReverberationQualityIndexResult NL(double co)
         {
             var corrNL = Math.Abs(co);
-            // Non-linearity in per mille: correlation 0.995 gives 5, which passes under 10
-            // (LimitMaxNL * 1000).
-            var NL = 1000 * (1 - corrNL);
+            // Non-linearity in per mille, 1000·(1 − r²): correlation 0.9975 gives about 5, which passes
+            // under 10 (LimitMaxNL * 1000).
+            var NL = 1000 * (1 - corrNL * corrNL);
 
             return new ReverberationQualityIndexResult(NL, NL < (LimitMaxNL * 1000) && NL >= 0, ReverberationQualityIndexEnum.NL);
         }
@@ -115,10 +115,10 @@ namespace MiriLia.NsModules
         {
             double B = this.B(band, isThird);
 
-            // Standard deviation estimate: coefficiente1 * sqrt((1 + coefficiente2 / decayCount) /
+            // Standard deviation estimate: coefficiente1 * T * sqrt((1 + coefficiente2 / decayCount) /
             // (posCount * B * T)). Zero decayCount, posCount, B or T divides by zero and gives
             // infinity or NaN, which fails the check.
-            var result = coefficiente1 * Math.Sqrt((1 + coefficiente2 / decayCount) / (posCount * B * T));
+            var result = coefficiente1 * T * Math.Sqrt((1 + coefficiente2 / decayCount) / (posCount * B * T));
 
             // Limit is scaled by 100, so LimitMaxSD 0.1 allows results below 10; a result of
             // exactly zero fails.

@@ -75,12 +75,13 @@ namespace MiriLia.NsModules
                             {
                                 var singolaTonale = singoleTonali[bn];
                                 // A tone continues only when its last End equals the previous
-                                // timestamp; any gap starts a new SingolaTonale. At index 0 the
+                                // timestamp (the current one when avanti, whose window runs
+                                // forward); any gap starts a new SingolaTonale. At index 0 the
                                 // previous timestamp is DateTime.MinValue, so the first sample
                                 // always starts a new tone.
-                                if (singolaTonale is not null && singolaTonale.IntervalloAttivazione.End == timeStampPrecedente)
+                                if (singolaTonale is not null && singolaTonale.IntervalloAttivazione.End == (pars.avanti ? timeStamp : timeStampPrecedente))
                                 {
-                                    singolaTonale.IntervalloAttivazione.End = timeStamp;
+                                    singolaTonale.IntervalloAttivazione.End = pars.avanti ? timeStamp + pars.durata : timeStamp;
                                     // Over a continued run the tone keeps the lowest filtered
                                     // level seen, and Phon is recomputed from that level. Phon is
                                     // 0 when the band has no LpParameters.
@@ -174,6 +175,7 @@ namespace MiriLia.NsModules
                 // neighbours b-1 and b+1.
                 for (int i=1; i<pars.bands.Count-1; i++)
                 {
+                    previous = null;
                     for(int t=0; t<pars.spettro.Timestamps.Length; t++)
                     {
                         var band = pars.bands[i];
@@ -450,12 +452,7 @@ namespace MiriLia.NsModules
                 {
                     var frequenza = bands[i];
                     var spettro = spettroMinimo[i];
-                    if (double.IsNaN(previousLocal) || frequenza >= 20)
-                    {
-                        previousLocal = spettro;
-                    }
-                    else
-                    if (frequenza >= 20 && frequenza <= 20000 && spettro - previousLocal >= 5)
+                    if (!double.IsNaN(previousLocal) && frequenza >= 20 && frequenza <= 20000 && spettro - previousLocal >= 5)
                     {
                         if (i + 1 == bands.Count || spettro - spettroMinimo[i + 1] >= 5)
                         {
@@ -463,6 +460,7 @@ namespace MiriLia.NsModules
                         }
 
                     }
+                    previousLocal = spettro;
                 }
 
             }
@@ -597,7 +595,7 @@ namespace MiriLia.NsModules
                     // stays NaN.
                     if (left > 0)
                     {
-                        retVal = 33 * Math.Log10(left);
+                        retVal = 100.0 / 3 * Math.Log10(left);
                     }
                 }
 

@@ -69,10 +69,11 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel.Indexes
                     sp = new SpectreValue(LevelsPlotEnum.Reference, bands, reference, LevelsPlotEnum.Reference.ToString(), null);
                     TableBase.Add(new IndexSpectreValue(Utility.LoadString(KeysIsolation.IndexesRowReferenceHeader), sp));
                     double valueShiftedReference;
-                    // This shifts the reference curve against the measured input. The 32 and
+                    // This shifts the reference curve against the measured input. The limit of
+                    // unfavourable deviations (ISO 717: 32 dB in thirds, 10 dB in octaves) and
                     // favOverReference are passed to the shift routine, and the rating comes back
                     // through valueShiftedReference.
-                    var shiftedReference = Analisi.AnalisiIsolamento.ReferencePlot(out valueShiftedReference, input, referencePerBands, isThird, 32, favOverReference);
+                    var shiftedReference = Analisi.AnalisiIsolamento.ReferencePlot(out valueShiftedReference, input, referencePerBands, isThird, isThird ? 32 : 10, favOverReference);
                     var bandsShifted = bands.Where(b => shiftedReference.ContainsKey(b)).ToArray();
                     sp = new SpectreValue(LevelsPlotEnum.ShiftedReference, bandsShifted, shiftedReference.Values.ToArray(), LevelsPlotEnum.ShiftedReference.ToString(), null);
                     TableBase.Add(new IndexSpectreValue(Utility.LoadString(KeysIsolation.IndexesRowShiftedReferenceHeader), sp));
