@@ -1,0 +1,50 @@
+using MiriLia.NsModules;
+using MiriLia.NsModules.Interfaces;
+using MiriLia.NsModules.Model;
+
+namespace MiriLia.Tests;
+
+/// <summary>
+/// Decay quality indicators (ISO 3382-2) through Analisi.ReverberationQualityIndex.
+/// </summary>
+public class ReverberationQualityTests
+{
+    static IReverberationQualityIndex Engine()
+    {
+        Analisi.LoadModules();
+        return Analisi.ReverberationQualityIndex;
+    }
+
+    [Fact]
+    public void Indicators_of_a_good_octave_decay()
+    {
+        var q = Engine();
+        // B·T = 0.71·1000·0.5 = 355 > 16.
+        Assert.Equal(355, q.BT(1000, false, 0.5).Value, 6);
+        Assert.True(q.BT(1000, false, 0.5).IsValid);
+        Assert.Equal(50, q.BKMax(90, 40).Value, 6);
+        Assert.Equal(40, q.BKT20(80, 40).Value, 6);
+        Assert.True(q.Co(-0.999).IsValid);
+        // C = 100·(T30/T20 − 1) = 5 %.
+        Assert.Equal(5, q.Cu(1.0, 1.05).Value, 6);
+        // ξ = 1000·(1 − r²) = 1000·(1 − 0.998001) = 2.0 ‰.
+        Assert.Equal(1.999, q.NL(-0.999).Value, 6);
+    }
+
+    [Fact]
+    public void NonLinearity_is_1000_times_one_less_r_squared()
+    {
+        // 1000·(1 − 0.993²) = 13.95 ‰, above the 10 ‰ limit.
+        var nl = Engine().NL(0.993);
+        Assert.Equal(13.951, nl.Value, 6);
+        Assert.False(nl.IsValid);
+    }
+
+    [Fact]
+    public void Standard_deviation_of_T20_scales_with_T()
+    {
+        // σ(T20) = 0.88·T20·√((1 + 1.90/n)/(N·B·T20)), B = 0.71·1000, T20 = 2 s, n = N = 1.
+        var sd = ((ReverberationQualityIndex)Engine()).SDT20(2.0, 1000, false);
+        Assert.Equal(0.88 * 2.0 * Math.Sqrt(2.9 / (710 * 2.0)), sd.Value, 9);
+    }
+}
