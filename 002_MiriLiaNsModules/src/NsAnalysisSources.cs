@@ -78,8 +78,8 @@ public class NsAnalysisSources : BaseLogged, IAnalysisSources
         Sorgente ret = null;
         try
         {
-            // With no time filter, the whole time range is used.
-            var filtroTime = pars.FiltroTime.Count > 0 ? pars.FiltroTime :
+            // With no time filter, the whole time range is used (also by the threshold search).
+            var filtroTime = pars.FiltroTime = pars.FiltroTime.Count > 0 ? pars.FiltroTime :
                 [new() { Start = DateTime.MinValue, End = DateTime.MaxValue }];
 
             SorgenteResult sorgente;
@@ -94,7 +94,7 @@ public class NsAnalysisSources : BaseLogged, IAnalysisSources
                     : TimeSerie.GetTimeHistoryByDocId5(docId, pars.MisuraPrincipale, filtroTime);
                 if (!string.IsNullOrEmpty(pars.MisuraRiferimento))
                 {
-                    sorgente = FiltraPerSoglieRelative(tsList.Values, pars);
+                    sorgente = FiltraPerSoglieRelative(GetTimeSerieFiltrata(docId, pars, filtroTime, tsList).Values, pars);
                 }
                 else
                 {
@@ -367,9 +367,9 @@ public class NsAnalysisSources : BaseLogged, IAnalysisSources
         if (serie == null)
         {
             serie = TimeSerie.GetAllByDocId4(parameter, parameterName, intervalli, maschere: maschere);
-            // After loading, the caller's mask list is cleared. Mask durations and summation in
-            // the loop then see no masks.
-            maschere?.Clear();
+            // The loaded samples already leave out the masked ones, so the loop applies no masks
+            // (the caller's mask list is left as it is).
+            maschere = null;
         }
         for (int i = 0; i < intervalli.Count; ++i)
         {
@@ -435,7 +435,7 @@ public class NsAnalysisSources : BaseLogged, IAnalysisSources
                 // energy. Gaps in the data therefore lower the Leq.
                 var leqEnergetico = energia[0] * dt / durataIntervallo;
                 var leq = 10 * Math.Log10(leqEnergetico);
-                ret.Add(LivelliSorgente.Leq, leq);
+                ret.Add(LivelliSorgente.LeqPond, leq);
                 (double Lmin, double Lmax, DateTime Tlmin, DateTime Tlmax) minMaxLinLir = ts.GetMinMaxValues();
                 ret.Add(LivelliSorgente.Lmax, minMaxLinLir.Lmax);
                 ret.Add(LivelliSorgente.LmaxDateTime, minMaxLinLir.Tlmax);
@@ -617,9 +617,21 @@ public class NsAnalysisSources : BaseLogged, IAnalysisSources
 
     #region soglie relative
 
+    /// <summary>
+    /// The thresholds apply to the excess of the main series over the reference series at the same
+    /// instants, searched as with absolute thresholds.
+    /// </summary>
     SorgenteResult FiltraPerSoglieRelative(Dictionary<string, List<Raven.Client.Documents.Operations.TimeSeries.TimeSeriesRangeResult>> tsList, SourceParameters pars)
     {
-        return null;
+        var riferimento = tsList[pars.MisuraRiferimento].SelectMany(r => r.Entries).ToDictionary(e => e.Timestamp, e => e.Values[0]);
+        var principale = tsList[pars.MisuraPrincipale].SelectMany(r => r.Entries).Where(e => riferimento.ContainsKey(e.Timestamp)).ToArray();
+        var differenza = new TimeHistory
+        {
+            Timestamps = principale.Select(e => e.Timestamp).ToArray(),
+            Values = principale.Select(e => new[] { e.Values[0] - riferimento[e.Timestamp] }).ToArray(),
+            Period = principale.Length > 1 ? (principale[1].Timestamp - principale[0].Timestamp).TotalMilliseconds : 0
+        };
+        return FiltraPerSoglieAssolute(differenza, pars);
     }
     #endregion
 
@@ -674,6 +686,7 @@ public class NsAnalysisSources : BaseLogged, IAnalysisSources
                             if (tmpIntervallo.PointIn(intervallo.MaxTimestamp))
                             {
                                 candidateOk = tmpIntervallo;
+                                ret.Intervalli.Add(candidateOk);
                                 break;
                             }
                         }
@@ -727,7 +740,7 @@ public class NsAnalysisSources : BaseLogged, IAnalysisSources
             if (nuovoIntervallo.Rumore?.Length >= 2)
                 sorgente.Intervalli.Add(nuovoIntervallo.Rumore[1]);
             thTmp = th.Filtra2(sorgente.Intervalli, false);
-            var ts1 = new List<TimeSeriesEntry[]> { TimeSerie.TimeSeriesByTimeHistory(thTmp[0]), TimeSerie.TimeSeriesByTimeHistory(thTmp[1]) };
+            var ts1 = thTmp.Select(TimeSerie.TimeSeriesByTimeHistory).ToList();
             var Leq1 = GetLeq(sorgente, "", "", sorgente.Intervalli, null, TimeSpan.FromMilliseconds(th.Period), ts1, null);
             if (Leq1?.Count == 1 && Leq1[0] is double leqd1)
             {
@@ -750,7 +763,7 @@ public class NsAnalysisSources : BaseLogged, IAnalysisSources
         double max = 0;
         DateTime tsAtMax = DateTime.MinValue;
         DateTime firstTs = fullMeasure != null ? fullMeasure.Timestamps[0] : DateTime.MinValue;
-        DateTime lastTs = fullMeasure != null ? fullMeasure.Timestamps[entries.Timestamps.Length - 1] : DateTime.MaxValue;
+        DateTime lastTs = fullMeasure != null ? fullMeasure.Timestamps[fullMeasure.Timestamps.Length - 1] : DateTime.MaxValue;
         var period = TimeSpan.FromMilliseconds(entries.Period);
         for (int i = 0; i < entries.Timestamps.Length; ++i)
         {

@@ -117,7 +117,7 @@ public class NsStatisticsAnalysis : IStatisticsAnalysis
                     // The read window moves forward only for slots that lie inside the source.
                     // Slots outside it leave the column at zero and consume no samples, so the
                     // mapping assumes the series holds only in-source data.
-                    ixStartSanze += nPeriodsRange + 1;
+                    ixStartSanze += nPeriodsRange;
 
                     serieoneshot.Timestamps = pars.TimeHistories[0].Timestamps.Skip(ixStart).Take(ixEnd - ixStart).ToArray();
                     serieoneshot.Values = pars.TimeHistories[0].Values.Skip(ixStart).Take(ixEnd - ixStart).ToArray();
@@ -341,10 +341,10 @@ public class NsStatisticsAnalysis : IStatisticsAnalysis
         Double percentile = 0;
         int ixPercentile;
         int numCampioni = values.Length;
-        // The index counts from the top of the sorted values: truncate((n+1)*(100-level)/100).
-        // With n = 99 and level 90, the index is 10. When the index falls outside the array, the
-        // result is 0.
-        ixPercentile = Convert.ToInt32(Math.Truncate((((numCampioni + 1) * (100 - level)) / 100)));
+        // The index into the ascending values is truncate((n+1)*(100-level)/100). With n = 99 and
+        // level 90, the index is 10. An index past the last value reads the top value; with no
+        // values the result is 0.
+        ixPercentile = Math.Min(Convert.ToInt32(Math.Truncate((((numCampioni + 1) * (100 - level)) / 100))), numCampioni - 1);
         if (0 <= ixPercentile && ixPercentile < numCampioni)
         {
             percentile = values[ixPercentile];
