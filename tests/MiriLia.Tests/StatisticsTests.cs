@@ -1,0 +1,81 @@
+using MiriLia.NsModules.Db;
+using MiriLia.NsModules.Interfaces;
+using MiriLia.NsModules.Model;
+using MiriLia.NsUtility;
+
+namespace MiriLia.Tests;
+
+/// <summary>
+/// Level distribution, cumulative probability and percentiles through Analisi.AnalisiStatistiche.
+/// </summary>
+public class StatisticsTests
+{
+    static readonly DateTime T0 = new(2026, 1, 1, 10, 0, 0);
+
+    static IStatisticsAnalysis Engine()
+    {
+        Analisi.LoadModules();
+        return Analisi.AnalisiStatistiche;
+    }
+
+    /// <summary>Samples stamped at the end of each 1 s period, from T0 + 1 s.</summary>
+    static TimeHistory Serie(params double[] livelli) => new()
+    {
+        Period = 1000,
+        Timestamps = livelli.Select((_, i) => T0.AddSeconds(i + 1)).ToArray(),
+        Values = livelli.Select(l => new[] { l }).ToArray()
+    };
+
+    static Sorgente Sorgente(TimeHistory th) => new()
+    {
+        Name = "S",
+        Intervalli = [new IntervalloDateTime(T0, th.Timestamps[^1])]
+    };
+
+    [Fact]
+    public void Distribution_cumulative_probability_and_percentiles_of_the_levels()
+    {
+        var engine = Engine();
+        var th = Serie(40.2, 40.7, 41.3, 41.6, 42.5);
+        var s = Sorgente(th);
+        var pars = new StatisticParameters { ClassRange = 1m, TimeHistories = [th], Percentili = [50, 90] };
+
+        var dp = engine.DistribuzioneProbabilità(pars, s, "doc");
+        // Classes of 1 dB from 40: 40.2 and 40.7 → 40, 41.3 and 41.6 → 41, 42.5 → 42, border 43;
+        // as a share of the 5 samples: 40 %, 40 %, 20 %, 0 %.
+        Assert.Equal(new Dictionary<decimal, double> { [40] = 40, [41] = 40, [42] = 20, [43] = 0 }, dp.Entries);
+
+        var pc = engine.ProbabilitàCumulativa(dp, s, "doc");
+        // Share of samples at or above each class: 5/5, 3/5, 1/5, 0/5.
+        Assert.Equal(new Dictionary<decimal, double> { [40] = 100, [41] = 60, [42] = 20, [43] = 0 }, pc.Entries);
+
+        var p = engine.CalcoloPercentili(pars, pc, s, "doc");
+        // LN is the ascending sample at index trunc((n + 1)(100 − N)/100): L50 → trunc(3.0) = 3 → 41.6,
+        // L90 → trunc(0.6) = 0 → 40.2.
+        Assert.Equal(41.6, p.Percentili[50]);
+        Assert.Equal(40.2, p.Percentili[90]);
+    }
+
+    [Fact]
+    public void Percentile_whose_index_reaches_n_reads_the_top_sample()
+    {
+        Engine();
+        double[] ascending = [40.2, 40.7, 41.3, 41.6, 42.5];
+        // L10: trunc(6 · 90 / 100) = 5 = n, past the last sample: the top sample 42.5 (it was 0).
+        Assert.Equal(42.5, Analisi.SingoloPercentile(1m, null, 10m, ascending));
+    }
+
+    [Fact]
+    public void Heat_map_reads_consecutive_windows_without_skipping_samples()
+    {
+        var engine = Engine();
+        var th = Serie(50, 50, 60, 60, 70, 70);
+        var pars = new StatisticParameters { ClassRange = 1m, TimeHistories = [th], TimeRange = TimeSpan.FromSeconds(2) };
+
+        var hm = engine.DistribuzioneProbabilitàTemporale(pars, Sorgente(th), "M", "doc");
+        // 2 samples per 2 s column, rows 50..70 dB flipped (row = 70 − level): column 1 holds the
+        // third and fourth samples (60, 60) and column 2 the last one (70), each 100 %.
+        Assert.Equal(100, hm.TimeEntries.Item3[10, 1]);
+        Assert.Equal(100, hm.TimeEntries.Item3[0, 2]);
+    }
+}
