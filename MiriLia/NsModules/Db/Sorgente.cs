@@ -38,6 +38,17 @@ namespace MiriLia.NsModules.Db
             return Intervalli?.FirstOrDefault(i => i.Start <= istante && istante <= i.End);
         }
 
+        /// <summary>Names of the source that holds the audio recordings (Italian, English).</summary>
+        public const string NAME_AUDIO = "Registrazioni audio";
+        public const string NAME_AUDIO_ENG = "Audio recordings";
+
+        public bool IsAudio => Name == NAME_AUDIO || Name == NAME_AUDIO_ENG;
+        /// <summary>True when the source is used as a mask.</summary>
+        public bool Maschera { get; set; }
+
+        public static TimeSpan DurataIntervalli(List<IntervalloDateTime> intervalli) =>
+            TimeSpan.FromTicks(intervalli?.Sum(i => i.Durata.Ticks) ?? 0);
+
         public string Description { get; set; }
         public SourceParameters Parameters { get; set; }
         public int Version { get; set; }

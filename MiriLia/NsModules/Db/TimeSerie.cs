@@ -14,6 +14,11 @@ public static class TimeSerie
 {
     private static IDocumentStore _store;
 
+    /// <summary>Series names of the spectra of the minima and of the impulsive events (Italian, English).</summary>
+    public const string NAME_SERIE_MINIMALSPECTRE = "SpettroDeiMinimi";
+    public const string NAME_SERIE_IMPULSE = "Impulsi";
+    public const string NAME_SERIE_IMPULSE_ENG = "Impulses";
+
     /// <summary>The database folder: %APPDATA%/MiriLia/Database unless set.</summary>
     public static string DatabaseFolder { get; set; } =
         Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MiriLia", "Database");
@@ -90,6 +95,14 @@ public static class TimeSerie
             details.Values[serie] = [new TimeSeriesRangeResult { From = from, To = to, Entries = Leggi(docId, serie, from, to) }];
         return details;
     }
+
+    /// <summary>Instant of the first sample of the series (MinValue when it is empty).</summary>
+    public static DateTime FirstTimeStamp(string docId, string name, bool spettrale) =>
+        Leggi(docId, name).FirstOrDefault()?.Timestamp ?? DateTime.MinValue;
+
+    /// <summary>Instant of the last sample of the series (MinValue when it is empty).</summary>
+    public static DateTime LastTimeStamp(string docId, string name, bool spettrale) =>
+        Leggi(docId, name).LastOrDefault()?.Timestamp ?? DateTime.MinValue;
 
     public static TimeSeriesEntry[] TimeSeriesByTimeHistory(TimeHistory th) =>
         Enumerable.Range(0, th.Count).Select(i => new TimeSeriesEntry { Timestamp = th.Timestamps[i], Values = th.Values[i] }).ToArray();
