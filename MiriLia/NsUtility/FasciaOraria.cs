@@ -10,6 +10,15 @@ public class FasciaOraria : TimeSlot
     /// <summary>dB added to the slot's level in the Lden (e.g. 5 evening, 10 night).</summary>
     public double LdenModifier { get; set; }
     public string LdenModifierLabel { get; set; }
+    /// <summary>Days of the week the slot opens on.</summary>
+    public WeekDays WeekDays { get; set; } = WeekDays.All;
+
+    /// <summary>End of the slot that opens on the given day.</summary>
+    public DateTime DayEnd(DateTime giorno) => giorno.Date + Start.TimeOfDay + TimeSpan.FromTicks(Durata);
+
+    /// <summary>The slot whose daily window holds the instant (null when none does).</summary>
+    public static FasciaOraria GetFasciaOraria(DateTime istante, List<FasciaOraria> fasce) =>
+        fasce?.FirstOrDefault(f => f.Maschera(new IntervalloDateTime(istante, istante.AddTicks(1))).Count > 0);
 
     /// <summary>The parts of the interval inside the slot, one per day the slot opens in.</summary>
     public List<IntervalliPerFasciaEGiorno> Maschera(IntervalloDateTime intervallo)
@@ -17,6 +26,8 @@ public class FasciaOraria : TimeSlot
         var ret = new List<IntervalliPerFasciaEGiorno>();
         for (var giorno = intervallo.Start.Date.AddDays(-1); giorno <= intervallo.End.Date; giorno = giorno.AddDays(1))
         {
+            if (!WeekDays.HasFlag((WeekDays)(1 << (int)giorno.DayOfWeek)))
+                continue;
             var start = giorno + Start.TimeOfDay;
             var end = start + TimeSpan.FromTicks(Durata);
             if (intervallo.Start > start) start = intervallo.Start;
@@ -26,6 +37,19 @@ public class FasciaOraria : TimeSlot
         }
         return ret;
     }
+}
+
+[Flags]
+public enum WeekDays
+{
+    Sunday = 1,
+    Monday = 2,
+    Tuesday = 4,
+    Wednesday = 8,
+    Thursday = 16,
+    Friday = 32,
+    Saturday = 64,
+    All = 127,
 }
 
 /// <summary>The part of an interval inside a time slot on one day (the day the slot opens).</summary>
