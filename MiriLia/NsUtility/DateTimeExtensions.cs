@@ -6,10 +6,6 @@ public static class DateTimeExtensions
     public static bool IsDiurno(this DateTime istante, IntervalloDateTime oreDiurne) =>
         oreDiurne.Start.TimeOfDay <= istante.TimeOfDay && istante.TimeOfDay < oreDiurne.End.TimeOfDay;
 
-    /// <summary>Seconds since 1970-01-01 of the instant read in the given zone (UTC when none).</summary>
-    public static long DateTimeToUnixTimeStamp(this DateTime istante, TimeZoneInfo timeZone = null) =>
-        (long)(TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(istante, DateTimeKind.Unspecified), timeZone ?? TimeZoneInfo.Utc) - DateTime.UnixEpoch).TotalSeconds;
-
     /// <summary>The instant rounded to the nearest whole second.</summary>
     public static DateTime RoundToSecond(this DateTime istante) =>
         new DateTime((istante.Ticks + TimeSpan.TicksPerSecond / 2) / TimeSpan.TicksPerSecond * TimeSpan.TicksPerSecond, istante.Kind);
