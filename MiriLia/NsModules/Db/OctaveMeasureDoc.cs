@@ -6,6 +6,15 @@ namespace MiriLia.NsModules.Db
     public class OctaveMeasureDoc : MeasureDoc
     {
         public List<double> bands { get; set; } = new List<double>();
+        /// <summary>True for a third-octave spectrum, false for an octave one.</summary>
+        public bool Third { get; set; }
+        /// <summary>"AVG" for an averaged spectrum; otherwise the spectrum is a time history.</summary>
+        public string spectreType { get; set; }
+        [Newtonsoft.Json.JsonIgnore]
+        public bool IsAverage => spectreType == "AVG";
+        /// <summary>Only a spectrum recorded in time can hold a decay.</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public bool CouldBeReverberation => !IsAverage;
 
         /// <summary>
         /// Nominal third-octave centre frequencies (IEC 61260-1), 6.3 Hz to 20 kHz.

@@ -1,0 +1,17 @@
+using MiriLia.NsModules.NsIsolation;
+using MiriLia.NsUtility;
+
+namespace MiriLia.NsModules.Db;
+
+/// <summary>A building element that gets a report: a partition or a service equipment.</summary>
+public interface IBuildingReport
+{
+    string Id { get; }
+    string Display { get; }
+    string Description { get; }
+    double Area { get; }
+    NoiseType NoiseType { get; }
+    Room Ricevente { get; }
+    Room Emittente { get; }
+    IEnumerable<SourcePosition> Posizioni { get; }
+}

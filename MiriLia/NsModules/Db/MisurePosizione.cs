@@ -1,0 +1,68 @@
+using System.Collections.ObjectModel;
+using MiriLia.NsModules.NsIsolation;
+using MiriLia.NsModules.NsIsolation.Model;
+using MiriLia.NsUtility;
+using Newtonsoft.Json;
+
+namespace MiriLia.NsModules.Db;
+
+/// <summary>
+/// The measurements of one kind (source level, receiving level, background, reverberation) taken
+/// at a source position.
+/// </summary>
+[JsonObject(IsReference = true)]
+public class MisurePosizione : IBuildingElement
+{
+    public MisurePosizione()
+    {
+    }
+
+    public MisurePosizione(SourcePosition position, MeasureType measureType)
+    {
+        Position = position;
+        MeasureType = measureType;
+    }
+
+    public SourcePosition Position { get; set; }
+    public MeasureType MeasureType { get; set; }
+    public List<OctaveMeasureDoc> Misure { get; set; } = new();
+    [JsonIgnore]
+    public ObservableCollection<OctaveMeasureDoc> Misure2 { get; set; } = new();
+    public bool IsHidden { get; set; }
+
+    /// <summary>Adds the measurement once: one already there with the same id is not added again.</summary>
+    public void AddOctave(OctaveMeasureDoc omd)
+    {
+        if (omd != null && !Misure.Any(m => m.Id == omd.Id))
+            Misure.Add(omd);
+        AllineaMisure2();
+    }
+
+    public void AddMeasure(OctaveMeasureDoc omd, MeasureType measureType) => AddOctave(omd);
+
+    public void RemoveMisura(OctaveMeasureDoc omd)
+    {
+        Misure.RemoveAll(m => m.Id == omd?.Id);
+        AllineaMisure2();
+    }
+
+    public void ClearMisure()
+    {
+        Misure.Clear();
+        AllineaMisure2();
+    }
+
+    /// <summary>Makes the observable copy hold the same measurements as Misure.</summary>
+    public void AllineaMisure2() => Misure2 = new ObservableCollection<OctaveMeasureDoc>(Misure);
+
+    public string GetPath(string separator = null) => Position?.GetPath(separator);
+
+    public IEnumerable<MeasureDoc> GetMeasures() => Misure;
+
+    public BuildingPartition GetPartition() => Position?.Partition;
+
+    public SourcePosition GetPosition() => Position;
+
+    [JsonIgnore]
+    public bool IsComplete => Misure.Count > 0;
+}

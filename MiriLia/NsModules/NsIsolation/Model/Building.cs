@@ -1,0 +1,66 @@
+using MiriLia.NsModules.Db;
+using MiriLia.NsModules.NsIsolation.ViewModel;
+using MiriLia.NsUtility;
+
+namespace MiriLia.NsModules.NsIsolation.Model;
+
+/// <summary>
+/// The surveyed building: its units with their rooms, partitions and equipment, the standards it
+/// is measured and rated by, and the spectra and frequency range used.
+/// </summary>
+public class Building
+{
+    public string Id { get; set; }
+    public string Name { get; set; }
+    public string Description { get; set; }
+    public int NumFloors { get; set; }
+    public int NumSubFloors { get; set; }
+    public List<Apartment> Apartments { get; set; } = new();
+    public string NormativaMisuraName { get; set; }
+    public string NormativaEquipmentName { get; set; }
+    public string NormativaValutazioneName { get; set; }
+    public string RiferimentoNormativoName { get; set; }
+    public SpectreType SpectreType { get; set; }
+    public SpectreType EquipmentSpectreType { get; set; }
+    public double LowFrequencyBand { get; set; } = 50;
+    public double HighFrequencyBand { get; set; } = 5000;
+    public bool EquipmentLowFrequency { get; set; }
+    public bool EquipmentHighFrequency { get; set; }
+
+    public static IEnumerable<Room> GetAllRoom(IEnumerable<Apartment> apartments) => apartments.SelectMany(a => a.Rooms);
+
+    public static IEnumerable<BuildingPartition> GetAllPartitions(IEnumerable<Apartment> apartments) =>
+        GetAllRoom(apartments).SelectMany(r => r.Partitions);
+
+    public static IEnumerable<BuildingEquipment> GetAllEquipments(IEnumerable<Apartment> apartments) =>
+        GetAllRoom(apartments).SelectMany(r => r.Impianti);
+
+    /// <summary>The rooms a partition of the given room can face: every other room of the building.</summary>
+    public static IEnumerable<Room> GetAllSuitableRooms(IEnumerable<Apartment> apartments, Room room) =>
+        GetAllRoom(apartments).Where(r => r != room);
+
+    /// <summary>
+    /// The unit, room, partition, equipment or source position with this id; otherwise the
+    /// measurement slot that holds the measurement with this id; null when there is none.
+    /// </summary>
+    public object GetElementById(string id)
+    {
+        var rooms = GetAllRoom(Apartments).ToList();
+        var partitions = rooms.SelectMany(r => r.Partitions).ToList();
+        var equipments = rooms.SelectMany(r => r.Impianti).ToList();
+        var positions = partitions.SelectMany(p => p.Posizioni).ToList();
+        return (object)Apartments.FirstOrDefault(a => a.Id == id)
+            ?? (object)rooms.FirstOrDefault(r => r.Id == id)
+            ?? (object)partitions.FirstOrDefault(p => p.Id == id)
+            ?? (object)equipments.FirstOrDefault(e => e.Id == id)
+            ?? (object)positions.FirstOrDefault(p => p.Id == id)
+            ?? (object)positions.SelectMany(p => p.Misure).FirstOrDefault(m => m.Misure.Any(md => md.Id == id))
+            ?? equipments.SelectMany(e => e.Misure).FirstOrDefault(m => m.Misure.Any(md => md.Id == id));
+    }
+
+    /// <summary>A spectrum fits the partitions when its bands are those the building is surveyed in.</summary>
+    public bool IsCompatibleSpectreForReverberation(OctaveMeasureDoc omd) => omd.Third != (SpectreType == SpectreType.Octave);
+
+    /// <summary>A spectrum fits the equipment when its bands are those the equipment is rated in.</summary>
+    public bool IsCompatibleSpectreForEquipment(OctaveMeasureDoc omd) => omd.Third != (EquipmentSpectreType == SpectreType.Octave);
+}

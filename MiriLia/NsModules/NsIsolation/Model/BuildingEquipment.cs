@@ -1,0 +1,73 @@
+using MiriLia.NsModules.Db;
+using MiriLia.NsUtility;
+using Newtonsoft.Json;
+
+namespace MiriLia.NsModules.NsIsolation.Model;
+
+/// <summary>
+/// A service equipment (UNI EN ISO 16032 / ISO 10052) heard in the receiving room R1, with its
+/// measurement slots.
+/// </summary>
+[JsonObject(IsReference = true)]
+public class BuildingEquipment : ViewModelBase, IBuildingElement, IBuildingReport
+{
+    public const int NUMERO_MISURE = 3;
+
+    public BuildingEquipment()
+    {
+        Misure = Enumerable.Range(1, NUMERO_MISURE).Select(i => new MisureImpianto(this, i)).ToArray();
+    }
+
+    public BuildingEquipment(Room room) : this()
+    {
+        R1 = room;
+    }
+
+    /// <summary>A copy with a new id and empty measurement slots.</summary>
+    public BuildingEquipment(BuildingEquipment src) : this(src.R1)
+    {
+        Name = src.Name;
+        Description = src.Description;
+        Tipologia = src.Tipologia;
+        R2 = src.R2;
+    }
+
+    private PlantClass _tipologia;
+    private string _name;
+
+    public string Id { get; set; } = Guid.NewGuid().ToString();
+    public string Name { get => _name; set { _name = value; OnPropertyChanged(nameof(Name)); } }
+    public string Description { get; set; }
+    public PlantClass Tipologia { get => _tipologia; set { _tipologia = value; OnPropertyChanged(nameof(Tipologia)); } }
+    public Room R1 { get; set; }
+    public Room R2 { get; set; }
+    public MisureImpianto[] Misure { get; set; }
+    [JsonIgnore]
+    public string Display => $"{Name} ({Tipologia.ToDescription()})";
+    [JsonIgnore]
+    public Room Ricevente => R1;
+    [JsonIgnore]
+    public Room Emittente => R2;
+    [JsonIgnore]
+    public double Area => 0;
+    [JsonIgnore]
+    public NoiseType NoiseType => Tipologia is PlantClass.Bathtub or PlantClass.EmptingBath or PlantClass.FillingBath
+        or PlantClass.ShowerCabin or PlantClass.WaterCloset or PlantClass.WaterTap
+        ? NoiseType.AssoluteImpactNoiseLevel : NoiseType.AbsoluteContinuousNoiseLevel;
+    [JsonIgnore]
+    public IEnumerable<SourcePosition> Posizioni => Enumerable.Empty<SourcePosition>();
+
+    public string GetPath(string separator = null) =>
+        string.Join(separator ?? "\\", new[] { R1?.Parent?.Name, R1?.Name, Name }.Where(s => s != null));
+
+    public IEnumerable<MeasureDoc> GetMeasures() => Misure.SelectMany(m => m.Misure);
+
+    public BuildingPartition GetPartition() => null;
+
+    public SourcePosition GetPosition() => null;
+
+    [JsonIgnore]
+    public bool IsComplete => Misure.Take(2).Any(m => m.IsComplete);
+
+    public override string ToString() => Display;
+}

@@ -1,0 +1,69 @@
+using MiriLia.NsModules.Db;
+using MiriLia.NsModules.NsIsolation.Model;
+using MiriLia.NsUtility;
+using Newtonsoft.Json;
+
+namespace MiriLia.NsModules.NsIsolation;
+
+/// <summary>
+/// A source position of a partition survey. Its four slots hold, in order, the source room
+/// levels, the receiving room levels, the receiving room background and the reverberation
+/// decays.
+/// </summary>
+[JsonObject(IsReference = true)]
+public class SourcePosition : IBuildingElement
+{
+    public static readonly MeasureType[] TIPI_MISURA =
+        { MeasureType.Emitter, MeasureType.Receiver, MeasureType.ReceiverBGN, MeasureType.Reverbation };
+
+    public SourcePosition()
+    {
+        Misure = TIPI_MISURA.Select(t => new MisurePosizione(this, t)).ToArray();
+    }
+
+    public string Id { get; set; } = Guid.NewGuid().ToString();
+    public string Name { get; set; }
+    public BuildingPartition Partition { get; set; }
+    public MisurePosizione[] Misure { get; set; }
+    public Dictionary<double, double> ReverberationTime { get; set; } = new();
+    public Dictionary<double, double> ReverberationTimeDB { get; set; } = new();
+
+    /// <summary>
+    /// Puts the measurement in the slot of its kind; background measurements of either spelling
+    /// go to the background slot. A measurement of another kind has no slot and is not added.
+    /// </summary>
+    public void AddMeasure(OctaveMeasureDoc omd, MeasureType measureType)
+    {
+        var type = measureType switch
+        {
+            MeasureType.Misura_di_rumore_di_fondo or MeasureType.Background => MeasureType.ReceiverBGN,
+            MeasureType.Reverberation => MeasureType.Reverbation,
+            _ => measureType
+        };
+        var index = Array.IndexOf(TIPI_MISURA, type);
+        if (index >= 0)
+            Misure[index].AddMeasure(omd, type);
+    }
+
+    public void ClearMisure()
+    {
+        foreach (var m in Misure)
+            m.ClearMisure();
+    }
+
+    /// <summary>The measurement with the given id in any slot, or null.</summary>
+    public OctaveMeasureDoc GetMeasure(string id) =>
+        Misure.SelectMany(m => m.Misure).FirstOrDefault(m => m.Id == id);
+
+    public string GetPath(string separator = null) =>
+        string.Join(separator ?? "\\", new[] { Partition?.GetPath(separator), Name }.Where(s => s != null));
+
+    public IEnumerable<MeasureDoc> GetMeasures() => Misure.SelectMany(m => m.Misure);
+
+    public BuildingPartition GetPartition() => Partition;
+
+    public SourcePosition GetPosition() => this;
+
+    [JsonIgnore]
+    public bool IsComplete => Misure.All(m => m.IsComplete);
+}

@@ -1,0 +1,29 @@
+using MiriLia.NsModules.NsIsolation.Model;
+using MiriLia.NsUtility;
+using Newtonsoft.Json;
+
+namespace MiriLia.NsModules.NsIsolation.ViewModel;
+
+/// <summary>A unit of the building: its rooms and the building class its limits are taken for.</summary>
+[JsonObject(IsReference = true)]
+public class Apartment
+{
+    public string Id { get; set; } = Guid.NewGuid().ToString();
+    public string Name { get; set; }
+    public string Description { get; set; }
+    /// <summary>The lowest floor of the unit and the number of floors it spans.</summary>
+    public int Floor { get; set; }
+    public int Floors { get; set; } = 1;
+    public List<Room> Rooms { get; set; } = new();
+    public ClasseTerritoriale ClasseEdificio { get; set; }
+    [JsonIgnore]
+    public string ClasseEdificioId => ClasseEdificio?.Id;
+    [JsonIgnore]
+    public string Display => Name;
+    [JsonIgnore]
+    public string DisplayPartitions => string.Join(", ", Rooms.SelectMany(r => r.Partitions).Select(p => p.Display));
+
+    public string GetPath(string separator = null) => Name;
+
+    public override string ToString() => Name;
+}

@@ -1,0 +1,57 @@
+using System.ComponentModel;
+
+namespace MiriLia.NsUtility;
+
+/// <summary>
+/// The single-number quantities of building acoustics (UNI EN ISO 16283, 717, 16032/10052); the
+/// description is the symbol the standards and the settings use.
+/// </summary>
+public enum IndexEnum
+{
+    [Description("R")] R,
+    [Description("R'")] RPrime,
+    [Description("R'45")] RPrime45,
+    [Description("R't,rs")] RPrimetrs,
+    [Description("Dn")] Dn,
+    [Description("DnT")] DnT,
+    [Description("Dne")] Dne,
+    [Description("D2m,n")] D2mn,
+    [Description("D2m,nT")] D2mnT,
+    [Description("Dtr2m,nT")] Dtr2mn,
+    [Description("Dtr,2m,2")] Dtr2mn2,
+    [Description("Dls,2m,n")] Dls2mn,
+    [Description("Dls,2m,nT")] Dls2mnT,
+    [Description("Ln")] Ln,
+    [Description("L'n")] LPrimen,
+    [Description("L'nT")] LPrimenT,
+    [Description("LASmax")] RasMax,
+    [Description("LAeq")] Raeq,
+}
+
+public static class IndexEnumExtension
+{
+    /// <summary>
+    /// The kind of noise an index rates: airborne between rooms, impact, facade, or the absolute
+    /// levels of building services.
+    /// </summary>
+    public static NoiseType ToNoiseType(this IndexEnum index) => index switch
+    {
+        IndexEnum.Ln or IndexEnum.LPrimen or IndexEnum.LPrimenT => NoiseType.Impact,
+        IndexEnum.D2mn or IndexEnum.D2mnT or IndexEnum.Dtr2mn or IndexEnum.Dtr2mn2
+            or IndexEnum.Dls2mn or IndexEnum.Dls2mnT or IndexEnum.RPrime45 or IndexEnum.RPrimetrs => NoiseType.Facade,
+        IndexEnum.RasMax => NoiseType.AssoluteImpactNoiseLevel,
+        IndexEnum.Raeq => NoiseType.AbsoluteContinuousNoiseLevel,
+        _ => NoiseType.Airborne,
+    };
+
+    /// <summary>
+    /// Level indexes (impact and service equipment) must stay at or below their limit; insulation
+    /// indexes must reach it.
+    /// </summary>
+    public static bool IsLevel(this IndexEnum index) => index.ToNoiseType() is NoiseType.Impact
+        or NoiseType.AssoluteImpactNoiseLevel or NoiseType.AbsoluteContinuousNoiseLevel;
+
+    /// <summary>The index whose symbol is the given code, or null when no index has it.</summary>
+    public static IndexEnum? FromDescription(string code) =>
+        Enum.GetValues<IndexEnum>().Where(i => i.ToDescription() == code).Select(i => (IndexEnum?)i).FirstOrDefault();
+}

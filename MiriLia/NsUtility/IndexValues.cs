@@ -1,0 +1,38 @@
+using MiriLia.NsModules.Db;
+
+namespace MiriLia.NsUtility;
+
+/// <summary>
+/// The single-number value of one index with its spectrum adaptation terms, its limit and the
+/// verdict against that limit.
+/// </summary>
+public class IndexValues
+{
+    public IndexEnum Id { get; set; }
+    public string Name => Id.ToDescription();
+    public string Description { get; set; }
+    public double Value { get; set; }
+    public double ValueC { get; set; }
+    public double ValueCtr { get; set; }
+    public double? ValueC_50_3150 { get; set; }
+    public double? ValueC_50_5000 { get; set; }
+    public double? ValueC_100_5000 { get; set; }
+    public double? ValueCtr_50_3150 { get; set; }
+    public double? ValueCtr_50_5000 { get; set; }
+    public double? ValueCtr_100_5000 { get; set; }
+    public double TotalUntowardDeviation { get; set; }
+    public string PlotBase64 { get; set; }
+    public double? Limit { get; private set; }
+    public PassFailEnum? Compliance { get; private set; }
+
+    /// <summary>
+    /// Judges the value against the limit: an insulation index passes when it reaches the limit,
+    /// a level index when it does not exceed it. Without a limit there is no verdict.
+    /// </summary>
+    public void SetCompliance(double? limit)
+    {
+        Limit = limit;
+        Compliance = limit == null ? null
+            : (Id.IsLevel() ? Value <= limit : Value >= limit) ? PassFailEnum.Compliant : PassFailEnum.NonCompliant;
+    }
+}

@@ -1,0 +1,40 @@
+namespace MiriLia.NsUtility;
+
+/// <summary>What a building standard is for: measuring, rating service equipment, or evaluating.</summary>
+public enum NormativaBuildingType
+{
+    Misurazione,
+    Impianto,
+    Valutazione,
+}
+
+/// <summary>
+/// A measurement or rating standard (e.g. UNI EN ISO 16283-1, ISO 16032): its frequency range and
+/// the indexes it gives.
+/// </summary>
+public class NormativaBuilding
+{
+    public string Name { get; set; }
+    public NormativaBuildingType Type { get; set; }
+    public List<SpectreType> Spectre { get; set; } = new();
+    public double[] LowFrequencies { get; set; } = Array.Empty<double>();
+    public double[] HighFrequencies { get; set; } = Array.Empty<double>();
+    public double FirstFrequency { get; set; }
+    public double LastFrequency { get; set; }
+    public double SogliaDifferenza1 { get; set; }
+    public double SogliaDifferenza2 { get; set; }
+    public double SogliaDifferenzaMin { get; set; }
+    public List<IndexDescription> Indexes { get; set; } = new();
+
+    /// <summary>Takes the indexes, with their limits per class, of the reference standard.</summary>
+    public void InitLimits(StandardIndex riferimento)
+    {
+        Indexes = riferimento?.Indexes.Select(i => new IndexDescription
+        {
+            Code = i.Code,
+            Description = i.Description,
+            Type = i.Type,
+            Limits = i.Limits.ToList()
+        }).ToList() ?? new();
+    }
+}

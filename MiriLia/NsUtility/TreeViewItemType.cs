@@ -1,0 +1,30 @@
+namespace MiriLia.NsUtility;
+
+/// <summary>
+/// Kind of a node in the project trees; one bit each, since callers test several kinds at once
+/// with a mask.
+/// </summary>
+[Flags]
+public enum TreeViewItemType
+{
+    Generic = 0,
+    Measure = 1 << 0,
+    Leq = 1 << 1,
+    LeqSingleData = 1 << 2,
+    MeasureSingleData = 1 << 3,
+    Lep = 1 << 4,
+    MeasureHw = 1 << 5,
+    MeasureRunningLeq = 1 << 6,
+    RunningLeq = 1 << 7,
+    RunningLeqStored = 1 << 8,
+    Analysis = 1 << 9,
+    Meter = 1 << 10,
+    Misura = 1 << 11,
+    MisuraDerivata = 1 << 12,
+    Octave = 1 << 13,
+    ThirdOctave = 1 << 14,
+    Spectral = 1 << 15,
+    SpettroMinimiMobile = 1 << 16,
+    ReportBasic = 1 << 17,
+    ReportTemplate = 1 << 18,
+}
