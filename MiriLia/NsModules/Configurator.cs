@@ -75,6 +75,9 @@ public class MainSettings2
 {
     /// <summary>Base address of the update and template site; points at this machine unless set.</summary>
     public string UrlBase { get; set; } = "http://127.0.0.1/";
+    /// <summary>The folder the projects and measurements are stored in, as JSON files.</summary>
+    public string DatabaseFolder { get; set; } =
+        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MiriLia", "Database");
     public bool EnableLocalParsing { get; set; }
     public bool EnableUploadMeasures { get; set; }
     public bool EnableCsvLoadMeasures { get; set; }
