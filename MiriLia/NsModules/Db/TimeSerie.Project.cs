@@ -1,36 +1,20 @@
-using Raven.Client.Documents;
 using Raven.Client.Documents.Session;
 
 namespace MiriLia.NsModules.Db;
 
-/// <summary>Storage of the projects and their measurement documents in the database folder of the settings.</summary>
+/// <summary>Storage of the projects with their measurement documents.</summary>
 public static partial class TimeSerie
 {
-    public static IDocumentSession OpenSession() =>
-        new DocumentStore { Urls = new[] { Configurator.Instance.MainSettings2.DatabaseFolder } }.Initialize().OpenSession();
-
-    /// <summary>
-    /// Stores the project, marked as modified now; with its documents, each document is stored
-    /// as well and the project lists their ids. Nothing is written before SaveChanges.
-    /// </summary>
-    public static void SaveProject(Project project, bool conDocumenti, IDocumentSession session)
+    private static void StoreDocumenti(Project project, IDocumentSession session)
     {
         project.DataUltimaModifica = DateTime.Now;
-        session.Store(project);
-        if (conDocumenti)
+        foreach (var document in project.Documenti)
         {
-            foreach (var document in project.Documenti)
-            {
-                document.ProjectId = project.Id;
-                session.Store(document);
-            }
-            project.Documents = project.Documenti.Select(d => d.Id).ToList();
+            document.ProjectId = project.Id;
+            session.Store(document);
         }
+        project.Documents = project.Documenti.Select(d => d.Id).ToList();
     }
-
-    public static void SaveChanges(IDocumentSession session) => session.SaveChanges();
-
-    public static void CloseSession(IDocumentSession session) => session.Dispose();
 
     /// <summary>The stored projects of a program, each with its documents.</summary>
     public static List<Project> LoadProjects(Modules module)
