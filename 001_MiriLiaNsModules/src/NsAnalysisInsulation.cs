@@ -1,5 +1,6 @@
 using MiriLia.NsModules.Interfaces;
 using MiriLia.NsUtility;
+using MiriLia.NsModules.NsIsolation.Model;
 using MathNet.Numerics;
 using MathNet.Numerics.Interpolation;
 using System;

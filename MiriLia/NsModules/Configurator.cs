@@ -55,6 +55,14 @@ public class Configurator
     }
 
     public string LoadLayout(LayoutConfig layout) => MainSettings2.Layouts.GetValueOrDefault(layout);
+
+    /// <summary>The building measurement or rating standard with this name, or null.</summary>
+    public NsUtility.NormativaBuilding GetNormativaBuilding(string name) =>
+        MainSettings2.NormativeBuilding.FirstOrDefault(n => n.Name == name);
+
+    /// <summary>The reference standard (building classes and limits) with this reference, or null.</summary>
+    public NsUtility.StandardIndex GetRiferimentoNormativoInsulation(string reference) =>
+        MainSettings2.RiferimentiNormativiInsulation.FirstOrDefault(n => n.Reference == reference);
 }
 
 public class MainSettings
@@ -75,4 +83,6 @@ public class MainSettings2
     public Dictionary<LayoutConfig, string> Layouts { get; set; } = new();
     /// <summary>The isolation program's forms settings; it reads them back as its own FormsConfig.</summary>
     public object FormsConfigIsolation { get; set; }
+    public List<NsUtility.NormativaBuilding> NormativeBuilding { get; set; } = new();
+    public List<NsUtility.StandardIndex> RiferimentiNormativiInsulation { get; set; } = new();
 }
