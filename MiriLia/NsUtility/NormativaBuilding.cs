@@ -19,6 +19,7 @@ public class NormativaBuilding
     public List<SpectreType> Spectre { get; set; } = new();
     public double[] LowFrequencies { get; set; } = Array.Empty<double>();
     public double[] HighFrequencies { get; set; } = Array.Empty<double>();
+    public double[] MediumFrequencies { get; set; } = Array.Empty<double>();
     public double FirstFrequency { get; set; }
     public double LastFrequency { get; set; }
     public double SogliaDifferenza1 { get; set; }

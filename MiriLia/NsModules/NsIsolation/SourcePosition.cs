@@ -21,8 +21,23 @@ public class SourcePosition : IBuildingElement
         Misure = TIPI_MISURA.Select(t => new MisurePosizione(this, t)).ToArray();
     }
 
+    /// <summary>
+    /// The position an equipment's reverberation is read at: its reverberation slot holds the
+    /// equipment's time-history spectra of the reverberation and background slot.
+    /// </summary>
+    public SourcePosition(BuildingEquipment be) : this()
+    {
+        Name = be.Name;
+        foreach (var omd in be.Misure[2].Misure.OfType<OctaveMeasureDoc>().Where(m => m.CouldBeReverberation))
+            AddMeasure(omd, MeasureType.Reverbation);
+    }
+
+    /// <summary>The position that stands for all the positions of a partition together.</summary>
+    public static SourcePosition CreateGlobalPosition(string name) => new SourcePosition { Name = name, IsTotal = true };
+
     public string Id { get; set; } = Guid.NewGuid().ToString();
     public string Name { get; set; }
+    public bool IsTotal { get; set; }
     public BuildingPartition Partition { get; set; }
     public MisurePosizione[] Misure { get; set; }
     public Dictionary<double, double> ReverberationTime { get; set; } = new();

@@ -25,5 +25,12 @@ public class Apartment
 
     public string GetPath(string separator = null) => Name;
 
+    /// <summary>Keeps the unit's class when the standard has it, otherwise takes the standard's first class.</summary>
+    public void InitClasseEdificio(IEnumerable<ClasseTerritoriale> classi) =>
+        ClasseEdificio = classi.FirstOrDefault(c => c.Id == ClasseEdificioId) ?? classi.FirstOrDefault();
+
+    /// <summary>The equipment standard can still change while no equipment of the unit has measurements.</summary>
+    public bool CanSelectEquipmentNorm() => Rooms.SelectMany(r => r.Impianti).All(e => !e.GetMeasures().Any());
+
     public override string ToString() => Name;
 }
