@@ -37,6 +37,14 @@ namespace MiriLia.NsUtility
         public static Room GetExternalRoom(string name, string description) =>
             new Room { Id = ID_EXTERN_ROOM, Name = name, Description = description };
 
+        /// <summary>The room outside the building as this room's partitions face it: on this room's floor.</summary>
+        public Room GetExternalRoom(Room externRoom) =>
+            new Room { Id = externRoom.Id, Name = externRoom.Name, Description = externRoom.Description, Floor = Floor };
+
+        /// <summary>The partitions of the building that have this room on either side.</summary>
+        public IEnumerable<BuildingPartition> GetAllPartitions(IEnumerable<Apartment> apartments) =>
+            Building.GetAllPartitions(apartments).Where(p => p.R1 == this || p.R2 == this);
+
         public override string ToString() => Name;
     }
 }

@@ -34,6 +34,7 @@ public class Document
     public string Name { get; set; }
     public string ProjectId { get; set; }
     public string File { get; set; }
+    public string OriginalPath { get; set; }
     public DateTime RecordTime { get; set; }
     public string Notes { get; set; }
     public MiriLia.NsUtility.MeasureType MeasureType { get; set; }
