@@ -8,8 +8,10 @@ namespace MiriLia.NsModules.Model
     /// </summary>
     public static class Analisi
     {
+        public static IAnalysisInsulation AnalisiIsolamento { get; private set; }
         public static IAnalysisEquipment AnalisiEquipment { get; private set; }
         public static IReverberationQualityIndex ReverberationQualityIndex { get; private set; }
+        public static IAnalysisTonals AnalisiTonali { get; private set; }
         public static IAnalysisSources AnalisiSorgenti { get; private set; }
         public static IStatisticsAnalysis AnalisiStatistiche { get; private set; }
         public static ILden AnalisiLden { get; private set; }
@@ -20,11 +22,13 @@ namespace MiriLia.NsModules.Model
 
         public static void LoadModules()
         {
+            AnalisiIsolamento = new NsAnalysisInsulation();
             AnalisiEquipment = new AnalysisEquipment();
             ReverberationQualityIndex = new NsModules.ReverberationQualityIndex();
             AnalisiSorgenti = new NsAnalysisSources();
             AnalisiStatistiche = new NsStatisticsAnalysis();
             AnalisiLden = new NsLden();
+            AnalisiTonali = new NsAnalysisTonals();
         }
     }
 }
