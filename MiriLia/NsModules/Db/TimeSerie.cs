@@ -10,7 +10,7 @@ namespace MiriLia.NsModules.Db;
 /// Access to the measurement database: documents and their time series (one per series name), kept
 /// by the RavenDB client in DatabaseFolder.
 /// </summary>
-public static class TimeSerie
+public static partial class TimeSerie
 {
     private static IDocumentStore _store;
 
@@ -39,10 +39,15 @@ public static class TimeSerie
 
     public static void CloseSession(IDocumentSession session) => session.Dispose();
 
-    /// <summary>Stores the project document in the session, writing it at once when saveChanges.</summary>
+    /// <summary>
+    /// Stores the project document in the session, writing it at once when saveChanges. A
+    /// project is marked as modified now, and its measurement documents are stored with it.
+    /// </summary>
     public static void SaveProject(object project, bool saveChanges, IDocumentSession session)
     {
         session.Store(project);
+        if (project is Project p)
+            StoreDocumenti(p, session);
         if (saveChanges)
             session.SaveChanges();
     }
