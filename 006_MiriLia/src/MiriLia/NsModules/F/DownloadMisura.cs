@@ -13,10 +13,10 @@ namespace MiriLia.NsModules.F
     using Microsoft.FSharp.Control;
     using Microsoft.FSharp.Data;
     using Microsoft.FSharp.Data.UnitSystems.SI.UnitNames;
-    using MiriLia.NsModules.NsAnalysisBase.Sessions.Noise.NS.Output.OneSecond;
-    using MiriLia.NsModules.NsAnalysisBase.Sessions.Noise.NS.Output.OneSecond.FrequencyAnalysis;
-    using MiriLia.NsModules.NsAnalysisBase.Sessions.Noise.NS.Output.OneSecond.TimeAnalysis;
-    using MiriLia.NsModules.NsAnalysisBase.Sessions.Noise.StandardAnalysis;
+    using MiriLia.NsAnalysisBase.Sessions.Noise.NS.Output.OneSecond;
+    using MiriLia.NsAnalysisBase.Sessions.Noise.NS.Output.OneSecond.FrequencyAnalysis;
+    using MiriLia.NsAnalysisBase.Sessions.Noise.NS.Output.OneSecond.TimeAnalysis;
+    using MiriLia.NsAnalysisBase.Sessions.Noise.StandardAnalysis;
     using MiriLia.NsUtility;
     using GraphQL;
     using GraphQL.Client.Http;
