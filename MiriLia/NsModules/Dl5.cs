@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using MiriLia.NsAnalysisBase.Sessions.Noise.NS.Output.OneSecond.FrequencyAnalysis;
 using MiriLia.NsAnalysisBase.Sessions.Noise.NS.Output.OneSecond.TimeAnalysis;
 using MiriLia.NsAnalysisBase.Sessions.Noise.StandardAnalysis;
+using MiriLia.NsModules.Db;
 
 namespace MiriLia.NsModules
 {
@@ -26,6 +27,7 @@ namespace MiriLia.NsModules
         public OctaveMeasures octaveMeasures { get; set; }
         public OctaveMeasures thirdOctaveMeasures { get; set; }
         public List<Dl5SoundTimeSerie> SoundTimeSeries { get; set; } = new List<Dl5SoundTimeSerie>();
+        public List<SoundSessionAttachment> Attachments { get; set; } = new List<SoundSessionAttachment>();
     }
 
     public class Singlemeasures
@@ -66,5 +68,13 @@ namespace MiriLia.NsModules
         public DateTime From { get; set; }
         public DateTime To { get; set; }
         public List<Dl5SoundTimeSerieValueAttachment> attachments { get; set; } = new List<Dl5SoundTimeSerieValueAttachment>();
+    }
+
+    public class Dl5SoundTimeSerieValueAttachment
+    {
+        public string name { get; set; }
+        public string url { get; set; }
+        public byte[] attachment { get; set; }
+        public SoundSessionAttachmentMetadata metadata { get; set; }
     }
 }

@@ -32,7 +32,7 @@ namespace MiriLia.NsModules.F
     using System.Diagnostics.CodeAnalysis;
 
     [CompilationMapping(SourceConstructFlags.Module)]
-    public static class DownloadMisura{
+    public static partial class DownloadMisura{
         /// <summary>
         /// Backed by shared state, so the record of fetched queries lasts beyond one download and
         /// is shared by every caller.
