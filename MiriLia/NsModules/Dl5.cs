@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using MiriLia.NsAnalysisBase.Sessions.Noise.NS.Output.OneSecond.FrequencyAnalysis;
 using MiriLia.NsAnalysisBase.Sessions.Noise.NS.Output.OneSecond.TimeAnalysis;
 using MiriLia.NsAnalysisBase.Sessions.Noise.StandardAnalysis;
 using MiriLia.NsModules.Db;
+using MiriLia.NsUtility;
 
 namespace MiriLia.NsModules
 {
@@ -28,6 +30,54 @@ namespace MiriLia.NsModules
         public OctaveMeasures thirdOctaveMeasures { get; set; }
         public List<Dl5SoundTimeSerie> SoundTimeSeries { get; set; } = new List<Dl5SoundTimeSerie>();
         public List<SoundSessionAttachment> Attachments { get; set; } = new List<SoundSessionAttachment>();
+
+        /// <summary>The octave and third-octave measures of the session as measurement documents.</summary>
+        public List<OctaveMeasureDoc> GetOctaveMeasureDocs()
+        {
+            return new[] { octaveMeasures, thirdOctaveMeasures }.Where(m => m != null).SelectMany(m => m.config)
+                .Select(c => new OctaveMeasureDoc
+                {
+                    Id = c.measureId,
+                    measureId = c.measureId,
+                    name = c.label,
+                    period = c.period,
+                    bands = c.bands.ToList(),
+                    CloudMeasureId = c.CloudMeasureId,
+                    CloudSessionId = id,
+                    CloudWorkspace = WorkspaceId,
+                    CloudLabel = c.measureId
+                }).ToList();
+        }
+
+        /// <summary>
+        /// The values of a measure (the first one with that id) in the session's time zone: one row a
+        /// timestamp, one column a band (one column for a single measure). Null when no measure has the id.
+        /// </summary>
+        public TimeHistory GetTimeHistory(string measureId)
+        {
+            var single = singleMeasures?.config.FirstOrDefault(c => c.measureId == measureId);
+            if (single != null)
+            {
+                var values = singleMeasures.values.Where(v => v.data.ContainsKey(measureId)).ToList();
+                return ToTimeHistory(single, values.Select(v => v.timestamp), values.Select(v => new[] { v.data[measureId] ?? double.NaN }));
+            }
+            var octave = new[] { octaveMeasures, thirdOctaveMeasures }.FirstOrDefault(m => m != null && m.config.Any(c => c.measureId == measureId));
+            if (octave == null)
+                return null;
+            var bandValues = octave.values.Where(v => v.data.ContainsKey(measureId)).ToList();
+            return ToTimeHistory(octave.config.First(c => c.measureId == measureId), bandValues.Select(v => v.timestamp), bandValues.Select(v => v.data[measureId]));
+        }
+
+        private TimeHistory ToTimeHistory(StandardAnalysisConfig config, IEnumerable<long> timestamps, IEnumerable<double[]> values)
+        {
+            return new TimeHistory
+            {
+                Name = config.measureId,
+                Period = config.period,
+                Timestamps = timestamps.Select(t => t.UnixTimeStampToDateTime(timezone)).ToArray(),
+                Values = values.ToArray()
+            };
+        }
     }
 
     public class Singlemeasures

@@ -26,9 +26,12 @@ namespace MiriLia.NsUtility
         private readonly NoiseStudioUser _user;
         private readonly ConcurrentBag<string> _temporaryFolders = new ConcurrentBag<string>();
 
+        /// <summary>The download of 006 reads the process-wide endpoint: it becomes the user's.</summary>
         public NoiseStudioConnection(NoiseStudioUser user)
         {
             _user = user;
+            if (!string.IsNullOrEmpty(user?.Client?.Url))
+                NoiseStudioConnection2.GRAPHQLENDPOINT = user.Client.Url;
         }
 
         /// <summary>End of the values received (session time), session time zone, end of the previous chunk.</summary>
@@ -64,10 +67,10 @@ namespace MiriLia.NsUtility
             return parts.Length < 3 ? tempId : string.Join("_", parts.Take(parts.Length - 2));
         }
 
-        /// <summary>Measures sampled faster than once a second are decays: reverberation time.</summary>
+        /// <summary>Measures sampled faster than once a second (period in ms) are decays: reverberation time.</summary>
         public static MeasureType GetMeasureType(double period, MeasureType type)
         {
-            return period > 0 && period < 1 ? MeasureType.Reverberation : type;
+            return period > 0 && period < 1000 ? MeasureType.Reverberation : type;
         }
 
         /// <summary>
@@ -81,24 +84,23 @@ namespace MiriLia.NsUtility
                 return false;
 
             string timeZone = string.IsNullOrEmpty(TimeZoneId) ? session.timezone : TimeZoneId;
-            DateTime startUtc = ToUtc(DateStart, timeZone), endUtc = ToUtc(DateEnd, timeZone);
+            long start = DateStart.DateTimeToUnixTimeStamp(timeZone), end = DateEnd.DateTimeToUnixTimeStamp(timeZone);
             if (fromFile && category is SoundTimeMeasure tm)
             {
-                startUtc = ToUtc(tm.minTimestamp, null);
-                endUtc = ToUtc(tm.maxTimestamp, null);
+                start = tm.minTimestamp.DateTimeToUnixTimeStamp();
+                end = tm.maxTimestamp.DateTimeToUnixTimeStamp();
             }
-            long start = startUtc.DateTimeToUnixTimeStamp(), end = endUtc.DateTimeToUnixTimeStamp();
             string misuraId = GetMisuraId(start, end, category), sessionId = GetSessionId(session, start, end);
-            DateTime dateEnd = ToZone(end, timeZone);
-            TimestampDownloaded?.Invoke(end - start, category, ToZone(start, timeZone), dateEnd);
+            DateTime dateEnd = end.UnixTimeStampToDateTime(timeZone);
+            TimestampDownloaded?.Invoke(end - start, category, start.UnixTimeStampToDateTime(timeZone), dateEnd);
 
             Task.Run(() =>
             {
-                DateTime last = ToZone(start, timeZone);
+                DateTime last = start.UnixTimeStampToDateTime(timeZone);
                 try
                 {
                     var responses = FSharpAsync.RunSynchronously(NsModules.F.DownloadMisura.AsyncDownloadMisura(
-                        _user.Token, SelectedWorkspace?.id, session.id, field, pointLimit, startUtc.Ticks, endUtc.Ticks), null, null);
+                        _user.Token, SelectedWorkspace?.id, session.id, field, pointLimit, start.UnixTimeStampToDateTime().Ticks, end.UnixTimeStampToDateTime().Ticks), null, null);
                     var dl5 = Misurazioni.GetOrAdd(sessionId, _ => new Dl5
                     {
                         id = session.id,
@@ -112,7 +114,7 @@ namespace MiriLia.NsUtility
                         long? lastTs = AddMeasure(dl5, category.kind, (string)measure["config"], (string)measure["values"]);
                         if (lastTs.HasValue)
                         {
-                            DateTime chunkEnd = ToZone(lastTs.Value, timeZone);
+                            DateTime chunkEnd = lastTs.Value.UnixTimeStampToDateTime(timeZone);
                             ChunkDownloaded?.Invoke(chunkEnd, timeZone, last);
                             last = chunkEnd;
                         }
@@ -165,22 +167,9 @@ namespace MiriLia.NsUtility
         {
             if (!timestamps.Any())
                 return null;
-            dl5.minTimestamp = ToZone(timestamps.Min(), dl5.timezone);
-            dl5.maxTimestamp = ToZone(timestamps.Max(), dl5.timezone);
+            dl5.minTimestamp = timestamps.Min().UnixTimeStampToDateTime(dl5.timezone);
+            dl5.maxTimestamp = timestamps.Max().UnixTimeStampToDateTime(dl5.timezone);
             return timestamps.Max();
-        }
-
-        private static DateTime ToUtc(DateTime date, string timeZone)
-        {
-            if (date.Kind == DateTimeKind.Utc || string.IsNullOrEmpty(timeZone))
-                return DateTime.SpecifyKind(date, DateTimeKind.Utc);
-            return TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(date, DateTimeKind.Unspecified), TimeZoneInfo.FindSystemTimeZoneById(timeZone));
-        }
-
-        private static DateTime ToZone(long unixSeconds, string timeZone)
-        {
-            DateTime utc = DateTime.UnixEpoch.AddSeconds(unixSeconds);
-            return string.IsNullOrEmpty(timeZone) ? utc : TimeZoneInfo.ConvertTimeFromUtc(utc, TimeZoneInfo.FindSystemTimeZoneById(timeZone));
         }
 
         /// <summary>Sends a .dl5 file to a workspace for conversion into sound sessions; returns the conversion job's id.</summary>

@@ -17,7 +17,7 @@ public static class Program
         builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
         builder.Logging.ClearProviders();
         builder.Services.AddSingleton(new CloudData(dataFolder));
-        builder.Services.AddGraphQLServer().AddQueryType<Query>().AddMutationType<Mutation>();
+        builder.Services.AddGraphQLServer().AddQueryType<Query>().AddMutationType<Mutation>().DisableIntrospection(false);
         var app = builder.Build();
         var tokens = new ConcurrentDictionary<string, bool>();
 

@@ -6,10 +6,10 @@ namespace MiriLia.NsModules.F
 {
     public static class Utility
     {
-        /// <summary>Seconds since 1970-01-01, the date taken as UTC.</summary>
+        /// <summary>Whole seconds since 1970-01-01, the date taken as UTC.</summary>
         public static long DateTimeToUnixTimeStamp(this DateTime date)
         {
-            return (long)(DateTime.SpecifyKind(date, DateTimeKind.Utc) - DateTime.UnixEpoch).TotalSeconds;
+            return (date.Ticks - DateTime.UnixEpoch.Ticks) / TimeSpan.TicksPerSecond;
         }
     }
 

@@ -37,7 +37,7 @@ namespace MiriLia.NsModules.F
             var response = runQuery("{ __type(name:\"" + typeName + "\") { fields { name args { name } type { kind ofType { kind } } } } }", endpoint, token);
             var fields = response.Data?["__type"]?["fields"] as JArray ?? new JArray();
             return string.Concat(fields
-                .Where(f => !f["args"].Any() && ((string)f["type"]["kind"] == "SCALAR" || (string)f["type"]["ofType"]?["kind"] == "SCALAR"))
+                .Where(f => !f["args"].Any() && ((string)f["type"]["kind"] == "SCALAR" || (string)f.SelectToken("type.ofType.kind") == "SCALAR"))
                 .Select(f => (string)f["name"] + " "));
         }
 

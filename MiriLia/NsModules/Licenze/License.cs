@@ -36,7 +36,7 @@ namespace MiriLia.NsModules.Licenze
             }
             catch (Exception ex)
             {
-                System.Diagnostics.Trace.WriteLine(ex);
+                MiriLia.NsUtility.BaseLogged.log.Error(ex);
             }
             return License.EnabledModules.Ens || License.EnabledModules.Sis;
         }
