@@ -10,6 +10,7 @@ namespace MiriLia.Tests;
 /// Source search (time filter, thresholds, events), their Leq/SEL/Lmax and the environmental and
 /// corrected levels, through Analisi.AnalisiSorgenti.
 /// </summary>
+[Collection("TimeSerie.DatabaseFolder")]
 public class SourcesTests
 {
     static readonly DateTime T0 = new(2026, 1, 1, 10, 0, 0);
