@@ -8,12 +8,21 @@ namespace MiriLia.NsModules.Db
         public string Id { get; set; }
         public string measureId { get; set; }
         public string name { get; set; }
-        /// <summary>Sampling period, ms.</summary>
+        /// <summary>Name of the measured series (e.g. LAeq).</summary>
+        public string parameter { get; set; }
+        /// <summary>Sampling period in milliseconds.</summary>
         public double period { get; set; }
+        /// <summary>Metadata as downloaded: its id names the document when Id is not set.</summary>
+        public MeasureDocMetadata metadata { get; set; }
         /// <summary>Where a measure downloaded from the cloud comes from.</summary>
         public string CloudMeasureId { get; set; }
         public string CloudSessionId { get; set; }
         public string CloudWorkspace { get; set; }
         public string CloudLabel { get; set; }
+    }
+
+    public class MeasureDocMetadata
+    {
+        public string id { get; set; }
     }
 }
