@@ -2,6 +2,7 @@ using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using Microsoft.AspNetCore.Builder;
+using MiriLia.NsModules.Db;
 using MiriLia.NsModules.F;
 using MiriLia.NsModules.Licenze;
 using MiriLia.NsModules.Model.GraphQLCodeGen.Types;
@@ -14,6 +15,7 @@ namespace MiriLia.Tests;
 public sealed class CloudServiceFixture : IDisposable
 {
     private readonly WebApplication _app;
+    private readonly string _oldDatabaseFolder = TimeSerie.DatabaseFolder;
     public string DataFolder { get; } = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
     public string BaseUrl { get; }
 
@@ -32,6 +34,7 @@ public sealed class CloudServiceFixture : IDisposable
         BaseUrl = $"http://127.0.0.1:{port}";
         _app = NoiseStudioCloud.Program.Build(port, DataFolder);
         _app.StartAsync().Wait();
+        TimeSerie.DatabaseFolder = Path.Combine(DataFolder, "Database");
     }
 
     public NoiseStudioUser NewUser() => new NoiseStudioUser
@@ -53,10 +56,12 @@ public sealed class CloudServiceFixture : IDisposable
     public void Dispose()
     {
         _app.StopAsync().Wait();
+        TimeSerie.DatabaseFolder = _oldDatabaseFolder;
         Directory.Delete(DataFolder, true);
     }
 }
 
+[Collection("TimeSerie.DatabaseFolder")]
 public class CloudTests : IClassFixture<CloudServiceFixture>
 {
     private readonly CloudServiceFixture _cloud;
@@ -112,7 +117,9 @@ public class CloudTests : IClassFixture<CloudServiceFixture>
         Assert.True(nsc.DownloadMisura(session.timeSingleMeasures[0], -1, session, false));
         Assert.True(downloaded.Wait(30000));
 
-        var th = nsc.Misurazioni[key].GetTimeHistory("LAEQ_A_1000");
+        // As BuildingTreeVM.ParsingMeasure does: the session becomes a document of the project.
+        var document = TimeSerie.LoadDl5("progetto-1", "Facciata nord", nsc.Misurazioni[key]);
+        var th = TimeSerie.GetTimeHistoryByDocId4(document.Id, "LAEQ_A_1000", 1000, false);
         Assert.Equal("sess-001", NoiseStudioConnection.TempIdToSessionId(key));
         Assert.Equal(new[] { 55.2, 56.1, 61.4, 60.0 }, th.Values.Select(v => v.Single()));
         Assert.Equal(new[] { Noon, Noon.AddSeconds(1), Noon.AddHours(1), Noon.AddHours(1).AddSeconds(1) }, th.Timestamps);
