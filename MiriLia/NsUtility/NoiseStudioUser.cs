@@ -1,20 +1,28 @@
+using MiriLia.NsModules;
 using MiriLia.NsModules.F;
 using MiriLia.NsModules.Licenze;
 
 namespace NsUtility
 {
-    /// <summary>The user signed in at the cloud service, with the addresses the program calls.</summary>
+    /// <summary>
+    /// The user signed in at the cloud service, with the addresses the program calls: by default
+    /// those under the UrlBase setting (UrlBase + "graphql", + "token", and UrlBase itself for the licences).
+    /// </summary>
     public class NoiseStudioUser
     {
         private static string _password = string.Empty;
 
-        public NoiseStudioClient Client { get; set; } = new NoiseStudioClient();
+        public NoiseStudioClient Client { get; set; } = new NoiseStudioClient
+        {
+            Url = Configurator.Instance.MainSettings2.UrlBase + "graphql",
+            UrlLogin = Configurator.Instance.MainSettings2.UrlBase + "token"
+        };
         public string UserName { get; set; }
         public string EMail { get; set; }
         /// <summary>Client credentials, already encoded, sent as Basic authorization at sign-in.</summary>
         public string AuthenticationString { get; set; }
         /// <summary>Address of the licence server.</summary>
-        public string CloudServer { get; set; }
+        public string CloudServer { get; set; } = Configurator.Instance.MainSettings2.UrlBase;
         public string Token { get; private set; }
         public string DisplayName { get; private set; }
         public License License { get; set; }

@@ -2,6 +2,7 @@ using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using Microsoft.AspNetCore.Builder;
+using MiriLia.NsModules;
 using MiriLia.NsModules.Db;
 using MiriLia.NsModules.F;
 using MiriLia.NsModules.Licenze;
@@ -16,6 +17,7 @@ public sealed class CloudServiceFixture : IDisposable
 {
     private readonly WebApplication _app;
     private readonly string _oldDatabaseFolder = TimeSerie.DatabaseFolder;
+    private readonly string _oldUrlBase = Configurator.Instance.MainSettings2.UrlBase;
     public string DataFolder { get; } = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
     public string BaseUrl { get; }
 
@@ -35,6 +37,8 @@ public sealed class CloudServiceFixture : IDisposable
         _app = NoiseStudioCloud.Program.Build(port, DataFolder);
         _app.StartAsync().Wait();
         TimeSerie.DatabaseFolder = Path.Combine(DataFolder, "Database");
+        // The program's setting points at the replacement.
+        Configurator.Instance.MainSettings2.UrlBase = BaseUrl + "/";
     }
 
     public NoiseStudioUser NewUser() => new NoiseStudioUser
@@ -42,8 +46,6 @@ public sealed class CloudServiceFixture : IDisposable
         UserName = "tecnico@studio.example",
         EMail = "tecnico@studio.example",
         AuthenticationString = "cHJvZ3JhbW1hOg==",
-        CloudServer = BaseUrl,
-        Client = new NoiseStudioClient { Url = BaseUrl + "/graphql", UrlLogin = BaseUrl + "/token" }
     };
 
     public NoiseStudioUser SignedInUser()
@@ -57,6 +59,7 @@ public sealed class CloudServiceFixture : IDisposable
     {
         _app.StopAsync().Wait();
         TimeSerie.DatabaseFolder = _oldDatabaseFolder;
+        Configurator.Instance.MainSettings2.UrlBase = _oldUrlBase;
         Directory.Delete(DataFolder, true);
     }
 }
