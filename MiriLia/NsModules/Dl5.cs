@@ -22,6 +22,9 @@ namespace MiriLia.NsModules
         public DateTime createdAt { get; set; }
         public DateTime minTimestamp { get; set; }
         public DateTime maxTimestamp { get; set; }
+        /// <summary>Role of the measurements and source position, as the download was asked for.</summary>
+        public MeasureType MeasureType { get; set; }
+        public string SourcePosition { get; set; }
         public Singlemeasures singleMeasures { get; set; }
         public Singlemeasures globalMeasures { get; set; }
         public Singlemeasures reportMeasures { get; set; }

@@ -10,7 +10,6 @@ using MiriLia.NsModules;
 using MiriLia.NsModules.F;
 using MiriLia.NsModules.Model.GraphQLCodeGen.Types;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using MiriLia.NsModules.Db;
 using NsUtility;
 
@@ -108,6 +107,8 @@ namespace MiriLia.NsUtility
                         timezone = timeZone,
                         WorkspaceId = SelectedWorkspace?.id,
                         createdAt = session.createdAt,
+                        MeasureType = MeasureType,
+                        SourcePosition = SourcePosition,
                     });
                     foreach (var measure in responses.Select(r => r.Data?["viewer"]?["workspace"]?["soundSession"]?[field]).Where(m => m != null).SelectMany(m => m))
                     {
@@ -167,8 +168,11 @@ namespace MiriLia.NsUtility
         {
             if (!timestamps.Any())
                 return null;
-            dl5.minTimestamp = timestamps.Min().UnixTimeStampToDateTime(dl5.timezone);
-            dl5.maxTimestamp = timestamps.Max().UnixTimeStampToDateTime(dl5.timezone);
+            DateTime min = timestamps.Min().UnixTimeStampToDateTime(dl5.timezone), max = timestamps.Max().UnixTimeStampToDateTime(dl5.timezone);
+            if (dl5.minTimestamp == default || min < dl5.minTimestamp)
+                dl5.minTimestamp = min;
+            if (max > dl5.maxTimestamp)
+                dl5.maxTimestamp = max;
             return timestamps.Max();
         }
 

@@ -9,7 +9,15 @@ public static partial class TimeSerie
     /// </summary>
     public static Document LoadDl5(string projectId, string name, Dl5 dl5)
     {
-        var document = new Document { Name = name, ProjectId = projectId, File = dl5.id, RecordTime = dl5.minTimestamp };
+        var document = new Document
+        {
+            Name = name,
+            ProjectId = projectId,
+            File = dl5.id,
+            RecordTime = dl5.minTimestamp,
+            MeasureType = dl5.MeasureType,
+            SourcePositionRead = dl5.SourcePosition
+        };
         document.Misure.AddRange(dl5.GetOctaveMeasureDocs());
         document.Misure.AddRange(dl5.singleMeasures?.config.Select(c => new MeasureDoc
         {
