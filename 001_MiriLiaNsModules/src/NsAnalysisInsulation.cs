@@ -1,6 +1,5 @@
 using MiriLia.NsModules.Interfaces;
 using MiriLia.NsUtility;
-using MiriLia.NsModules.NsIsolation.Model;
 using MathNet.Numerics;
 using MathNet.Numerics.Interpolation;
 using System;

@@ -1,5 +1,5 @@
-using MiriLia.NsModules.NsIsolation.Model;
-using MiriLia.NsModules.NsIsolation.ViewModel;
+using MiriLia.NsModules;
+using MiriLia.NsModules.NsIsolation;
 using Newtonsoft.Json;
 
 namespace MiriLia.NsUtility

@@ -1,8 +1,6 @@
 using MiriLia.NsModules;
 using MiriLia.NsModules.Db;
 using MiriLia.NsModules.NsIsolation;
-using MiriLia.NsModules.NsIsolation.Model;
-using MiriLia.NsModules.NsIsolation.ViewModel;
 using MiriLia.NsUtility;
 using Newtonsoft.Json;
 

@@ -1,4 +1,4 @@
-using MiriLia.NsModules.NsIsolation.Model;
+using MiriLia.NsModules.NsIsolation;
 using Newtonsoft.Json;
 
 namespace MiriLia.NsModules.Db;

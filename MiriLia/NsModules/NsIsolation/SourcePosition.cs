@@ -1,5 +1,4 @@
 using MiriLia.NsModules.Db;
-using MiriLia.NsModules.NsIsolation.Model;
 using MiriLia.NsUtility;
 using Newtonsoft.Json;
 

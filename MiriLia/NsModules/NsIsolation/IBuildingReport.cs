@@ -1,7 +1,6 @@
-using MiriLia.NsModules.NsIsolation;
 using MiriLia.NsUtility;
 
-namespace MiriLia.NsModules.Db;
+namespace MiriLia.NsModules.NsIsolation;
 
 /// <summary>A building element that gets a report: a partition or a service equipment.</summary>
 public interface IBuildingReport

@@ -1,7 +1,6 @@
-using MiriLia.NsModules.NsIsolation.ViewModel;
 using MiriLia.NsUtility;
 
-namespace MiriLia.NsModules.NsIsolation.Model;
+namespace MiriLia.NsModules.NsIsolation;
 
 /// <summary>The building as the tree shows it: one node per unit.</summary>
 public class BuildingTree

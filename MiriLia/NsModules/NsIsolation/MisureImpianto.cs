@@ -1,7 +1,7 @@
 using MiriLia.NsModules.Db;
 using Newtonsoft.Json;
 
-namespace MiriLia.NsModules.NsIsolation.Model;
+namespace MiriLia.NsModules.NsIsolation;
 
 /// <summary>One measurement slot of a service equipment; Id is the slot's number, from 1.</summary>
 [JsonObject(IsReference = true)]

@@ -1,6 +1,6 @@
 using MiriLia.NsModules.Db;
 
-namespace MiriLia.NsModules.NsIsolation.Model;
+namespace MiriLia.NsModules.NsIsolation;
 
 /// <summary>An element of the building tree that measurements can be assigned to.</summary>
 public interface IBuildingElement

@@ -1,8 +1,9 @@
 using MiriLia.NsModules.Db;
+using MiriLia.NsModules.NsIsolation;
 using MiriLia.NsUtility;
 using Newtonsoft.Json;
 
-namespace MiriLia.NsModules.NsIsolation.Model;
+namespace MiriLia.NsModules;
 
 /// <summary>
 /// A partition surveyed between a receiving room (R1) and a source room (R2), for one kind of

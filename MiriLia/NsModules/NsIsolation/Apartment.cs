@@ -1,8 +1,7 @@
-using MiriLia.NsModules.NsIsolation.Model;
 using MiriLia.NsUtility;
 using Newtonsoft.Json;
 
-namespace MiriLia.NsModules.NsIsolation.ViewModel;
+namespace MiriLia.NsModules.NsIsolation;
 
 /// <summary>A unit of the building: its rooms and the building class its limits are taken for.</summary>
 [JsonObject(IsReference = true)]

@@ -2,7 +2,7 @@ using MiriLia.NsModules.Db;
 using MiriLia.NsUtility;
 using Newtonsoft.Json;
 
-namespace MiriLia.NsModules.NsIsolation.Model;
+namespace MiriLia.NsModules.NsIsolation;
 
 /// <summary>
 /// A service equipment (UNI EN ISO 16032 / ISO 10052) heard in the receiving room R1, with its

@@ -1,8 +1,7 @@
 using MiriLia.NsModules.Db;
-using MiriLia.NsModules.NsIsolation.ViewModel;
 using MiriLia.NsUtility;
 
-namespace MiriLia.NsModules.NsIsolation.Model;
+namespace MiriLia.NsModules.NsIsolation;
 
 /// <summary>
 /// The surveyed building: its units with their rooms, partitions and equipment, the standards it

@@ -1,10 +1,9 @@
+using MiriLia.NsModules.Db;
 using System.Collections.ObjectModel;
-using MiriLia.NsModules.NsIsolation;
-using MiriLia.NsModules.NsIsolation.Model;
 using MiriLia.NsUtility;
 using Newtonsoft.Json;
 
-namespace MiriLia.NsModules.Db;
+namespace MiriLia.NsModules.NsIsolation;
 
 /// <summary>
 /// The measurements of one kind (source level, receiving level, background, reverberation) taken
