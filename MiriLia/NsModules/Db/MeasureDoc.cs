@@ -14,6 +14,11 @@ namespace MiriLia.NsModules.Db
         public double period { get; set; }
         /// <summary>Metadata as downloaded: its id names the document when Id is not set.</summary>
         public MeasureDocMetadata metadata { get; set; }
+        /// <summary>Where a measure downloaded from the cloud comes from.</summary>
+        public string CloudMeasureId { get; set; }
+        public string CloudSessionId { get; set; }
+        public string CloudWorkspace { get; set; }
+        public string CloudLabel { get; set; }
     }
 
     public class MeasureDocMetadata
