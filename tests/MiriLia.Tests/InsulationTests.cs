@@ -1,6 +1,6 @@
 using MiriLia.NsModules.Interfaces;
 using MiriLia.NsModules.Model;
-using MiriLia.NsModules.NsIsolation.Model;
+using MiriLia.NsModules;
 using MiriLia.NsUtility;
 
 namespace MiriLia.Tests;
