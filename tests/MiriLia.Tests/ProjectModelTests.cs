@@ -91,7 +91,9 @@ public class ProjectModelTests : IDisposable
         Assert.Equal(MeasureType.Receiver, slot.MeasureType);
         Assert.Same(p, slot.Position.Partition);
         Assert.True(p.IsComplete);
-        Assert.Equal("WC1", u.Rooms[0].Impianti[0].Misure[1].Misure.Single().Id);
+        var misuraImpianto = u.Rooms[0].Impianti[0].Misure[1].Misure.Single();
+        Assert.Equal("WC1", misuraImpianto.Id);
+        Assert.Same(loaded.Documenti[0], misuraImpianto.Document);
     }
 
     /// <summary>

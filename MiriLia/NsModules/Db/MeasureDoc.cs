@@ -14,6 +14,9 @@ namespace MiriLia.NsModules.Db
         public double period { get; set; }
         /// <summary>Metadata as downloaded: its id names the document when Id is not set.</summary>
         public MeasureDocMetadata metadata { get; set; }
+        /// <summary>The project document the measurement came in; set when the project is loaded.</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public Document Document { get; set; }
         /// <summary>Where a measure downloaded from the cloud comes from.</summary>
         public string CloudMeasureId { get; set; }
         public string CloudSessionId { get; set; }
