@@ -46,6 +46,8 @@ public class BuildingPartition : IBuildingElement, IBuildingReport
     public string R1Id => R1?.Id;
     [JsonIgnore]
     public string R2Id => R2?.Id;
+    /// <summary>The measurement standard the partition is analysed by.</summary>
+    public NormativaBuilding Normativa { get; set; }
     public List<SourcePosition> Posizioni { get; set; } = new();
     IEnumerable<SourcePosition> IBuildingReport.Posizioni => Posizioni;
     [JsonIgnore]
@@ -56,6 +58,10 @@ public class BuildingPartition : IBuildingElement, IBuildingReport
     public Room Emittente => R2;
     [JsonIgnore]
     public string Display => $"{R2?.Name} → {R1?.Name} ({NoiseType})";
+
+    /// <summary>Takes, among the given standards, the one with this name; none when no standard has it.</summary>
+    public void InitNormativa(string name, IEnumerable<NormativaBuilding> normative) =>
+        Normativa = normative?.FirstOrDefault(n => n.Name == name);
 
     public SourcePosition AddPosition(string name)
     {

@@ -22,6 +22,11 @@ public class NormativaBuilding
     public double[] MediumFrequencies { get; set; } = Array.Empty<double>();
     public double FirstFrequency { get; set; }
     public double LastFrequency { get; set; }
+    /// <summary>Reference absorption area (m²) and reverberation time (s) the levels are normalised to, and the frequency of the single number.</summary>
+    public double A0D { get; set; }
+    public double A0L { get; set; }
+    public double T0D { get; set; }
+    public double ReferenceFrequency { get; set; }
     public double SogliaDifferenza1 { get; set; }
     public double SogliaDifferenza2 { get; set; }
     public double SogliaDifferenzaMin { get; set; }
