@@ -46,7 +46,8 @@ public class BuildingPartition : IBuildingElement, IBuildingReport
     public string R1Id => R1?.Id;
     [JsonIgnore]
     public string R2Id => R2?.Id;
-    /// <summary>The measurement standard the partition is analysed by.</summary>
+    /// <summary>The measurement standard the partition is analysed by, taken from the settings.</summary>
+    [JsonIgnore]
     public NormativaBuilding Normativa { get; set; }
     public List<SourcePosition> Posizioni { get; set; } = new();
     IEnumerable<SourcePosition> IBuildingReport.Posizioni => Posizioni;
