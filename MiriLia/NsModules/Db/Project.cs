@@ -48,6 +48,7 @@ public class Report
 {
     public string Id { get; set; } = Guid.NewGuid().ToString();
     public string Name { get; set; }
+    public DateTime CreationTime { get; set; }
     public ReportConfig Config { get; set; } = new();
 }
 
