@@ -132,4 +132,25 @@ public class ProjectModelTests : IDisposable
         Assert.Equal(atteso, valori.Compliance);
         Configurator.Instance.MainSettings2.RiferimentiNormativiInsulation.Remove(riferimento);
     }
+
+    /// <summary>
+    /// DPCM 5/12/1997: discontinuous services in residences need LASmax ≤ 35 dB(A). The
+    /// equipment's correction decides which level is judged: as measured 38 fails, standardised
+    /// (nT) 33 passes.
+    /// </summary>
+    [Theory]
+    [InlineData("NOCORR", 38, PassFailEnum.NonCompliant)]
+    [InlineData("STD", 33, PassFailEnum.Compliant)]
+    public void LivelloDellImpiantoControIlLimite(string correzione, double atteso, PassFailEnum giudizio)
+    {
+        var indici = new EquipmentIndexes { Correction = correzione, LASmax = 38, LASmax_nT = 33, LASmax_n = 36 };
+        var limite = new IndexDescription(IndexEnum.RasMax) { Limits = [new("A", null) { Value = 35 }] };
+
+        var livello = indici.GetLevelIndexes()[limite.Key.Value];
+        var valori = new IndexValues { Id = IndexEnum.RasMax, Value = livello };
+        valori.SetCompliance(limite.Limits.FirstOrDefault(l => l.ClassId == "A")?.Value);
+
+        Assert.Equal(atteso, livello);
+        Assert.Equal(giudizio, valori.Compliance);
+    }
 }

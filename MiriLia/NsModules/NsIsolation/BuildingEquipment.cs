@@ -42,6 +42,7 @@ public class BuildingEquipment : ViewModelBase, IBuildingElement, IBuildingRepor
     public Room R1 { get; set; }
     public Room R2 { get; set; }
     public MisureImpianto[] Misure { get; set; }
+    public EquipmentIndexes Indexes { get; set; } = new();
     [JsonIgnore]
     public string Display => $"{Name} ({Tipologia.ToDescription()})";
     [JsonIgnore]
