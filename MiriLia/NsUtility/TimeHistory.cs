@@ -25,6 +25,10 @@ namespace MiriLia.NsUtility
         public double ValoreSpicco { get; set; }
         public int Count => Timestamps.Length;
 
+        /// <summary>The last record whose value in the given column equals value, or -1.</summary>
+        public int LastIndexOf(double value, int column) =>
+            Array.FindLastIndex(Values, v => v != null && column < v.Length && v[column] == value);
+
         /// <summary>The samples that fall in the interval (see IntervalloDateTime.PointIn).</summary>
         public TimeHistory Filtra(IntervalloDateTime intervallo, bool inclusoInizio = false) =>
             Seleziona(t => intervallo.PointIn(t, inclusoInizio));

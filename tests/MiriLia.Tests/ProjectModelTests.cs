@@ -1,6 +1,7 @@
 using MiriLia.NsModules;
 using MiriLia.NsModules.Db;
 using MiriLia.NsModules.NsIsolation;
+using MiriLia.NsModules.NsIsolation.Model;
 using MiriLia.NsUtility;
 using Newtonsoft.Json;
 
@@ -152,5 +153,29 @@ public class ProjectModelTests : IDisposable
 
         Assert.Equal(atteso, livello);
         Assert.Equal(giudizio, valori.Compliance);
+    }
+
+    /// <summary>
+    /// An instrument's reverberation attachment: a JSON header, a CSV title row, then one row per
+    /// decay with its metadata columns first and one value per band.
+    /// </summary>
+    [Fact]
+    public void DefinizioneRiverberoDaAllegato()
+    {
+        var testo = "{\"band-number\":3,\"band-order\":1,\"band-start\":500,\"dynamics\":[\"T20\",\"edt\",\"x\"],"
+            + "\"correlation\":true,\"linearity\":false,\"metafields\":[\"Time\",\"Type\",\"Tag\",\"Position\"]}\n"
+            + "Time,Type,Tag,Position,500,1000,2000\n1000,INT_IMPULSE,a,P1,0.61,0.55,n/d\n";
+        var allegato = new SoundSessionAttachment { Attachment = System.Text.Encoding.UTF8.GetBytes(testo) };
+
+        var (definizione, righe) = NsInstrReverberationDefinition.FromReverberationAttachment(allegato);
+
+        Assert.True(definizione.octave);
+        Assert.Equal([500d, 1000, 2000], definizione.bands);
+        Assert.Equal(2000, definizione.last_band);
+        Assert.Equal(2, definizione.Factor);
+        Assert.Equal([SettoriDecadimento.T20, SettoriDecadimento.EDT, SettoriDecadimento.T10], definizione.Dinamiche);
+        var riga = Assert.Single(righe);
+        Assert.Equal((1000L, DecayType.Impulse, "a", "P1"), (riga.Time, riga.Type, riga.Tag, riga.MeasPos));
+        Assert.Equal([0.61, 0.55, null], riga.Values);
     }
 }
