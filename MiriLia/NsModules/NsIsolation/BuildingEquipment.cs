@@ -2,7 +2,7 @@ using MiriLia.NsModules.Db;
 using MiriLia.NsUtility;
 using Newtonsoft.Json;
 
-namespace MiriLia.NsModules.NsIsolation.Model;
+namespace MiriLia.NsModules.NsIsolation;
 
 /// <summary>
 /// A service equipment (UNI EN ISO 16032 / ISO 10052) heard in the receiving room R1, with its
@@ -42,6 +42,7 @@ public class BuildingEquipment : ViewModelBase, IBuildingElement, IBuildingRepor
     public Room R1 { get; set; }
     public Room R2 { get; set; }
     public MisureImpianto[] Misure { get; set; }
+    public EquipmentIndexes Indexes { get; set; } = new();
     [JsonIgnore]
     public string Display => $"{Name} ({Tipologia.ToDescription()})";
     [JsonIgnore]
