@@ -75,12 +75,13 @@ namespace MiriLia.NsModules
                             {
                                 var singolaTonale = singoleTonali[bn];
                                 // A tone continues only when its last End equals the previous
-                                // timestamp; any gap starts a new SingolaTonale. At index 0 the
+                                // timestamp (the current one when avanti, whose window runs
+                                // forward); any gap starts a new SingolaTonale. At index 0 the
                                 // previous timestamp is DateTime.MinValue, so the first sample
                                 // always starts a new tone.
-                                if (singolaTonale is not null && singolaTonale.IntervalloAttivazione.End == timeStampPrecedente)
+                                if (singolaTonale is not null && singolaTonale.IntervalloAttivazione.End == (pars.avanti ? timeStamp : timeStampPrecedente))
                                 {
-                                    singolaTonale.IntervalloAttivazione.End = timeStamp;
+                                    singolaTonale.IntervalloAttivazione.End = pars.avanti ? timeStamp + pars.durata : timeStamp;
                                     // Over a continued run the tone keeps the lowest filtered
                                     // level seen, and Phon is recomputed from that level. Phon is
                                     // 0 when the band has no LpParameters.
@@ -174,6 +175,7 @@ namespace MiriLia.NsModules
                 // neighbours b-1 and b+1.
                 for (int i=1; i<pars.bands.Count-1; i++)
                 {
+                    previous = null;
                     for(int t=0; t<pars.spettro.Timestamps.Length; t++)
                     {
                         var band = pars.bands[i];
@@ -415,7 +417,7 @@ namespace MiriLia.NsModules
                             Start = pars.spettro.Timestamps[t],
                             End = pars.spettro.Timestamps[t],
                         },
-                        Metodo = MetodoCalcoloTonale.Survey,
+                        Metodo = MetodoCalcoloTonale.PerSurvayISO_1996_2_2017,
                         ValoreSpicco = (int)threshold,
                         FasceFrequenza = new List<Intervallo<double>>
                         {
@@ -450,12 +452,7 @@ namespace MiriLia.NsModules
                 {
                     var frequenza = bands[i];
                     var spettro = spettroMinimo[i];
-                    if (double.IsNaN(previousLocal) || frequenza >= 20)
-                    {
-                        previousLocal = spettro;
-                    }
-                    else
-                    if (frequenza >= 20 && frequenza <= 20000 && spettro - previousLocal >= 5)
+                    if (!double.IsNaN(previousLocal) && frequenza >= 20 && frequenza <= 20000 && spettro - previousLocal >= 5)
                     {
                         if (i + 1 == bands.Count || spettro - spettroMinimo[i + 1] >= 5)
                         {
@@ -463,6 +460,7 @@ namespace MiriLia.NsModules
                         }
 
                     }
+                    previousLocal = spettro;
                 }
 
             }
@@ -493,17 +491,17 @@ namespace MiriLia.NsModules
             double retVal=double.NaN;
             switch (normativa)
             {
-                case PhonLevelNormative.UNI_ISO_226_2003:
+                case PhonLevelNormative.ISO2003_226:
                     {
                         retVal = GetLN_226_2003(Lp, lpPar);
                         break;
                     }
-                case PhonLevelNormative.UNI_226_2023:
+                case PhonLevelNormative.ISO2023_226:
                     {
                         retVal = GetLN_226_2023(Lp, lpPar);
                         break;
                     }
-                case PhonLevelNormative.UNI_226_1987:
+                case PhonLevelNormative.Lkeq_nmedia_1987_655:
                     {
                         retVal = GetLN_226_1987(Lp, lpPar);
                         break;
@@ -525,17 +523,17 @@ namespace MiriLia.NsModules
             double retVal=0;
             switch (normativa)
             {
-                case PhonLevelNormative.UNI_ISO_226_2003:
+                case PhonLevelNormative.ISO2003_226:
                     {
                         retVal = GetLp_226_2003(Ln, lpPar);
                         break;
                     }
-                case PhonLevelNormative.UNI_226_2023:
+                case PhonLevelNormative.ISO2023_226:
                     {
                         retVal = GetLp_226_2023(Ln, lpPar);
                         break;
                     }
-                case PhonLevelNormative.UNI_226_1987:
+                case PhonLevelNormative.Lkeq_nmedia_1987_655:
                     {
                         retVal = GetLp_226_1987(Ln, lpPar);
                         break;
@@ -597,7 +595,7 @@ namespace MiriLia.NsModules
                     // stays NaN.
                     if (left > 0)
                     {
-                        retVal = 33 * Math.Log10(left);
+                        retVal = 100.0 / 3 * Math.Log10(left);
                     }
                 }
 
