@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using MiriLia.NsUtility;
+
+namespace MiriLia.NsModules.ResourceDictionaries.ViewModel
+{
+    /// <summary>
+    /// Base of the programs' main view models.
+    /// </summary>
+    public class MainVMBase : ViewModelBase
+    {
+        /// <summary>Ids of the projects open in the program.</summary>
+        public List<string> Projects { get; } = new List<string>();
+    }
+}
