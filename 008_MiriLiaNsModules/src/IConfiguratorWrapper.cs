@@ -32,5 +32,11 @@ namespace MiriLia.NsModules.Configurazione
         Instrument,
         ImportCsvFile,
         BugTracking,
+        Dl5,
+        ImportMeasCSV,
+        SaveBuildingMap,
+        ReverberationExcel,
+        ReportPdf,
+        ReportWord,
     }
 }

@@ -26,5 +26,15 @@ namespace MiriLia.NsModules
         /// Layout associato alla schermata IsolamentoLivelliSorgente.
         /// </summary>
         IsolationLevels,
+
+        /// <summary>
+        /// Layout associato alla schermata dei risultati spettrali di NsIsolation.
+        /// </summary>
+        SpectralResult,
+
+        /// <summary>
+        /// Layout associato al docking dell'analisi di NsIsolation.
+        /// </summary>
+        ANALISI_DOCKING,
     }
 }

@@ -32,5 +32,20 @@ namespace MiriLia.NsModules.Model
         /// Sia lo spettro dei livelli sia quello riverberante associato alla misura.
         /// </summary>
         LevelsAndReverberation = Levels | Reverberation,
+
+        /// <summary>
+        /// Misura di immissione (nell'ambiente ricevente).
+        /// </summary>
+        Immissione = 0x08,
+
+        /// <summary>
+        /// Misura di emissione (presso l'impianto).
+        /// </summary>
+        Emissione = 0x10,
+
+        /// <summary>
+        /// Misura con costante di tempo Fast.
+        /// </summary>
+        Fast = 0x20,
     }
 }
