@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using MiriLia.NsModules.Licenze;
 using MiriLia.NsUtility;
 
 namespace MiriLia.NsModules.ResourceDictionaries.ViewModel
@@ -8,6 +9,9 @@ namespace MiriLia.NsModules.ResourceDictionaries.ViewModel
     /// </summary>
     public class MainVMBase : ViewModelBase
     {
+        /// <summary>The signed-in user and what the licence grants.</summary>
+        public NsLicense License { get; set; } = new NsLicense();
+
         /// <summary>Ids of the projects open in the program.</summary>
         public List<string> Projects { get; } = new List<string>();
     }
