@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using MiriLia.NsModules.Db;
 using MiriLia.NsModules.Licenze;
 using MiriLia.NsUtility;
 
@@ -11,6 +12,9 @@ namespace MiriLia.NsModules.ResourceDictionaries.ViewModel
     {
         /// <summary>The signed-in user and what the licence grants.</summary>
         public NsLicense License { get; set; } = new NsLicense();
+
+        /// <summary>The program this main view model runs.</summary>
+        public ModulesEnum Module { get; set; }
 
         /// <summary>Ids of the projects open in the program.</summary>
         public List<string> Projects { get; } = new List<string>();
