@@ -1,0 +1,63 @@
+using System;
+using System.Collections.Concurrent;
+using System.Windows;
+using System.Windows.Threading;
+using MiriLia.NsModules.ResourceDictionaries.ViewModel;
+
+namespace MiriLia.NsModules.ViewModel
+{
+    /// <summary>
+    /// Main view model of the environmental noise program; NsIsolation's main view model derives
+    /// from it. It holds what the screens share: the busy state, the messages to the user, the
+    /// selected tree element.
+    /// </summary>
+    public class MainWindowViewModel : MainVMBase
+    {
+        private bool _isBusy;
+        private string _busyMessage = ResourceDictionaries.Utility.LoadString("BusyMessageDef");
+        private string _infoMessage;
+        private object _infoContent;
+        private object _selectedItem;
+        private DispatcherTimer _infoTimer;
+
+        public bool IsBusy { get => _isBusy; set { _isBusy = value; OnPropertyChanged("IsBusy"); } }
+
+        public string BusyMessage { get => _busyMessage; set { _busyMessage = value; OnPropertyChanged("BusyMessage"); } }
+
+        /// <summary>The message shown to the user, empty when none.</summary>
+        public string InfoMessage { get => _infoMessage; private set { _infoMessage = value; OnPropertyChanged("InfoMessage"); OnPropertyChanged("IsInfoVisible"); } }
+
+        /// <summary>What is shown with the message (e.g. an image), or null.</summary>
+        public object InfoContent { get => _infoContent; private set { _infoContent = value; OnPropertyChanged("InfoContent"); } }
+
+        public bool IsInfoVisible => !string.IsNullOrEmpty(InfoMessage);
+
+        /// <summary>The element selected in the project tree (project, document, measurement...).</summary>
+        public object SelectedItem { get => _selectedItem; set { _selectedItem = value; OnPropertyChanged("SelectedItem"); } }
+
+        /// <summary>Asks the user for measurements from the cloud (set by the project tree).</summary>
+        public Func<ConcurrentDictionary<string, Dl5>> GetMisurazioni { get; set; }
+
+        /// <summary>Shows message (and content) to the user for duration seconds.</summary>
+        public void ShowInfo(string message, object content = null, int duration = 5)
+        {
+            InfoMessage = message;
+            InfoContent = content;
+            _infoTimer?.Stop();
+            _infoTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(duration) };
+            _infoTimer.Tick += (s, e) =>
+            {
+                _infoTimer.Stop();
+                InfoMessage = string.Empty;
+                InfoContent = null;
+            };
+            _infoTimer.Start();
+        }
+
+        /// <summary>Asks the user to confirm message; true when the user answers yes.</summary>
+        public bool ShowConfirm(string message)
+        {
+            return MessageBox.Show(Application.Current?.MainWindow, message, string.Empty, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes;
+        }
+    }
+}
