@@ -8,7 +8,7 @@ public enum SpettriMediEnum
     SpettroMassimoPerFrequenza,
 }
 
-public static class SpettriMedi
+public static partial class SpettriMedi
 {
     /// <summary>
     /// Per band, the lowest and the highest value of the unmasked spectra, each with its instant
