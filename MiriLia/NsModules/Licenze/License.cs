@@ -40,6 +40,10 @@ namespace MiriLia.NsModules.Licenze
             }
             return License.EnabledModules.Ens || License.EnabledModules.Sis;
         }
+
+        /// <summary>True while the licence grants the environment module (NS-ENS) and it has not expired at now.</summary>
+        public bool EnsAttivo(DateTime now) =>
+            License.EnabledModules.Ens && (License.EnabledModules.EnsExpiration == DateTime.MinValue || now < License.EnabledModules.EnsExpiration);
     }
 
     public class License

@@ -1,0 +1,25 @@
+using System.Windows;
+using MiriLia.NsModules.ViewModel;
+
+namespace MiriLia.NsModules.View
+{
+    /// <summary>
+    /// The environment program's main window over its MainWindowViewModel.
+    /// </summary>
+    public partial class MainWindow : Window
+    {
+        public MainWindowViewModel ViewModel { get; } = new MainWindowViewModel();
+
+        public MainWindow()
+        {
+            InitializeComponent();
+            DataContext = ViewModel;
+        }
+
+        /// <summary>The user signs in, then the licence is checked while the program runs.</summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            ViewModel.StartLicenseTick();
+        }
+    }
+}
