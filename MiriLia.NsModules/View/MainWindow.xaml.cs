@@ -1,4 +1,6 @@
 using System.Windows;
+using MiriLia.NsEnvironment.View;
+using MiriLia.NsEnvironment.ViewModel;
 using MiriLia.NsModules.ViewModel;
 
 namespace MiriLia.NsModules.View
@@ -19,6 +21,8 @@ namespace MiriLia.NsModules.View
         /// <summary>The user signs in, then the licence is checked while the program runs.</summary>
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
+            new LicenseManagerView { DataContext = new LicenseManagerVM(Configurator.Instance.MainSettings2.UrlBase, string.Empty, ViewModel) }
+                .ShowDialog(this, ViewModel);
             ViewModel.StartLicenseTick();
         }
     }
