@@ -18,6 +18,7 @@ public enum LivelliSorgente
     Lpercentili,
     Percentili,
     DurataComplessiva,
+    [TypeLivelliSorgente(TypeLivelliSorgente.TimeSpan)]
     DurataAttivazioni,
     RipetizioniSorgente,
     Laeq,
@@ -25,10 +26,16 @@ public enum LivelliSorgente
     AF,
     MxAF,
     MnAF,
+    [TypeLivelliSorgente(TypeLivelliSorgente.Double)]
     LAsp,
+    [TypeLivelliSorgente(TypeLivelliSorgente.Double)]
     LAeP,
+    [TypeLivelliSorgente(TypeLivelliSorgente.Double)]
     LAFMax,
+    [TypeLivelliSorgente(TypeLivelliSorgente.Double)]
     LAFMin,
+    [TypeLivelliSorgente(TypeLivelliSorgente.Time)]
     IstanteLAFMax,
+    [TypeLivelliSorgente(TypeLivelliSorgente.Time)]
     IstanteLAFMin,
 }

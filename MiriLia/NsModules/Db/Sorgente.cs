@@ -68,6 +68,31 @@ namespace MiriLia.NsModules.Db
         public DateTime IstanteFinale { get; set; }
 
         public void SetDurataComplessiva(TimeSpan durata) => DurataComplessiva = durata;
+        /// <summary>Length of the source's period (from IstanteIniziale to IstanteFinale).</summary>
+        public TimeSpan DurataPeriodo => IstanteFinale - IstanteIniziale;
+        /// <summary>How many times the source turns on: its number of intervals.</summary>
+        public int Ripetizioni => Intervalli.Count;
+        /// <summary>A source cut to one period by GetSorgentiMultiPeriodo.</summary>
+        public bool IsPartial { get; set; }
+
+        /// <summary>
+        /// Per parameter, the summary of the levels computed by SetLivelli (broadband values), under
+        /// the names the summary tables show; levels not computed are missing.
+        /// </summary>
+        public Dictionary<string, Dictionary<LivelliSorgente, object>> LivelliSingoli => Livelli.ToDictionary(p => p.Key, p =>
+        {
+            var singoli = new Dictionary<LivelliSorgente, object> { { LivelliSorgente.DurataAttivazioni, DurataAttivazioneNelPeriodo } };
+            foreach (var (livello, calcolato) in new[] {
+                (LivelliSorgente.LAeP, LivelliSorgente.Leq), (LivelliSorgente.LAsp, LivelliSorgente.LeqSpalmato),
+                (LivelliSorgente.LAFMax, LivelliSorgente.Lmax), (LivelliSorgente.IstanteLAFMax, LivelliSorgente.LmaxDateTime),
+                (LivelliSorgente.LAFMin, LivelliSorgente.Lmin), (LivelliSorgente.IstanteLAFMin, LivelliSorgente.LminDateTime),
+                (LivelliSorgente.Percentili, LivelliSorgente.Lpercentili) })
+            {
+                if (p.Value.TryGetValue(calcolato, out var valori) && valori.Count > 0)
+                    singoli[livello] = valori[0];
+            }
+            return singoli;
+        });
 
         /// <summary>True when the instant lies in one of the intervals.</summary>
         public bool InSorgente(DateTime istante) => GetIntervallo(istante) != null;
@@ -129,7 +154,8 @@ namespace MiriLia.NsModules.Db
                     Name = $"{nome ?? Name} {++n}",
                     Intervalli = intervalli.Select(i => Interseca(i, periodo)).Where(i => i != null).ToList(),
                     IstanteIniziale = periodo.Start,
-                    IstanteFinale = periodo.End
+                    IstanteFinale = periodo.End,
+                    IsPartial = true
                 };
                 if (includiVuoti || parte.Intervalli.Count > 0)
                     yield return parte;
