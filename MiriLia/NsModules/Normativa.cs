@@ -11,6 +11,8 @@ namespace MiriLia.NsModules
         public PhonLevelNormative Iso { get; set; }
         /// <summary>Tonal penalties of the corrected level.</summary>
         public PenaltyTonale PenaltyTonale { get; set; } = new PenaltyTonale();
+        /// <summary>The standard's daily time slots (reference times of the LAeq,TR).</summary>
+        public List<FasciaOraria> FasceOrarie { get; set; } = new List<FasciaOraria>();
     }
 
     public class PenaltyTonale

@@ -13,6 +13,9 @@ public class FasciaOraria : TimeSlot
     /// <summary>Days of the week the slot opens on.</summary>
     public WeekDays WeekDays { get; set; } = WeekDays.All;
 
+    /// <summary>10·lg(T_R / 1 s) of the slot's reference time T_R, taken off the events' energy sum in its LAeq,TR (16 h: 47.6 dB).</summary>
+    public double LaeqTrConstant => 10 * Math.Log10(TimeSpan.FromTicks(Durata).TotalSeconds);
+
     /// <summary>End of the slot that opens on the given day.</summary>
     public DateTime DayEnd(DateTime giorno) => giorno.Date + Start.TimeOfDay + TimeSpan.FromTicks(Durata);
 
