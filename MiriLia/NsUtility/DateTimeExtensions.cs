@@ -20,4 +20,15 @@ public static class Facility
             return $"{v / 1000} k{unità}";
         return $"{valore} {unità}";
     }
+
+    /// <summary>
+    /// Asks the update site (urlBase) for the program versions newer than version, in the language
+    /// lang (pre-releases too when preRelease): the JSON answer, or null when the site does not answer.
+    /// </summary>
+    public static async Task<string> GetVersioni(string urlBase, string version, bool preRelease, string lang)
+    {
+        using var client = new HttpClient();
+        var answer = await client.GetAsync($"{urlBase}Update/Upgrade/versioni.php?version={Uri.EscapeDataString(version)}&preRelease={(preRelease ? 1 : 0)}&lang={lang}");
+        return answer.IsSuccessStatusCode ? await answer.Content.ReadAsStringAsync() : null;
+    }
 }

@@ -1,5 +1,5 @@
 // Stands in for the cloud measurement service that the programs sign in to and download from:
-// a token endpoint (password grant) and the GraphQL API, answering from a folder of data files.
+// a token endpoint (password grant), the GraphQL API and the update site (no newer version), answering from a folder of data files.
 // Start: dotnet run --project stubs/NoiseStudioCloud -- <port> <data folder>  (binds 127.0.0.1 only)
 using System.Collections.Concurrent;
 using System.IdentityModel.Tokens.Jwt;
@@ -34,6 +34,8 @@ public static class Program
             return Results.Json(new { access_token = token, token_type = "bearer", expires_in = "3600" });
         });
         app.MapPost("/license", LicenseServer.Answer);
+        // The update site: no version newer than the one asked about.
+        app.MapGet("/Update/Upgrade/versioni.php", () => Results.Json(new { versioni = Array.Empty<object>() }));
         // The GraphQL API answers only the tokens given above.
         app.Use(async (context, next) =>
         {

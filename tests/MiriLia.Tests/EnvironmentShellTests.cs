@@ -1,0 +1,44 @@
+using MiriLia.NsModules;
+using MiriLia.NsModules.Licenze;
+using MiriLia.NsUtility;
+using Newtonsoft.Json.Linq;
+
+namespace MiriLia.Tests;
+
+/// <summary>The environment program's shell: licence check and update check.</summary>
+[Collection("TimeSerie.DatabaseFolder")]
+public class EnvironmentShellTests : IClassFixture<CloudServiceFixture>
+{
+    private readonly CloudServiceFixture _cloud;
+
+    public EnvironmentShellTests(CloudServiceFixture cloud) => _cloud = cloud;
+
+    [Fact]
+    public void SignedInUserGetsNoEnvironmentModuleFromTheLicenceServer()
+    {
+        var licence = new NsLicense();
+        licence.Login(_cloud.NewUser(), "segreta");
+        Assert.NotNull(licence.LoggedUser.Token);
+        Assert.False(licence.EnsAttivo(DateTime.Now));
+    }
+
+    [Theory]
+    [InlineData(true, "0001-01-01", "2026-12-13", true)]   // granted, no expiry
+    [InlineData(true, "2027-01-01", "2026-12-13", true)]   // granted, not yet expired
+    [InlineData(true, "2026-12-13", "2026-12-13", false)]  // expires at that instant
+    [InlineData(false, "0001-01-01", "2026-12-13", false)] // not granted
+    public void EnvironmentModuleHoldsUntilItsExpiry(bool ens, string expiration, string now, bool expected)
+    {
+        var licence = new NsLicense();
+        licence.License.EnabledModules.Ens = ens;
+        licence.License.EnabledModules.EnsExpiration = DateTime.Parse(expiration);
+        Assert.Equal(expected, licence.EnsAttivo(DateTime.Parse(now)));
+    }
+
+    [Fact]
+    public void UpdateSiteAnswersNoNewerVersion()
+    {
+        string json = Facility.GetVersioni(Configurator.Instance.MainSettings2.UrlBase, "2.2.0.0", false, "it").Result;
+        Assert.Empty((JArray)JObject.Parse(json)["versioni"]);
+    }
+}
