@@ -18,9 +18,12 @@ namespace MiriLia.NsModules.View
             DataContext = ViewModel;
         }
 
-        /// <summary>The user signs in, then the licence is checked while the program runs.</summary>
+        /// <summary>After the splash the user signs in, then the licence is checked while the program runs.</summary>
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
+            var splash = new SplashScreen(this);
+            splash.ShowSplashScreen();
+            splash.CloseSplashScreen();
             new LicenseManagerView { DataContext = new LicenseManagerVM(Configurator.Instance.MainSettings2.UrlBase, string.Empty, ViewModel) }
                 .ShowDialog(this, ViewModel);
             ViewModel.StartLicenseTick();

@@ -85,4 +85,18 @@ public class MainSettings2
     public object FormsConfigIsolation { get; set; }
     public List<NsUtility.NormativaBuilding> NormativeBuilding { get; set; } = new();
     public List<NsUtility.StandardIndex> RiferimentiNormativiInsulation { get; set; } = new();
+    /// <summary>The environmental noise standards (territorial classes) that projects refer to.</summary>
+    public List<Normativa> Normative { get; set; } = new();
+    public GraphicSettings GraphicSettings { get; set; } = new();
+}
+
+public class GraphicSettings
+{
+    public SplashScreenSettings SplashScreenSettings { get; set; } = new();
+}
+
+public class SplashScreenSettings
+{
+    /// <summary>Seconds the start splash stays up at least; 0 turns it off.</summary>
+    public int MinTime { get; set; } = 5;
 }

@@ -7,6 +7,9 @@ namespace MiriLia.NsModules
     /// </summary>
     public class Normativa
     {
+        public string Name { get; set; }
+        /// <summary>The territorial classes of the standard.</summary>
+        public List<ClasseTerritoriale> ClassiTerritoriali { get; set; } = new List<ClasseTerritoriale>();
         /// <summary>Standard of the equal-loudness curves used by the tonal search.</summary>
         public PhonLevelNormative Iso { get; set; }
         /// <summary>Tonal penalties of the corrected level.</summary>
