@@ -64,7 +64,7 @@ public class NsIsolationCursor : NsCursor
 
                 // The table follows the cursor only on the levels tab and only when a band is
                 // selected.
-                if (vm.PartitionAttiva.InternalTab == LevelsInternalTab.Level)
+                if (vm.PartitionAttiva.InternalTab == LevelsInternalTab.Levels)
                 {
                     if (SelectedBand.HasValue)
                         vm.PartitionAttiva.Levels.Table.SetBandSelected(SelectedBand.Value.Key);
