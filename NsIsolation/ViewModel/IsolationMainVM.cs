@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using MiriLia.NsModules.Db;
+using MiriLia.NsModules.NsIsolation.ViewModel.Commands;
 using MiriLia.NsModules.ViewModel;
 using MiriLia.NsUtility;
 
@@ -19,7 +20,11 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         public IsolationMainVM()
         {
             Module = ModulesEnum.NS_ISOLATION;
+            ComandiHelp = new HelpCommands(topic => ShowInfo(topic, null, 30));
         }
+
+        /// <summary>The help of the analysis panes.</summary>
+        public HelpCommands ComandiHelp { get; }
 
         /// <summary>Set by the levels plot once it listens to PartitionAttivaChanged.</summary>
         public ManualResetEvent PartitionAttivaSet { get; } = new ManualResetEvent(false);
