@@ -1,11 +1,7 @@
+using MiriLia.NsModules.Db;
 using Newtonsoft.Json;
 
 namespace MiriLia.NsModules.Options;
-
-public enum NotificationType
-{
-    Update
-}
 
 public record NotificationEntry(string Message, DateTime Time, NotificationType Type);
 
