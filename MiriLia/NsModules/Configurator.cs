@@ -19,6 +19,8 @@ public class Configurator
 
     public MainSettings MainSettings { get; set; } = new();
     public MainSettings2 MainSettings2 { get; set; } = new();
+    /// <summary>The measuring systems (instruments and calibration) the reports choose from.</summary>
+    public List<NsUtility.Config.SistemiDiMisura> SistemiDiMisura { get; set; } = new();
 
     private static Configurator Load()
     {

@@ -83,7 +83,7 @@ namespace MiriLia.NsModules.View
             // Only a sound level meter row spreads its edit, and only when the grid holds
             // StrumentoMisurazione items under a StrumentazioneVM.
             var mis = e.Cell.ParentRow.Item as StrumentoMisurazione;
-            if (mis != null && mis.Strumento == StrumentazioneEnum.Fonometro)
+            if (mis != null && mis.Strumento == StrumentazioneEnum.SoundLevelMeter)
             {
                 var list = this.StrumentazioneGrid.ItemsSource as IEnumerable<StrumentoMisurazione>;
                 if (list != null && this.StrumentazioneGrid.DataContext is StrumentazioneVM)

@@ -40,6 +40,8 @@ namespace Telerik.Windows.Controls.GridView
         public GridViewFooterRow FooterRow { get; } = new GridViewFooterRow { Name = "PART_FooterRow", Visibility = Visibility.Collapsed };
 
         public bool AutoGenerateColumns { get; set; } = true;
+        /// <summary>No cell of the grid can be edited.</summary>
+        public bool IsReadOnly { get; set; }
         public bool ShowGroupPanel { get; set; } = true;
         public bool ShowColumnFooters { get => _showColumnFooters; set { _showColumnFooters = value; LayOutRows(); } }
         public DataTemplate HierarchyChildTemplate { get; set; }

@@ -174,7 +174,7 @@ namespace Telerik.Windows.Controls.GridView
         public bool BeginEdit()
         {
             var grid = ParentRow.GridViewDataControl;
-            if (IsInEditMode || grid == null) return false;
+            if (IsInEditMode || grid == null || grid.IsReadOnly) return false;
             var beginning = new GridViewBeginningEditRoutedEventArgs(this);
             grid.OnBeginningEdit(beginning);
             if (beginning.Cancel || Column.CreateEditor(ParentRow.Item) is not { } created) return false;
