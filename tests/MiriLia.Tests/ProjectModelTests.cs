@@ -2,7 +2,6 @@ using MiriLia.NsModules;
 using MiriLia.NsModules.Db;
 using MiriLia.NsModules.NsIsolation;
 using MiriLia.NsModules.NsIsolation.Model;
-using MiriLia.NsModules.NsIsolation.ViewModel;
 using MiriLia.NsUtility;
 using Newtonsoft.Json;
 
@@ -93,7 +92,9 @@ public class ProjectModelTests : IDisposable
         Assert.Equal(MeasureType.Receiver, slot.MeasureType);
         Assert.Same(p, slot.Position.Partition);
         Assert.True(p.IsComplete);
-        Assert.Equal("WC1", u.Rooms[0].Impianti[0].Misure[1].Misure.Single().Id);
+        var misuraImpianto = u.Rooms[0].Impianti[0].Misure[1].Misure.Single();
+        Assert.Equal("WC1", misuraImpianto.Id);
+        Assert.Same(loaded.Documenti[0], misuraImpianto.Document);
     }
 
     /// <summary>
@@ -131,5 +132,50 @@ public class ProjectModelTests : IDisposable
 
         Assert.Equal(atteso, valori.Compliance);
         Configurator.Instance.MainSettings2.RiferimentiNormativiInsulation.Remove(riferimento);
+    }
+
+    /// <summary>
+    /// DPCM 5/12/1997: discontinuous services in residences need LASmax ≤ 35 dB(A). The
+    /// equipment's correction decides which level is judged: as measured 38 fails, standardised
+    /// (nT) 33 passes.
+    /// </summary>
+    [Theory]
+    [InlineData("NOCORR", 38, PassFailEnum.NonCompliant)]
+    [InlineData("STD", 33, PassFailEnum.Compliant)]
+    public void LivelloDellImpiantoControIlLimite(string correzione, double atteso, PassFailEnum giudizio)
+    {
+        var indici = new EquipmentIndexes { Correction = correzione, LASmax = 38, LASmax_nT = 33, LASmax_n = 36 };
+        var limite = new IndexDescription(IndexEnum.RasMax) { Limits = [new("A", null) { Value = 35 }] };
+
+        var livello = indici.GetLevelIndexes()[limite.Key.Value];
+        var valori = new IndexValues { Id = IndexEnum.RasMax, Value = livello };
+        valori.SetCompliance(limite.Limits.FirstOrDefault(l => l.ClassId == "A")?.Value);
+
+        Assert.Equal(atteso, livello);
+        Assert.Equal(giudizio, valori.Compliance);
+    }
+
+    /// <summary>
+    /// An instrument's reverberation attachment: a JSON header, a CSV title row, then one row per
+    /// decay with its metadata columns first and one value per band.
+    /// </summary>
+    [Fact]
+    public void DefinizioneRiverberoDaAllegato()
+    {
+        var testo = "{\"band-number\":3,\"band-order\":1,\"band-start\":500,\"dynamics\":[\"T20\",\"edt\",\"x\"],"
+            + "\"correlation\":true,\"linearity\":false,\"metafields\":[\"Time\",\"Type\",\"Tag\",\"Position\"]}\n"
+            + "Time,Type,Tag,Position,500,1000,2000\n1000,INT_IMPULSE,a,P1,0.61,0.55,n/d\n";
+        var allegato = new SoundSessionAttachment { Attachment = System.Text.Encoding.UTF8.GetBytes(testo) };
+
+        var (definizione, righe) = NsInstrReverberationDefinition.FromReverberationAttachment(allegato);
+
+        Assert.True(definizione.octave);
+        Assert.Equal([500d, 1000, 2000], definizione.bands);
+        Assert.Equal(2000, definizione.last_band);
+        Assert.Equal(2, definizione.Factor);
+        Assert.Equal([SettoriDecadimento.T20, SettoriDecadimento.EDT, SettoriDecadimento.T10], definizione.Dinamiche);
+        var riga = Assert.Single(righe);
+        Assert.Equal((1000L, DecayType.Impulse, "a", "P1"), (riga.Time, riga.Type, riga.Tag, riga.MeasPos));
+        Assert.Equal([0.61, 0.55, null], riga.Values);
     }
 }

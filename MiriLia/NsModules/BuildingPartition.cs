@@ -1,8 +1,9 @@
 using MiriLia.NsModules.Db;
+using MiriLia.NsModules.NsIsolation;
 using MiriLia.NsUtility;
 using Newtonsoft.Json;
 
-namespace MiriLia.NsModules.NsIsolation.Model;
+namespace MiriLia.NsModules;
 
 /// <summary>
 /// A partition surveyed between a receiving room (R1) and a source room (R2), for one kind of
@@ -45,6 +46,9 @@ public class BuildingPartition : IBuildingElement, IBuildingReport
     public string R1Id => R1?.Id;
     [JsonIgnore]
     public string R2Id => R2?.Id;
+    /// <summary>The measurement standard the partition is analysed by, taken from the settings.</summary>
+    [JsonIgnore]
+    public NormativaBuilding Normativa { get; set; }
     public List<SourcePosition> Posizioni { get; set; } = new();
     IEnumerable<SourcePosition> IBuildingReport.Posizioni => Posizioni;
     [JsonIgnore]
@@ -55,6 +59,10 @@ public class BuildingPartition : IBuildingElement, IBuildingReport
     public Room Emittente => R2;
     [JsonIgnore]
     public string Display => $"{R2?.Name} → {R1?.Name} ({NoiseType})";
+
+    /// <summary>Takes, among the given standards, the one with this name; none when no standard has it.</summary>
+    public void InitNormativa(string name, IEnumerable<NormativaBuilding> normative) =>
+        Normativa = normative?.FirstOrDefault(n => n.Name == name);
 
     public SourcePosition AddPosition(string name)
     {
