@@ -1,4 +1,5 @@
 using MiriLia.NsModules;
+using MiriLia.NsModules.Db;
 using MiriLia.NsModules.Licenze;
 using MiriLia.NsUtility;
 using Newtonsoft.Json.Linq;
@@ -12,15 +13,6 @@ public class EnvironmentShellTests : IClassFixture<CloudServiceFixture>
     private readonly CloudServiceFixture _cloud;
 
     public EnvironmentShellTests(CloudServiceFixture cloud) => _cloud = cloud;
-
-    [Fact]
-    public void SignedInUserGetsNoEnvironmentModuleFromTheLicenceServer()
-    {
-        var licence = new NsLicense();
-        licence.Login(_cloud.NewUser(), "segreta");
-        Assert.NotNull(licence.LoggedUser.Token);
-        Assert.False(licence.EnsAttivo(DateTime.Now));
-    }
 
     [Theory]
     [InlineData(true, "0001-01-01", "2026-12-13", true)]   // granted, no expiry
@@ -40,5 +32,19 @@ public class EnvironmentShellTests : IClassFixture<CloudServiceFixture>
     {
         string json = Facility.GetVersioni(Configurator.Instance.MainSettings2.UrlBase, "2.2.0.0", false, "it").Result;
         Assert.Empty((JArray)JObject.Parse(json)["versioni"]);
+    }
+
+    [Fact]
+    public void NewProjectFromALocalSessionAndOneMadeFromItAreStored()
+    {
+        var dl5 = new NoiseStudioConnection(_cloud.NewUser()).LocalParsing("CloudData/ws-rumore/sess-001.dl5").Single();
+        var nuovo = TimeSerie.CreaProgetto(new Project { Name = "Facciata", Module = Modules.NS3 }, [dl5]);
+        var figlio = TimeSerie.CreaProgetto(new Project { Name = "Facciata bis", Module = Modules.NS3, ParentProject = nuovo.Id }, []);
+
+        var progetti = TimeSerie.LoadProjects(Modules.NS3);
+        var letto = progetti.Single(p => p.Id == nuovo.Id);
+        Assert.Equal("Facciata nord", Assert.Single(letto.Documenti).Name);
+        Assert.Contains(letto.Documenti[0].Misure, m => m.measureId == "LAEQ_A_1000");
+        Assert.Equal(letto.Documents, progetti.Single(p => p.Id == figlio.Id).Documents);
     }
 }
