@@ -6,8 +6,8 @@ using NAudio.Wave;
 namespace MiriLia.Tests;
 
 /// <summary>
-/// Audio playback's data path: the recordings of a session stored under the project as its audio
-/// source, read back from an offset through the low/high-pass filter (BiQuadFilterSampleProvider).
+/// Audio playback's data path: the recordings of a session, stored with the new project as its
+/// audio source, read back from an offset through the low/high-pass filter (BiQuadFilterSampleProvider).
 /// </summary>
 [Collection("TimeSerie.DatabaseFolder")]
 public class AudioTests
@@ -44,14 +44,10 @@ public class AudioTests
             name = "WAV",
             values = [new Dl5SoundTimeSerieValue { From = T0, To = T0.AddSeconds(1), attachments = [new Dl5SoundTimeSerieValueAttachment { name = "r.wav", attachment = Wav() }] }]
         });
-        var project = new Project { Id = "progetti/1", Sorgenti = [TimeSerie.SalvaAudio("progetti/1", dl5)] };
-        using (var session = TimeSerie.OpenSession())
-        {
-            session.Store(project);
-            session.SaveChanges();
-        }
+        var project = TimeSerie.CreaProgetto(new Project { Name = "P" }, [dl5]);
+        var audio = Assert.Single(project.Sorgenti);
 
-        var registrazione = Assert.Single(TimeSerie.GetRegistrazioni("progetti/1", project.Sorgenti[0].Id));
+        var registrazione = Assert.Single(TimeSerie.GetRegistrazioni(project.Id, audio.Id));
         var rmsPieno = Rms(registrazione.Leggi(TimeSpan.FromSeconds(0.5)), out int n);
         var rmsFiltrato = Rms(registrazione.Leggi(TimeSpan.FromSeconds(0.5), filtro, 200), out _);
 
