@@ -19,6 +19,8 @@ public class Configurator
 
     public MainSettings MainSettings { get; set; } = new();
     public MainSettings2 MainSettings2 { get; set; } = new();
+    /// <summary>The frequency weightings by name (A, C, Z).</summary>
+    public Dictionary<string, Ponderazione> Ponderazioni { get; set; } = Ponderazione.Standard();
     /// <summary>The measuring systems (instruments and calibration) the reports choose from.</summary>
     public List<NsUtility.Config.SistemiDiMisura> SistemiDiMisura { get; set; } = new();
 

@@ -84,4 +84,20 @@ public class SpectralTests
         var tono = Assert.Single(tonali.TonaliSingole);
         Assert.Equal((1000d, 5, T0, T0.AddMinutes(10)), (tono.Band, tono.ValoreSpicco, tono.IntervalloAttivazione.Start, tono.IntervalloAttivazione.End));
     }
+
+    [Fact]
+    public void Weighted_globals_of_a_spectrum()
+    {
+        // 60 dB (Z) in the octaves 125 Hz … 2 kHz. IEC 61672-1 A: −16.1, −8.6, −3.2, 0, +1.2 dB;
+        // C: −0.2, 0, 0, 0, −0.2 dB. Z = 60 + 10·lg 5 = 66.99; A = 10·lg(10^4.39 + 10^5.14 +
+        // 10^5.68 + 10^6 + 10^6.12) = 64.71; C = 10·lg(2·10^5.98 + 3·10^6) = 66.91 dB.
+        List<double> bands = [125, 250, 500, 1000, 2000];
+        var globali = SpettriMedi.CalcolaGlobali([60, 60, 60, 60, 60], bands, Ponderazione.Standard(),
+            new() { { "Z", true }, { "A", true }, { "C", true }, { "U", false } }, [], "Z", UnitàDiMisura.dB, ScalaGrafica.Lineare, true);
+
+        Assert.Equal(["Z", "A", "C"], globali.Valori.Keys);
+        Assert.Equal(66.99, globali.Z, 2);
+        Assert.Equal(64.71, globali.Valori["A"], 2);
+        Assert.Equal(66.91, globali.Valori["C"], 2);
+    }
 }

@@ -1,3 +1,4 @@
+using MiriLia.NsModules.ResourceDictionaries;
 using MiriLia.NsUtility;
 
 namespace MiriLia.NsModules.Db;
@@ -78,5 +79,30 @@ public static partial class SpettriMedi
             Timestamps = timestamps.ToArray(),
             Values = values.ToArray()
         };
+    }
+}
+
+public static partial class SpettriMedi
+{
+    /// <summary>
+    /// The global levels of a spectrum, one per weighting asked for (true in globali), in that
+    /// order: the bands' levels, with the spectrum's own weighting taken off and the asked one put
+    /// on, summed as energy, 10·lg Σ 10^((Lᵢ − Pₛ(fᵢ) + P(fᵢ))/10) ("U": the user's curve). With
+    /// energetica false the levels are added as they are (quantities that are not levels). The
+    /// unit and the scale are the chart's: the sum does not depend on them.
+    /// </summary>
+    public static GlobaliPonderati CalcolaGlobali(List<double> spettro, List<double> bands, Dictionary<string, Ponderazione> ponderazioni,
+        Dictionary<string, bool> globali, Dictionary<double, double> ponderazioneUtente, string ponderazioneSpettro,
+        UnitàDiMisura um, ScalaGrafica scala, bool energetica)
+    {
+        var ret = new GlobaliPonderati();
+        var curvaSpettro = ponderazioni.GetValueOrDefault(ponderazioneSpettro ?? "Z")?.Curve ?? [];
+        foreach (var nome in globali.Where(g => g.Value).Select(g => g.Key))
+        {
+            var curva = nome == "U" ? ponderazioneUtente : ponderazioni[nome].Curve;
+            var livelli = spettro.Select((l, i) => l - curvaSpettro.GetValueOrDefault(bands[i]) + curva.GetValueOrDefault(bands[i]));
+            ret.Valori[nome] = energetica ? 10 * Math.Log10(livelli.Sum(l => Math.Pow(10, l / 10))) : livelli.Sum();
+        }
+        return ret;
     }
 }
