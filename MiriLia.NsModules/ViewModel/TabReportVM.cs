@@ -1,0 +1,67 @@
+using MiriLia.NsModules.Db;
+using MiriLia.NsModules.Legacy;
+using MiriLia.NsUtility;
+using ResourceUtility = MiriLia.NsModules.ResourceDictionaries.Utility;
+
+namespace MiriLia.NsModules.ViewModel
+{
+    /// <summary>
+    /// The report tab: the report's properties and instruments, the sections added to it, and its
+    /// export into a Word template (part 007's ExportManager).
+    /// </summary>
+    public class TabReportVM : ViewModelBase
+    {
+        private RelayCommand _esportaWordCommand;
+
+        public TabReportVM(MainWindowViewModel mainVM)
+        {
+            MainVM = mainVM;
+        }
+
+        public MainWindowViewModel MainVM { get; }
+
+        /// <summary>Asks for a Word template starting from a path; the chosen file, or empty (set by the report's view).</summary>
+        public Func<string, string> SelectWordTemplateInvoke { get; set; } = path => ResourceUtility.GetOpenPath(path, string.Empty, "dotx", string.Empty, "Word (*.dotx;*.docx)|*.dotx;*.docx", false).FirstOrDefault() ?? string.Empty;
+        public Func<string, string> SelectStdTemplateInvoke { get; set; } = path => ResourceUtility.GetOpenPath(path, string.Empty, "dotx", string.Empty, "Word (*.dotx;*.docx)|*.dotx;*.docx", false).FirstOrDefault() ?? string.Empty;
+        /// <summary>The global spectra table as a spreadsheet (set by SpettriGlobaliControl).</summary>
+        public Func<byte[]> GetExcelSpettriGlobali { get; set; }
+
+        public ReportConfig Config { get; set; } = new();
+        public List<StrumentoMisurazione> Strumentazione { get; set; } = new();
+        /// <summary>The sections added to the report, in order.</summary>
+        public List<ReportTemplate> Sezioni { get; } = new();
+
+        public RelayCommand EsportaWordCommand => _esportaWordCommand ??= new RelayCommand(_ =>
+        {
+            var template = SelectWordTemplateInvoke(Config.DefaultTemplate ?? string.Empty);
+            if (string.IsNullOrEmpty(template))
+                return;
+            var path = ResourceUtility.GetSaveAsPath(Config.Cliente ?? "Report", string.Empty, "Word (*.docx)|*.docx");
+            if (!string.IsNullOrEmpty(path))
+                EsportaWord(template, path);
+        });
+
+        /// <summary>Writes the report's fields and sections into the template and saves it at saveAsPath.</summary>
+        public string EsportaWord(string templatePath, string saveAsPath)
+        {
+            var generale = new ReportTemplateGeneral
+            {
+                Cliente = Config.Cliente,
+                IndirizzoCliente = Config.IndirizzoCliente,
+                Località = Config.Località,
+                Responsabile = Config.Responsabile,
+                IndirizzoResponsabile = Config.IndirizzoResponsabile,
+                ContattiResponsabile = Config.ContattiResponsabile,
+                CertificatoResponsabile = Config.CertificatoResponsabile,
+                Sperimentatore = Config.Sperimentatore,
+                Note = Config.Note,
+                Temperatura = Config.TemperaturaAmbiente,
+                Umidità = Config.UmiditàRelativa,
+                Pressione = Config.PressioneAtmosferica,
+                MeasurementsDate = Config.MeasurementsDate,
+                Strumentazione = Strumentazione
+            };
+            return new ExportManager(ExportType.ExportWordTemplate).ExportOnWordByTemplate(generale, Sezioni, saveAsPath, templatePath);
+        }
+    }
+}
