@@ -198,7 +198,7 @@ namespace MiriLia.NsModules.NsIsolation.View
         var vm = this.DataContext as IsolationMainVM;
         if (vm != null)
         {
-            var data = _clickedTreeViewItem?.DataContext as IBuildingElement;
+            var data = _clickedTreeViewItem?.DataContext as MisurePosizione;
             if (data != null)
             {
                 var wnd = new ManualImportMeasurementView(vm, data);
