@@ -1,0 +1,43 @@
+using MiriLia.NsModules.Legacy;
+using MiriLia.NsModules.Model;
+
+namespace MiriLia.NsModules.Db
+{
+    /// <summary>A report of an open project: its stored settings and the header data it gives the templates.</summary>
+    public class NsReport
+    {
+        public NsReport(Report report, NsProject project, Licenze.License license)
+        {
+            Internal = report;
+            Project = project;
+            License = license;
+        }
+
+        public Report Internal { get; }
+        public NsProject Project { get; }
+        /// <summary>The licence under which the report was made.</summary>
+        public Licenze.License License { get; }
+        /// <summary>True for the report being written now.</summary>
+        public bool IsCurrentReport { get; set; }
+
+        /// <summary>The header data of the templates: who, where and in which conditions, from config.</summary>
+        public ReportTemplateGeneral GetReportGeneral(NsProject project, ReportConfig config) => new ReportTemplateGeneral
+        {
+            Località = config.Località,
+            Cliente = config.Cliente,
+            IndirizzoCliente = config.IndirizzoCliente,
+            Responsabile = config.Responsabile,
+            IndirizzoResponsabile = config.IndirizzoResponsabile,
+            ContattiResponsabile = config.ContattiResponsabile,
+            CertificatoResponsabile = config.CertificatoResponsabile,
+            Sperimentatore = config.Sperimentatore,
+            Note = config.Note,
+            Temperatura = config.TemperaturaAmbiente,
+            Pressione = config.PressioneAtmosferica,
+            Umidità = config.UmiditàRelativa,
+            MeasurementsDate = config.MeasurementsDate,
+            LowFrequencyAnalysis = project?.Building?.EquipmentLowFrequency ?? false,
+            HighFrequencyAnalysis = project?.Building?.EquipmentHighFrequency ?? false,
+        };
+    }
+}

@@ -1,0 +1,55 @@
+using System.Collections.Generic;
+using System.Linq;
+using MiriLia.NsUtility;
+
+namespace MiriLia.NsModules.Model
+{
+    /// <summary>
+    /// The measurements of a document, as its tree node shows them: octave spectra, third-octave
+    /// spectra and the other measures, each group a section that can be chosen as a whole.
+    /// </summary>
+    public class NsCategoryMisure : TreeViewElementBase
+    {
+        public List<Misura> OctaveMeasures => Section(TreeViewItemType.Octave).Misure;
+        public List<Misura> ThirdOctaveMeasures => Section(TreeViewItemType.ThirdOctave).Misure;
+
+        private readonly List<NamedSection> _sections = new List<NamedSection>();
+
+        /// <summary>The sections of the document: one per kind of measure it holds.</summary>
+        public IEnumerable<NamedSection> Sections => _sections.Where(s => s.Misure.Count > 0);
+
+        private NamedSection Section(TreeViewItemType tipo)
+        {
+            var section = _sections.FirstOrDefault(s => s.Tipo == tipo);
+            if (section == null)
+            {
+                section = new NamedSection(tipo) { Parent = this, Id = Id + tipo };
+                _sections.Add(section);
+            }
+            return section;
+        }
+
+        /// <summary>Puts the measurement in the section of its kind.</summary>
+        public void Add(Misura misura)
+        {
+            var tipo = misura.Metadata is NsModules.Db.OctaveMeasureDoc omd
+                ? (omd.Third ? TreeViewItemType.ThirdOctave : TreeViewItemType.Octave)
+                : TreeViewItemType.Measure;
+            var section = Section(tipo);
+            misura.Parent = section;
+            section.Misure.Add(misura);
+        }
+
+        public void Remove(NamedSection section) => _sections.Remove(section);
+
+        public override TreeViewElementBase FindElementById(string id) =>
+            Id == id ? this : FindElementById(id, Sections.Cast<TreeViewElementBase>().ToList());
+
+        public override void SetUnmodified()
+        {
+            foreach (var section in Sections)
+                section.SetUnmodified();
+            Status = ModifyStatus.None;
+        }
+    }
+}
