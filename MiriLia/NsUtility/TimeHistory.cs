@@ -73,6 +73,37 @@ namespace MiriLia.NsUtility
             return values;
         }
 
+        /// <summary>
+        /// A spectral series read from a CSV (or text) file: the first row holds the band centre
+        /// frequencies, each other row the levels per band; the rows are start, start + period ms,
+        /// and so on. Cells are separated by ';' (decimal comma allowed) or ','; a first column
+        /// whose header is not a frequency (e.g. a time label) is skipped.
+        /// </summary>
+        public static (TimeHistory, double[]) FromCsvWithBands(string path, DateTime start, double period)
+        {
+            var righe = File.ReadAllLines(path).Where(r => !string.IsNullOrWhiteSpace(r)).ToList();
+            if (righe.Count == 0)
+                return (new TimeHistory { Period = period }, []);
+            char separatore = righe[0].Contains(';') ? ';' : ',';
+            double? Numero(string cella) =>
+                double.TryParse(separatore == ';' ? cella.Trim().Replace(',', '.') : cella.Trim(),
+                    System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var v) ? v : null;
+            var intestazione = righe[0].Split(separatore);
+            int primaColonna = Numero(intestazione[0]) == null ? 1 : 0;
+            var bande = intestazione.Skip(primaColonna).Select(c => Numero(c) ?? double.NaN).ToArray();
+            var valori = righe.Skip(1)
+                .Select(r => r.Split(separatore).Skip(primaColonna).Select(c => Numero(c) ?? double.NaN).ToArray())
+                .ToArray();
+            var th = new TimeHistory
+            {
+                Name = Path.GetFileNameWithoutExtension(path),
+                Period = period,
+                Timestamps = Enumerable.Range(0, valori.Length).Select(i => start.AddMilliseconds(i * period)).ToArray(),
+                Values = valori
+            };
+            return (th, bande);
+        }
+
         private TimeHistory Seleziona(Func<DateTime, bool> tieni)
         {
             var indici = Enumerable.Range(0, Count).Where(i => tieni(Timestamps[i])).ToArray();

@@ -5,11 +5,51 @@ namespace MiriLia.NsModules.Db
     /// </summary>
     public class OctaveMeasureDoc : MeasureDoc
     {
+        public OctaveMeasureDoc() { }
+
+        /// <summary>A spectrum entered by hand: its label, weighting, period (ms), kind (INST, AVG, MAX, MIN), time constant and bands.</summary>
+        public OctaveMeasureDoc(string label, string ponderation, double period, string spectreAverageType, string spectreAverageWeight, List<double> bands, string name)
+        {
+            Id = Guid.NewGuid().ToString();
+            measureId = Id;
+            Label = label;
+            this.ponderation = ponderation;
+            this.period = period;
+            this.spectreAverageType = spectreAverageType;
+            spectreType = spectreAverageType;
+            this.spectreAverageWeight = spectreAverageWeight;
+            this.bands = bands;
+            Third = bands.Count > 8;
+            this.name = name;
+        }
+
+        /// <summary>The symbol of the spectrum, e.g. LZFmax 1/3.</summary>
+        public string Label { get; set; }
+        /// <summary>Frequency weighting: Z, A or C.</summary>
+        public string ponderation { get; set; }
+        /// <summary>INST, AVG, MAX or MIN.</summary>
+        public string spectreAverageType { get; set; }
+        /// <summary>Time constant: LIN, FAST or SLOW.</summary>
+        public string spectreAverageWeight { get; set; }
+
+        /// <summary>
+        /// The symbol of a spectrum (IEC 61672): L, the weighting, the time constant (F, S; none for
+        /// LIN or an average), eq for an average, max/min, then 1/3 or 1/1 for the band width.
+        /// </summary>
+        public static string SetLabel(string ponderation, bool third, string spectreAverageWeight, string spectreAverageType)
+        {
+            string costante = spectreAverageType == "AVG" ? string.Empty : spectreAverageWeight switch { "FAST" => "F", "SLOW" => "S", _ => string.Empty };
+            string tipo = spectreAverageType switch { "AVG" => "eq", "MAX" => "max", "MIN" => "min", _ => string.Empty };
+            return $"L{ponderation}{costante}{tipo} {(third ? "1/3" : "1/1")}";
+        }
+
         public List<double> bands { get; set; } = new List<double>();
         /// <summary>True for a third-octave spectrum, false for an octave one.</summary>
         public bool Third { get; set; }
         /// <summary>"AVG" for an averaged spectrum; otherwise the spectrum is a time history.</summary>
         public string spectreType { get; set; }
+        /// <summary>False when the measurement is left out of the analyses of its element.</summary>
+        public bool Active { get; set; } = true;
         [Newtonsoft.Json.JsonIgnore]
         public bool IsAverage => spectreType == "AVG";
         /// <summary>Only a spectrum recorded in time can hold a decay.</summary>

@@ -25,6 +25,9 @@ public class Building
     public double HighFrequencyBand { get; set; } = 5000;
     public bool EquipmentLowFrequency { get; set; }
     public bool EquipmentHighFrequency { get; set; }
+    /// <summary>The sessions the building wizard downloaded, to become the project's documents.</summary>
+    [Newtonsoft.Json.JsonIgnore]
+    public List<Dl5> Misurazioni { get; set; } = new();
 
     public static IEnumerable<Room> GetAllRoom(IEnumerable<Apartment> apartments) => apartments.SelectMany(a => a.Rooms);
 
