@@ -10,6 +10,8 @@ namespace MiriLia.NsModules.Db
         public string name { get; set; }
         /// <summary>Name of the measured series (e.g. LAeq).</summary>
         public string parameter { get; set; }
+        /// <summary>Frequency weighting: Z, A or C.</summary>
+        public string ponderation { get; set; }
         /// <summary>Sampling period in milliseconds.</summary>
         public double period { get; set; }
         /// <summary>Metadata as downloaded: its id names the document when Id is not set.</summary>

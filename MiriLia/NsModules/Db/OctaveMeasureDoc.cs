@@ -25,8 +25,6 @@ namespace MiriLia.NsModules.Db
 
         /// <summary>The symbol of the spectrum, e.g. LZFmax 1/3.</summary>
         public string Label { get; set; }
-        /// <summary>Frequency weighting: Z, A or C.</summary>
-        public string ponderation { get; set; }
         /// <summary>INST, AVG, MAX or MIN.</summary>
         public string spectreAverageType { get; set; }
         /// <summary>Time constant: LIN, FAST or SLOW.</summary>
