@@ -12,6 +12,8 @@ namespace MiriLia.NsModules
         public List<ClasseTerritoriale> ClassiTerritoriali { get; set; } = new List<ClasseTerritoriale>();
         /// <summary>Standard of the equal-loudness curves used by the tonal search.</summary>
         public PhonLevelNormative Iso { get; set; }
+        /// <summary>Prominence (dB) over both adjacent bands that makes a tonal component (null: the search's own).</summary>
+        public double? TonaleSpicco { get; set; }
         /// <summary>Tonal penalties of the corrected level.</summary>
         public PenaltyTonale PenaltyTonale { get; set; } = new PenaltyTonale();
         /// <summary>The standard's daily time slots (reference times of the LAeq,TR).</summary>

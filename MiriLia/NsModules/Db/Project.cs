@@ -78,6 +78,9 @@ public class ReportConfig
 public class ProjectConfig
 {
     public string NormativaDiRiferimentoName { get; set; }
+    /// <summary>The reference standard of the settings with that name (null when there is none).</summary>
+    [Newtonsoft.Json.JsonIgnore]
+    public Normativa NormativaDiRiferimento => Configurator.Instance.MainSettings2.Normative.FirstOrDefault(n => n.Name == NormativaDiRiferimentoName);
     public MiriLia.NsUtility.ClasseTerritoriale ClasseTerritoriale { get; set; }
     public List<decimal> Percentili { get; set; } = new();
     public MiriLia.NsUtility.MetodoCalcoloTonale MetodoCalcoloTonale { get; set; }
