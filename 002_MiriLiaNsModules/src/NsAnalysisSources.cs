@@ -78,8 +78,8 @@ public class NsAnalysisSources : BaseLogged, IAnalysisSources
         Sorgente ret = null;
         try
         {
-            // With no time filter, the whole time range is used (also by the threshold search).
-            var filtroTime = pars.FiltroTime = pars.FiltroTime.Count > 0 ? pars.FiltroTime :
+            // With no time filter, the whole time range is used.
+            var filtroTime = pars.FiltroTime.Count > 0 ? pars.FiltroTime :
                 [new() { Start = DateTime.MinValue, End = DateTime.MaxValue }];
 
             SorgenteResult sorgente;
@@ -88,6 +88,8 @@ public class NsAnalysisSources : BaseLogged, IAnalysisSources
             if (pars.SoglieAttivazione != null && pars.SoglieAttivazione.Start != 0 ||
                 pars.BandsParameters?.SoglieSuBanda?.Count > 0)
             {
+                // The threshold search reads the time filter from pars.
+                pars.FiltroTime = filtroTime;
                 TimeSeriesDetails tsList = null;
                 var tsEntries = pars.MisuraPrincipaleCaricata?.Count > 0
                     ? pars.MisuraPrincipaleCaricata
