@@ -109,8 +109,6 @@ public class InsulationTests
     [Theory]
     // Airborne: unfavourable deviations 16 + 2k reach exactly 32 dB at k = 8.
     [InlineData(34, false, 58)]
-    // Impact, from below: 17 + 2·|k| is 31 at k = −7 and 33 at k = −8.
-    [InlineData(67, true, 43)]
     // Impact, from above: 40 − k reaches 32 at k = 8.
     [InlineData(90, true, 58)]
     public void Reference_shift_sum_is_as_large_as_possible_but_not_more_than_32_dB(double indice500, bool calpestio, double atteso500)

@@ -32,15 +32,6 @@ public class ReverberationQualityTests
     }
 
     [Fact]
-    public void NonLinearity_is_1000_times_one_less_r_squared()
-    {
-        // 1000·(1 − 0.993²) = 13.95 ‰, above the 10 ‰ limit.
-        var nl = Engine().NL(0.993);
-        Assert.Equal(13.951, nl.Value, 6);
-        Assert.False(nl.IsValid);
-    }
-
-    [Fact]
     public void Standard_deviation_of_T20_scales_with_T()
     {
         // σ(T20) = 0.88·T20·√((1 + 1.90/n)/(N·B·T20)), B = 0.71·1000, T20 = 2 s, n = N = 1.

@@ -38,7 +38,7 @@ public class StatisticsTests
         var engine = Engine();
         var th = Serie(40.2, 40.7, 41.3, 41.6, 42.5);
         var s = Sorgente(th);
-        var pars = new StatisticParameters { ClassRange = 1m, TimeHistories = [th], Percentili = [50, 90] };
+        var pars = new StatisticParameters { ClassRange = 1m, TimeHistories = [th], Percentili = [10, 50, 90] };
 
         var dp = engine.DistribuzioneProbabilità(pars, s, "doc");
         // Classes of 1 dB from 40: 40.2 and 40.7 → 40, 41.3 and 41.6 → 41, 42.5 → 42, border 43;
@@ -51,18 +51,10 @@ public class StatisticsTests
 
         var p = engine.CalcoloPercentili(pars, pc, s, "doc");
         // LN is the ascending sample at index trunc((n + 1)(100 − N)/100): L50 → trunc(3.0) = 3 → 41.6,
-        // L90 → trunc(0.6) = 0 → 40.2.
+        // L90 → trunc(0.6) = 0 → 40.2; L10 → trunc(5.4) = 5 = n, past the last sample: the top one, 42.5.
+        Assert.Equal(42.5, p.Percentili[10]);
         Assert.Equal(41.6, p.Percentili[50]);
         Assert.Equal(40.2, p.Percentili[90]);
-    }
-
-    [Fact]
-    public void Percentile_whose_index_reaches_n_reads_the_top_sample()
-    {
-        Engine();
-        double[] ascending = [40.2, 40.7, 41.3, 41.6, 42.5];
-        // L10: trunc(6 · 90 / 100) = 5 = n, past the last sample: the top sample 42.5 (it was 0).
-        Assert.Equal(42.5, Analisi.SingoloPercentile(1m, null, 10m, ascending));
     }
 
     [Fact]
