@@ -48,6 +48,9 @@ public class EquipmentTests
         var engine = Engine(false);
         // L'n = L + 10·lg(A/A0), A = 0.16·50/1.0 = 8: 62.3 − 3.0 − 10·lg(10·0.5/(0.16·50)) = 62.3 − 3.0 + 2.0.
         Assert.Equal(61.3, engine.LASmax_n(new() { [0] = [60, 62, 64] }, new(), T, 50), 6);
+        // Engineering: the band's 62.3 sums to 62.0 (1 dB steps), K = 10·lg(1.0/0.5) unrounded.
+        engine.EngineeringMethod = true;
+        Assert.Equal(62.0 - 10 * Math.Log10(2) + 2.0, engine.LASmax_n(new() { [1000] = [60, 62, 64] }, new() { [1000] = [0] }, T, 50), 6);
     }
 
     [Theory]
