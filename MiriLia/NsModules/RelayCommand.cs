@@ -21,6 +21,4 @@ public class RelayCommand : ICommand
     public bool CanExecute(object parameter) => _canExecute == null || _canExecute(parameter);
 
     public void Execute(object parameter) => _execute(parameter);
-
-    public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
 }

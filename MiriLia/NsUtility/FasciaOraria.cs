@@ -33,7 +33,7 @@ public class FasciaOraria : TimeSlot
             if (intervallo.Start > start) start = intervallo.Start;
             if (intervallo.End < end) end = intervallo.End;
             if (end > start)
-                ret.Add(new IntervalliPerFasciaEGiorno { Giorno = giorno, Intervallo = new IntervalloDateTime(start, end) { Id = intervallo.Id } });
+                ret.Add(new IntervalliPerFasciaEGiorno { Intervallo = new IntervalloDateTime(start, end) { Id = intervallo.Id } });
         }
         return ret;
     }
@@ -55,6 +55,5 @@ public enum WeekDays
 /// <summary>The part of an interval inside a time slot on one day (the day the slot opens).</summary>
 public class IntervalliPerFasciaEGiorno
 {
-    public DateTime Giorno { get; set; }
     public IntervalloDateTime Intervallo { get; set; }
 }
