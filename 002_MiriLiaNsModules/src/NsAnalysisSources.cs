@@ -626,14 +626,9 @@ public class NsAnalysisSources : BaseLogged, IAnalysisSources
     SorgenteResult FiltraPerSoglieRelative(Dictionary<string, List<Raven.Client.Documents.Operations.TimeSeries.TimeSeriesRangeResult>> tsList, SourceParameters pars)
     {
         var riferimento = tsList[pars.MisuraRiferimento].SelectMany(r => r.Entries).ToDictionary(e => e.Timestamp, e => e.Values[0]);
-        var principale = tsList[pars.MisuraPrincipale].SelectMany(r => r.Entries).Where(e => riferimento.ContainsKey(e.Timestamp)).ToArray();
-        var differenza = new TimeHistory
-        {
-            Timestamps = principale.Select(e => e.Timestamp).ToArray(),
-            Values = principale.Select(e => new[] { e.Values[0] - riferimento[e.Timestamp] }).ToArray(),
-            Period = principale.Length > 1 ? (principale[1].Timestamp - principale[0].Timestamp).TotalMilliseconds : 0
-        };
-        return FiltraPerSoglieAssolute(differenza, pars);
+        var differenza = tsList[pars.MisuraPrincipale].SelectMany(r => r.Entries).Where(e => riferimento.ContainsKey(e.Timestamp))
+            .Select(e => new TimeSeriesEntry { Timestamp = e.Timestamp, Values = [e.Values[0] - riferimento[e.Timestamp]] });
+        return FiltraPerSoglieAssolute(TimeSerie.ToTimeHistory(pars.MisuraPrincipale, differenza, 0), pars);
     }
     #endregion
 

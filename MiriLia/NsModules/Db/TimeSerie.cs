@@ -58,7 +58,7 @@ public static partial class TimeSerie
         return session.TimeSeriesFor(docId, name).Get(from, to);
     }
 
-    private static TimeHistory ToTimeHistory(string name, IEnumerable<TimeSeriesEntry> entries, double period)
+    internal static TimeHistory ToTimeHistory(string name, IEnumerable<TimeSeriesEntry> entries, double period)
     {
         var list = entries.ToList();
         if (period == 0 && list.Count > 1)
