@@ -35,7 +35,7 @@ public class PeriodoMaggiorRumore
                 if (migliore.Fine != default)
                     ret.Add(new PeriodoMaggiorRumore
                     {
-                        Giorno = parte.Giorno,
+                        Giorno = (parte.Intervallo.Start - fascia.Start.TimeOfDay).Date,
                         Fascia = fascia.Name,
                         Intervallo = new IntervalloDateTime(migliore.Fine - finestra, migliore.Fine),
                         Leq = migliore.Leq
