@@ -1,0 +1,56 @@
+using System.Windows;
+using MiriLia.NsModules.ViewModel;
+using MiriLia.NsUtility;
+
+namespace MiriLia.NsModules.View
+{
+    /// <summary>
+    /// The application settings dialog over AppSettingsVM: the standards and the time bands of the
+    /// one selected, each band edited in FasciaOrariaView.
+    /// </summary>
+    public partial class AppSettingsView : ResourceDictionaries.View.OkCancelWindow
+    {
+        public AppSettingsView(AppSettingsVM vm)
+        {
+            InitializeComponent();
+            DataContext = vm;
+            OkCommand = vm.OkCommand;
+        }
+
+        private AppSettingsVM VM => (AppSettingsVM)DataContext;
+
+        /// <summary>Edits fascia (a new one when null) among the selected standard's bands; the band edited, or null.</summary>
+        private FasciaOraria EditFascia(FasciaOraria fascia)
+        {
+            var vm = new FasciaOrariaVM(VM.MainVM as MainWindowViewModel, VM.FasceOrarie, VM.IsReadOnly, fascia);
+            return new FasciaOrariaView { DataContext = vm }.ShowDialog(this, VM.MainVM).GetValueOrDefault() ? vm.FasciaOraria : null;
+        }
+
+        private void AggiungiFascia_Click(object sender, RoutedEventArgs e)
+        {
+            if (VM.FasceOrarie != null && EditFascia(null) is FasciaOraria fascia)
+            {
+                VM.FasceOrarie.Add(fascia);
+                ListFasce.Items.Refresh();
+            }
+        }
+
+        private void ModificaFascia_Click(object sender, RoutedEventArgs e)
+        {
+            if (ListFasce.SelectedItem is FasciaOraria selected && EditFascia(selected) is FasciaOraria fascia)
+            {
+                VM.FasceOrarie[VM.FasceOrarie.IndexOf(selected)] = fascia;
+                ListFasce.Items.Refresh();
+            }
+        }
+
+        private void EliminaFascia_Click(object sender, RoutedEventArgs e)
+        {
+            if (ListFasce.SelectedItem is FasciaOraria selected)
+            {
+                VM.FasceOrarie.Remove(selected);
+                ListFasce.Items.Refresh();
+            }
+        }
+    }
+}
