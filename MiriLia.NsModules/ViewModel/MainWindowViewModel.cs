@@ -11,7 +11,7 @@ namespace MiriLia.NsModules.ViewModel
     /// from it. It holds what the screens share: the busy state, the messages to the user, the
     /// selected tree element.
     /// </summary>
-    public class MainWindowViewModel : MainVMBase
+    public partial class MainWindowViewModel : MainVMBase
     {
         private bool _isBusy;
         private string _busyMessage = ResourceDictionaries.Utility.LoadString("BusyMessageDef");

@@ -1,0 +1,64 @@
+using System;
+using MiriLia.NsModules.Db;
+using MiriLia.NsUtility;
+
+namespace MiriLia.NsModules.ViewModel
+{
+    /// <summary>
+    /// View model of a measurement's plot pane: its id and title, the spectral view models that
+    /// go with it, and the axis settings asked of the user (AxisSettings, set by the view that
+    /// opens the dialog) and given to the plot (SetAxis, set by the view that holds the plot).
+    /// </summary>
+    public class PlotVM : ViewModelBase
+    {
+        private string _title = string.Empty;
+        private SpectralHistogramVM _spectralHistogramVM;
+        private SpectralProfileVM _spectralProfileVM;
+
+        public PlotVM(MainWindowViewModel mainVM, ModulesEnum module)
+        {
+            MainVM = mainVM;
+            Module = module;
+        }
+
+        public string Id { get; } = Guid.NewGuid().ToString();
+
+        public MainWindowViewModel MainVM { get; set; }
+
+        public ModulesEnum Module { get; }
+
+        public string Title { get => _title; set { _title = value; OnPropertyChanged(nameof(Title)); } }
+
+        public SpectralHistogramVM SpectralHistogramVM { get => _spectralHistogramVM; set { _spectralHistogramVM = value; OnPropertyChanged(nameof(SpectralHistogramVM)); } }
+
+        public SpectralProfileVM SpectralProfileVM { get => _spectralProfileVM; set { _spectralProfileVM = value; OnPropertyChanged(nameof(SpectralProfileVM)); } }
+
+        /// <summary>Asks the user for axis settings (null when cancelled).</summary>
+        public Func<MainWindowViewModel, SetAxisScaleParameter, AxisSettingsVM> AxisSettings { get; set; }
+
+        /// <summary>Applies axis settings to the plot; false when the plot rejects them.</summary>
+        public Func<AxisSettingsVM, bool> SetAxis { get; set; }
+
+        /// <summary>The settings the user chose in the dialog, or null without a dialog or when cancelled.</summary>
+        public AxisSettingsVM RaiseAxisSettings(SetAxisScaleParameter par)
+        {
+            return AxisSettings?.Invoke(MainVM, par);
+        }
+
+        /// <summary>Gives the settings to the plot; false when there is no plot or it rejects them.</summary>
+        public bool RaiseSetAxisEvent(AxisSettingsVM settings)
+        {
+            return SetAxis?.Invoke(settings) ?? false;
+        }
+
+        /// <summary>Asks the user for axis settings and gives them to the plot.</summary>
+        public virtual void SetAxisScale(SetAxisScaleParameter par)
+        {
+            var settings = RaiseAxisSettings(par);
+            if (settings != null)
+            {
+                RaiseSetAxisEvent(settings);
+            }
+        }
+    }
+}
