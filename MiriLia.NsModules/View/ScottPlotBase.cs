@@ -1,0 +1,312 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Windows;
+using System.Windows.Input;
+using log4net;
+using MiriLia.Modules.Plotter;
+using MiriLia.NsModules.Db;
+using MiriLia.NsModules.ViewModel;
+using MiriLia.NsUtility;
+using ScottPlot;
+using ScottPlot.Plottable;
+
+namespace MiriLia.NsModules.View
+{
+    /// <summary>
+    /// Base of the plots drawn on a ScottPlot control: the control and its plot, the plotted
+    /// series (Signals) with the samples of the last one (_xs, _ys) and their ranges, the vertical
+    /// and horizontal cursors (by key), the tooltips that show the values under a cursor and the
+    /// highlighted zones. A cursor that is dragged hands the values under it to the main view
+    /// model's plot commands.
+    /// </summary>
+    public class ScottPlotBase : PlotBase
+    {
+        protected MainWindowViewModel wp;
+        protected double[] _xs = Array.Empty<double>();
+        protected double[] _ys = Array.Empty<double>();
+        protected double _minX, _maxX, _minY, _maxY;
+        protected List<CursorBase> _cursori = new List<CursorBase>();
+        protected UnitàDiMisura _unitàDiMisura = UnitàDiMisura.NonDefinito;
+        protected ScalaGrafica _scalaGrafica = ScalaGrafica.Lineare;
+        /// <summary>Plottables of each highlighted zone, by the id of what it highlights.</summary>
+        protected Dictionary<string, List<IPlottable>> _evidenziazioni = new Dictionary<string, List<IPlottable>>();
+        private readonly Dictionary<int, Tooltip> _tooltips = new Dictionary<int, Tooltip>();
+
+        public ScottPlotBase(WpfPlot control, MainWindowViewModel mainVM)
+        {
+            Control = control;
+            wp = mainVM;
+            if (Control != null)
+            {
+                Control.SizeChanged += Control_SizeChanged;
+                Control.MouseUp += OmMouseUp;
+            }
+        }
+
+        public string Id { get; } = Guid.NewGuid().ToString();
+
+        public WpfPlot Control { get; }
+
+        public Plot PlotCtl => Control.Plot;
+
+        protected MainWindowViewModel _mainVM => wp;
+
+        protected ILog Log => LogManager.GetLogger(GetType());
+
+        /// <summary>The plotted series, by id.</summary>
+        public Dictionary<string, ScatterPlot> Signals { get; } = new Dictionary<string, ScatterPlot>();
+
+        public Dictionary<int, NsVerticalLine> VerticalCursors { get; } = new Dictionary<int, NsVerticalLine>();
+
+        public Dictionary<int, NsHorizontalLine> HorizontalCursors { get; } = new Dictionary<int, NsHorizontalLine>();
+
+        /// <summary>X where a cursor placed without a position goes when the series starts elsewhere than at its own X.</summary>
+        protected virtual double FirstValueOffsetx => _xs.Length > 0 ? _xs[0] : 0;
+
+        /// <summary>Fills _xs (OLE Automation dates) and _ys (first column) from a time history.</summary>
+        protected void GetSignalPoints(TimeHistory th)
+        {
+            _xs = th.Timestamps.Select(t => t.ToOADate()).ToArray();
+            _ys = th.Values.Select(v => v.Length > 0 ? v[0] : double.NaN).ToArray();
+        }
+
+        /// <summary>
+        /// Takes the time and level ranges of a time history and, unless preserveZoom, shows them.
+        /// </summary>
+        protected void SetAxisLimits(TimeHistory th, bool preserveZoom)
+        {
+            if (th.Count == 0)
+                return;
+            _minX = th.Timestamps[0].ToOADate();
+            _maxX = th.Timestamps[^1].ToOADate();
+            var values = th.Values.Where(v => v.Length > 0 && !double.IsNaN(v[0])).Select(v => v[0]).ToList();
+            if (values.Count > 0)
+            {
+                _minY = values.Min();
+                _maxY = values.Max();
+            }
+            if (!preserveZoom)
+                PlotCtl.SetAxisLimits(_minX, _maxX, _minY, _maxY);
+        }
+
+        /// <summary>Shows the time window from min to max (OLE Automation dates).</summary>
+        public void SpostaAreaVisibile(double min, double max)
+        {
+            if (max > min)
+            {
+                PlotCtl.SetAxisLimitsX(min, max);
+                Control.Render(false);
+            }
+        }
+
+        /// <summary>
+        /// Applies the axis settings: the level range when it is not empty and, on a time plot,
+        /// the width of the time window from its left edge. False without settings.
+        /// </summary>
+        public virtual bool SetAxis(AxisSettingsVM settings)
+        {
+            if (settings == null)
+                return false;
+            if (settings.RangeAmplitude.End > settings.RangeAmplitude.Start)
+                PlotCtl.SetAxisLimitsY(settings.RangeAmplitude.Start, settings.RangeAmplitude.End);
+            if (settings.ShowTimeAxis && settings.SizeTempo is TimeSpan span && span > TimeSpan.Zero)
+            {
+                var xMin = PlotCtl.GetAxisLimits().XMin;
+                PlotCtl.SetAxisLimitsX(xMin, DateTime.FromOADate(xMin).Add(span).ToOADate());
+            }
+            Control.Render(false);
+            return true;
+        }
+
+        public virtual void SetAxisX(Intervallo<double> intervallo)
+        {
+            PlotCtl.SetAxisLimitsX(intervallo.Start, intervallo.End);
+            Control.Render(false);
+        }
+
+        public virtual void SetAxisY(Intervallo<double> intervallo)
+        {
+            SetAxisY(intervallo.Start, intervallo.End);
+        }
+
+        public void SetAxisY(double start, double end)
+        {
+            PlotCtl.SetAxisLimitsY(start, end);
+            Control.Render(false);
+        }
+
+        public virtual void Refresh()
+        {
+            Control.Render(false);
+        }
+
+        /// <summary>Keeps the unit of the series redrawn; the plots that draw it replace its points.</summary>
+        public virtual void RefreshTimeHistory(string id, TimeHistory newTh, UnitàDiMisura um, bool render = true)
+        {
+            _unitàDiMisura = um;
+        }
+
+        /// <summary>A plot with no audio cursor has no cursor to move.</summary>
+        public virtual void SynchAudioCursor(DateTime position)
+        {
+        }
+
+        /// <summary>Takes the highlighted zone of id (every one when null) off the plot.</summary>
+        public virtual void ClearHighlight(string? id = null, bool maschere = false)
+        {
+            foreach (var key in _evidenziazioni.Keys.Where(k => id == null || k == id).ToList())
+            {
+                foreach (var p in _evidenziazioni[key])
+                    PlotCtl.Remove(p);
+                _evidenziazioni.Remove(key);
+            }
+            Control.Render(false);
+        }
+
+        /// <summary>The plot as an image.</summary>
+        public Bitmap GetCurrentBitmap(double width = 0, double height = 0)
+        {
+            return PlotCtl.GetBitmap();
+        }
+
+        /// <summary>Shows (true) or takes away the legend of the series.</summary>
+        protected virtual void ShowLegend(bool showLegend)
+        {
+            PlotCtl.Legend(showLegend);
+        }
+
+        /// <summary>
+        /// Shows (show) or takes away vertical cursor id (a new id when -1) at objInitialPosition
+        /// (a number or a date; the default position when null); returns its id.
+        /// </summary>
+        protected virtual int ViewVerticalCursor(bool show, int id = -1, object objInitialPosition = null, Color? color = null, bool enableDrag = true)
+        {
+            if (id == -1)
+                id = VerticalCursors.Count == 0 ? 0 : VerticalCursors.Keys.Max() + 1;
+            if (VerticalCursors.TryGetValue(id, out var esistente))
+            {
+                PlotCtl.Remove(esistente.Line);
+                VerticalCursors.Remove(id);
+            }
+            if (show)
+            {
+                var line = PlotCtl.AddVerticalLine(GetVCursorDefPositionX(objInitialPosition), color ?? Color.Black);
+                var cursor = new NsVerticalLine(line, id, this) { DragEnabled = enableDrag, PositionLabel = true };
+                line.Dragged += (s, e) => VLineDragged(id);
+                VerticalCursors.Add(id, cursor);
+            }
+            Control.Render(false);
+            return id;
+        }
+
+        /// <summary>X of a new vertical cursor: the position given, else the middle of the X axis.</summary>
+        protected virtual double GetVCursorDefPositionX(object objInitialPosition)
+        {
+            return objInitialPosition switch
+            {
+                double d => d,
+                DateTime dt => dt.ToOADate(),
+                _ => PlotCtl.XAxis.Dims.IsNan ? FirstValueOffsetx : PlotCtl.XAxis.Dims.Center,
+            };
+        }
+
+        /// <summary>Y of a new horizontal cursor: the position given, else the middle of the Y axis.</summary>
+        protected virtual double GetHCursorDefPositionY(double? initialPosition)
+        {
+            return initialPosition ?? (PlotCtl.YAxis.Dims.IsNan ? 0 : PlotCtl.YAxis.Dims.Center);
+        }
+
+        /// <summary>Shows the cursors when they are hidden and hides them when they are shown.</summary>
+        protected void ShowHideCursor()
+        {
+            var show = !VerticalCursors.Values.Concat<NsLineBase>(HorizontalCursors.Values).Any(c => c.IsVisible);
+            foreach (var c in VerticalCursors.Values.Concat<NsLineBase>(HorizontalCursors.Values))
+                c.IsVisible = show;
+            Control.Render(false);
+        }
+
+        /// <summary>Puts vertical cursor key at x.</summary>
+        protected void PosizionaCursoreVerticale(int key, double x)
+        {
+            if (VerticalCursors.TryGetValue(key, out var cursor))
+            {
+                cursor.X = x;
+                Control.Render(false);
+            }
+        }
+
+        /// <summary>Puts cursor key at x (y for a horizontal one); drag acts as if the user had dragged it there.</summary>
+        public virtual void PosizonaCursore(int key, double x, bool vertical, string plotIndex = "", bool drag = false, bool isModified = true, string? vistaId = null)
+        {
+            if (vertical && VerticalCursors.TryGetValue(key, out var v))
+            {
+                v.X = x;
+                if (drag)
+                    VLineDragged(key, isModified, vistaId);
+            }
+            else if (!vertical && HorizontalCursors.TryGetValue(key, out var h))
+            {
+                ((HLine)h.Line).Y = x;
+                if (drag)
+                    HLineDragged(key);
+            }
+            Control.Render(false);
+        }
+
+        /// <summary>The points of every series nearest to the X of vertical cursor key.</summary>
+        protected virtual List<GraphicPoint> GetPointNearestX(int key, out int pointPrecisionX)
+        {
+            pointPrecisionX = 0;
+            var points = new List<GraphicPoint>();
+            if (VerticalCursors.TryGetValue(key, out var cursor))
+            {
+                foreach (var signal in Signals.Where(s => s.Value.Xs?.Length > 0))
+                {
+                    var p = signal.Value.GetPointNearestX(cursor.X);
+                    points.Add(new GraphicPoint(p.x, p.y, p.index, signal.Value.Label ?? signal.Key));
+                }
+            }
+            return points;
+        }
+
+        /// <summary>Hands the values under the dragged vertical cursor to the plot commands and shows them.</summary>
+        protected virtual void VLineDragged(int key, bool isModified = true, string? vistaId = null)
+        {
+            var points = GetPointNearestX(key, out var precision);
+            if (points.Count > 0)
+            {
+                _mainVM?.ComandiGrafici.SetVCursorPosition(points, precision, true, key, isModified, plot: _mainVM.Plot);
+                ViewInfo(key, (points[precision].pointX, points[precision].pointY), true);
+            }
+        }
+
+        /// <summary>Hands the value under the dragged horizontal cursor to the plot commands.</summary>
+        protected virtual void HLineDragged(int key)
+        {
+            if (HorizontalCursors.TryGetValue(key, out var cursor))
+                _mainVM?.ComandiGrafici.SetHCursorPosition(0, ((HLine)cursor.Line).Y, false, key);
+        }
+
+        /// <summary>Shows, beside cursor key, the text of the point p.</summary>
+        public virtual void ViewInfo(int key, (double, double) p, bool vertical)
+        {
+            if (_tooltips.TryGetValue(key, out var old))
+                PlotCtl.Remove(old);
+            _tooltips[key] = PlotCtl.AddTooltip(CursorPositionFormatter(vertical ? $"V{key}" : $"H{key}", vertical, vertical ? p.Item1 : p.Item2) + Environment.NewLine + p.Item2.ToString("N1"), p.Item1, p.Item2);
+            Control.Render(false);
+        }
+
+        protected virtual void Control_SizeChanged(object sender, SizeChangedEventArgs e)
+        {
+            Control.Render(false);
+        }
+
+        /// <summary>At the end of a drag the plot is drawn again at its new limits.</summary>
+        protected virtual void OmMouseUp(object sender, MouseButtonEventArgs e)
+        {
+            Control.Render(false);
+        }
+    }
+}
