@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows;
-using System.Windows.Input;
+using MouseButtonEventArgs = System.Windows.Input.MouseButtonEventArgs;
 using log4net;
 using MiriLia.Modules.Plotter;
 using MiriLia.NsModules.Db;
@@ -33,6 +33,11 @@ namespace MiriLia.NsModules.View
         /// <summary>Plottables of each highlighted zone, by the id of what it highlights.</summary>
         protected Dictionary<string, List<IPlottable>> _evidenziazioni = new Dictionary<string, List<IPlottable>>();
         private readonly Dictionary<int, Tooltip> _tooltips = new Dictionary<int, Tooltip>();
+        private readonly List<IPlottable> _punti = new List<IPlottable>();
+        /// <summary>X of the first sample when the time axis starts at zero (offsetZero), else 0.</summary>
+        protected double _origineX;
+        /// <summary>Range of the colour axis (heat maps); NaN on the other plots.</summary>
+        protected double _minZ = double.NaN, _maxZ = double.NaN;
 
         public ScottPlotBase(WpfPlot control, MainWindowViewModel mainVM)
         {
@@ -207,7 +212,7 @@ namespace MiriLia.NsModules.View
             return objInitialPosition switch
             {
                 double d => d,
-                DateTime dt => dt.ToOADate(),
+                DateTime dt => dt.ToOADate() - _origineX,
                 _ => PlotCtl.XAxis.Dims.IsNan ? FirstValueOffsetx : PlotCtl.XAxis.Dims.Center,
             };
         }
@@ -297,6 +302,255 @@ namespace MiriLia.NsModules.View
             _tooltips[key] = PlotCtl.AddTooltip(CursorPositionFormatter(vertical ? $"V{key}" : $"H{key}", vertical, vertical ? p.Item1 : p.Item2) + Environment.NewLine + p.Item2.ToString("N1"), p.Item1, p.Item2);
             Control.Render(false);
         }
+
+        #region IPlotter
+
+        /// <summary>
+        /// Draws time history th as series id (parameter is its name in the legend) and places
+        /// cursori on it. clear takes away what was drawn before; offsetZero starts the time axis
+        /// at zero; preserveZoom keeps the limits shown. Returns the index of the sample nearest to
+        /// the first cursor (-1 without cursors) and the series' colour.
+        /// </summary>
+        public virtual (int, Color?) TimeHistory(TimeHistory th, string id, string parameter, List<Cursor> cursori, double sampleFreq, UnitàDiMisura um, bool clear = true, Color? misuraColor = null, string bandLabelY = null, int lineWeight = 1, string bandLabelX = null, bool showPuntiValore = false, bool preserveZoom = false, bool offsetZero = true, bool cursorSemiWidth = false)
+        {
+            if (clear)
+            {
+                PlotCtl.Clear();
+                Signals.Clear();
+                VerticalCursors.Clear();
+                HorizontalCursors.Clear();
+                _tooltips.Clear();
+                _evidenziazioni.Clear();
+                _punti.Clear();
+            }
+            _unitàDiMisura = um;
+            GetSignalPoints(th);
+            _origineX = offsetZero && _xs.Length > 0 ? _xs[0] : 0;
+            _xs = _xs.Select(x => x - _origineX).ToArray();
+            if (!_signalsColor.TryGetValue(id, out var color) || misuraColor != null)
+            {
+                color = misuraColor ?? _colorManagerPlot.NextColour();
+                _signalsColor[id] = color;
+            }
+            var signal = PlotCtl.AddScatterStep(_xs, _ys, color, lineWeight, parameter);
+            Signals[id] = signal;
+            PlotCtl.YAxis.Label(bandLabelY ?? um.ToString());
+            if (bandLabelX != null)
+                PlotCtl.XAxis.Label(bandLabelX);
+            SetAxisLimits(th, true);
+            _minX -= _origineX;
+            _maxX -= _origineX;
+            if (!preserveZoom && _xs.Length > 0)
+                PlotCtl.SetAxisLimits(_minX, _maxX, _minY, _maxY);
+            if (showPuntiValore)
+                ShowPoints(true);
+            var nearest = -1;
+            foreach (var c in cursori ?? new List<Cursor>())
+            {
+                AddCursor(c);
+                if (cursorSemiWidth && _xs.Length > 1 && VerticalCursors.TryGetValue(c.Id, out var v))
+                    v.X += (_xs[1] - _xs[0]) / 2;
+                if (nearest == -1 && VerticalCursors.TryGetValue(c.Id, out var primo) && _xs.Length > 0)
+                    nearest = Array.IndexOf(_xs, GetPointNearestX(primo.X));
+            }
+            Control.Render(false);
+            return (nearest, color);
+        }
+
+        /// <summary>Shows on X the range of another plot's axis (the plots of one measurement move together).</summary>
+        public virtual void AxesChanged(ScottPlot.Renderable.Axis yAxis, ScottPlot.Renderable.AxisDimensions xAxisDim = null)
+        {
+            var dims = xAxisDim ?? yAxis.Dims;
+            if (!dims.IsNan)
+            {
+                PlotCtl.SetAxisLimitsX(dims.Min, dims.Max);
+                Control.Render(false);
+            }
+        }
+
+        /// <summary>Puts cursor key of this type at newPos.</summary>
+        public virtual void CursorAlign(int key, CursorType type, double newPos, bool isModified = true)
+        {
+            PosizonaCursore(key, newPos, type != CursorType.Orizzontale, isModified: isModified);
+        }
+
+        /// <summary>Range of the values of the series drawn last.</summary>
+        public Intervallo<double> RangeValori => new Intervallo<double> { Start = _minY, End = _maxY };
+
+        /// <summary>The plot's tab became active: the plot is drawn again.</summary>
+        public void TabAttivo()
+        {
+            Refresh();
+        }
+
+        /// <summary>Draws series id again from newTh on the linear or logarithmic level scale.</summary>
+        public void ChangeScale(string id, TimeHistory newTh, ScalaGrafica scalaGrafica)
+        {
+            _scalaGrafica = scalaGrafica;
+            if (Signals.TryGetValue(id, out var signal))
+            {
+                GetSignalPoints(newTh);
+                signal.Ys = _ys;
+                if (scalaGrafica == ScalaGrafica.Logaritmica)
+                    ToLogScale(signal);
+                else
+                    PlotCtl.YAxis.TickLabelFormat(y => y.ToString("N1"));
+                PlotCtl.AxisAutoY();
+                Control.Render(false);
+            }
+        }
+
+        /// <summary>Puts the series' levels on a logarithmic axis: log10 of each, labelled with the level.</summary>
+        protected void ToLogScale(ScatterPlot signal)
+        {
+            signal.Ys = signal.Ys.Select(y => y > 0 ? Math.Log10(y) : double.NaN).ToArray();
+            LogScaleFormat(signal.Ys);
+        }
+
+        /// <summary>Labels the ticks of a logarithmic level axis with the levels (10 to the tick).</summary>
+        protected virtual void LogScaleFormat(double[] ys)
+        {
+            PlotCtl.YAxis.TickLabelFormat(y => Math.Pow(10, y).ToString("N1"));
+        }
+
+        /// <summary>X of the sample nearest to point (point itself without samples).</summary>
+        public double GetPointNearestX(double point)
+        {
+            return _xs.Length == 0 ? point : _xs.MinBy(x => Math.Abs(x - point));
+        }
+
+        /// <summary>
+        /// Draws series id again from newTh; returns its lowest and highest level, its energy mean
+        /// (10 log10 of the mean of 10^(L/10)) and its highest level.
+        /// </summary>
+        public (double MinMax, double Max, double Fonometrica, double Lamax) RedrawTimeHistory(string id, TimeHistory newTh, string parameter, double sampleFreq, UnitàDiMisura um, bool showPuntiValore = false, bool preserveZoom = false, bool offsetZero = true)
+        {
+            var color = _signalsColor.TryGetValue(id, out var c) ? c : (Color?)null;
+            if (Signals.TryGetValue(id, out var old))
+            {
+                PlotCtl.Remove(old);
+                Signals.Remove(id);
+            }
+            TimeHistory(newTh, id, parameter, null, sampleFreq, um, false, color, null, 1, null, showPuntiValore, preserveZoom, offsetZero);
+            var valori = _ys.Where(y => !double.IsNaN(y)).ToList();
+            if (valori.Count == 0)
+                return (double.NaN, double.NaN, double.NaN, double.NaN);
+            var fonometrica = 10 * Math.Log10(valori.Average(l => Math.Pow(10, l / 10)));
+            return (valori.Min(), valori.Max(), fonometrica, valori.Max());
+        }
+
+        /// <summary>Hides the cursors shown and gives their keys, to show them again with RestoreCursoreHidden.</summary>
+        public void HideAllCursors(out List<int> vcursors, out List<int> hcursors)
+        {
+            vcursors = VerticalCursors.Where(c => c.Value.IsVisible).Select(c => c.Key).ToList();
+            hcursors = HorizontalCursors.Where(c => c.Value.IsVisible).Select(c => c.Key).ToList();
+            foreach (var k in vcursors)
+                VerticalCursors[k].IsVisible = false;
+            foreach (var k in hcursors)
+                HorizontalCursors[k].IsVisible = false;
+            Control.Render(false);
+        }
+
+        public void RestoreCursoreHidden(List<int> vcursors, List<int> hcursors)
+        {
+            foreach (var k in vcursors.Where(VerticalCursors.ContainsKey))
+                VerticalCursors[k].IsVisible = true;
+            foreach (var k in hcursors.Where(HorizontalCursors.ContainsKey))
+                HorizontalCursors[k].IsVisible = true;
+            Control.Render(false);
+        }
+
+        public void RemoveCursor(int key, bool vertical)
+        {
+            if (vertical && VerticalCursors.Remove(key, out var v))
+                PlotCtl.Remove(v.Line);
+            else if (!vertical && HorizontalCursors.Remove(key, out var h))
+                PlotCtl.Remove(h.Line);
+            Control.Render(false);
+        }
+
+        /// <summary>Marks (show) or unmarks every sample of the series drawn.</summary>
+        public void ShowPoints(bool show)
+        {
+            foreach (var p in _punti)
+                PlotCtl.Remove(p);
+            _punti.Clear();
+            if (show)
+            {
+                foreach (var signal in Signals.Values)
+                {
+                    for (var i = 0; i < signal.Xs.Length; i++)
+                        _punti.Add(PlotCtl.AddMarkerDraggable(signal.Xs[i], signal.Ys[i], MarkerShape.openCircle, 5, signal.Color));
+                }
+            }
+            Control.Render(false);
+        }
+
+        /// <summary>Places cursor c: a vertical one at its time, a horizontal one in the middle of the levels.</summary>
+        public void AddCursor(Cursor c)
+        {
+            if (c.Type == CursorType.Orizzontale)
+            {
+                if (HorizontalCursors.Remove(c.Id, out var old))
+                    PlotCtl.Remove(old.Line);
+                var line = PlotCtl.AddHorizontalLine(GetHCursorDefPositionY(null), Color.Black);
+                line.DragEnabled = true;
+                line.Dragged += (s, e) => HLineDragged(c.Id);
+                HorizontalCursors.Add(c.Id, new NsHorizontalLine(line, c.Id, this) { PositionLabel = true });
+            }
+            else
+            {
+                ViewVerticalCursor(true, c.Id, c.Position);
+            }
+        }
+
+        /// <summary>Shows the intervals of source s as zones the user edits.</summary>
+        public void SorgenteEdit(Sorgente s)
+        {
+            ClearHighlight(s.Id);
+            _evidenziazioni[s.Id] = s.Intervalli.Select(i => (IPlottable)PlotCtl.AddHorizontalSpan(i.Start.ToOADate() - _origineX, i.End.ToOADate() - _origineX)).ToList();
+            Control.Render(false);
+        }
+
+        public (double Min, double Max) GetMinMaxX()
+        {
+            var limits = PlotCtl.GetDataLimits();
+            return (limits.XMin, limits.XMax);
+        }
+
+        public (double Min, double Max) GetMinMaxY()
+        {
+            var limits = PlotCtl.GetDataLimits();
+            return (limits.YMin, limits.YMax);
+        }
+
+        public (double Min, double Max) GetMinMaxZ()
+        {
+            return (_minZ, _maxZ);
+        }
+
+        /// <summary>The time window shown.</summary>
+        public (DateTime Min, DateTime Max) GetCurrentMinMaxTime()
+        {
+            var limits = PlotCtl.GetAxisLimits();
+            return (DateTime.FromOADate(limits.XMin + _origineX), DateTime.FromOADate(limits.XMax + _origineX));
+        }
+
+        /// <summary>The level range shown.</summary>
+        public (double Min, double Max) GetCurrentMinMaxAmplitude()
+        {
+            var limits = PlotCtl.GetAxisLimits();
+            return (limits.YMin, limits.YMax);
+        }
+
+        /// <summary>The frequency range shown (Hz) on a log10 frequency axis.</summary>
+        public (double Min, double Max) GetCurrentMinMaxFrequency()
+        {
+            var limits = PlotCtl.GetAxisLimits();
+            return (Math.Pow(10, limits.XMin), Math.Pow(10, limits.XMax));
+        }
+
+        #endregion
 
         protected virtual void Control_SizeChanged(object sender, SizeChangedEventArgs e)
         {
