@@ -39,6 +39,21 @@ namespace MiriLia.NsModules.ViewModel
         /// <summary>Applies axis settings to the plot; false when the plot rejects them.</summary>
         public Func<AxisSettingsVM, bool> SetAxis { get; set; }
 
+        /// <summary>True while the plot can still move its time window in a direction (true: right, towards the end).</summary>
+        public Func<bool, bool> IsAlignToBorder { get; set; }
+
+        /// <summary>Move the plot's time window left or right by a span (set by the view that holds the plot).</summary>
+        public Action<TimeSpan> SliceMoveLeft { get; set; }
+
+        public Action<TimeSpan> SliceMoveRight { get; set; }
+
+        /// <summary>Raised to show the whole measurement again on the overview map and the plots it drives.</summary>
+        public event Action PlotMapResetEvent;
+
+        private RelayCommand _resetCommand;
+
+        public RelayCommand ResetCommand => _resetCommand ??= new RelayCommand(_ => PlotMapResetEvent?.Invoke());
+
         /// <summary>The settings the user chose in the dialog, or null without a dialog or when cancelled.</summary>
         public AxisSettingsVM RaiseAxisSettings(SetAxisScaleParameter par)
         {
