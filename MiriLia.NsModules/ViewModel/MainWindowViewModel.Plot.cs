@@ -9,6 +9,18 @@ namespace MiriLia.NsModules.ViewModel
         /// <summary>The plot of the measurement open.</summary>
         public PlotVM Plot { get => _plot; set { _plot = value; OnPropertyChanged(nameof(Plot)); } }
 
+        /// <summary>The plots open, by the id of the view that shows each.</summary>
+        public System.Collections.Generic.Dictionary<string, PlotVM> Plots { get; } = new System.Collections.Generic.Dictionary<string, PlotVM>();
+
+        /// <summary>
+        /// The command that asks the user for the axis settings of the plot open and gives them to
+        /// it (the parameter, when a SetAxisScaleParameter, says which axes).
+        /// </summary>
+        public RelayCommand GetAxisScaleCommand()
+        {
+            return new RelayCommand(p => Plot?.SetAxisScale(p as Db.SetAxisScaleParameter ?? new Db.SetAxisScaleParameter()), p => Plot != null);
+        }
+
         /// <summary>The plot commands (a program may set its own).</summary>
         public PlotCommands ComandiGrafici { get => _comandiGrafici ??= new PlotCommands(this); set => _comandiGrafici = value; }
     }

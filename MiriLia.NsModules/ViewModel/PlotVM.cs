@@ -9,7 +9,7 @@ namespace MiriLia.NsModules.ViewModel
     /// go with it, and the axis settings asked of the user (AxisSettings, set by the view that
     /// opens the dialog) and given to the plot (SetAxis, set by the view that holds the plot).
     /// </summary>
-    public class PlotVM : ViewModelBase
+    public class PlotVM : ViewModelBase, IDisposable
     {
         private string _title = string.Empty;
         private SpectralHistogramVM _spectralHistogramVM;
@@ -74,6 +74,17 @@ namespace MiriLia.NsModules.ViewModel
             {
                 RaiseSetAxisEvent(settings);
             }
+        }
+
+        /// <summary>Lets go of the plot and of the view's callbacks when the view closes.</summary>
+        public void Dispose()
+        {
+            AxisSettings = null;
+            SetAxis = null;
+            IsAlignToBorder = null;
+            SliceMoveLeft = null;
+            SliceMoveRight = null;
+            PlotMapResetEvent = null;
         }
     }
 }
