@@ -1,4 +1,5 @@
 using MiriLia.NsModules.Db;
+using MiriLia.NsModules.Interfaces;
 using MiriLia.NsModules.NsIsolation;
 using MiriLia.NsUtility;
 using Newtonsoft.Json;
@@ -10,7 +11,7 @@ namespace MiriLia.NsModules;
 /// noise, with its source positions.
 /// </summary>
 [JsonObject(IsReference = true)]
-public class BuildingPartition : IBuildingElement, IBuildingReport
+public class BuildingPartition : IBuildingElement, IBuildingReport, IIndexesContainer
 {
     public BuildingPartition()
     {
@@ -91,6 +92,84 @@ public class BuildingPartition : IBuildingElement, IBuildingReport
 
     [JsonIgnore]
     public bool IsComplete => Posizioni.Count > 0 && Posizioni.All(p => p.IsComplete);
+
+    /// <summary>The insulation indexes of all the positions together, in the measured bands and in octaves.</summary>
+    public IndexesValues Indexes { get; set; } = new();
+    public IndexesValues IndexesOct { get; set; } = new();
+    /// <summary>The indexes as the report gives them (InitIndexList).</summary>
+    [JsonIgnore]
+    public List<IndexValues> IndexesReview { get; set; } = new();
+    [JsonIgnore]
+    public ModifyStatus Status { get; set; }
+
+    /// <summary>The bands of the partition's measurements, from low to high.</summary>
+    public IEnumerable<double> GetBands() =>
+        GetMeasures().OfType<OctaveMeasureDoc>().SelectMany(m => m.bands).Distinct().OrderBy(b => b);
+
+    /// <summary>
+    /// The values (given at valueBands) at the bands; NaN at a band they lack. Levels are given at
+    /// the bands of the reverberation times of their position.
+    /// </summary>
+    public static double[] FiltraBande(double[] bands, IEnumerable<double> values, IEnumerable<double> valueBands)
+    {
+        var valori = values?.ToArray() ?? [];
+        var bande = valueBands?.ToList() ?? [];
+        return bands.Select(b => bande.IndexOf(b) is var i && i >= 0 && i < valori.Length ? valori[i] : double.NaN).ToArray();
+    }
+
+    /// <summary>The energy average over the positions of the source room level at each band (ISO 16283-1).</summary>
+    public double[] GetLemittente(double[] bands) => MediaPosizioni(bands, p => p.Lemittente, true);
+
+    public double[] GetLricevente(double[] bands) => MediaPosizioni(bands, p => p.Lricevente, true);
+
+    public double[] GetLfondo(double[] bands) => MediaPosizioni(bands, p => p.Lfondo, true);
+
+    /// <summary>The arithmetic mean over the positions of the reverberation time (ms) at each band.</summary>
+    public double[] GetRiverberi(double[] bands) => MediaPosizioni(bands, p => p.Riverberi, false);
+
+    private double[] MediaPosizioni(double[] bands, Func<SourcePosition, double[]> valori, bool energetica)
+    {
+        var perPosizione = Posizioni.Select(p => FiltraBande(bands, valori(p), p.ReverberationTime.Keys)).ToList();
+        return bands.Select((b, i) =>
+        {
+            var v = perPosizione.Select(p => p[i]).Where(double.IsFinite).ToList();
+            if (v.Count == 0)
+                return double.NaN;
+            return energetica ? 10 * Math.Log10(v.Average(x => Math.Pow(10, x / 10))) : v.Average();
+        }).ToArray();
+    }
+
+    /// <summary>
+    /// Gives the indexes of the partition and of its positions their description, their per band
+    /// values with the reference curve and the shifted one (through the single-number value at the
+    /// reference frequency), and their verdict against the limits of the unit's class.
+    /// </summary>
+    public void InitIndexList(Dictionary<IndexEnum, string> descrizioni, Dictionary<double, double> riferimentoAereo,
+        Dictionary<double, double> riferimentoImpatto, IEnumerable<(IndexEnum? Key, LimitForClass limit)> limiti)
+    {
+        IndexesReview = IndexList(Indexes, descrizioni, riferimentoAereo, riferimentoImpatto, limiti);
+        foreach (var p in Posizioni)
+            p.IndexesReview = IndexList(p.Indexes, descrizioni, riferimentoAereo, riferimentoImpatto, limiti);
+    }
+
+    private static List<IndexValues> IndexList(IndexesValues indexes, Dictionary<IndexEnum, string> descrizioni,
+        Dictionary<double, double> riferimentoAereo, Dictionary<double, double> riferimentoImpatto, IEnumerable<(IndexEnum? Key, LimitForClass limit)> limiti)
+    {
+        var frequenza = indexes.Parameters.ReferenceFrequency ?? 500;
+        var list = new List<IndexValues>();
+        foreach (var item in indexes.Values.Values.Where(v => !double.IsNaN(v.Value)))
+        {
+            var riferimento = item.Id.ToNoiseType() == NoiseType.Impact ? riferimentoImpatto : riferimentoAereo;
+            var spostamento = riferimento != null && riferimento.TryGetValue(frequenza, out var r) ? item.Value - r : 0;
+            item.Description = descrizioni?.GetValueOrDefault(item.Id) ?? item.Description;
+            item.Values = indexes.Bands.Zip(item.ValuesPerBand, (b, v) => new BandValue { Band = b, Value = v }).ToList();
+            item.Reference = indexes.Bands.Select(b => riferimento != null && riferimento.TryGetValue(b, out var v) ? new BandValue { Band = b, Value = v } : null).ToList();
+            item.ShiftedReference = item.Reference.Select(v => v == null ? null : new BandValue { Band = v.Band, Value = v.Value + spostamento }).ToList();
+            item.SetCompliance(limiti?.FirstOrDefault(l => l.Key == item.Id).limit?.Value);
+            list.Add(item);
+        }
+        return list;
+    }
 
     public override string ToString() => Display;
 }

@@ -1,5 +1,6 @@
 using MiriLia.NsModules.Configurazione;
 using MiriLia.NsModules.ResourceDictionaries;
+using MiriLia.NsUtility;
 using Newtonsoft.Json;
 
 namespace MiriLia.NsModules;
@@ -55,6 +56,44 @@ public class Configurator
     }
 
     public string LoadLayout(LayoutConfig layout) => MainSettings2.Layouts.GetValueOrDefault(layout);
+
+    /// <summary>
+    /// The reference curves of the insulation rating per band (UNI EN ISO 717-1, airborne and facade,
+    /// with the spectra of C and Ctr) and of the impact rating (UNI EN ISO 717-2), in third-octave and
+    /// octave bands.
+    /// </summary>
+    public Dictionary<double, InsulationReferenceValues> AirborneReferences { get; set; } = Riferimenti(
+        [33, 36, 39, 42, 45, 48, 51, 52, 53, 54, 55, 56, 56, 56, 56, 56],
+        [-29, -26, -23, -21, -19, -17, -15, -13, -12, -11, -10, -9, -9, -9, -9, -9],
+        [-20, -20, -18, -16, -15, -14, -13, -12, -11, -9, -8, -9, -10, -11, -13, -15],
+        [36, 45, 52, 55, 56], [-21, -14, -8, -5, -4], [-14, -10, -7, -4, -6]);
+
+    public Dictionary<double, InsulationReferenceValues> ImpactReferences { get; set; } = Riferimenti(
+        [62, 62, 62, 62, 62, 62, 61, 60, 59, 58, 57, 54, 51, 48, 45, 42], null, null, [67, 67, 65, 62, 49], null, null);
+
+    private static readonly double[] Terzi = [100, 125, 160, 200, 250, 315, 400, 500, 630, 800, 1000, 1250, 1600, 2000, 2500, 3150];
+    private static readonly double[] Ottave = [125, 250, 500, 1000, 2000];
+
+    private static Dictionary<double, InsulationReferenceValues> Riferimenti(double[] terzi, double[] c, double[] ctr,
+        double[] ottave, double[] ottaveC, double[] ottaveCtr)
+    {
+        var ret = Terzi.Select((b, i) => (b, i)).ToDictionary(x => x.b, x => new InsulationReferenceValues
+            { Third = terzi[x.i], C = c?[x.i] ?? 0, Ctr = ctr?[x.i] ?? 0 });
+        for (int i = 0; i < Ottave.Length; i++)
+        {
+            ret[Ottave[i]].Octave = ottave[i];
+            ret[Ottave[i]].OctaveC = ottaveC?[i] ?? 0;
+            ret[Ottave[i]].OctaveCtr = ottaveCtr?[i] ?? 0;
+        }
+        return ret;
+    }
+
+    /// <summary>The reference curve the index is rated by (impact or airborne), at those of the bands it has.</summary>
+    public static Dictionary<double, InsulationReferenceValues> GetReferenceByIndex(IndexEnum index, double[] bands)
+    {
+        var riferimenti = index.ToNoiseType() == NoiseType.Impact ? Instance.ImpactReferences : Instance.AirborneReferences;
+        return bands.Where(riferimenti.ContainsKey).ToDictionary(b => b, b => riferimenti[b]);
+    }
 
     /// <summary>The building measurement or rating standard with this name, or null.</summary>
     public NsUtility.NormativaBuilding GetNormativaBuilding(string name) =>

@@ -2,6 +2,38 @@ namespace MiriLia.NsUtility
 {
     public static class FunzioniMatematiche
     {
+        /// <summary>Reference sound pressure (Pa) of the sound pressure level.</summary>
+        public const double P0 = 2e-5;
+
+        /// <summary>The series with each level (dB) as sound pressure p0·10^(L/20) (Pa), rounded to the given decimals.</summary>
+        public static TimeHistory dBToPascal(TimeHistory th, int decimali) => new()
+        {
+            Name = th.Name,
+            Period = th.Period,
+            Timestamps = th.Timestamps,
+            Values = th.Values.Select(r => r?.Select(l => Math.Round(P0 * Math.Pow(10, l / 20), decimali)).ToArray()).ToArray()
+        };
+
+        /// <summary>The level (dB) of the sound pressure p (Pa), 20·lg(p/p0), rounded to the given decimals.</summary>
+        public static double PascalToDb(double p, int decimali) => Math.Round(20 * Math.Log10(p / P0), decimali);
+
+        /// <summary>
+        /// Schroeder's backward integration (ISO 3382-2) of the sound pressures p sampled every dt
+        /// seconds: at each sample the root of the energy that remains from it to the end,
+        /// √(Σ_(k≥i) p_k²·dt), so that its level falls as the decay's integrated energy.
+        /// </summary>
+        public static double[] Schroeder(double[] p, double dt)
+        {
+            var ret = new double[p.Length];
+            double energia = 0;
+            for (int i = p.Length - 1; i >= 0; i--)
+            {
+                energia += p[i] * p[i] * dt;
+                ret[i] = Math.Sqrt(energia);
+            }
+            return ret;
+        }
+
         /// <summary>
         /// Energy mean of levels in dB: 10·lg((1/n)·Σ10^(L/10)).
         /// </summary>

@@ -26,6 +26,12 @@ public enum IndexEnum
     [Description("L'nT")] LPrimenT,
     [Description("LASmax")] RasMax,
     [Description("LAeq")] Raeq,
+    // Variants the octave values are kept under their class index (ToClassKey).
+    BARRIER_INS,
+    BARRIER_INS_D,
+    BARRIER_INS_N,
+    ISOLATION_OF_FACADE_SPACE,
+    DNT_LAMAX,
 }
 
 public static class IndexEnumExtension
@@ -38,7 +44,9 @@ public static class IndexEnumExtension
     {
         IndexEnum.Ln or IndexEnum.LPrimen or IndexEnum.LPrimenT => NoiseType.Impact,
         IndexEnum.D2mn or IndexEnum.D2mnT or IndexEnum.Dtr2mn or IndexEnum.Dtr2mn2
-            or IndexEnum.Dls2mn or IndexEnum.Dls2mnT or IndexEnum.RPrime45 or IndexEnum.RPrimetrs => NoiseType.Facade,
+            or IndexEnum.Dls2mn or IndexEnum.Dls2mnT or IndexEnum.RPrime45 or IndexEnum.RPrimetrs
+            or IndexEnum.BARRIER_INS or IndexEnum.BARRIER_INS_D or IndexEnum.BARRIER_INS_N
+            or IndexEnum.ISOLATION_OF_FACADE_SPACE => NoiseType.Facade,
         IndexEnum.RasMax => NoiseType.AssoluteImpactNoiseLevel,
         IndexEnum.Raeq => NoiseType.AbsoluteContinuousNoiseLevel,
         _ => NoiseType.Airborne,
@@ -50,6 +58,15 @@ public static class IndexEnumExtension
     /// </summary>
     public static bool IsLevel(this IndexEnum index) => index.ToNoiseType() is NoiseType.Impact
         or NoiseType.AssoluteImpactNoiseLevel or NoiseType.AbsoluteContinuousNoiseLevel;
+
+    /// <summary>The index whose values a variant shares (as the octave values keep them); otherwise the index itself.</summary>
+    public static IndexEnum ToClassKey(this IndexEnum index) => index switch
+    {
+        IndexEnum.BARRIER_INS or IndexEnum.ISOLATION_OF_FACADE_SPACE => IndexEnum.Dls2mn,
+        IndexEnum.BARRIER_INS_D or IndexEnum.BARRIER_INS_N => IndexEnum.Dls2mnT,
+        IndexEnum.DNT_LAMAX => IndexEnum.DnT,
+        _ => index,
+    };
 
     /// <summary>The index whose symbol is the given code, or null when no index has it.</summary>
     public static IndexEnum? FromDescription(string code) =>

@@ -22,6 +22,12 @@ public class IndexValues
     public double? ValueCtr_100_5000 { get; set; }
     public double TotalUntowardDeviation { get; set; }
     public string PlotBase64 { get; set; }
+    /// <summary>The index per band, in the order of the bands it was computed at.</summary>
+    public double[] ValuesPerBand { get; set; } = [];
+    /// <summary>The index, its reference curve and the shifted reference at each band (null where the curve has no value).</summary>
+    public List<BandValue> Values { get; set; } = new();
+    public List<BandValue> Reference { get; set; } = new();
+    public List<BandValue> ShiftedReference { get; set; } = new();
     public double? Limit { get; private set; }
     public PassFailEnum? Compliance { get; private set; }
 
@@ -35,4 +41,11 @@ public class IndexValues
         Compliance = limit == null ? null
             : (Id.IsLevel() ? Value <= limit : Value >= limit) ? PassFailEnum.Compliant : PassFailEnum.NonCompliant;
     }
+}
+
+/// <summary>A value at a frequency band (Hz).</summary>
+public class BandValue
+{
+    public double Band { get; set; }
+    public double Value { get; set; }
 }

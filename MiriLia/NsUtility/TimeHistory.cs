@@ -25,6 +25,19 @@ namespace MiriLia.NsUtility
         public double ValoreSpicco { get; set; }
         public int Count => Timestamps.Length;
 
+        /// <summary>The values of the given column, one per record.</summary>
+        public double[] GetValuesAt(int column) => Values.Select(v => v[column]).ToArray();
+
+        /// <summary>A copy of the series with every value of the records outside the interval (Start..End, both included) set to 0.</summary>
+        public TimeHistory ZeroOutside(IntervalloDateTime intervallo) => new()
+        {
+            Name = Name,
+            Period = Period,
+            ValoreSpicco = ValoreSpicco,
+            Timestamps = Timestamps,
+            Values = Values.Select((v, i) => Timestamps[i] >= intervallo.Start && Timestamps[i] <= intervallo.End ? v : new double[v.Length]).ToArray()
+        };
+
         /// <summary>The last record whose value in the given column equals value, or -1.</summary>
         public int LastIndexOf(double value, int column) =>
             Array.FindLastIndex(Values, v => v != null && column < v.Length && v[column] == value);

@@ -31,5 +31,40 @@ public class Apartment
     /// <summary>The equipment standard can still change while no equipment of the unit has measurements.</summary>
     public bool CanSelectEquipmentNorm() => Rooms.SelectMany(r => r.Impianti).All(e => !e.GetMeasures().Any());
 
+    /// <summary>
+    /// Prepares the indexes of the unit's partitions for the report against the limits of the
+    /// unit's class in the standard, and the levels of its equipment.
+    /// </summary>
+    public void InitIndexes(Dictionary<IndexEnum, string> descrizioni, Dictionary<double, double> riferimentoAereo,
+        Dictionary<double, double> riferimentoImpatto, NormativaBuilding normativa)
+    {
+        var limiti = normativa?.Indexes.SelectMany(i => i.Limits, (index, limit) => (index.Key, limit))
+            .Where(x => x.limit.ClassId == ClasseEdificioId).ToList();
+        foreach (var room in Rooms)
+        {
+            foreach (var partition in room.Partitions)
+                partition.InitIndexList(descrizioni, riferimentoAereo, riferimentoImpatto, limiti);
+            foreach (var equipment in room.Impianti)
+            {
+                equipment.IndexesReview = equipment.Indexes.GetLevelIndexes().Where(l => !double.IsNaN(l.Value))
+                    .Select(l => new IndexValues { Id = l.Key, Value = l.Value, Description = descrizioni?.GetValueOrDefault(l.Key) }).ToList();
+                foreach (var index in equipment.IndexesReview)
+                    index.SetCompliance(limiti?.FirstOrDefault(l => l.Key == index.Id).limit?.Value);
+            }
+        }
+    }
+
+    public void ClearIndexList()
+    {
+        foreach (var partition in Rooms.SelectMany(r => r.Partitions))
+        {
+            partition.IndexesReview.Clear();
+            foreach (var p in partition.Posizioni)
+                p.IndexesReview.Clear();
+        }
+        foreach (var equipment in Rooms.SelectMany(r => r.Impianti))
+            equipment.IndexesReview.Clear();
+    }
+
     public override string ToString() => Name;
 }

@@ -70,5 +70,22 @@ public class BuildingEquipment : ViewModelBase, IBuildingElement, IBuildingRepor
     [JsonIgnore]
     public bool IsComplete => Misure.Take(2).Any(m => m.IsComplete);
 
+    [JsonIgnore]
+    public List<IndexValues> IndexesReview { get; set; } = new();
+
+    public IEnumerable<double> GetBands() =>
+        GetMeasures().OfType<OctaveMeasureDoc>().SelectMany(m => m.bands).Distinct().OrderBy(b => b);
+
+    /// <summary>
+    /// The background levels per band: each band of the background measurement (the third slot)
+    /// with the column of the time history at its place.
+    /// </summary>
+    public Dictionary<double, double[]> GetFondo(TimeHistory fondo)
+    {
+        var bands = Misure[2].Misure.OfType<OctaveMeasureDoc>().FirstOrDefault()?.bands ?? new();
+        return bands.Select((b, i) => (b, i)).Where(x => fondo.Values.All(v => x.i < v.Length))
+            .ToDictionary(x => x.b, x => fondo.Values.Select(v => v[x.i]).ToArray());
+    }
+
     public override string ToString() => Display;
 }

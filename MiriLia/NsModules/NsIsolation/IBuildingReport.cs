@@ -13,4 +13,8 @@ public interface IBuildingReport
     Room Ricevente { get; }
     Room Emittente { get; }
     IEnumerable<SourcePosition> Posizioni { get; }
+    /// <summary>The indexes as the report gives them.</summary>
+    List<IndexValues> IndexesReview { get; }
+    /// <summary>The bands of the element's measurements, from low to high.</summary>
+    IEnumerable<double> GetBands();
 }

@@ -1,4 +1,5 @@
 using MiriLia.NsModules.Db;
+using MiriLia.NsModules.Interfaces;
 using MiriLia.NsUtility;
 using Newtonsoft.Json;
 
@@ -10,7 +11,7 @@ namespace MiriLia.NsModules.NsIsolation;
 /// decays.
 /// </summary>
 [JsonObject(IsReference = true)]
-public class SourcePosition : IBuildingElement
+public class SourcePosition : IBuildingElement, IIndexesContainer
 {
     public static readonly MeasureType[] TIPI_MISURA =
         { MeasureType.Emitter, MeasureType.Receiver, MeasureType.ReceiverBGN, MeasureType.Reverbation };
@@ -41,6 +42,37 @@ public class SourcePosition : IBuildingElement
     public MisurePosizione[] Misure { get; set; }
     public Dictionary<double, double> ReverberationTime { get; set; } = new();
     public Dictionary<double, double> ReverberationTimeDB { get; set; } = new();
+    /// <summary>The insulation indexes of this position, in the measured bands and in octaves.</summary>
+    public IndexesValues Indexes { get; set; } = new();
+    public IndexesValues IndexesOct { get; set; } = new();
+    [JsonIgnore]
+    public List<IndexValues> IndexesReview { get; set; } = new();
+    /// <summary>The averaged source, receiving and background levels (dB) at the bands of ReverberationTime.</summary>
+    [JsonIgnore]
+    public double[] Lemittente { get; set; } = [];
+    [JsonIgnore]
+    public double[] Lricevente { get; set; } = [];
+    [JsonIgnore]
+    public double[] Lfondo { get; set; } = [];
+    /// <summary>The reverberation times (ms) in the order of their bands.</summary>
+    [JsonIgnore]
+    public double[] Riverberi => ReverberationTime.Values.ToArray();
+
+    /// <summary>The decays set by hand for the reverberation measurement with this id, per band (of the impulse response or of the interrupted source).</summary>
+    public Dictionary<double, Decadimento> GetDecadimenti(bool impulse, string misuraId) =>
+        (impulse ? Misure[3].DecadimentiImpulse : Misure[3].DecadimentiSource).GetValueOrDefault(misuraId);
+
+    /// <summary>Keeps the decay set by hand at the band for the reverberation measurement at the given place of its slot.</summary>
+    public void SetDecadimento(SettoriDecadimento dinamica, int misura, bool impulse, double band, Decadimento dec)
+    {
+        var id = Misure[3].Misure.ElementAtOrDefault(misura)?.Id;
+        if (id == null)
+            return;
+        var decadimenti = impulse ? Misure[3].DecadimentiImpulse : Misure[3].DecadimentiSource;
+        if (!decadimenti.ContainsKey(id))
+            decadimenti[id] = new();
+        decadimenti[id][band] = dec;
+    }
 
     /// <summary>
     /// Puts the measurement in the slot of its kind; background measurements of either spelling
