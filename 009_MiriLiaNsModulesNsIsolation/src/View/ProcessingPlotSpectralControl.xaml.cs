@@ -12,7 +12,6 @@ using MiriLia.NsModules.ResourceDictionaries.ViewModel;
 using MiriLia.NsModules.View;
 using MiriLia.NsModules.ViewModel;
 using MiriLia.NsUtility;
-using ScottPlot.Plottables;
 using Telerik.Windows.Controls;
 using Point = System.Windows.Point;
 

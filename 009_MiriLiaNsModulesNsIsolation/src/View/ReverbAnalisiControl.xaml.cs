@@ -1,6 +1,4 @@
 using MiriLia.NsModules.ViewModel;
-using MiriLia.NsModules.View.Usercontrol;
-using MiriLia.NsModules.View.Window;
 using MiriLia.NsModules.NsIsolation.ViewModel;
 using System;
 using System.Linq;

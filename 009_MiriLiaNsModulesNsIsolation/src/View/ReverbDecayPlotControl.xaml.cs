@@ -4,7 +4,6 @@ using MiriLia.NsModules.NsIsolation.View.ScottPlott;
 using MiriLia.NsModules.NsIsolation.ViewModel;
 using MiriLia.NsModules.NsIsolation.ViewModel.Reverberation;
 using MiriLia.NsModules.NsIsolation.ViewModel.Tabulati;
-using MiriLia.NsModules.Utility.Base;
 using MiriLia.NsModules.ViewModel;
 using System;
 using System.Linq;

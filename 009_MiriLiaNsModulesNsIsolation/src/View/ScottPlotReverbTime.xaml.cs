@@ -11,7 +11,6 @@ using ScottPlot;
 using ScottPlot.Control;
 using ScottPlot.Plottable;
 using ScottPlot.Ticks;
-using Galdetix.NsEnvironment.Instrument;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

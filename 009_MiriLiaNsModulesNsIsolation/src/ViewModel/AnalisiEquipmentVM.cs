@@ -5,11 +5,9 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
     using NsEnvironment;
     using ResourceDictionaries;
     using Telerik.Windows.Data;
-    using Utility;
     using NsIsolation.ViewModel.EquipmentLevels;
     using NsIsolation.ViewModel.Reverberation;
     using NsIsolation.ViewModel.EquipmentIndexes;
-    using NavigationService;
     using NsIsolation.ViewModel.Levels;
     using MiriLia.NsModules.NsIsolation.ViewModel.Commands;
     using System.Collections.Concurrent;

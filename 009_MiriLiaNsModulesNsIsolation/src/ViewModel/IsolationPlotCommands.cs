@@ -3,7 +3,6 @@ using MiriLia.NsModules.ViewModel;
 using MiriLia.NsUtility;
 using log4net;
 using System.Windows;
-using System.Windows.Forms;
 #nullable enable
 namespace MiriLia.NsModules.NsIsolation.ViewModel
 {

@@ -1,4 +1,3 @@
-extern alias nsutility;
 using MiriLia.Modules.Plotter;
 using MiriLia.NsModules.Db;
 using MiriLia.NsModules.Licenze;
@@ -9,7 +8,7 @@ using MiriLia.NsModules.NsIsolation.ViewModel.Levels;
 using MiriLia.NsModules.NsIsolation.ViewModel.Reverberation;
 using MiriLia.NsModules.ResourceDictionaries;
 using MiriLia.NsModules.ViewModel;
-using nsutility::MiriLia.NsUtility;
+using MiriLia.NsUtility;
 using ScottPlot;
 using ScottPlot.Ticks;
 using System;

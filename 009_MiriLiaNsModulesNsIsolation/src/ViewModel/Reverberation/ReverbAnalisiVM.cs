@@ -14,7 +14,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel.Reverberation
     /// </summary>
     public class ReverbAnalisiVM : MainVMPartBase
     {
-        public ReverbAnalisiVM(IsolationMainVM mainVM, Model.BuildingPartition partition) : base(mainVM)
+        public ReverbAnalisiVM(IsolationMainVM mainVM, BuildingPartition partition) : base(mainVM)
         {
             Table= new ReverbTableVM(mainVM,partition);
             DecayPlot= new ReverbDecayPlotVM(mainVM, Table);
@@ -24,7 +24,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel.Reverberation
         /// Equipment variant: Table stays null, so TableActive falls back to TableEquipment and
         /// AxisChange skips column visibility.
         /// </summary>
-        public ReverbAnalisiVM(IsolationMainVM mainVM, Model.BuildingEquipment equipment, AnalisiEquipmentVM analisi) : base(mainVM)
+        public ReverbAnalisiVM(IsolationMainVM mainVM, BuildingEquipment equipment, AnalisiEquipmentVM analisi) : base(mainVM)
         {
             _equipment= true;
             TableEquipment= new EquipmentReverbTableVM(mainVM,equipment, analisi);

@@ -1,8 +1,6 @@
 using MiriLia.NsModules.Db;
 using MiriLia.NsModules.NsIsolation.Model;
 using MiriLia.NsModules.NsIsolation.ViewModel;
-using MiriLia.NsModules.Utility;
-using MiriLia.NsModules.Utility.Math;
 using MiriLia.NsModules.ViewModel;
 using MiriLia.NsUtility;
 using System;

@@ -1,7 +1,6 @@
 using MiriLia.NsModules.Db;
 using MiriLia.NsModules.Model;
 using MiriLia.NsModules.NsIsolation.Model;
-using MiriLia.NsModules.NsIsolation.Model.BuildingTree;
 using MiriLia.NsModules.NsIsolation.ViewModel.Levels;
 using MiriLia.NsModules.NsIsolation.ViewModel.Noise;
 using MiriLia.NsModules.ResourceDictionaries;
