@@ -163,7 +163,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
                     // reference is added, yet the matching index is still selected.
                     var limit = indexCD.Limits.FirstOrDefault(l => l.ClassId == Unit?.ClasseEdificioId);
                     if (limit != null)
-                        IndexReferences.Add(indexCD.Key, limit.Value);
+                        IndexReferences.Add(indexCD.Key.Value, limit.Value);
                     // Needs Indexes filled first, which is why InitIndexes populates them before
                     // calling this.
                     IndexSelected = Indexes.FirstOrDefault(i => i.EqualsKey(indexCD.Key));
