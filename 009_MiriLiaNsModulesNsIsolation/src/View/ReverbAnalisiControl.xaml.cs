@@ -132,6 +132,22 @@ namespace MiriLia.NsModules.NsIsolation.View
 
         private void ExporOnJsonReverberation_Click(object sender, RoutedEventArgs e)
         {
+            // The tables of the active analysis, one row per dynamic range with its per-measurement
+            // details, go to one JSON file.
+            if (DataContext is not AnalisiNavigationItem nav || nav.MainVM.AnalisiAttiva?.Reverberation?.TableActive is not { } table)
+                return;
+            UsedFileName lastFo = Configurator.Instance.GetLastUsedFile(SaveFileNameType.JsonFile)
+                ?? new UsedFileName(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Reverberation.json"));
+            string filePath = Utility.GetSaveAsPath(lastFo.Name, lastFo.Dir, Utility.LoadString("FileJsonFilter"));
+            if (string.IsNullOrEmpty(filePath))
+                return;
+            Configurator.Instance.AddLastUsedFile(SaveFileNameType.JsonFile, filePath);
+            var tabelle = table.TableMaster.Select(r => new
+            {
+                r.DinamicaText, r.DecayType, r.Value?.Values,
+                Details = r.Details.Select(d => new { d.MisuraName, d.DecayType, d.Value?.Values })
+            });
+            File.WriteAllText(filePath, JsonConvert.SerializeObject(tabelle, Formatting.Indented));
         }
 
         private void ExporOnExcelReverberation_Click(object sender, RoutedEventArgs e)

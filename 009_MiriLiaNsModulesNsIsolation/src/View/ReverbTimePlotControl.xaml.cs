@@ -147,6 +147,21 @@ namespace MiriLia.NsModules.NsIsolation.View
             this._plot?.Refresh();
         }
 
+        /// <summary>
+        /// Opens the time history of the measurement selected in the reverberation table as a
+        /// table; the window follows the table's band and measurement while it is open.
+        /// </summary>
+        private void ButtonTableView_Click(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is AnalisiNavigationItem analisi && analisi.MainVM.TableVM == null
+                && analisi.MainVM.AnalisiAttiva?.Reverberation?.TableActive?.MisuraSelected is { } misura
+                && analisi.MainVM.CachedMeasures.GetValueOrDefault(misura.Id + misura.measureId) is { } th)
+            {
+                new MiriLia.NsModules.View.MeasurementTableView(analisi.MainVM, th, analisi.MainVM.AnalisiAttiva.GetBandsReverberation(), misura.Label2)
+                { Owner = Window.GetWindow(this) }.Show();
+            }
+        }
+
         private void ZoomDecay_Click(object sender, RoutedEventArgs e)
         {
             _plot?.ZoomDecay();

@@ -245,6 +245,8 @@ public class ReverbTableVM : BaseTableVM
                     // just picked.
                     ChangeDinamica(false, true);
                     SetDetailFirstBandIndex();
+                    if (MisuraSelected is { } misura)
+                        DetailSelectedChanged?.Invoke(LoadSingleMeasure(misura), misura.Label2);
                     if(MainVM?.AnalisiAttiva != null)
                     {
                         MainVM.AnalisiAttiva.Reverberation.QualityIndexes = new RadObservableCollection<NsReverberationQualityIndexResult>(GetQualityIndexes());
@@ -327,6 +329,10 @@ public class ReverbTableVM : BaseTableVM
         }
     }
 
+    /// <summary>Set by the time-history table window: told when the band or the measurement selected changes.</summary>
+    public Action BandSelectedChanged { get; set; }
+    public Action<TimeHistory, string> DetailSelectedChanged { get; set; }
+
     public int BandSelected
     {
         get { return _bandSelected; }
@@ -346,6 +352,7 @@ public class ReverbTableVM : BaseTableVM
                     MainVM?.AnalisiAttiva?.Reverberation?.TimePlot.DinamicaChanged(false, false);
                     MainVM?.TabCursori.VerticalNsCursors.Clear();
                     SetTmaxValue();
+                    BandSelectedChanged?.Invoke();
                 }
             }
         }
