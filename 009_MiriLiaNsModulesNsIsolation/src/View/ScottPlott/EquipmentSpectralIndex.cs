@@ -60,6 +60,8 @@ namespace MiriLia.NsModules.NsIsolation.View.ScottPlott
             ShowHideCursor();
             // Set titles
             SetTtile();
+            // The report waits for the bars before it takes the plot's image.
+            (_mainVM as IsolationMainVM)?.BarsDrawn.Set();
         }
 
         public void ShowReference(ReferenceViewEnum referenceView)
