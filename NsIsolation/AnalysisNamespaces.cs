@@ -31,3 +31,4 @@ namespace MiriLia.NsModules.ViewModel.NsReportVM { }
 namespace MiriLia.NsUtility.Extensions.MathNet { }
 namespace MiriLia.NsUtility.Logs { }
 namespace MiriLia.NsUtility.tUtility { }
+namespace MiriLia.NsModules.NsIsolation.Model.Settings.ViewModel { }

@@ -20,6 +20,9 @@ namespace MiriLia.NsModules.NsIsolation.View
         }
         #endregion
 
+        /// <summary>A typed reverberation level range is checked against the plot's levels when its box loses the focus.</summary>
+        private void AxisTextBox_LostFocus(object sender, System.Windows.RoutedEventArgs e) => ViewModel?.TextBoxChanged.Execute(e);
+
         #region Properties
         new public AxisSettingsVM ViewModel => DataContext as AxisSettingsVM;
         #endregion

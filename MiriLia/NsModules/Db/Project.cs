@@ -83,4 +83,6 @@ public class ProjectConfig
     public MiriLia.NsUtility.MetodoCalcoloTonale MetodoCalcoloTonale { get; set; }
     public MiriLia.NsUtility.PhonLevelNormative NormativaIsofoniche { get; set; }
     public bool NoCodeAsResidual { get; set; } = true;
+    /// <summary>The axis ranges of the isolation program's plots.</summary>
+    public MiriLia.NsModules.Model.AxisSettings AxisSettings { get; set; } = new();
 }
