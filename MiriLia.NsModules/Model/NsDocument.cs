@@ -29,7 +29,7 @@ namespace MiriLia.NsModules.Model
             Name = document.Name;
             MeasureType = document.MeasureType;
             Parent = project;
-            Sorgenti = sorgenti ?? project?.Sorgenti ?? new List<NsSorgente>();
+            Sorgenti = sorgenti ?? document.Sorgenti.Select(s => new NsSorgente(s, project, false)).ToList();
             CategoryMisure = new NsCategoryMisure { Parent = this, Id = document.Id + "/", Name = document.Name };
             foreach (var misura in misure ?? document.Misure.Select(NuovaMisura).ToList())
                 CategoryMisure.Add(misura);
@@ -61,6 +61,14 @@ namespace MiriLia.NsModules.Model
 
         public List<NsSorgente> Sorgenti { get; set; }
 
+        public void AddSorgente(IEnumerable<Sorgente> sorgenti)
+        {
+            foreach (var sorgente in sorgenti)
+                Sorgenti.Add(new NsSorgente(sorgente, Project, false));
+        }
+
+        public void RemoveSorgente(string id) => Sorgenti.RemoveAll(s => s.Sorgente?.Id == id);
+
         /// <summary>Ticked (true), not ticked (false) or partly ticked (null) in a selection list.</summary>
         public bool? IsSelected { get => _isSelected; set { _isSelected = value; OnPropertyChanged(nameof(IsSelected)); } }
 
@@ -78,6 +86,7 @@ namespace MiriLia.NsModules.Model
             Internal.Name = Name;
             Internal.MeasureType = MeasureType;
             Internal.Misure = Misure.Select(m => m.Metadata).ToList();
+            Internal.Sorgenti = Sorgenti.Select(s => s.Sorgente).ToList();
             foreach (var md in Internal.Misure)
                 md.Document = Internal;
             return Internal;

@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using MiriLia.NsModules.NsIsolation.ViewModel;
 
@@ -13,9 +14,19 @@ namespace MiriLia.NsModules.NsIsolation.View
 
         public IsolationMainWindow()
         {
+            // The shared strings are application resources (e.g. StringFormatTimeTime, which the
+            // time-history table asks the application for).
+            Application.Current?.Resources.MergedDictionaries.Add(new ResourceDictionary
+            {
+                Source = new Uri("/MiriLia.NsModules;component/ResourceDictionaries/Strings.xaml", UriKind.Relative)
+            });
             ViewModel = new IsolationMainVM();
             DataContext = ViewModel;
             InitializeComponent();
+            Collega();
         }
+
+        /// <summary>Gives the view model the dialogs its commands open.</summary>
+        partial void Collega();
     }
 }

@@ -41,6 +41,8 @@ public class Document
     /// <summary>Name of the source position the measurements were taken at, as the instrument recorded it.</summary>
     public string SourcePositionRead { get; set; }
     public List<MeasureDoc> Misure { get; set; } = new();
+    /// <summary>The masks drawn on the document's measurements.</summary>
+    public List<Sorgente> Sorgenti { get; set; } = new();
 }
 
 /// <summary>A report of a project with its settings.</summary>
