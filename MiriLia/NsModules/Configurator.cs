@@ -63,6 +63,24 @@ public class Configurator
     /// <summary>The reference standard (building classes and limits) with this reference, or null.</summary>
     public NsUtility.StandardIndex GetRiferimentoNormativoInsulation(string reference) =>
         MainSettings2.RiferimentiNormativiInsulation.FirstOrDefault(n => n.Reference == reference);
+
+    /// <summary>
+    /// Stores a reference standard the editor gave back: an edited one is already in the list, a new
+    /// one replaces the standard with its reference or is added; the settings are saved.
+    /// </summary>
+    public void SetRiferimentoNormativoInsulation(NsUtility.StandardIndex riferimento)
+    {
+        var riferimenti = MainSettings2.RiferimentiNormativiInsulation;
+        if (!riferimenti.Contains(riferimento))
+        {
+            int i = riferimenti.FindIndex(n => n.Reference == riferimento.Reference);
+            if (i >= 0)
+                riferimenti[i] = riferimento;
+            else
+                riferimenti.Add(riferimento);
+        }
+        Save();
+    }
 }
 
 public class MainSettings

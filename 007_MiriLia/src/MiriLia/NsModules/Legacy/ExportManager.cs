@@ -320,7 +320,8 @@ namespace MiriLia.NsModules.Legacy
 
            
 
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(_word);
+            if (System.Runtime.InteropServices.Marshal.IsComObject(_word))
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(_word);
         }
 
         /// <summary>
