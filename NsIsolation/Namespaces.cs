@@ -1,0 +1,5 @@
+// Namespaces that part-009 files import and use no type of (the report view models, the standards editor).
+namespace MiriLia.NsUtility.Extensions { }
+namespace MiriLia.NsUtility.Constants { }
+namespace MiriLia.NsModules.Logging { }
+namespace MiriLia.NsModules.DataEngine { }
