@@ -13,7 +13,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
     /// building's elements, the active one, the caches the analyses share, and the delegates by
     /// which the document host opens its panes.
     /// </summary>
-    public class IsolationMainVM : MainWindowViewModel
+    public partial class IsolationMainVM : MainWindowViewModel
     {
         private bool _showCursorsTab;
 

@@ -1,0 +1,25 @@
+using System.Linq;
+using System.Windows;
+using MiriLia.NsModules.Interface;
+using MiriLia.NsModules.NsIsolation.View;
+using MiriLia.NsUtility;
+
+namespace MiriLia.NsModules.NsIsolation.ViewModel
+{
+    public partial class IsolationMainVM
+    {
+        private RelayCommand _modificaRiferimentoNormativoCommand;
+
+        /// <summary>
+        /// Opens the standards editor on the reference standard given (a new one when none). OK
+        /// stores it in the settings, where the building wizard offers it and the unit review and the
+        /// reports take its limits.
+        /// </summary>
+        public RelayCommand ModificaRiferimentoNormativoCommand => _modificaRiferimentoNormativoCommand ??= new RelayCommand(obj =>
+        {
+            INormativaView view = new NormativaBuildingView(this, obj as StandardIndex);
+            view.OkCommand = new RelayCommand(_ => Configurator.Instance.SetRiferimentoNormativoInsulation((StandardIndex)view.Normativa));
+            view.ShowDialog(Application.Current.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive) ?? Application.Current.MainWindow, this);
+        });
+    }
+}
