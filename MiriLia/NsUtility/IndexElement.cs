@@ -11,6 +11,7 @@ public class IndexElement
     }
 
     public IndexEnum Index { get; set; }
+    public IndexEnum Id => Index;
     public string FullName { get; set; }
     public string? Subscript { get; set; }
     public string RunName => Index.ToDescription();

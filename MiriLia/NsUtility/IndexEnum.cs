@@ -32,6 +32,13 @@ public enum IndexEnum
     BARRIER_INS_N,
     ISOLATION_OF_FACADE_SPACE,
     DNT_LAMAX,
+    // DnT,w with C (DnT) or Ctr (DnTr) over the extended ranges of UNI EN ISO 717-1 (the report shows their columns).
+    DnT50_3150,
+    DnT50_5000,
+    DnT100_5000,
+    DnTr50_3150,
+    DnTr50_5000,
+    DnTr100_5000,
 }
 
 public static class IndexEnumExtension

@@ -10,6 +10,7 @@ public class IndexValues
 {
     public IndexEnum Id { get; set; }
     public string Name => Id.ToDescription();
+    public IndexElement IndexElement => new(Id, Name, "");
     public string Description { get; set; }
     public double Value { get; set; }
     public double ValueC { get; set; }
@@ -22,6 +23,11 @@ public class IndexValues
     public double? ValueCtr_100_5000 { get; set; }
     public double TotalUntowardDeviation { get; set; }
     public string PlotBase64 { get; set; }
+
+    /// <summary>The plot the report took of the index (PlotBase64), or null when there is none.</summary>
+    public System.Drawing.Bitmap GetBitmap() =>
+        string.IsNullOrEmpty(PlotBase64) ? null : new System.Drawing.Bitmap(new MemoryStream(Convert.FromBase64String(PlotBase64)));
+
     /// <summary>The index per band, in the order of the bands it was computed at.</summary>
     public double[] ValuesPerBand { get; set; } = [];
     /// <summary>The index, its reference curve and the shifted reference at each band (null where the curve has no value).</summary>
