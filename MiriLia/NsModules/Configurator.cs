@@ -20,6 +20,10 @@ public class Configurator
 
     public MainSettings MainSettings { get; set; } = new();
     public MainSettings2 MainSettings2 { get; set; } = new();
+    /// <summary>The frequency weightings by name (A, C, Z).</summary>
+    public Dictionary<string, Ponderazione> Ponderazioni { get; set; } = Ponderazione.Standard();
+    /// <summary>The measuring systems (instruments and calibration) the reports choose from.</summary>
+    public List<NsUtility.Config.SistemiDiMisura> SistemiDiMisura { get; set; } = new();
 
     private static Configurator Load()
     {
@@ -142,4 +146,18 @@ public class MainSettings2
     public object FormsConfigIsolation { get; set; }
     public List<NsUtility.NormativaBuilding> NormativeBuilding { get; set; } = new();
     public List<NsUtility.StandardIndex> RiferimentiNormativiInsulation { get; set; } = new();
+    /// <summary>The environmental noise standards (territorial classes) that projects refer to.</summary>
+    public List<Normativa> Normative { get; set; } = new();
+    public GraphicSettings GraphicSettings { get; set; } = new();
+}
+
+public class GraphicSettings
+{
+    public SplashScreenSettings SplashScreenSettings { get; set; } = new();
+}
+
+public class SplashScreenSettings
+{
+    /// <summary>Seconds the start splash stays up at least; 0 turns it off.</summary>
+    public int MinTime { get; set; } = 5;
 }
