@@ -20,6 +20,10 @@ public class Configurator
 
     public MainSettings MainSettings { get; set; } = new();
     public MainSettings2 MainSettings2 { get; set; } = new();
+    /// <summary>The frequency weightings by name (A, C, Z).</summary>
+    public Dictionary<string, Ponderazione> Ponderazioni { get; set; } = Ponderazione.Standard();
+    /// <summary>The measuring systems (instruments and calibration) the reports choose from.</summary>
+    public List<NsUtility.Config.SistemiDiMisura> SistemiDiMisura { get; set; } = new();
 
     private static Configurator Load()
     {
@@ -102,6 +106,24 @@ public class Configurator
     /// <summary>The reference standard (building classes and limits) with this reference, or null.</summary>
     public NsUtility.StandardIndex GetRiferimentoNormativoInsulation(string reference) =>
         MainSettings2.RiferimentiNormativiInsulation.FirstOrDefault(n => n.Reference == reference);
+
+    /// <summary>
+    /// Stores a reference standard the editor gave back: an edited one is already in the list, a new
+    /// one replaces the standard with its reference or is added; the settings are saved.
+    /// </summary>
+    public void SetRiferimentoNormativoInsulation(NsUtility.StandardIndex riferimento)
+    {
+        var riferimenti = MainSettings2.RiferimentiNormativiInsulation;
+        if (!riferimenti.Contains(riferimento))
+        {
+            int i = riferimenti.FindIndex(n => n.Reference == riferimento.Reference);
+            if (i >= 0)
+                riferimenti[i] = riferimento;
+            else
+                riferimenti.Add(riferimento);
+        }
+        Save();
+    }
 }
 
 public class MainSettings
@@ -124,4 +146,18 @@ public class MainSettings2
     public object FormsConfigIsolation { get; set; }
     public List<NsUtility.NormativaBuilding> NormativeBuilding { get; set; } = new();
     public List<NsUtility.StandardIndex> RiferimentiNormativiInsulation { get; set; } = new();
+    /// <summary>The environmental noise standards (territorial classes) that projects refer to.</summary>
+    public List<Normativa> Normative { get; set; } = new();
+    public GraphicSettings GraphicSettings { get; set; } = new();
+}
+
+public class GraphicSettings
+{
+    public SplashScreenSettings SplashScreenSettings { get; set; } = new();
+}
+
+public class SplashScreenSettings
+{
+    /// <summary>Seconds the start splash stays up at least; 0 turns it off.</summary>
+    public int MinTime { get; set; } = 5;
 }

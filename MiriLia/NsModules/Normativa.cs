@@ -7,10 +7,15 @@ namespace MiriLia.NsModules
     /// </summary>
     public class Normativa
     {
+        public string Name { get; set; }
+        /// <summary>The territorial classes of the standard.</summary>
+        public List<ClasseTerritoriale> ClassiTerritoriali { get; set; } = new List<ClasseTerritoriale>();
         /// <summary>Standard of the equal-loudness curves used by the tonal search.</summary>
         public PhonLevelNormative Iso { get; set; }
         /// <summary>Tonal penalties of the corrected level.</summary>
         public PenaltyTonale PenaltyTonale { get; set; } = new PenaltyTonale();
+        /// <summary>The standard's daily time slots (reference times of the LAeq,TR).</summary>
+        public List<FasciaOraria> FasceOrarie { get; set; } = new List<FasciaOraria>();
     }
 
     public class PenaltyTonale
