@@ -9,6 +9,7 @@ using Binding = System.Windows.Data.Binding;
 using ButtonBase = System.Windows.Controls.Primitives.ButtonBase;
 using HorizontalAlignment = System.Windows.HorizontalAlignment;
 using UserControl = System.Windows.Controls.UserControl;
+using HeaderedContentControl = Telerik.Windows.Controls.HeaderedContentControl;
 
 namespace MiriLia.NsModules.NsIsolation.View;
 

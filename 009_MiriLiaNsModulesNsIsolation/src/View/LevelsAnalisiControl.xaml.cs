@@ -3,6 +3,7 @@ using Telerik.Windows.Controls;
 using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Data;
+using HeaderedContentControl = Telerik.Windows.Controls.HeaderedContentControl;
 
 namespace MiriLia.NsModules.NsIsolation.View
 {

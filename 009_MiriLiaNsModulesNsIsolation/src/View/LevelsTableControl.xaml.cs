@@ -13,6 +13,7 @@ using MiriLia.NsModules.NsIsolation.ViewModel.Levels;
 using MiriLia.NsModules.ResourceDictionaries;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
+using GridViewColumn = Telerik.Windows.Controls.GridViewColumn;
 
 namespace MiriLia.NsModules.NsIsolation.View;
 

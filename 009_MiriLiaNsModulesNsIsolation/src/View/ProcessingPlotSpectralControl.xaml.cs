@@ -13,6 +13,7 @@ using MiriLia.NsModules.View;
 using MiriLia.NsModules.ViewModel;
 using MiriLia.NsUtility;
 using Telerik.Windows.Controls;
+using Telerik.Windows;
 using Point = System.Windows.Point;
 
 namespace MiriLia.NsModules.NsIsolation.View;

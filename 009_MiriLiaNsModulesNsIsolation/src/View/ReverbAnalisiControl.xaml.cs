@@ -12,6 +12,7 @@ using MiriLia.NsModules.Configurazione;
 using MiriLia.NsModules.ResourceDictionaries.Converter;
 using MiriLia.NsModules.ResourceDictionaries;
 using System.Windows.Data;
+using Telerik.Windows.Controls;
 
 namespace MiriLia.NsModules.NsIsolation.View
 {

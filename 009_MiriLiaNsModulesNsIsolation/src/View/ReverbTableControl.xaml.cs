@@ -16,6 +16,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
+using GridViewColumn = Telerik.Windows.Controls.GridViewColumn;
 
 namespace MiriLia.NsModules.NsIsolation.View
 {

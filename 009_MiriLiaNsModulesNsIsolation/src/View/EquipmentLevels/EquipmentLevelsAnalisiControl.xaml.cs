@@ -3,6 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using MiriLia.NsModules.NsIsolation.ViewModel;
 using Telerik.Windows.Controls;
+using HeaderedContentControl = Telerik.Windows.Controls.HeaderedContentControl;
 
 namespace MiriLia.NsModules.NsIsolation.View.EquipmentLevels;
 

@@ -1,5 +1,6 @@
 using System.Threading;
 using System.Windows;
+using Telerik.Windows.Data;
 using MiriLia.NsUtility.tUtility;
 using NsCursor = MiriLia.NsModules.Model.NsCursor;
 

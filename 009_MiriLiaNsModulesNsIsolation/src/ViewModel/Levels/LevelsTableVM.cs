@@ -1,5 +1,6 @@
 using System.Windows;
 using MiriLia.NsModules.ViewModel;
+using Telerik.Windows.Data;
 
 namespace MiriLia.NsModules.NsIsolation.ViewModel.Levels;
 

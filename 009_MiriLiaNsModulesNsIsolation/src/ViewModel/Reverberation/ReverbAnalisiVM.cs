@@ -5,6 +5,7 @@ using MiriLia.NsUtility;
 using System;
 using System.Collections.Generic;
 using Telerik.Windows.Data;
+using MiriLia.NsModules.Interfaces;
 
 namespace MiriLia.NsModules.NsIsolation.ViewModel.Reverberation
 {

@@ -16,6 +16,7 @@ using System.Windows;
 using System.Windows.Threading;
 using Telerik.Windows.Controls.TreeView;
 using Telerik.Windows.Data;
+using MiriLia.NsModules.Interfaces;
 using static MiriLia.NsModules.NsIsolation.Model.NsInstrReverberationDefinition;
 
 namespace MiriLia.NsModules.NsIsolation.ViewModel.Reverberation;
