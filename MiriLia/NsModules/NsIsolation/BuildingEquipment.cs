@@ -82,7 +82,7 @@ public class BuildingEquipment : ViewModelBase, IBuildingElement, IBuildingRepor
     /// </summary>
     public Dictionary<double, double[]> GetFondo(TimeHistory fondo)
     {
-        var bands = Misure[2].Misure.OfType<OctaveMeasureDoc>().FirstOrDefault()?.bands ?? new();
+        var bands = Misure[(int)MisuraTipoEnum.Fondo].Misure.OfType<OctaveMeasureDoc>().FirstOrDefault()?.bands ?? new();
         return bands.Select((b, i) => (b, i)).Where(x => fondo.Values.All(v => x.i < v.Length))
             .ToDictionary(x => x.b, x => fondo.Values.Select(v => v[x.i]).ToArray());
     }

@@ -99,3 +99,10 @@ public class Correzioni
 {
     public string Correzione { get; set; }
 }
+
+/// <summary>The measurement slots of a service equipment by place: the levels and the background (with the decays).</summary>
+public enum MisuraTipoEnum
+{
+    Normale = 1,
+    Fondo = 2,
+}
