@@ -146,6 +146,7 @@ public class MainSettings2
     public object FormsConfigIsolation { get; set; }
     public List<NsUtility.NormativaBuilding> NormativeBuilding { get; set; } = new();
     public List<NsUtility.StandardIndex> RiferimentiNormativiInsulation { get; set; } = new();
+    public ReverberationSettings ReverberationSettings { get; set; } = new();
     /// <summary>The environmental noise standards (territorial classes) that projects refer to.</summary>
     public List<Normativa> Normative { get; set; } = new();
     public GraphicSettings GraphicSettings { get; set; } = new();

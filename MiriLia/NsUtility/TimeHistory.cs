@@ -25,6 +25,21 @@ namespace MiriLia.NsUtility
         public double ValoreSpicco { get; set; }
         public int Count => Timestamps.Length;
 
+        /// <summary>The number of columns of the records.</summary>
+        public int Rank => Values.FirstOrDefault(v => v != null)?.Length ?? 0;
+
+        /// <summary>The values of the first column, one per record.</summary>
+        public IEnumerable<double> FirstValues => Values.Select(v => v[0]);
+
+        /// <summary>The series of the given column alone.</summary>
+        public TimeHistory GetSingleValueTimehistory(int column) => new()
+        {
+            Name = Name,
+            Period = Period,
+            Timestamps = Timestamps,
+            Values = Values.Select(v => new[] { v[column] }).ToArray()
+        };
+
         /// <summary>The values of the given column, one per record.</summary>
         public double[] GetValuesAt(int column) => Values.Select(v => v[column]).ToArray();
 
