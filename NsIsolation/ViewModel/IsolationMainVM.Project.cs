@@ -21,7 +21,6 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         private ProjectVM _projectVM;
         private BuildingTreeVM _buildingTree;
         private ProcessingTabVM _processingTab;
-        private IsolationPlotCommands _comandiGrafici;
         private RelayCommand _newProjectCommand, _editBuildingCommand, _openProjectCommand, _saveProjectCommand, _closeProjectCommand;
 
         /// <summary>The open project, its building tree and its report tree.</summary>
@@ -31,8 +30,15 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
 
         public ProcessingTabVM ProcessingTab => _processingTab ??= new ProcessingTabVM(this);
 
-        /// <summary>The plot commands of NsIsolation: cursors move in the analysis panes too.</summary>
-        public new IsolationPlotCommands ComandiGrafici => _comandiGrafici ??= new IsolationPlotCommands(this);
+        /// <summary>
+        /// The plot commands of NsIsolation (cursors move in the analysis panes too) and the cursor
+        /// tab of the analysis panes, in the base members every pane reaches.
+        /// </summary>
+        partial void Crea()
+        {
+            ComandiGrafici = new IsolationPlotCommands(this);
+            TabCursori = new IsolationCursoriTabVM(this);
+        }
 
         /// <summary>The plot of the measurement open in the processing pane.</summary>
         public IsolationPlotVM ActivePlot => Plot as IsolationPlotVM;

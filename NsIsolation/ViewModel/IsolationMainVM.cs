@@ -21,7 +21,11 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         {
             Module = ModulesEnum.NS_ISOLATION;
             ComandiHelp = new HelpCommands(topic => ShowInfo(topic, null, 30));
+            Crea();
         }
+
+        /// <summary>Creates what the main view model hands the panes (plot commands, cursor tab).</summary>
+        partial void Crea();
 
         /// <summary>The help of the analysis panes.</summary>
         public HelpCommands ComandiHelp { get; }
