@@ -2,13 +2,10 @@ using System.Windows.Controls;
 using System.Windows;
 
 
-using MiriLia.BL;
-using MiriLia.DL;
 using Telerik.Windows.Documents.Model;
 using MiriLia.NsModules.NsIsolation.ViewModel;
 using Telerik.Windows.Data;
 using Telerik.Windows.Controls.GridView;
-using static MiriLia.LayoutDllsBL;
 using MiriLia.NsModules.ViewModel;
 using MiriLia.NsModules.ResourceDictionaries;
 

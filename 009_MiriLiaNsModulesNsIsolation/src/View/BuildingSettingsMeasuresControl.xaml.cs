@@ -2,8 +2,6 @@ using System.Windows.Controls;
 using System.Windows;
 
 
-using MiriLia.BL;
-using MiriLia.DL;
 using Telerik.Windows.Documents.Model;
 using MiriLia.NsModules.NsIsolation.ViewModel;
 using Telerik.Windows.Data;
