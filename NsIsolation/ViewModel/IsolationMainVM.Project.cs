@@ -108,6 +108,9 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
             if (project == null)
                 return;
             var isolationProject = project as IsolationProject ?? new IsolationProject(project);
+            // The documents report their changes to the project that is open.
+            foreach (var document in isolationProject.NsDocs)
+                document.Parent = isolationProject;
             Partitions.Clear();
             Equipments.Clear();
             UnitReviews.Clear();
@@ -128,7 +131,10 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         private void SalvaProgetto()
         {
             var project = ProjectVM.CurrentProject;
-            ProjectManager.SaveProject(project.GetDbProject());
+            var stored = project.GetDbProject();
+            // NsIsolation's projects are building projects, whatever project they were opened from.
+            stored.Module = Modules.NsBuilding;
+            ProjectManager.SaveProject(stored);
             project.SetUnmodified();
         }
 
