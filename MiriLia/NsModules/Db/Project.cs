@@ -71,6 +71,8 @@ public class ReportConfig
     public double TemperaturaAmbiente { get; set; }
     public double UmiditàRelativa { get; set; }
     public double PressioneAtmosferica { get; set; }
+    /// <summary>The calibration of the measuring chain before and after the measurements.</summary>
+    public MiriLia.NsModules.Legacy.RegolazioneSensibilitàAcustica RegolazioneSensibilitàAcustica { get; set; }
     public string DefaultTemplate { get; set; }
     public string DefaultTemplateStd { get; set; }
     public bool UseStandardTemplate { get; set; }
