@@ -53,6 +53,10 @@ namespace MiriLia.NsModules.Model
         public List<Misura> GetAllMisure(Func<Misura, bool> filter = null) =>
             NsDocs.SelectMany(d => d.Misure).Where(m => filter == null || filter(m)).ToList();
 
+        /// <summary>When the first of the project's measurements was recorded; now when it has none.</summary>
+        public DateTime GetDateOfFirstMeasurment() =>
+            NsDocs.Select(d => d.Internal.RecordTime).DefaultIfEmpty(DateTime.Now).Min();
+
         public void AddDocuments(IEnumerable<NsDocument> documents)
         {
             foreach (var document in documents)
