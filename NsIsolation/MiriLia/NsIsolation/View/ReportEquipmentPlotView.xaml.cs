@@ -27,6 +27,9 @@ namespace MiriLia.NsIsolation.View
             _plot = new ScottPlotSpectralIndex(PlotEquipment, mainVM, vm);
             vm.Plot = _plot;
             _plot.DrawSpectrals(new[] { sv }, Array.Empty<NsCursor>());
+            // The title names the equipment's spectrum (its time constant), not an insulation index.
+            PlotEquipment.Plot.Title(be.Indexes.SpectreLabel);
+            PlotEquipment.Render();
         }
 
         /// <summary>The spectrum as drawn.</summary>
