@@ -3,3 +3,4 @@ namespace MiriLia.NsUtility.Extensions { }
 namespace MiriLia.NsUtility.Constants { }
 namespace MiriLia.NsModules.Logging { }
 namespace MiriLia.NsModules.DataEngine { }
+namespace MiriLia.NsAnalysisBase.Db { }
