@@ -29,8 +29,8 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         /// <summary>Set by the levels plot once it listens to PartitionAttivaChanged.</summary>
         public ManualResetEvent PartitionAttivaSet { get; } = new ManualResetEvent(false);
 
-        /// <summary>Set when the report's bar plots are drawn; the report preview waits on it.</summary>
-        public ManualResetEvent BarsDrawn { get; } = new ManualResetEvent(false);
+        /// <summary>Set when the report's bar plots are drawn; the report preview waits on it, once per plot it takes.</summary>
+        public AutoResetEvent BarsDrawn { get; } = new AutoResetEvent(false);
 
         /// <summary>Set when the index plot is drawn.</summary>
         public ManualResetEvent IndexPlotDrawn { get; } = new ManualResetEvent(false);
