@@ -75,6 +75,8 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
                 Building = building,
             };
             project.AddDocuments(Sessioni(building));
+            // isorep: the project's report, whose settings the report tree edits and the report header shows
+            project.Reports.Add(new NsReport(new Report { CreationTime = DateTime.Now }, project, License.License));
             ApriProgetto(project);
             SalvaProgetto();
         }
