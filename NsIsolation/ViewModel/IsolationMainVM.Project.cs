@@ -21,7 +21,6 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         private ProjectVM _projectVM;
         private BuildingTreeVM _buildingTree;
         private ProcessingTabVM _processingTab;
-        private IsolationPlotCommands _comandiGrafici;
         private RelayCommand _newProjectCommand, _editBuildingCommand, _openProjectCommand, _saveProjectCommand, _closeProjectCommand;
 
         /// <summary>The open project, its building tree and its report tree.</summary>
@@ -31,8 +30,15 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
 
         public ProcessingTabVM ProcessingTab => _processingTab ??= new ProcessingTabVM(this);
 
-        /// <summary>The plot commands of NsIsolation: cursors move in the analysis panes too.</summary>
-        public new IsolationPlotCommands ComandiGrafici => _comandiGrafici ??= new IsolationPlotCommands(this);
+        /// <summary>
+        /// The plot commands of NsIsolation (cursors move in the analysis panes too) and the cursor
+        /// tab of the analysis panes, in the base members every pane reaches.
+        /// </summary>
+        partial void Crea()
+        {
+            ComandiGrafici = new IsolationPlotCommands(this);
+            TabCursori = new IsolationCursoriTabVM(this);
+        }
 
         /// <summary>The plot of the measurement open in the processing pane.</summary>
         public IsolationPlotVM ActivePlot => Plot as IsolationPlotVM;
@@ -104,6 +110,9 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
             if (project == null)
                 return;
             var isolationProject = project as IsolationProject ?? new IsolationProject(project);
+            // The documents report their changes to the project that is open.
+            foreach (var document in isolationProject.NsDocs)
+                document.Parent = isolationProject;
             Partitions.Clear();
             Equipments.Clear();
             UnitReviews.Clear();
@@ -124,7 +133,10 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         private void SalvaProgetto()
         {
             var project = ProjectVM.CurrentProject;
-            ProjectManager.SaveProject(project.GetDbProject());
+            var stored = project.GetDbProject();
+            // NsIsolation's projects are building projects, whatever project they were opened from.
+            stored.Module = Modules.NsBuilding;
+            ProjectManager.SaveProject(stored);
             project.SetUnmodified();
         }
 
