@@ -41,6 +41,8 @@ public class Document
     /// <summary>Name of the source position the measurements were taken at, as the instrument recorded it.</summary>
     public string SourcePositionRead { get; set; }
     public List<MeasureDoc> Misure { get; set; } = new();
+    /// <summary>The masks drawn on the document's measurements.</summary>
+    public List<Sorgente> Sorgenti { get; set; } = new();
 }
 
 /// <summary>A report of a project with its settings.</summary>
@@ -69,6 +71,8 @@ public class ReportConfig
     public double TemperaturaAmbiente { get; set; }
     public double UmiditàRelativa { get; set; }
     public double PressioneAtmosferica { get; set; }
+    /// <summary>The calibration of the measuring chain before and after the measurements.</summary>
+    public MiriLia.NsModules.Legacy.RegolazioneSensibilitàAcustica RegolazioneSensibilitàAcustica { get; set; }
     public string DefaultTemplate { get; set; }
     public string DefaultTemplateStd { get; set; }
     public bool UseStandardTemplate { get; set; }
@@ -83,4 +87,6 @@ public class ProjectConfig
     public MiriLia.NsUtility.MetodoCalcoloTonale MetodoCalcoloTonale { get; set; }
     public MiriLia.NsUtility.PhonLevelNormative NormativaIsofoniche { get; set; }
     public bool NoCodeAsResidual { get; set; } = true;
+    /// <summary>The axis ranges of the isolation program's plots.</summary>
+    public MiriLia.NsModules.Model.AxisSettings AxisSettings { get; set; } = new();
 }
