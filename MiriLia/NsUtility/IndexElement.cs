@@ -15,4 +15,9 @@ public class IndexElement
     public string FullName { get; set; }
     public string? Subscript { get; set; }
     public string RunName => Index.ToDescription();
+    /// <summary>Whether the index is also given in octave bands, and whether it is shown so.</summary>
+    public bool CanHasOctaveValue => Index.ToClassKey() is IndexEnum.RPrime or IndexEnum.Dls2mn or IndexEnum.Dls2mnT
+        or IndexEnum.DnT or IndexEnum.LPrimen or IndexEnum.LPrimenT;
+    public bool Octave { get; set; }
+    public string Name => Octave ? RunName + " (1/1 oct)" : RunName;
 }

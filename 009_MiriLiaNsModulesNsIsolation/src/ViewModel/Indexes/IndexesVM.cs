@@ -496,42 +496,42 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel.Indexes
 
             foreach (IndexEnum index in indexes)
             {
-                // Several index kinds share one octave slot. DLS_2M_N, BARRIER_INS and
-                // ISOLATION_OF_FACADE_SPACE all store under DLS_2M_N, and the two BARRIER_INS
-                // variants store under DLS_2M_N_T, so the later case overwrites the same key if
+                // Several index kinds share one octave slot. Dls2mn, BARRIER_INS and
+                // ISOLATION_OF_FACADE_SPACE all store under Dls2mn, and the two BARRIER_INS
+                // variants store under Dls2mnT, so the later case overwrites the same key if
                 // AddValue replaces.
                 switch (index)
                 {
-                    case IndexEnum.R_PRIMO:
-                        container.IndexesOct.AddValue(IndexEnum.R_PRIMO,
-                            analisi.Rprimo_Oct(container.Indexes.GetValue(IndexEnum.R_PRIMO)));
+                    case IndexEnum.RPrime:
+                        container.IndexesOct.AddValue(IndexEnum.RPrime,
+                            analisi.Rprimo_Oct(container.Indexes.GetValue(IndexEnum.RPrime)));
                         break;
-                    case IndexEnum.DLS_2M_N:
+                    case IndexEnum.Dls2mn:
                     case IndexEnum.BARRIER_INS:
                     case IndexEnum.ISOLATION_OF_FACADE_SPACE:
                         // This case and DLS_2M_N_T work from the raw level arrays passed in, not
                         // from the container's own third-octave values. Every position therefore
                         // receives the partition-wide arrays.
-                        container.IndexesOct.AddValue(IndexEnum.DLS_2M_N,
+                        container.IndexesOct.AddValue(IndexEnum.Dls2mn,
                             analisi.Dls_2m_n_Oct(Lemittente, Lricevente, Lfondo, riverberi, partition));
                         break;
-                    case IndexEnum.DLS_2M_N_T:
+                    case IndexEnum.Dls2mnT:
                     case IndexEnum.BARRIER_INS_D:
                     case IndexEnum.BARRIER_INS_N:
-                        container.IndexesOct.AddValue(IndexEnum.DLS_2M_N_T,
+                        container.IndexesOct.AddValue(IndexEnum.Dls2mnT,
                             analisi.Dls_2m_n_T_Oct(Lemittente, Lricevente, Lfondo, riverberi));
                         break;
-                    case IndexEnum.DNT:
-                        container.IndexesOct.AddValue(IndexEnum.DNT,
-                            analisi.DnT_Oct(container.Indexes.GetValue(IndexEnum.DNT)));
+                    case IndexEnum.DnT:
+                        container.IndexesOct.AddValue(IndexEnum.DnT,
+                            analisi.DnT_Oct(container.Indexes.GetValue(IndexEnum.DnT)));
                         break;
-                    case IndexEnum.LPRIMO_N:
-                        container.IndexesOct.AddValue(IndexEnum.LPRIMO_N,
-                            analisi.Lprimo_n_Oct(container.Indexes.GetValue(IndexEnum.LPRIMO_N)));
+                    case IndexEnum.LPrimen:
+                        container.IndexesOct.AddValue(IndexEnum.LPrimen,
+                            analisi.Lprimo_n_Oct(container.Indexes.GetValue(IndexEnum.LPrimen)));
                         break;
-                    case IndexEnum.LPRIMO_NT:
-                        container.IndexesOct.AddValue(IndexEnum.LPRIMO_NT,
-                            analisi.Lprimo_nT_Oct(container.Indexes.GetValue(IndexEnum.LPRIMO_NT)));
+                    case IndexEnum.LPrimenT:
+                        container.IndexesOct.AddValue(IndexEnum.LPrimenT,
+                            analisi.Lprimo_nT_Oct(container.Indexes.GetValue(IndexEnum.LPrimenT)));
                         break;
                     case IndexEnum.DNT_LAMAX:
                         container.IndexesOct.AddValue(IndexEnum.DNT_LAMAX,
