@@ -58,6 +58,37 @@ public class SourcePosition : IBuildingElement, IIndexesContainer
     [JsonIgnore]
     public double[] Riverberi => ReverberationTime.Values.ToArray();
 
+    /// <summary>How the position's reverberation measurements decay (Mixed when they differ).</summary>
+    [JsonIgnore]
+    public DecayType DecayType { get; set; }
+    /// <summary>The dynamic range confirmed for the position's reverberation times.</summary>
+    public SettoriDecadimento DinamicaConfermata { get; set; }
+    /// <summary>The decays per band of each reverberation measurement, of the interrupted source and of the impulse response.</summary>
+    public List<DbSpectreValue> TMaxSource { get; set; } = new();
+    public List<DbSpectreValue> TMaxImpulse { get; set; } = new();
+    /// <summary>The decays kept in the project, which the analysis starts from.</summary>
+    [JsonIgnore]
+    public List<DbSpectreValue> TMaxSourceLoaded => TMaxSource;
+    [JsonIgnore]
+    public List<DbSpectreValue> TMaxImpulseLoaded => TMaxImpulse;
+
+    public void AggiornaT60(List<DbSpectreValue> source, List<DbSpectreValue> impulse)
+    {
+        TMaxSource = source;
+        TMaxImpulse = impulse;
+    }
+
+    /// <summary>Whether the instrument named this source position so (case and blanks aside).</summary>
+    public bool EqualsToInstr(string posizioneStrumento) =>
+        string.Equals(Name?.Replace(" ", ""), posizioneStrumento?.Replace(" ", ""), StringComparison.OrdinalIgnoreCase);
+
+    /// <summary>Includes or leaves out of the averages the measurement with this name in the slot at that place.</summary>
+    public void SetMisuraActive(bool active, string misuraName, int tipoMisura)
+    {
+        foreach (var m in Misure[tipoMisura].Misure.Where(m => m.Label2 == misuraName))
+            m.Active = active;
+    }
+
     /// <summary>The decays set by hand for the reverberation measurement with this id, per band (of the impulse response or of the interrupted source).</summary>
     public Dictionary<double, Decadimento> GetDecadimenti(bool impulse, string misuraId) =>
         (impulse ? Misure[3].DecadimentiImpulse : Misure[3].DecadimentiSource).GetValueOrDefault(misuraId);
