@@ -12,6 +12,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
     using MiriLia.NsModules.NsIsolation.ViewModel.Commands;
     using System.Collections.Concurrent;
     using System.Diagnostics;
+    using AxisSettings = MiriLia.NsModules.Model.AxisSettings;
 
     public class AnalisiEquipmentVM: MainVMPartBase, IAnalisiAttiva
     {

@@ -1,4 +1,5 @@
 using System.Windows;
+using MiriLia.NsModules.Model;
 
 namespace MiriLia.NsModules.NsIsolation.ViewModel.Levels;
 

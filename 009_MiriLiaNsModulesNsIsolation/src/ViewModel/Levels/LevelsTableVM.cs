@@ -1,6 +1,7 @@
 using System.Windows;
 using MiriLia.NsModules.ViewModel;
 using Telerik.Windows.Data;
+using MiriLia.NsUtility;
 
 namespace MiriLia.NsModules.NsIsolation.ViewModel.Levels;
 
