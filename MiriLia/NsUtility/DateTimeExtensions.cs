@@ -13,6 +13,10 @@ public static class DateTimeExtensions
 
 public static class Facility
 {
+    /// <summary>The values keyed by their band (both in the same order).</summary>
+    public static Dictionary<double, double> GetValuesWithBands(double[] bands, double[] values) =>
+        bands.Zip(values).ToDictionary(b => b.First, b => b.Second);
+
     /// <summary>A frequency label with the unit, in kilo from 1000 up: "125 Hz", "2 kHz".</summary>
     public static string GetKilo(this string valore, string unità)
     {
