@@ -31,7 +31,12 @@ public static class InsulationIndexes
             analisi.SogliaDifferenza1 = pars.SogliaDifferenza1;
             analisi.SogliaDifferenza2 = pars.SogliaDifferenza2;
             analisi.SogliaDifferenzaMin = pars.SogliaDifferenzaMin;
-            container.Indexes.Parameters = pars;
+            // Each partition and position keeps its own copy, which the parameters pane edits.
+            container.Indexes.Parameters = new IndexesParameters
+            {
+                A0Lvalue = pars.A0Lvalue, A0Dvalue = pars.A0Dvalue, T0Dvalue = pars.T0Dvalue, ReferenceFrequency = pars.ReferenceFrequency,
+                SogliaDifferenza1 = pars.SogliaDifferenza1, SogliaDifferenza2 = pars.SogliaDifferenza2, SogliaDifferenzaMin = pars.SogliaDifferenzaMin
+            };
         }
         if (roomRicevente != null)
             analisi.Ricevente = roomRicevente;
