@@ -25,6 +25,34 @@ namespace MiriLia.NsUtility
         public double ValoreSpicco { get; set; }
         public int Count => Timestamps.Length;
 
+        /// <summary>The number of columns of the records.</summary>
+        public int Rank => Values.FirstOrDefault(v => v != null)?.Length ?? 0;
+
+        /// <summary>The values of the first column, one per record.</summary>
+        public IEnumerable<double> FirstValues => Values.Select(v => v[0]);
+
+        /// <summary>The series of the given column alone.</summary>
+        public TimeHistory GetSingleValueTimehistory(int column) => new()
+        {
+            Name = Name,
+            Period = Period,
+            Timestamps = Timestamps,
+            Values = Values.Select(v => new[] { v[column] }).ToArray()
+        };
+
+        /// <summary>The values of the given column, one per record.</summary>
+        public double[] GetValuesAt(int column) => Values.Select(v => v[column]).ToArray();
+
+        /// <summary>A copy of the series with every value of the records outside the interval (Start..End, both included) set to 0.</summary>
+        public TimeHistory ZeroOutside(IntervalloDateTime intervallo) => new()
+        {
+            Name = Name,
+            Period = Period,
+            ValoreSpicco = ValoreSpicco,
+            Timestamps = Timestamps,
+            Values = Values.Select((v, i) => Timestamps[i] >= intervallo.Start && Timestamps[i] <= intervallo.End ? v : new double[v.Length]).ToArray()
+        };
+
         /// <summary>The last record whose value in the given column equals value, or -1.</summary>
         public int LastIndexOf(double value, int column) =>
             Array.FindLastIndex(Values, v => v != null && column < v.Length && v[column] == value);
@@ -71,6 +99,37 @@ namespace MiriLia.NsUtility
             var values = serie.SelectMany(th => th.Values.Select(v => v[0])).ToArray();
             Array.Sort(values);
             return values;
+        }
+
+        /// <summary>
+        /// A spectral series read from a CSV (or text) file: the first row holds the band centre
+        /// frequencies, each other row the levels per band; the rows are start, start + period ms,
+        /// and so on. Cells are separated by ';' (decimal comma allowed) or ','; a first column
+        /// whose header is not a frequency (e.g. a time label) is skipped.
+        /// </summary>
+        public static (TimeHistory, double[]) FromCsvWithBands(string path, DateTime start, double period)
+        {
+            var righe = File.ReadAllLines(path).Where(r => !string.IsNullOrWhiteSpace(r)).ToList();
+            if (righe.Count == 0)
+                return (new TimeHistory { Period = period }, []);
+            char separatore = righe[0].Contains(';') ? ';' : ',';
+            double? Numero(string cella) =>
+                double.TryParse(separatore == ';' ? cella.Trim().Replace(',', '.') : cella.Trim(),
+                    System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var v) ? v : null;
+            var intestazione = righe[0].Split(separatore);
+            int primaColonna = Numero(intestazione[0]) == null ? 1 : 0;
+            var bande = intestazione.Skip(primaColonna).Select(c => Numero(c) ?? double.NaN).ToArray();
+            var valori = righe.Skip(1)
+                .Select(r => r.Split(separatore).Skip(primaColonna).Select(c => Numero(c) ?? double.NaN).ToArray())
+                .ToArray();
+            var th = new TimeHistory
+            {
+                Name = Path.GetFileNameWithoutExtension(path),
+                Period = period,
+                Timestamps = Enumerable.Range(0, valori.Length).Select(i => start.AddMilliseconds(i * period)).ToArray(),
+                Values = valori
+            };
+            return (th, bande);
         }
 
         private TimeHistory Seleziona(Func<DateTime, bool> tieni)

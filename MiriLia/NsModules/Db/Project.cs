@@ -41,6 +41,8 @@ public class Document
     /// <summary>Name of the source position the measurements were taken at, as the instrument recorded it.</summary>
     public string SourcePositionRead { get; set; }
     public List<MeasureDoc> Misure { get; set; } = new();
+    /// <summary>The masks drawn on the document's measurements.</summary>
+    public List<Sorgente> Sorgenti { get; set; } = new();
 }
 
 /// <summary>A report of a project with its settings.</summary>
@@ -69,6 +71,8 @@ public class ReportConfig
     public double TemperaturaAmbiente { get; set; }
     public double UmiditàRelativa { get; set; }
     public double PressioneAtmosferica { get; set; }
+    /// <summary>The calibration of the measuring chain before and after the measurements.</summary>
+    public MiriLia.NsModules.Legacy.RegolazioneSensibilitàAcustica RegolazioneSensibilitàAcustica { get; set; }
     public string DefaultTemplate { get; set; }
     public string DefaultTemplateStd { get; set; }
     public bool UseStandardTemplate { get; set; }
@@ -78,9 +82,14 @@ public class ReportConfig
 public class ProjectConfig
 {
     public string NormativaDiRiferimentoName { get; set; }
+    /// <summary>The reference standard of the settings with that name (null when there is none).</summary>
+    [Newtonsoft.Json.JsonIgnore]
+    public Normativa NormativaDiRiferimento => Configurator.Instance.MainSettings2.Normative.FirstOrDefault(n => n.Name == NormativaDiRiferimentoName);
     public MiriLia.NsUtility.ClasseTerritoriale ClasseTerritoriale { get; set; }
     public List<decimal> Percentili { get; set; } = new();
     public MiriLia.NsUtility.MetodoCalcoloTonale MetodoCalcoloTonale { get; set; }
     public MiriLia.NsUtility.PhonLevelNormative NormativaIsofoniche { get; set; }
     public bool NoCodeAsResidual { get; set; } = true;
+    /// <summary>The axis ranges of the isolation program's plots.</summary>
+    public MiriLia.NsModules.Model.AxisSettings AxisSettings { get; set; } = new();
 }
