@@ -1,4 +1,3 @@
-using System;
 using System.Windows;
 using MiriLia.NsModules.NsIsolation.ViewModel;
 
@@ -14,12 +13,9 @@ namespace MiriLia.NsModules.NsIsolation.View
 
         public IsolationMainWindow()
         {
-            // The shared strings are application resources (e.g. StringFormatTimeTime, which the
-            // time-history table asks the application for).
-            Application.Current?.Resources.MergedDictionaries.Add(new ResourceDictionary
-            {
-                Source = new Uri("/MiriLia.NsModules;component/ResourceDictionaries/Strings.xaml", UriKind.Relative)
-            });
+            // The time-history table asks the application for the format of its instants.
+            if (Application.Current != null)
+                Application.Current.Resources["StringFormatTimeTime"] = ResourceDictionaries.Utility.LoadString("StringFormatTimeTime");
             ViewModel = new IsolationMainVM();
             DataContext = ViewModel;
             InitializeComponent();
