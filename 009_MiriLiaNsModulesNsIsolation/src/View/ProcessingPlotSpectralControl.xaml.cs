@@ -12,8 +12,8 @@ using MiriLia.NsModules.ResourceDictionaries.ViewModel;
 using MiriLia.NsModules.View;
 using MiriLia.NsModules.ViewModel;
 using MiriLia.NsUtility;
-using ScottPlot.Plottables;
 using Telerik.Windows.Controls;
+using Telerik.Windows;
 using Point = System.Windows.Point;
 
 namespace MiriLia.NsModules.NsIsolation.View;

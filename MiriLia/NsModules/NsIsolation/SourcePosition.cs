@@ -1,4 +1,5 @@
 using MiriLia.NsModules.Db;
+using MiriLia.NsModules.Interfaces;
 using MiriLia.NsUtility;
 using Newtonsoft.Json;
 
@@ -10,7 +11,7 @@ namespace MiriLia.NsModules.NsIsolation;
 /// decays.
 /// </summary>
 [JsonObject(IsReference = true)]
-public class SourcePosition : IBuildingElement
+public class SourcePosition : IBuildingElement, IIndexesContainer
 {
     public static readonly MeasureType[] TIPI_MISURA =
         { MeasureType.Emitter, MeasureType.Receiver, MeasureType.ReceiverBGN, MeasureType.Reverbation };
@@ -41,6 +42,68 @@ public class SourcePosition : IBuildingElement
     public MisurePosizione[] Misure { get; set; }
     public Dictionary<double, double> ReverberationTime { get; set; } = new();
     public Dictionary<double, double> ReverberationTimeDB { get; set; } = new();
+    /// <summary>The insulation indexes of this position, in the measured bands and in octaves.</summary>
+    public IndexesValues Indexes { get; set; } = new();
+    public IndexesValues IndexesOct { get; set; } = new();
+    [JsonIgnore]
+    public List<IndexValues> IndexesReview { get; set; } = new();
+    /// <summary>The averaged source, receiving and background levels (dB) at the bands of ReverberationTime.</summary>
+    [JsonIgnore]
+    public double[] Lemittente { get; set; } = [];
+    [JsonIgnore]
+    public double[] Lricevente { get; set; } = [];
+    [JsonIgnore]
+    public double[] Lfondo { get; set; } = [];
+    /// <summary>The reverberation times (ms) in the order of their bands.</summary>
+    [JsonIgnore]
+    public double[] Riverberi => ReverberationTime.Values.ToArray();
+
+    /// <summary>How the position's reverberation measurements decay (Mixed when they differ).</summary>
+    [JsonIgnore]
+    public DecayType DecayType { get; set; }
+    /// <summary>The dynamic range confirmed for the position's reverberation times.</summary>
+    public SettoriDecadimento DinamicaConfermata { get; set; }
+    /// <summary>The decays per band of each reverberation measurement, of the interrupted source and of the impulse response.</summary>
+    public List<DbSpectreValue> TMaxSource { get; set; } = new();
+    public List<DbSpectreValue> TMaxImpulse { get; set; } = new();
+    /// <summary>The decays kept in the project, which the analysis starts from.</summary>
+    [JsonIgnore]
+    public List<DbSpectreValue> TMaxSourceLoaded => TMaxSource;
+    [JsonIgnore]
+    public List<DbSpectreValue> TMaxImpulseLoaded => TMaxImpulse;
+
+    public void AggiornaT60(List<DbSpectreValue> source, List<DbSpectreValue> impulse)
+    {
+        TMaxSource = source;
+        TMaxImpulse = impulse;
+    }
+
+    /// <summary>Whether the instrument named this source position so (case and blanks aside).</summary>
+    public bool EqualsToInstr(string posizioneStrumento) =>
+        string.Equals(Name?.Replace(" ", ""), posizioneStrumento?.Replace(" ", ""), StringComparison.OrdinalIgnoreCase);
+
+    /// <summary>Includes or leaves out of the averages the measurement with this name in the slot at that place.</summary>
+    public void SetMisuraActive(bool active, string misuraName, int tipoMisura)
+    {
+        foreach (var m in Misure[tipoMisura].Misure.Where(m => m.Label2 == misuraName))
+            m.Active = active;
+    }
+
+    /// <summary>The decays set by hand for the reverberation measurement with this id, per band (of the impulse response or of the interrupted source).</summary>
+    public Dictionary<double, Decadimento> GetDecadimenti(bool impulse, string misuraId) =>
+        (impulse ? Misure[3].DecadimentiImpulse : Misure[3].DecadimentiSource).GetValueOrDefault(misuraId);
+
+    /// <summary>Keeps the decay set by hand at the band for the reverberation measurement at the given place of its slot.</summary>
+    public void SetDecadimento(SettoriDecadimento dinamica, int misura, bool impulse, double band, Decadimento dec)
+    {
+        var id = Misure[3].Misure.ElementAtOrDefault(misura)?.Id;
+        if (id == null)
+            return;
+        var decadimenti = impulse ? Misure[3].DecadimentiImpulse : Misure[3].DecadimentiSource;
+        if (!decadimenti.ContainsKey(id))
+            decadimenti[id] = new();
+        decadimenti[id][band] = dec;
+    }
 
     /// <summary>
     /// Puts the measurement in the slot of its kind; background measurements of either spelling
