@@ -13,9 +13,16 @@ namespace MiriLia.NsModules.NsIsolation.View
 
         public IsolationMainWindow()
         {
+            // The time-history table asks the application for the format of its instants.
+            if (Application.Current != null)
+                Application.Current.Resources["StringFormatTimeTime"] = ResourceDictionaries.Utility.LoadString("StringFormatTimeTime");
             ViewModel = new IsolationMainVM();
             DataContext = ViewModel;
             InitializeComponent();
+            Collega();
         }
+
+        /// <summary>Gives the view model the dialogs its commands open.</summary>
+        partial void Collega();
     }
 }

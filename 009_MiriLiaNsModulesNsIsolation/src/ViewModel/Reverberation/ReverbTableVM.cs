@@ -1,7 +1,6 @@
 using MiriLia.NsModules.Db;
 using MiriLia.NsModules.Model;
 using MiriLia.NsModules.NsIsolation.Model;
-using MiriLia.NsModules.NsIsolation.Model.BuildingTree;
 using MiriLia.NsModules.NsIsolation.ViewModel.Levels;
 using MiriLia.NsModules.NsIsolation.ViewModel.Noise;
 using MiriLia.NsModules.ResourceDictionaries;
@@ -17,6 +16,7 @@ using System.Windows;
 using System.Windows.Threading;
 using Telerik.Windows.Controls.TreeView;
 using Telerik.Windows.Data;
+using MiriLia.NsModules.Interfaces;
 using static MiriLia.NsModules.NsIsolation.Model.NsInstrReverberationDefinition;
 
 namespace MiriLia.NsModules.NsIsolation.ViewModel.Reverberation;
@@ -246,6 +246,8 @@ public class ReverbTableVM : BaseTableVM
                     // just picked.
                     ChangeDinamica(false, true);
                     SetDetailFirstBandIndex();
+                    if (MisuraSelected is { } misura)
+                        DetailSelectedChanged?.Invoke(LoadSingleMeasure(misura), misura.Label2);
                     if(MainVM?.AnalisiAttiva != null)
                     {
                         MainVM.AnalisiAttiva.Reverberation.QualityIndexes = new RadObservableCollection<NsReverberationQualityIndexResult>(GetQualityIndexes());
@@ -328,6 +330,10 @@ public class ReverbTableVM : BaseTableVM
         }
     }
 
+    /// <summary>Set by the time-history table window: told when the band or the measurement selected changes.</summary>
+    public Action BandSelectedChanged { get; set; }
+    public Action<TimeHistory, string> DetailSelectedChanged { get; set; }
+
     public int BandSelected
     {
         get { return _bandSelected; }
@@ -347,6 +353,7 @@ public class ReverbTableVM : BaseTableVM
                     MainVM?.AnalisiAttiva?.Reverberation?.TimePlot.DinamicaChanged(false, false);
                     MainVM?.TabCursori.VerticalNsCursors.Clear();
                     SetTmaxValue();
+                    BandSelectedChanged?.Invoke();
                 }
             }
         }
