@@ -21,7 +21,7 @@ namespace MiriLia.NsModules.View
     /// highlighted zones. A cursor that is dragged hands the values under it to the main view
     /// model's plot commands.
     /// </summary>
-    public class ScottPlotBase : PlotBase
+    public partial class ScottPlotBase : PlotBase
     {
         protected MainWindowViewModel wp;
         protected double[] _xs = Array.Empty<double>();

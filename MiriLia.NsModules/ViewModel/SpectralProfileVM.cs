@@ -48,6 +48,9 @@ namespace MiriLia.NsModules.ViewModel
         /// <summary>Name of the profile: the band shown, e.g. "1 kHz".</summary>
         public string Label => CentralBand.ToString().GetKilo("Hz");
 
+        /// <summary>Weighting of the overall level the measurement carries beside its bands.</summary>
+        public string AuxiliaryPonderation { get; set; }
+
         /// <summary>The band's time history.</summary>
         public TimeHistory TimeHistory { get => _timeHistory; set { _timeHistory = value; OnPropertyChanged(nameof(TimeHistory)); } }
     }

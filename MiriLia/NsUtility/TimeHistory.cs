@@ -18,6 +18,10 @@ namespace MiriLia.NsUtility
 
         public string Name { get; set; }
         public DateTime[] Timestamps { get; set; } = [];
+        /// <summary>Number of samples at the end that the plots leave out (an interval not complete).</summary>
+        public int EndOffset { get; set; }
+        /// <summary>Indexes of the samples that follow a gap in the recording.</summary>
+        public List<int> HolesIndex { get; set; } = new List<int>();
         public double[][] Values { get; set; } = [];
         /// <summary>Sampling period of the series.</summary>
         public double Period { get; set; }

@@ -128,7 +128,7 @@ namespace MiriLia.NsModules.View
             {
                 if (sorgenteAttiva.Sorgente.IsAudio)
                 {
-                    _audioCursor = new(PlotCtl.AddVerticalLine(_mainVM.ComandiSorgenti.Player.PlayPositionAbsolute.ToOADate(), color: System.Drawing.Color.Black, 2.0F), plot: this);
+                    _audioCursor = new(PlotCtl.AddVerticalLine(_mainVM.ComandiSorgenti.Player.PlayPositionAbsolute.ToOADate(), color: System.Drawing.Color.Black, 2.0F), -1, plot: this);
                     _audioCursor.DragEnabled = true;
                     // Snaps dragging to the sample times in _xs, so the cursor always lands on a
                     // data point.

@@ -27,5 +27,10 @@ namespace MiriLia.NsModules.Db
                 630, 800, 1000, 1250, 1600, 2000, 2500, 3150, 4000, 5000, 6300, 8000, 10000, 12500, 16000, 20000
             ];
         }
+
+        /// <summary>Weighting of the extra column (an overall level) that follows the bands, e.g. "A".</summary>
+        public string auxiliaryPond { get; set; }
+        /// <summary>True for a narrow-band (FFT) spectrum, whose frequency axis is linear.</summary>
+        public bool IsFFT { get; set; }
     }
 }
