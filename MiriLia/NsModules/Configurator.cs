@@ -1,5 +1,6 @@
 using MiriLia.NsModules.Configurazione;
 using MiriLia.NsModules.ResourceDictionaries;
+using MiriLia.NsUtility;
 using Newtonsoft.Json;
 
 namespace MiriLia.NsModules;
@@ -19,6 +20,10 @@ public class Configurator
 
     public MainSettings MainSettings { get; set; } = new();
     public MainSettings2 MainSettings2 { get; set; } = new();
+    /// <summary>The frequency weightings by name (A, C, Z).</summary>
+    public Dictionary<string, Ponderazione> Ponderazioni { get; set; } = Ponderazione.Standard();
+    /// <summary>The measuring systems (instruments and calibration) the reports choose from.</summary>
+    public List<NsUtility.Config.SistemiDiMisura> SistemiDiMisura { get; set; } = new();
 
     private static Configurator Load()
     {
@@ -56,6 +61,44 @@ public class Configurator
 
     public string LoadLayout(LayoutConfig layout) => MainSettings2.Layouts.GetValueOrDefault(layout);
 
+    /// <summary>
+    /// The reference curves of the insulation rating per band (UNI EN ISO 717-1, airborne and facade,
+    /// with the spectra of C and Ctr) and of the impact rating (UNI EN ISO 717-2), in third-octave and
+    /// octave bands.
+    /// </summary>
+    public Dictionary<double, InsulationReferenceValues> AirborneReferences { get; set; } = Riferimenti(
+        [33, 36, 39, 42, 45, 48, 51, 52, 53, 54, 55, 56, 56, 56, 56, 56],
+        [-29, -26, -23, -21, -19, -17, -15, -13, -12, -11, -10, -9, -9, -9, -9, -9],
+        [-20, -20, -18, -16, -15, -14, -13, -12, -11, -9, -8, -9, -10, -11, -13, -15],
+        [36, 45, 52, 55, 56], [-21, -14, -8, -5, -4], [-14, -10, -7, -4, -6]);
+
+    public Dictionary<double, InsulationReferenceValues> ImpactReferences { get; set; } = Riferimenti(
+        [62, 62, 62, 62, 62, 62, 61, 60, 59, 58, 57, 54, 51, 48, 45, 42], null, null, [67, 67, 65, 62, 49], null, null);
+
+    private static readonly double[] Terzi = [100, 125, 160, 200, 250, 315, 400, 500, 630, 800, 1000, 1250, 1600, 2000, 2500, 3150];
+    private static readonly double[] Ottave = [125, 250, 500, 1000, 2000];
+
+    private static Dictionary<double, InsulationReferenceValues> Riferimenti(double[] terzi, double[] c, double[] ctr,
+        double[] ottave, double[] ottaveC, double[] ottaveCtr)
+    {
+        var ret = Terzi.Select((b, i) => (b, i)).ToDictionary(x => x.b, x => new InsulationReferenceValues
+            { Third = terzi[x.i], C = c?[x.i] ?? 0, Ctr = ctr?[x.i] ?? 0 });
+        for (int i = 0; i < Ottave.Length; i++)
+        {
+            ret[Ottave[i]].Octave = ottave[i];
+            ret[Ottave[i]].OctaveC = ottaveC?[i] ?? 0;
+            ret[Ottave[i]].OctaveCtr = ottaveCtr?[i] ?? 0;
+        }
+        return ret;
+    }
+
+    /// <summary>The reference curve the index is rated by (impact or airborne), at those of the bands it has.</summary>
+    public static Dictionary<double, InsulationReferenceValues> GetReferenceByIndex(IndexEnum index, double[] bands)
+    {
+        var riferimenti = index.ToNoiseType() == NoiseType.Impact ? Instance.ImpactReferences : Instance.AirborneReferences;
+        return bands.Where(riferimenti.ContainsKey).ToDictionary(b => b, b => riferimenti[b]);
+    }
+
     /// <summary>The building measurement or rating standard with this name, or null.</summary>
     public NsUtility.NormativaBuilding GetNormativaBuilding(string name) =>
         MainSettings2.NormativeBuilding.FirstOrDefault(n => n.Name == name);
@@ -63,6 +106,24 @@ public class Configurator
     /// <summary>The reference standard (building classes and limits) with this reference, or null.</summary>
     public NsUtility.StandardIndex GetRiferimentoNormativoInsulation(string reference) =>
         MainSettings2.RiferimentiNormativiInsulation.FirstOrDefault(n => n.Reference == reference);
+
+    /// <summary>
+    /// Stores a reference standard the editor gave back: an edited one is already in the list, a new
+    /// one replaces the standard with its reference or is added; the settings are saved.
+    /// </summary>
+    public void SetRiferimentoNormativoInsulation(NsUtility.StandardIndex riferimento)
+    {
+        var riferimenti = MainSettings2.RiferimentiNormativiInsulation;
+        if (!riferimenti.Contains(riferimento))
+        {
+            int i = riferimenti.FindIndex(n => n.Reference == riferimento.Reference);
+            if (i >= 0)
+                riferimenti[i] = riferimento;
+            else
+                riferimenti.Add(riferimento);
+        }
+        Save();
+    }
 }
 
 public class MainSettings
@@ -85,4 +146,19 @@ public class MainSettings2
     public object FormsConfigIsolation { get; set; }
     public List<NsUtility.NormativaBuilding> NormativeBuilding { get; set; } = new();
     public List<NsUtility.StandardIndex> RiferimentiNormativiInsulation { get; set; } = new();
+    public ReverberationSettings ReverberationSettings { get; set; } = new();
+    /// <summary>The environmental noise standards (territorial classes) that projects refer to.</summary>
+    public List<Normativa> Normative { get; set; } = new();
+    public GraphicSettings GraphicSettings { get; set; } = new();
+}
+
+public class GraphicSettings
+{
+    public SplashScreenSettings SplashScreenSettings { get; set; } = new();
+}
+
+public class SplashScreenSettings
+{
+    /// <summary>Seconds the start splash stays up at least; 0 turns it off.</summary>
+    public int MinTime { get; set; } = 5;
 }

@@ -5,15 +5,14 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
     using NsEnvironment;
     using ResourceDictionaries;
     using Telerik.Windows.Data;
-    using Utility;
     using NsIsolation.ViewModel.EquipmentLevels;
     using NsIsolation.ViewModel.Reverberation;
     using NsIsolation.ViewModel.EquipmentIndexes;
-    using NavigationService;
     using NsIsolation.ViewModel.Levels;
     using MiriLia.NsModules.NsIsolation.ViewModel.Commands;
     using System.Collections.Concurrent;
     using System.Diagnostics;
+    using AxisSettings = MiriLia.NsModules.Model.AxisSettings;
 
     public class AnalisiEquipmentVM: MainVMPartBase, IAnalisiAttiva
     {
