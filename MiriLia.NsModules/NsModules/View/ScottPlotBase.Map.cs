@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
+using MiriLia.NsModules.Model;
 
 namespace MiriLia.NsModules.View
 {
@@ -7,6 +9,12 @@ namespace MiriLia.NsModules.View
     {
         /// <summary>The overview map that marks the window this plot shows.</summary>
         public ScottPlotMap PlotMap { get; set; }
+
+        /// <summary>Text of the tooltip of cursor at position: its two coordinates, as the cursors' labels give them.</summary>
+        protected virtual string GetTextTooltip((double, double) position, NsCursor cursor)
+        {
+            return CursorPositionFormatter("X", true, position.Item1) + Environment.NewLine + CursorPositionFormatter("Y", false, position.Item2);
+        }
 
         /// <summary>Images of the plot for a report (its cursors shown only withCursor).</summary>
         internal virtual List<Bitmap> GetBitmap(PlotSorgentiControl sorgentiControl, bool withCursor)

@@ -15,5 +15,8 @@ namespace MiriLia.NsModules.ResourceDictionaries
         public double Z => Valori["Z"];
 
         public double[] ToArray() => Valori.Values.ToArray();
+
+        /// <summary>True for the global levels drawn in full (as bars), false for those drawn as a line over them.</summary>
+        public bool FullView { get; set; }
     }
 }
