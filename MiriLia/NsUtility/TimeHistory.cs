@@ -148,5 +148,58 @@ namespace MiriLia.NsUtility
                 Values = indici.Select(i => Values[i]).ToArray()
             };
         }
+
+        public DateTime FirstTimstamp() => Timestamps[0];
+
+        public DateTime LastTimestamp() => Timestamps[^1];
+
+        /// <summary>
+        /// The record at the instant, or -1. With precedente, when no record is at the instant, the
+        /// last record before it (-1 when the instant comes before the first).
+        /// </summary>
+        public int IndexOf(DateTime istante, bool precedente)
+        {
+            int idx = Array.BinarySearch(Timestamps, istante);
+            if (idx < 0)
+            {
+                idx = precedente ? ~idx - 1 : -1;
+            }
+            return idx;
+        }
+
+        public void Clear()
+        {
+            Timestamps = [];
+            Values = [];
+            HolesIndex = new List<int>();
+        }
+
+        /// <summary>
+        /// The series with its gaps closed: the records after each gap are moved back so that they
+        /// follow the record before the gap by the step of the record before that; a copy of the
+        /// values when copiaValori, the same value arrays otherwise.
+        /// </summary>
+        public TimeHistory TimeHistoryConnected(bool copiaValori = true)
+        {
+            var timestamps = (DateTime[])Timestamps.Clone();
+            var spostamento = TimeSpan.Zero;
+            for (int i = 1; i < timestamps.Length; i++)
+            {
+                if (HolesIndex.Contains(i) && i > 1)
+                {
+                    spostamento += (Timestamps[i] - Timestamps[i - 1]) - (Timestamps[i - 1] - Timestamps[i - 2]);
+                }
+                timestamps[i] = Timestamps[i] - spostamento;
+            }
+            return new TimeHistory
+            {
+                Name = Name,
+                Period = Period,
+                ValoreSpicco = ValoreSpicco,
+                EndOffset = EndOffset,
+                Timestamps = timestamps,
+                Values = copiaValori ? Values.Select(v => (double[])v?.Clone()).ToArray() : Values
+            };
+        }
     }
 }

@@ -12,8 +12,6 @@ using static MiriLia.NsModules.Db.TimeSerie;
 using MD=MiriLia.NsModules.Db.MeasureDoc;
 using TS = MiriLia.NsModules.Db.TimeSerie;
 using ODB = MiriLia.NsModules.Db;
-using FILTRISPICCO = MiriLia.NsAnalysisBase.NsMath.TimeHistoryFunctions;
-using NsMath=MiriLia.NsAnalysisBase.NsMath;
 using MiriLia.NsModules.Db;
 
 namespace MiriLia.NsModules.Model

@@ -5,6 +5,46 @@ namespace MiriLia.NsModules.Db
     /// </summary>
     public class MeasureDoc
     {
+        public MeasureDoc() { }
+
+        /// <summary>A copy of the metadata of src (its MeasureDoc part).</summary>
+        public MeasureDoc(MeasureDoc src)
+        {
+            Id = src.Id;
+            measureId = src.measureId;
+            name = src.name;
+            parameter = src.parameter;
+            ponderation = src.ponderation;
+            period = src.period;
+            metadata = src.metadata;
+            Document = src.Document;
+            CloudMeasureId = src.CloudMeasureId;
+            CloudSessionId = src.CloudSessionId;
+            CloudWorkspace = src.CloudWorkspace;
+            CloudLabel = src.CloudLabel;
+            unitOfMeasure = src.unitOfMeasure;
+            integration = src.integration;
+            type = src.type;
+            classe = src.classe;
+            format = src.format;
+        }
+
+        /// <summary>Unit of the values, e.g. dB.</summary>
+        public string unitOfMeasure { get; set; }
+        /// <summary>Time integration: FAST, SLOW, IMPULSE or LEQ.</summary>
+        public string integration { get; set; }
+        public string type { get; set; }
+        /// <summary>Class of the instrument (IEC 61672).</summary>
+        public string classe { get; set; }
+        public string format { get; set; }
+
+        /// <summary>True for an equivalent level (LAeq, LCeq...): its parameter names one.</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public bool IsLeq => parameter?.Contains("eq") == true;
+
+        /// <summary>The name the measurement is shown by: its parameter (or name), with the measure id when conMisura.</summary>
+        public virtual string Label(bool conMisura = false) => conMisura ? $"{parameter ?? name} {measureId}".Trim() : parameter ?? name;
+
         public string Id { get; set; }
         public string measureId { get; set; }
         public string name { get; set; }

@@ -12,7 +12,7 @@ namespace MiriLia.NsModules.Db
         {
             Id = Guid.NewGuid().ToString();
             measureId = Id;
-            Label = label;
+            LabelSpettro = label;
             this.ponderation = ponderation;
             this.period = period;
             this.spectreAverageType = spectreAverageType;
@@ -23,8 +23,15 @@ namespace MiriLia.NsModules.Db
             this.name = name;
         }
 
-        /// <summary>The symbol of the spectrum, e.g. LZFmax 1/3.</summary>
-        public string Label { get; set; }
+        /// <summary>The symbol of the spectrum, e.g. LZFmax 1/3 (stored as Label: the first commit calls Label() as a method).</summary>
+        [Newtonsoft.Json.JsonProperty("Label")]
+        public string LabelSpettro { get; set; }
+
+        /// <summary>The symbol of the spectrum (or its name), with the measure id when conMisura.</summary>
+        public override string Label(bool conMisura = false) => conMisura ? $"{LabelSpettro ?? name} {measureId}".Trim() : LabelSpettro ?? name;
+
+        /// <summary>The name of one band of the spectrum, e.g. "LZFmax 1/3 125 Hz".</summary>
+        public string GetLabel(string band) => $"{Label()} {band} Hz";
         /// <summary>INST, AVG, MAX or MIN.</summary>
         public string spectreAverageType { get; set; }
         /// <summary>Time constant: LIN, FAST or SLOW.</summary>
@@ -50,7 +57,7 @@ namespace MiriLia.NsModules.Db
         public bool Active { get; set; } = true;
         /// <summary>The name the reverberation tables show the measurement by: its label and its measure.</summary>
         [Newtonsoft.Json.JsonIgnore]
-        public string Label2 => $"{Label ?? name} {measureId}".Trim();
+        public string Label2 => Label(true);
         [Newtonsoft.Json.JsonIgnore]
         public bool IsAverage => spectreType == "AVG";
         /// <summary>Only a spectrum recorded in time can hold a decay.</summary>

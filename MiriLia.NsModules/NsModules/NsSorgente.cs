@@ -1,0 +1,29 @@
+using MiriLia.NsModules.Db;
+using MiriLia.NsModules.Model;
+using MiriLia.NsUtility;
+
+namespace MiriLia.NsModules
+{
+    /// <summary>
+    /// A noise source of an open project, in the project tree: the stored source (a copy of it when
+    /// copia is true, so that changes don't reach the original) under its project.
+    /// </summary>
+    public class NsSorgente : TreeViewElementBase
+    {
+        public NsSorgente(Sorgente sorgente, NsProject project, bool copia)
+        {
+            Sorgente = copia ? new Sorgente(sorgente) : sorgente;
+            Parent = project;
+        }
+
+        public Sorgente Sorgente { get; set; }
+
+        public override string Id { get => Sorgente?.Id; set => Sorgente.Id = value; }
+
+        public override string Name { get => Sorgente?.Name; set { Sorgente.Name = value; OnPropertyChanged(nameof(Name)); } }
+
+        public override TreeViewElementBase FindElementById(string id) => Id == id ? this : null;
+
+        public override void SetUnmodified() => Status = ModifyStatus.Unmodified;
+    }
+}
