@@ -4,3 +4,6 @@ namespace MiriLia.NsUtility.Constants { }
 namespace MiriLia.NsModules.Logging { }
 namespace MiriLia.NsModules.DataEngine { }
 namespace MiriLia.NsAnalysisBase.Db { }
+namespace MiriLia.NsModules.NsIsolation.Support { }
+namespace MiriLia.NsAnalysisBase.Misure { }
+namespace MiriLia.NsModules.ResourceDictionaries.Model { }

@@ -151,6 +151,9 @@ namespace MiriLia.NsUtility
 
         public DateTime FirstTimstamp() => Timestamps[0];
 
+        /// <summary>The span of the whole series, from its first to its last record.</summary>
+        public IntervalloDateTime InteroIntervallo => new IntervalloDateTime(Timestamps[0], Timestamps[^1]);
+
         public DateTime LastTimestamp() => Timestamps[^1];
 
         /// <summary>

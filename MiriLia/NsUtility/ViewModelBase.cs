@@ -14,6 +14,9 @@ public class ViewModelBase : INotifyPropertyChanged
 
     protected ILog Log => LogManager.GetLogger(GetType());
 
+    /// <summary>The logger the view models' code writes to as log.</summary>
+    protected static ILog log { get; } = LogManager.GetLogger(typeof(ViewModelBase));
+
     public void OnPropertyChanged([CallerMemberName] string propertyName = null)
     {
         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));

@@ -28,8 +28,6 @@ using ScottPlot;
 using MiriLia.NsEnvironment;
 using MiriLia.NsAnalysisBase.Misure;
 using MiriLia.NsModules.NsIsolation.ViewModel.Levels;
-using ScottPlot.Plottables;
-using static MiriLia.NsModules.NsIsolation.Filter;
 using System.Windows;
 using MiriLia.NsModules.NsIsolation.ViewModel.Reverberation;
 using FastReport;

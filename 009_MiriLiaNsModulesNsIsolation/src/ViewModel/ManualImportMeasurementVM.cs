@@ -11,7 +11,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
-using System.Windows.Forms;
 using Telerik.Windows.Data;
 using Application = System.Windows.Application;
 using TreeView = System.Windows.Controls.TreeView;

@@ -1,3 +1,5 @@
+using MiriLia.NsUtility;
+
 namespace MiriLia.NsModules.Db
 {
     /// <summary>
@@ -49,6 +51,8 @@ namespace MiriLia.NsModules.Db
         }
 
         public List<double> bands { get; set; } = new List<double>();
+        /// <summary>The intervals of the spectrum that are shown (the whole series when it has none).</summary>
+        public List<IntervalloDateTime> Intervalli { get; set; }
         /// <summary>True for a third-octave spectrum, false for an octave one.</summary>
         public bool Third { get; set; }
         /// <summary>"AVG" for an averaged spectrum; otherwise the spectrum is a time history.</summary>
