@@ -150,6 +150,19 @@ public class MainSettings2
     /// <summary>The environmental noise standards (territorial classes) that projects refer to.</summary>
     public List<Normativa> Normative { get; set; } = new();
     public GraphicSettings GraphicSettings { get; set; } = new();
+    /// <summary>The environment program's forms settings, by form.</summary>
+    public FormsConfig FormsConfig { get; set; } = new();
+}
+
+public class FormsConfig
+{
+    /// <summary>The cloud download form: the file last uploaded.</summary>
+    public NoiseStudioFormConfig NoiseStudio { get; set; }
+}
+
+public class NoiseStudioFormConfig
+{
+    public string FilePath { get; set; }
 }
 
 public class GraphicSettings
