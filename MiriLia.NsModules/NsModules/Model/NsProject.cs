@@ -37,6 +37,9 @@ namespace MiriLia.NsModules.Model
         /// <summary>Id given to a project that is not stored yet.</summary>
         public string TempId { get; set; }
         public string Descrizione { get; set; }
+        /// <summary>The analysis window of the project opened last.</summary>
+        [JsonIgnore]
+        public NsVista CurrentVista { get; set; }
         public DateTime DataCreazione { get; set; }
         public DateTime DataUltimaModifica { get; set; }
         /// <summary>The project this one was made from, or null.</summary>

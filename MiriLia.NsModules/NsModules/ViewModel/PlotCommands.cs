@@ -18,6 +18,9 @@ namespace MiriLia.NsModules.ViewModel
             _mainVM = mainVm;
         }
 
+        /// <summary>What shows or hides the cursors of each analysis window (by the window's id).</summary>
+        public Dictionary<string, Action> ShowHideCursorAction { get; } = new();
+
         /// <summary>Points read under each vertical cursor (by cursor key) and the one it stands on.</summary>
         public Dictionary<int, (List<GraphicPoint> Points, int PointPrecisionX)> VCursorPositions { get; } = new();
 

@@ -1,0 +1,28 @@
+using MiriLia.NsModules.Db;
+using MiriLia.NsModules.ViewModel;
+using MiriLia.NsUtility;
+
+namespace MiriLia.NsModules.Model
+{
+    /// <summary>A cursor of a plot as the cursor tab shows it: the stored cursor and the main view model it acts on.</summary>
+    public class NsCursor : ViewModelBase
+    {
+        protected MainWindowViewModel _mainVM;
+
+        public NsCursor(CursorBase cursor, MainWindowViewModel mainVM, bool selezionato)
+        {
+            Internal = cursor;
+            _mainVM = mainVM;
+            Selezionato = selezionato;
+        }
+
+        public CursorBase Internal { get; }
+
+        public int Id => Internal.Id;
+
+        public CursorType Type => Internal.Type;
+
+        /// <summary>True while the cursor is the one selected in the cursor tab.</summary>
+        public bool Selezionato { get; set; }
+    }
+}

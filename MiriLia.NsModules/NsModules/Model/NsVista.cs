@@ -1,0 +1,7 @@
+namespace MiriLia.NsModules.Model
+{
+    /// <summary>An analysis window of a project opened on one of its measurements.</summary>
+    public class NsVista : NsVistaBase
+    {
+    }
+}
