@@ -1,0 +1,37 @@
+using System.Collections.Concurrent;
+using System.Linq;
+using MiriLia.NsModules.ResourceDictionaries.Interface;
+using MiriLia.NsModules.ViewModel;
+using MiriLia.NsUtility;
+
+namespace MiriLia.NsModules.View
+{
+    /// <summary>
+    /// The cloud download dialog over NoiseStudioVM: the user picks a workspace, its sessions and
+    /// measures (or uploads a .dl5 file) and gets the measurements downloaded.
+    /// </summary>
+    public partial class NoiseStudioView : ResourceDictionaries.View.OkCancelWindow
+    {
+        public NoiseStudioView(MainWindowViewModel mainVM) : this(mainVM, false, null)
+        {
+        }
+
+        public NoiseStudioView(MainWindowViewModel mainVM, bool fromFile, INoiseStudioParent parent)
+        {
+            InitializeComponent();
+            var vm = new NoiseStudioVM(mainVM, fromFile, parent)
+            {
+                // The whole session is downloaded.
+                GetDownloadFilter = v => new DownloadFilter(v.SelectedSession),
+                BrowseForDl5 = dir => ResourceDictionaries.Utility.GetOpenPath(dir, "dl5").FirstOrDefault()
+            };
+            DataContext = vm;
+            OkCommand = new RelayCommand(p => { if (vm.FromFile) vm.UploadAndDownloadDl5(); });
+        }
+
+        public NoiseStudioVM ViewModel => (NoiseStudioVM)DataContext;
+
+        /// <summary>The measurements downloaded, by id.</summary>
+        public ConcurrentDictionary<string, Dl5> Misurazioni => ViewModel.Misurazioni;
+    }
+}
