@@ -1,3 +1,5 @@
+using MiriLia.NsUtility;
+
 namespace MiriLia.NsModules.Db
 {
     /// <summary>
@@ -12,7 +14,7 @@ namespace MiriLia.NsModules.Db
         {
             Id = Guid.NewGuid().ToString();
             measureId = Id;
-            Label = label;
+            LabelSpettro = label;
             this.ponderation = ponderation;
             this.period = period;
             this.spectreAverageType = spectreAverageType;
@@ -23,8 +25,15 @@ namespace MiriLia.NsModules.Db
             this.name = name;
         }
 
-        /// <summary>The symbol of the spectrum, e.g. LZFmax 1/3.</summary>
-        public string Label { get; set; }
+        /// <summary>The symbol of the spectrum, e.g. LZFmax 1/3 (stored as Label: the first commit calls Label() as a method).</summary>
+        [Newtonsoft.Json.JsonProperty("Label")]
+        public string LabelSpettro { get; set; }
+
+        /// <summary>The symbol of the spectrum (or its name), with the measure id when conMisura.</summary>
+        public override string Label(bool conMisura = false) => conMisura ? $"{LabelSpettro ?? name} {measureId}".Trim() : LabelSpettro ?? name;
+
+        /// <summary>The name of one band of the spectrum, e.g. "LZFmax 1/3 125 Hz".</summary>
+        public string GetLabel(string band) => $"{Label()} {band} Hz";
         /// <summary>INST, AVG, MAX or MIN.</summary>
         public string spectreAverageType { get; set; }
         /// <summary>Time constant: LIN, FAST or SLOW.</summary>
@@ -42,6 +51,8 @@ namespace MiriLia.NsModules.Db
         }
 
         public List<double> bands { get; set; } = new List<double>();
+        /// <summary>The intervals of the spectrum that are shown (the whole series when it has none).</summary>
+        public List<IntervalloDateTime> Intervalli { get; set; }
         /// <summary>True for a third-octave spectrum, false for an octave one.</summary>
         public bool Third { get; set; }
         /// <summary>"AVG" for an averaged spectrum; otherwise the spectrum is a time history.</summary>
@@ -50,7 +61,7 @@ namespace MiriLia.NsModules.Db
         public bool Active { get; set; } = true;
         /// <summary>The name the reverberation tables show the measurement by: its label and its measure.</summary>
         [Newtonsoft.Json.JsonIgnore]
-        public string Label2 => $"{Label ?? name} {measureId}".Trim();
+        public string Label2 => Label(true);
         [Newtonsoft.Json.JsonIgnore]
         public bool IsAverage => spectreType == "AVG";
         /// <summary>Only a spectrum recorded in time can hold a decay.</summary>
@@ -68,5 +79,10 @@ namespace MiriLia.NsModules.Db
                 630, 800, 1000, 1250, 1600, 2000, 2500, 3150, 4000, 5000, 6300, 8000, 10000, 12500, 16000, 20000
             ];
         }
+
+        /// <summary>Weighting of the extra column (an overall level) that follows the bands, e.g. "A".</summary>
+        public string auxiliaryPond { get; set; }
+        /// <summary>True for a narrow-band (FFT) spectrum, whose frequency axis is linear.</summary>
+        public bool IsFFT { get; set; }
     }
 }
