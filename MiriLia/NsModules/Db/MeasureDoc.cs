@@ -42,8 +42,8 @@ namespace MiriLia.NsModules.Db
         [Newtonsoft.Json.JsonIgnore]
         public bool IsLeq => parameter?.Contains("eq") == true;
 
-        /// <summary>The name the measurement is shown by: its parameter (or name), with the measure id when conMisura.</summary>
-        public virtual string Label(bool conMisura = false) => conMisura ? $"{parameter ?? name} {measureId}".Trim() : parameter ?? name;
+        /// <summary>The name the measurement is shown by: its name (or parameter), with the measure id when conMisura.</summary>
+        public virtual string Label(bool conMisura = false) => conMisura ? $"{name ?? parameter} {measureId}".Trim() : name ?? parameter;
 
         public string Id { get; set; }
         public string measureId { get; set; }
