@@ -20,6 +20,11 @@ namespace MiriLia.NsModules
 
         public override string Id { get => Sorgente?.Id; set => Sorgente.Id = value; }
 
+        /// <summary>Colour of the source's zones on the plots.</summary>
+        public System.Drawing.Color Color { get => _color; set { _color = value; OnPropertyChanged(nameof(Color)); } }
+
+        private System.Drawing.Color _color = System.Drawing.Color.Orange;
+
         public override string Name { get => Sorgente?.Name; set { Sorgente.Name = value; OnPropertyChanged(nameof(Name)); } }
 
         public override TreeViewElementBase FindElementById(string id) => Id == id ? this : null;

@@ -43,6 +43,9 @@ namespace MiriLia.NsModules
 
         public OctaveMeasureDoc Omc => MeasureDoc;
 
+        /// <summary>The plot this view model feeds.</summary>
+        public IPlotter ScottPlott { get; set; }
+
         /// <summary>Band centre frequencies (Hz); setting them shows them all again.</summary>
         public List<double> Bands
         {

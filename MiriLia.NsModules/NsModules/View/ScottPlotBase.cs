@@ -21,7 +21,7 @@ namespace MiriLia.NsModules.View
     /// highlighted zones. A cursor that is dragged hands the values under it to the main view
     /// model's plot commands.
     /// </summary>
-    public partial class ScottPlotBase : PlotBase
+    public partial class ScottPlotBase : PlotBase, IPlotter
     {
         protected MainWindowViewModel wp;
         protected double[] _xs = Array.Empty<double>();
@@ -510,6 +510,25 @@ namespace MiriLia.NsModules.View
             ClearHighlight(s.Id);
             _evidenziazioni[s.Id] = s.Intervalli.Select(i => (IPlottable)PlotCtl.AddHorizontalSpan(i.Start.ToOADate() - _origineX, i.End.ToOADate() - _origineX)).ToList();
             Control.Render(false);
+        }
+
+        /// <summary>Highlights the intervals of source sorgente in its colour (clear: only these).</summary>
+        public virtual void HilightTimeHistory(NsSorgente sorgente, bool clear = true, bool spectral = false, bool enableDrag = true)
+        {
+            if (clear)
+                ClearHighlight();
+            else
+                ClearHighlight(sorgente.Id);
+            _evidenziazioni[sorgente.Id] = sorgente.Sorgente.Intervalli.Select(i => (IPlottable)PlotCtl.AddHorizontalSpan(i.Start.ToOADate() - _origineX, i.End.ToOADate() - _origineX, Color.FromArgb(80, sorgente.Color))).ToList();
+            Control.Render(false);
+        }
+
+        /// <summary>Gives source sorgente a new colour and highlights it again in it.</summary>
+        public void ChangeSourceColor(NsSorgente sorgente, Color color)
+        {
+            sorgente.Color = color;
+            if (_evidenziazioni.ContainsKey(sorgente.Id))
+                HilightTimeHistory(sorgente, false);
         }
 
         public (double Min, double Max) GetMinMaxX()

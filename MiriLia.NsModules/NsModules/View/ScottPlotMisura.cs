@@ -74,7 +74,7 @@ namespace MiriLia.NsModules.View
             if (clear)
                 _zoneMascherate.Clear();
             _zoneMascherate.RemoveAll(z => z.SorgenteId == sorgente.Id);
-            _zoneMascherate.AddRange(sorgente.Intervalli.Select((i, n) => new ZoneMascherate { Zona = i, Id = $"{sorgente.Id}_{n}", SorgenteId = sorgente.Id, IsSorgente = !sorgente.Maschera }));
+            _zoneMascherate.AddRange(sorgente.Sorgente.Intervalli.Select((i, n) => new ZoneMascherate { Zona = i, Id = $"{sorgente.Id}_{n}", SorgenteId = sorgente.Id, IsSorgente = !sorgente.Sorgente.Maschera }));
             base.HilightTimeHistory(sorgente, clear, spectral, enableDrag);
         }
 

@@ -117,22 +117,30 @@ namespace MiriLia.NsModules.ViewModel
             OnPropertyChanged(nameof(FrequenzeDisponibili));
         }
 
-        /// <summary>From the lowest to the highest level of the histogram's bars.</summary>
+        /// <summary>From the lowest to the highest level of the plot shown (the histogram's plot on a histogram).</summary>
         protected virtual void SetDefaultAmplitude()
         {
-            var values = _mainVM?.Plot?.SpectralHistogramVM?.BarValues;
-            if (values?.Count > 0)
+            var plot = _isHistogram ? _mainVM?.Plot?.SpectralHistogramVM?.ScottPlott : _mainVM?.Plot?.ScottPlott;
+            if (plot != null)
+                SetDefaultAmplitudePlotter(plot);
+        }
+
+        /// <summary>From the lowest to the highest level that plot draws.</summary>
+        protected void SetDefaultAmplitudePlotter(IPlotter plot)
+        {
+            var (min, max) = plot.GetMinMaxY();
+            if (!double.IsNaN(min) && !double.IsNaN(max))
             {
-                RangeAmplitudeStart = values.Min();
-                RangeAmplitudeEnd = values.Max();
+                RangeAmplitudeStart = min;
+                RangeAmplitudeEnd = max;
             }
         }
 
-        /// <summary>Duration of the measurement's time history shown in the profile (zero without one).</summary>
+        /// <summary>Duration of the measurement drawn in the plot (zero without one).</summary>
         protected virtual TimeSpan GetSizeTempo(MainWindowViewModel mainVM)
         {
-            var th = mainVM?.Plot?.SpectralProfileVM?.TimeHistory;
-            _sizeTimeMeasure = th?.Count > 0 ? th.Timestamps[^1] - th.Timestamps[0] : TimeSpan.Zero;
+            var (min, max) = mainVM?.Plot?.ScottPlott?.GetMinMaxX() ?? (0, 0);
+            _sizeTimeMeasure = max > min ? TimeSpan.FromDays(max - min) : TimeSpan.Zero;
             return _sizeTimeMeasure;
         }
     }

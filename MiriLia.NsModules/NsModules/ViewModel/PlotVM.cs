@@ -15,9 +15,10 @@ namespace MiriLia.NsModules.ViewModel
         private SpectralHistogramVM _spectralHistogramVM;
         private SpectralProfileVM _spectralProfileVM;
 
-        public PlotVM(MainWindowViewModel mainVM, ModulesEnum module)
+        public PlotVM(MainWindowViewModel mainVM, IPlotter plotter, ModulesEnum module)
         {
             MainVM = mainVM;
+            ScottPlott = plotter;
             Module = module;
         }
 
@@ -26,6 +27,9 @@ namespace MiriLia.NsModules.ViewModel
         public MainWindowViewModel MainVM { get; set; }
 
         public ModulesEnum Module { get; }
+
+        /// <summary>The plot of the measurement.</summary>
+        public IPlotter ScottPlott { get; set; }
 
         public string Title { get => _title; set { _title = value; OnPropertyChanged(nameof(Title)); } }
 
@@ -50,7 +54,27 @@ namespace MiriLia.NsModules.ViewModel
         /// <summary>Raised to show the whole measurement again on the overview map and the plots it drives.</summary>
         public event Action PlotMapResetEvent;
 
-        private RelayCommand _resetCommand;
+        private RelayCommand _resetCommand, _sliceMoveCommand;
+
+        /// <summary>
+        /// Moves the time window by its own width: towards the end when the parameter is true or
+        /// "Right", towards the start otherwise; only while the plot is not at that border.
+        /// </summary>
+        public RelayCommand SliceMoveCommand => _sliceMoveCommand ??= new RelayCommand(SliceMoveCommand_Execute, p => IsAlignToBorder?.Invoke(IsNext(p)) ?? false);
+
+        private static bool IsNext(object p) => p is true || string.Equals(p as string, "Right", StringComparison.OrdinalIgnoreCase) || string.Equals(p as string, "true", StringComparison.OrdinalIgnoreCase);
+
+        private void SliceMoveCommand_Execute(object p)
+        {
+            if (ScottPlott == null)
+                return;
+            var (min, max) = ScottPlott.GetCurrentMinMaxTime();
+            var slice = max - min;
+            if (IsNext(p))
+                SliceMoveRight?.Invoke(slice);
+            else
+                SliceMoveLeft?.Invoke(slice);
+        }
 
         public RelayCommand ResetCommand => _resetCommand ??= new RelayCommand(_ => PlotMapResetEvent?.Invoke());
 
@@ -79,6 +103,7 @@ namespace MiriLia.NsModules.ViewModel
         /// <summary>Lets go of the plot and of the view's callbacks when the view closes.</summary>
         public void Dispose()
         {
+            ScottPlott = null;
             AxisSettings = null;
             SetAxis = null;
             IsAlignToBorder = null;
