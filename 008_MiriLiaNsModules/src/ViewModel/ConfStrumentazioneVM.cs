@@ -1,6 +1,7 @@
 using MiriLia.NsModules.Legacy;
 using MiriLia.NsModules.ResourceDictionaries;
 using MiriLia.NsUtility.Config;
+using Utility = MiriLia.NsModules.ResourceDictionaries.Utility;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -125,7 +126,7 @@ namespace MiriLia.NsModules.ViewModel
         /// </summary>
         private void DurataCertificatoChangedCommand_Execute(object obj)
         {
-            if (obj is StrumentoMisurazione sonometro && sonometro.Strumento == StrumentazioneEnum.Sonometro)
+            if (obj is StrumentoMisurazione sonometro && sonometro.Strumento == StrumentazioneEnum.SoundLevelMeter)
             {
                 var clicheMetri = Sistema.StrumentiMisurazione.Where(s => StrumentoMisurazione.SoundLevelMeterChain.Contains(s.Strumento));
                 // Where never returns null, so only the count decides; an empty chain leaves
