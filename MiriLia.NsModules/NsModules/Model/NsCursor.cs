@@ -1,3 +1,4 @@
+using System;
 using MiriLia.NsModules.Db;
 using MiriLia.NsModules.ViewModel;
 using MiriLia.NsUtility;
@@ -14,7 +15,11 @@ namespace MiriLia.NsModules.Model
             Internal = cursor;
             _mainVM = mainVM;
             Selezionato = selezionato;
+            if (cursor is Cursor c && c.Position.HasValue)
+                _positionXD = c.Position.Value.ToOADate();
         }
+
+        private double _positionXD;
 
         public CursorBase Internal { get; }
 
@@ -24,5 +29,11 @@ namespace MiriLia.NsModules.Model
 
         /// <summary>True while the cursor is the one selected in the cursor tab.</summary>
         public bool Selezionato { get; set; }
+
+        /// <summary>Where the cursor stands on the x axis: an OLE date on a time axis, a frequency on a spectrum.</summary>
+        public virtual double PositionXD { get => _positionXD; set { _positionXD = value; OnPropertyChanged(nameof(PositionXD)); } }
+
+        /// <summary>PositionXD as a time.</summary>
+        public DateTime PositionXDT { get => DateTime.FromOADate(PositionXD); set => PositionXD = value.ToOADate(); }
     }
 }
