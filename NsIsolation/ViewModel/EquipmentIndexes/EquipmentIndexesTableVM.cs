@@ -59,6 +59,8 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel.EquipmentIndexes
         }
 
         public AnalisiEquipmentVM Analisi { get; }
+        /// <summary>The plot of the spectrum, set by the pane that shows it.</summary>
+        public IPlotterSpectralIndex ScottPlott { get; set; }
         public RadObservableCollection<BandValue> Spectre { get; } = new RadObservableCollection<BandValue>();
         public string SpectreLabel => Analisi.Equipment.Indexes.SpectreLabel;
 
