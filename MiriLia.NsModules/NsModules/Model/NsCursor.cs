@@ -1,0 +1,39 @@
+using System;
+using MiriLia.NsModules.Db;
+using MiriLia.NsModules.ViewModel;
+using MiriLia.NsUtility;
+
+namespace MiriLia.NsModules.Model
+{
+    /// <summary>A cursor of a plot as the cursor tab shows it: the stored cursor and the main view model it acts on.</summary>
+    public class NsCursor : ViewModelBase
+    {
+        protected MainWindowViewModel _mainVM;
+
+        public NsCursor(CursorBase cursor, MainWindowViewModel mainVM, bool selezionato)
+        {
+            Internal = cursor;
+            _mainVM = mainVM;
+            Selezionato = selezionato;
+            if (cursor is Cursor c && c.Position.HasValue)
+                _positionXD = c.Position.Value.ToOADate();
+        }
+
+        private double _positionXD;
+
+        public CursorBase Internal { get; }
+
+        public int Id => Internal.Id;
+
+        public CursorType Type => Internal.Type;
+
+        /// <summary>True while the cursor is the one selected in the cursor tab.</summary>
+        public bool Selezionato { get; set; }
+
+        /// <summary>Where the cursor stands on the x axis: an OLE date on a time axis, a frequency on a spectrum.</summary>
+        public virtual double PositionXD { get => _positionXD; set { _positionXD = value; OnPropertyChanged(nameof(PositionXD)); } }
+
+        /// <summary>PositionXD as a time.</summary>
+        public DateTime PositionXDT { get => DateTime.FromOADate(PositionXD); set => PositionXD = value.ToOADate(); }
+    }
+}
