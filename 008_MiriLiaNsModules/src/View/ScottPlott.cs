@@ -1,11 +1,8 @@
-using MiriLia.Modules.ResourceDictionaries;
 using MiriLia.Modules.View;
-using MiriLia.Modules.ViewModel;
 using MiriLia.NsModules;
 using MiriLia.NsModules.Db;
 using MiriLia.NsModules.Model;
 using MiriLia.NsModules.ResourceDictionaries;
-using MiriLia.NsModules.Utils;
 using MiriLia.NsModules.ViewModel;
 using MiriLia.NsUtility;
 using ScottPlot;

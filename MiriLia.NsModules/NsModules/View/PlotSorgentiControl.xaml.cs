@@ -9,5 +9,15 @@ namespace MiriLia.NsModules.View
         {
             InitializeComponent();
         }
+
+        /// <summary>Shows the sources over the same time window as the plot's axis xAxis.</summary>
+        public void SynchSorgenti(ScottPlot.Renderable.Axis xAxis)
+        {
+            if (!xAxis.Dims.IsNan)
+            {
+                PlotSorgenti.Plot.SetAxisLimitsX(xAxis.Dims.Min, xAxis.Dims.Max);
+                PlotSorgenti.Render();
+            }
+        }
     }
 }

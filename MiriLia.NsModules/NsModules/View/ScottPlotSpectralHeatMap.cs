@@ -19,7 +19,7 @@ namespace MiriLia.NsModules.View
     public class ScottPlotSpectralHeatMap : ScottPlott, IPlotterColorMap
     {
         /// <summary>The view model of the colour map shown (none on the statistics screens).</summary>
-        protected SpectralColorMapVM _spectralVM;
+        protected SpectralVMBase _spectralVM;
         protected Heatmap _heatmap;
         protected Colorbar _colorbar;
         protected double[,] _intensità = new double[0, 0];

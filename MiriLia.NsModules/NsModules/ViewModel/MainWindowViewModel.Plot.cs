@@ -5,6 +5,7 @@ namespace MiriLia.NsModules.ViewModel
     {
         private PlotVM _plot;
         private PlotCommands _comandiGrafici;
+        private SorgentiCommands _comandiSorgenti;
 
         /// <summary>The plot of the measurement open.</summary>
         public PlotVM Plot { get => _plot; set { _plot = value; OnPropertyChanged(nameof(Plot)); } }
@@ -20,6 +21,12 @@ namespace MiriLia.NsModules.ViewModel
         {
             return new RelayCommand(p => Plot?.SetAxisScale(p as Db.SetAxisScaleParameter ?? new Db.SetAxisScaleParameter()), p => Plot != null);
         }
+
+        /// <summary>The analysis window active when it is a view of measurements, null otherwise.</summary>
+        public Model.NsVista VistaAttiva => VistaAttiva2 as Model.NsVista;
+
+        /// <summary>The commands of the noise sources (the audio player, the interval played).</summary>
+        public SorgentiCommands ComandiSorgenti => _comandiSorgenti ??= new SorgentiCommands(this);
 
         /// <summary>The plot commands (a program may set its own).</summary>
         public PlotCommands ComandiGrafici { get => _comandiGrafici ??= new PlotCommands(this); set => _comandiGrafici = value; }
