@@ -90,6 +90,27 @@ namespace MiriLia.NsModules.ViewModel
             return SetAxis?.Invoke(settings) ?? false;
         }
 
+        /// <summary>
+        /// Masks the time window the plot shows: a new mask source over it joins the project's
+        /// sources. Null without a plot, a project or a window.
+        /// </summary>
+        public virtual NsSorgente? AddMask()
+        {
+            var project = MainVM?.CurrentProject;
+            if (ScottPlott == null || project == null)
+                return null;
+            var (start, end) = ScottPlott.GetCurrentMinMaxTime();
+            if (end <= start)
+                return null;
+            var id = Guid.NewGuid().ToString();
+            var sorgente = new Sorgente { Id = id, Name = "Mask", Maschera = true };
+            sorgente.Intervalli.Add(new IntervalloDateTime(start, end));
+            var mask = new NsSorgente(sorgente, project, false);
+            project.Sorgenti.Add(mask);
+            project.Status = ModifyStatus.Modified;
+            return mask;
+        }
+
         /// <summary>Asks the user for axis settings and gives them to the plot.</summary>
         public virtual void SetAxisScale(SetAxisScaleParameter par)
         {
