@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Linq;
 using System.Windows;
+using MiriLia.NsModules.Model;
 using MiriLia.NsModules.NsIsolation;
 using MiriLia.NsModules.NsIsolation.Model;
 using MiriLia.NsModules.NsIsolation.View.ScottPlott;
