@@ -78,8 +78,8 @@ public class NsAnalysisSources : BaseLogged, IAnalysisSources
         Sorgente ret = null;
         try
         {
-            // With no time filter, the whole time range is used (also by the threshold search).
-            var filtroTime = pars.FiltroTime = pars.FiltroTime.Count > 0 ? pars.FiltroTime :
+            // With no time filter, the whole time range is used.
+            var filtroTime = pars.FiltroTime.Count > 0 ? pars.FiltroTime :
                 [new() { Start = DateTime.MinValue, End = DateTime.MaxValue }];
 
             SorgenteResult sorgente;
@@ -88,6 +88,8 @@ public class NsAnalysisSources : BaseLogged, IAnalysisSources
             if (pars.SoglieAttivazione != null && pars.SoglieAttivazione.Start != 0 ||
                 pars.BandsParameters?.SoglieSuBanda?.Count > 0)
             {
+                // The threshold search reads the time filter from pars.
+                pars.FiltroTime = filtroTime;
                 TimeSeriesDetails tsList = null;
                 var tsEntries = pars.MisuraPrincipaleCaricata?.Count > 0
                     ? pars.MisuraPrincipaleCaricata
@@ -624,14 +626,9 @@ public class NsAnalysisSources : BaseLogged, IAnalysisSources
     SorgenteResult FiltraPerSoglieRelative(Dictionary<string, List<Raven.Client.Documents.Operations.TimeSeries.TimeSeriesRangeResult>> tsList, SourceParameters pars)
     {
         var riferimento = tsList[pars.MisuraRiferimento].SelectMany(r => r.Entries).ToDictionary(e => e.Timestamp, e => e.Values[0]);
-        var principale = tsList[pars.MisuraPrincipale].SelectMany(r => r.Entries).Where(e => riferimento.ContainsKey(e.Timestamp)).ToArray();
-        var differenza = new TimeHistory
-        {
-            Timestamps = principale.Select(e => e.Timestamp).ToArray(),
-            Values = principale.Select(e => new[] { e.Values[0] - riferimento[e.Timestamp] }).ToArray(),
-            Period = principale.Length > 1 ? (principale[1].Timestamp - principale[0].Timestamp).TotalMilliseconds : 0
-        };
-        return FiltraPerSoglieAssolute(differenza, pars);
+        var differenza = tsList[pars.MisuraPrincipale].SelectMany(r => r.Entries).Where(e => riferimento.ContainsKey(e.Timestamp))
+            .Select(e => new TimeSeriesEntry { Timestamp = e.Timestamp, Values = [e.Values[0] - riferimento[e.Timestamp]] });
+        return FiltraPerSoglieAssolute(TimeSerie.ToTimeHistory(pars.MisuraPrincipale, differenza, 0), pars);
     }
     #endregion
 
