@@ -10,6 +10,11 @@ public class IndexElement
         Subscript = subscript;
     }
 
+    /// <summary>An index a standard names by its code (Key: null when the code names none, then the first index).</summary>
+    public IndexElement(IndexEnum? index, string fullName, string subscript) : this(index.GetValueOrDefault(), fullName, subscript)
+    {
+    }
+
     public IndexEnum Index { get; set; }
     public IndexEnum Id => Index;
     public string FullName { get; set; }

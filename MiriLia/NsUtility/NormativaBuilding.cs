@@ -32,6 +32,13 @@ public class NormativaBuilding
     public double SogliaDifferenzaMin { get; set; }
     public List<IndexDescription> Indexes { get; set; } = new();
 
+    /// <summary>The standard as a report names it for a kind of noise: its name with the indexes it gives for that noise.</summary>
+    public string DisplayFromNoiseType(NoiseType noiseType)
+    {
+        var indici = Indexes.Where(i => i.Type == noiseType).Select(i => i.Code).ToList();
+        return indici.Count == 0 ? Name : $"{Name} ({string.Join(", ", indici)})";
+    }
+
     /// <summary>Takes the indexes, with their limits per class, of the reference standard.</summary>
     public void InitLimits(StandardIndex riferimento)
     {

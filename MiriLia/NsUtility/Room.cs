@@ -45,6 +45,9 @@ namespace MiriLia.NsUtility
         public IEnumerable<BuildingPartition> GetAllPartitions(IEnumerable<Apartment> apartments) =>
             Building.GetAllPartitions(apartments).Where(p => p.R1 == this || p.R2 == this);
 
+        [JsonIgnore]
+        public string Display => Name;
+
         public override string ToString() => Name;
     }
 }

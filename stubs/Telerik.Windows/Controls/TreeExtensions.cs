@@ -1,4 +1,4 @@
-// Stands in for Telerik UI for WPF: ParentOfType / ChildrenOfType, walking the visual tree.
+// Stands in for Telerik UI for WPF: ParentOfType / GetParents / ChildrenOfType, walking the visual tree.
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
@@ -15,6 +15,13 @@ namespace Telerik.Windows.Controls
                 if (parent is T found)
                     return found;
             return null;
+        }
+
+        /// <summary>The ancestors of the element, nearest first.</summary>
+        public static IEnumerable<DependencyObject> GetParents(this DependencyObject element)
+        {
+            for (var parent = GetParent(element); parent != null; parent = GetParent(parent))
+                yield return parent;
         }
 
         internal static DependencyObject GetParent(DependencyObject element)
