@@ -34,6 +34,6 @@ namespace MiriLia.NsIsolation.View
         }
 
         /// <summary>The spectrum as drawn.</summary>
-        public Bitmap GetBitmap() => _plot.GetCurrentBitmap(PlotEquipment.ActualWidth, PlotEquipment.ActualHeight);
+        public Bitmap GetBitmap() => _plot.GetCurrentBitmap(0, 0);
     }
 }
