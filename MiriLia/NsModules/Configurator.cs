@@ -158,6 +158,8 @@ public class FormsConfig
 {
     /// <summary>The cloud download form: the file last uploaded.</summary>
     public NoiseStudioFormConfig NoiseStudio { get; set; }
+    /// <summary>The new-project form (the environment program keeps its folder and import choices).</summary>
+    public object NewProject { get; set; }
 }
 
 public class NoiseStudioFormConfig

@@ -20,6 +20,8 @@ namespace MiriLia.NsModules.Model
 
         public int Id => Internal.Id;
 
+        public string Name => Internal.Name;
+
         public CursorType Type => Internal.Type;
 
         /// <summary>True while the cursor is the one selected in the cursor tab.</summary>

@@ -82,6 +82,7 @@ public class AnalisiStatisticaResult
 public class CursorBase
 {
     public int Id { get; set; }
+    public string Name { get; set; }
     public CursorType Type { get; set; }
 }
 

@@ -86,7 +86,7 @@ public class ProjectConfig
     [Newtonsoft.Json.JsonIgnore]
     public Normativa NormativaDiRiferimento => Configurator.Instance.MainSettings2.Normative.FirstOrDefault(n => n.Name == NormativaDiRiferimentoName);
     public MiriLia.NsUtility.ClasseTerritoriale ClasseTerritoriale { get; set; }
-    public List<decimal> Percentili { get; set; } = new();
+    public List<double> Percentili { get; set; } = new();
     public MiriLia.NsUtility.MetodoCalcoloTonale MetodoCalcoloTonale { get; set; }
     public MiriLia.NsUtility.PhonLevelNormative NormativaIsofoniche { get; set; }
     public bool NoCodeAsResidual { get; set; } = true;
