@@ -1,4 +1,6 @@
 using System.Windows;
+using MiriLia.NsModules.Db;
+using MiriLia.NsModules.Model;
 using MiriLia.NsEnvironment.View;
 using MiriLia.NsEnvironment.ViewModel;
 using MiriLia.NsModules.ViewModel;
@@ -27,6 +29,27 @@ namespace MiriLia.NsModules.View
             new LicenseManagerView { DataContext = new LicenseManagerVM(Configurator.Instance.MainSettings2.UrlBase, string.Empty, ViewModel) }
                 .ShowDialog(this, ViewModel);
             ViewModel.StartLicenseTick();
+        }
+
+        /// <summary>The new project is stored with its sessions and opened.</summary>
+        private void MINewProject_Click(object sender, RoutedEventArgs e)
+        {
+            var vm = new NewProjectVM(ViewModel, null);
+            if (new NewProjectView(vm).ShowDialog(this, ViewModel).GetValueOrDefault())
+                ViewModel.ApriProgetto(new NsProject(TimeSerie.CreaProgetto(vm.GetProject(), vm.Dl5ToLoad)));
+        }
+
+        /// <summary>The settings of the project open; OK stores the project with them.</summary>
+        private void MIProjectSettings_Click(object sender, RoutedEventArgs e)
+        {
+            var vm = new ProjectSettingsVM(ViewModel, ViewModel.CurrentProject?.Config);
+            if (new ProjectSettingsView(vm).ShowDialog(this, ViewModel).GetValueOrDefault() && ViewModel.CurrentProject != null)
+                ViewModel.SalvaProgetto();
+        }
+
+        private void MIAppSettings_Click(object sender, RoutedEventArgs e)
+        {
+            new AppSettingsView(new AppSettingsVM(ViewModel)).ShowDialog(this, ViewModel);
         }
     }
 }

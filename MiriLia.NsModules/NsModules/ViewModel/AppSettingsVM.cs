@@ -37,6 +37,9 @@ namespace MiriLia.NsModules.ViewModel
 
         public override string BindingListLabel => "Name";
 
+        /// <summary>The settings can always be stored.</summary>
+        public override bool CanAccept => true;
+
         /// <summary>The time bands of the selected standard.</summary>
         public List<FasciaOraria> FasceOrarie => ElementoSelected?.FasceOrarie;
 

@@ -1,5 +1,7 @@
 using System;
 using System.Windows.Threading;
+using MiriLia.NsModules.Db;
+using MiriLia.NsModules.Model;
 
 namespace MiriLia.NsModules.ViewModel
 {
@@ -29,6 +31,20 @@ namespace MiriLia.NsModules.ViewModel
         public void StopLicenseTick()
         {
             _licenseTimer?.Stop();
+        }
+
+        /// <summary>Opens project in the program: it becomes the current project.</summary>
+        public void ApriProgetto(NsProject project)
+        {
+            Projects.Add(project.Id);
+            CurrentProject = project;
+        }
+
+        /// <summary>Stores the current project as it is now.</summary>
+        public void SalvaProgetto()
+        {
+            using var session = TimeSerie.OpenSession();
+            TimeSerie.SaveProject(CurrentProject.GetDbProject(), true, session);
         }
 
         private void CheckLicense()
