@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Linq;
 using System.Windows;
+using MiriLia.NsModules.Model;
 using MiriLia.NsModules.NsIsolation;
 using MiriLia.NsModules.NsIsolation.Model;
 using MiriLia.NsModules.NsIsolation.View.ScottPlott;
@@ -33,6 +34,6 @@ namespace MiriLia.NsIsolation.View
         }
 
         /// <summary>The spectrum as drawn.</summary>
-        public Bitmap GetBitmap() => _plot.GetCurrentBitmap(PlotEquipment.ActualWidth, PlotEquipment.ActualHeight);
+        public Bitmap GetBitmap() => _plot.GetCurrentBitmap(0, 0);
     }
 }
