@@ -19,7 +19,8 @@ namespace Telerik.Windows.Controls
 
     /// <summary>
     /// A WPF window whose owner may be any content control (its window is used), raising PreviewClosed
-    /// (Cancel = true keeps it open) and Closed with the dialog result.
+    /// (Cancel = true keeps it open) and Closed with the dialog result, which it keeps whether it was shown
+    /// modally or not.
     /// </summary>
     public class RadWindow : Window
     {
@@ -27,6 +28,28 @@ namespace Telerik.Windows.Controls
         {
             get => base.Owner;
             set => base.Owner = value == null ? null : value as Window ?? GetWindow(value);
+        }
+
+        private bool? dialogResult;
+        private bool modal;
+
+        /// <summary>Kept by the window itself, so that a window opened with Show() carries it too; setting it closes the window.</summary>
+        public new bool? DialogResult
+        {
+            get => dialogResult;
+            set
+            {
+                dialogResult = value;
+                if (modal) base.DialogResult = value;
+                else Close();
+            }
+        }
+
+        public new bool? ShowDialog()
+        {
+            modal = true;
+            base.ShowDialog();
+            return dialogResult;
         }
 
         public event EventHandler<WindowPreviewClosedEventArgs> PreviewClosed;
