@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Threading;
 using MiriLia.NsModules.Db;
 using MiriLia.NsModules.Model;
+using MiriLia.NsUtility;
 
 namespace MiriLia.NsModules.ViewModel
 {
@@ -45,6 +48,31 @@ namespace MiriLia.NsModules.ViewModel
         {
             using var session = TimeSerie.OpenSession();
             TimeSerie.SaveProject(CurrentProject.GetDbProject(), true, session);
+        }
+
+        /// <summary>The series waiting to be drawn in the view being opened.</summary>
+        public List<TimeHistory> SerieDaCaricare { get; } = new List<TimeHistory>();
+
+        /// <summary>True when vista is not open in a tab yet.</summary>
+        protected bool ShouldOpenNewVista(NsVista vista)
+        {
+            return vista != null && TabViste2.All(v => v.Id != vista.Id);
+        }
+
+        /// <summary>
+        /// Opens vista in a new tab with serie to draw in it, as the current view of the project unless
+        /// ignoraRisultati; false when vista is open already.
+        /// </summary>
+        protected bool CreateAndAddNewVista(NsVista vista, TimeHistory serie, bool ignoraRisultati)
+        {
+            if (!ShouldOpenNewVista(vista))
+                return false;
+            SerieDaCaricare.Add(serie);
+            TabViste2.Add(vista);
+            VistaAttiva2 = vista;
+            if (!ignoraRisultati && CurrentProject != null)
+                CurrentProject.CurrentVista = vista;
+            return true;
         }
 
         private void CheckLicense()
