@@ -47,6 +47,11 @@ namespace MiriLia.NsModules.View
                 ViewModel.SalvaProgetto();
         }
 
+        private void MIAbout_Click(object sender, RoutedEventArgs e)
+        {
+            new AboutView { DataContext = new AboutVM(ViewModel), Owner = this }.ShowDialog();
+        }
+
         private void MIAppSettings_Click(object sender, RoutedEventArgs e)
         {
             new AppSettingsView(new AppSettingsVM(ViewModel)).ShowDialog(this, ViewModel);

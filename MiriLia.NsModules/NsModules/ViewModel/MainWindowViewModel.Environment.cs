@@ -14,6 +14,7 @@ namespace MiriLia.NsModules.ViewModel
     public partial class MainWindowViewModel
     {
         private DispatcherTimer _licenseTimer;
+        private ProjectsVM _projectVM;
         private bool _isLicensed;
 
         /// <summary>True while the licence grants the environment module.</summary>
@@ -35,6 +36,9 @@ namespace MiriLia.NsModules.ViewModel
         {
             _licenseTimer?.Stop();
         }
+
+        /// <summary>The projects open (written by env past 13:00, since ui had not written it).</summary>
+        public ProjectsVM ProjectVM => _projectVM ??= new ProjectsVM(this);
 
         /// <summary>Opens project in the program: it becomes the current project.</summary>
         public void ApriProgetto(NsProject project)
