@@ -26,6 +26,11 @@ namespace MiriLia.NsModules.View
             var splash = new SplashScreen(this);
             splash.ShowSplashScreen();
             splash.CloseSplashScreen();
+            SignIn();
+        }
+
+        private void SignIn()
+        {
             new LicenseManagerView { DataContext = new LicenseManagerVM(Configurator.Instance.MainSettings2.UrlBase, string.Empty, ViewModel) }
                 .ShowDialog(this, ViewModel);
             ViewModel.StartLicenseTick();
@@ -47,9 +52,13 @@ namespace MiriLia.NsModules.View
                 ViewModel.SalvaProgetto();
         }
 
+        /// <summary>The About screen shows the signed-in user's licence: without one the user signs in first.</summary>
         private void MIAbout_Click(object sender, RoutedEventArgs e)
         {
-            new AboutView { DataContext = new AboutVM(ViewModel), Owner = this }.ShowDialog();
+            if (ViewModel.License.LoggedUser == null)
+                SignIn();
+            if (ViewModel.License.LoggedUser != null)
+                new AboutView { DataContext = new AboutVM(ViewModel), Owner = this }.ShowDialog();
         }
 
         private void MIAppSettings_Click(object sender, RoutedEventArgs e)
