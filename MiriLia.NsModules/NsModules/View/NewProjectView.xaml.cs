@@ -27,9 +27,7 @@ namespace MiriLia.NsModules.View
         /// <summary>The cloud sessions the user downloads (fromFile: after uploading a .dl5 file).</summary>
         private ConcurrentDictionary<string, Dl5> GetMisurazioni(bool fromFile)
         {
-            var dlg = new NoiseStudioView(VM.MainVM);
-            if (fromFile)
-                dlg.ViewModel.BrowseForDl5Command.Execute(null);
+            var dlg = new NoiseStudioView(VM.MainVM, fromFile, VM);
             return dlg.ShowDialog(this).GetValueOrDefault() ? dlg.Misurazioni : new ConcurrentDictionary<string, Dl5>();
         }
 
