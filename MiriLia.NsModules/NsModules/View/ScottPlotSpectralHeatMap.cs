@@ -89,7 +89,7 @@ namespace MiriLia.NsModules.View
             Control.Render(false);
         }
 
-        /// <summary>The level of every band at the time of vertical cursor key; the point is the band of horizontal cursor 0.</summary>
+        /// <summary>The level of every band at the time (OLE Automation date) of vertical cursor key; the point is the band of horizontal cursor 0.</summary>
         protected override List<GraphicPoint> GetPointNearestX(int key, out int pointPrecisionX)
         {
             pointPrecisionX = 0;
@@ -99,7 +99,7 @@ namespace MiriLia.NsModules.View
                 var t = Array.IndexOf(_xs, GetPointNearestX(cursor.X));
                 var nb = _bande.Count;
                 for (var b = 0; b < nb; b++)
-                    points.Add(new GraphicPoint(_xs[t], _intensità[nb - 1 - b, t], t, _bande[b].ToString()));
+                    points.Add(new GraphicPoint(_xs[t] + _origineX, _intensità[nb - 1 - b, t], t, _bande[b].ToString()));
                 if (HorizontalCursors.TryGetValue(0, out var h))
                     pointPrecisionX = Math.Clamp((int)Math.Floor(((HLine)h.Line).Y), 0, Math.Max(0, nb - 1));
             }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.ObjectModel;
 using MiriLia.NsModules.Model;
 using MiriLia.NsUtility;
@@ -15,6 +16,28 @@ namespace MiriLia.NsModules.ViewModel
         }
 
         public MainWindowViewModel MainVM { get; }
+
+        private DateTime _cursorV0DT = DateTime.MinValue;
+        private DateTime _cursorV1DT = DateTime.MinValue;
+        private IntervalloDateTime _cursorRange = new IntervalloDateTime { Start = DateTime.MinValue, End = DateTime.MinValue };
+
+        /// <summary>The commands of the cursors (a cursor changed here is put back on the plots).</summary>
+        public CursoriCommands ComandiCursori { get; } = new CursoriCommands();
+
+        /// <summary>Time of vertical cursor 0 on the time plots (DateTime.MinValue while it is not placed).</summary>
+        public DateTime CursorV0DT { get => _cursorV0DT; set { _cursorV0DT = value; OnPropertyChanged(nameof(CursorV0DT)); AggiornaRange(); } }
+
+        /// <summary>Time of vertical cursor 1 on the time plots (DateTime.MinValue while it is not placed).</summary>
+        public DateTime CursorV1DT { get => _cursorV1DT; set { _cursorV1DT = value; OnPropertyChanged(nameof(CursorV1DT)); AggiornaRange(); } }
+
+        /// <summary>The interval between vertical cursors 0 and 1, once both are placed.</summary>
+        public IntervalloDateTime CursorRange { get => _cursorRange; set { _cursorRange = value; OnPropertyChanged(nameof(CursorRange)); } }
+
+        private void AggiornaRange()
+        {
+            if (_cursorV0DT > DateTime.MinValue && _cursorV1DT > DateTime.MinValue)
+                CursorRange = new IntervalloDateTime(_cursorV0DT < _cursorV1DT ? _cursorV0DT : _cursorV1DT, _cursorV0DT < _cursorV1DT ? _cursorV1DT : _cursorV0DT);
+        }
 
         public ObservableCollection<NsCursor> Cursori { get => _cursori; set { _cursori = value; OnPropertyChanged(nameof(Cursori)); } }
 

@@ -58,6 +58,14 @@ namespace MiriLia.NsModules.ViewModel
         {
             VCursorPositions[key] = (points, pointPrecisionX);
             CursorPlot = plot ?? _mainVM?.Plot;
+            // On a time plot (X in OLE Automation dates) cursors 0 and 1 give the cursor tab its times.
+            if (isDate && points.Count > pointPrecisionX && _mainVM?.TabCursori != null)
+            {
+                if (key == 0)
+                    _mainVM.TabCursori.CursorV0DT = System.DateTime.FromOADate(points[pointPrecisionX].pointX);
+                else if (key == 1)
+                    _mainVM.TabCursori.CursorV1DT = System.DateTime.FromOADate(points[pointPrecisionX].pointX);
+            }
             OnPropertyChanged(nameof(VCursorPositions));
         }
 
