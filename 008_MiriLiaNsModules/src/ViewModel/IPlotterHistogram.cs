@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using MiriLia.NsModules.Db;
-using MiriLia.NsModules.Misurazioni;
 using MiriLia.NsModules.Model;
 using MiriLia.NsUtility;
 

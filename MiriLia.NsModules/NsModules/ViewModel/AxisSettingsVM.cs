@@ -106,12 +106,26 @@ namespace MiriLia.NsModules.ViewModel
             SizeTempo = GetSizeTempo(_mainVM);
         }
 
+        /// <summary>The histogram plot open, null when the plot open has none.</summary>
+        protected virtual IPlotterHistogram? GetHistogramPlot()
+        {
+            return _mainVM?.Plot?.SpectralHistogramVM?.ScottPlott as IPlotterHistogram;
+        }
+
         /// <summary>The bands of the histogram shown, from the first to the last.</summary>
         protected virtual void SetDefaultFrequency()
         {
+            SetDefaultFrequencyPlotter(GetHistogramPlot());
+        }
+
+        /// <summary>The bands of the histogram that plot draws (the histogram open), from the first shown to the last.</summary>
+        protected void SetDefaultFrequencyPlotter(IPlotterHistogram? plot)
+        {
             var histogram = _mainVM?.Plot?.SpectralHistogramVM;
-            FrequenzeDisponibili = histogram?.Bands.ToList() ?? new List<double>();
-            var shown = histogram?.FilteredBands ?? new List<double>();
+            if (plot == null || histogram?.ScottPlott != plot)
+                return;
+            FrequenzeDisponibili = histogram.Bands.ToList();
+            var shown = histogram.FilteredBands;
             FrequenzaSelezionataStart = shown.FirstOrDefault();
             FrequenzaSelezionataEnd = shown.LastOrDefault();
             OnPropertyChanged(nameof(FrequenzeDisponibili));
