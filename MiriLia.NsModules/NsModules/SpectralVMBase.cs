@@ -43,6 +43,12 @@ namespace MiriLia.NsModules
 
         public OctaveMeasureDoc Omc => MeasureDoc;
 
+        /// <summary>Size bounds (px) of the plot's X axis area; free unless a view model sets them.</summary>
+        public virtual SizeLimit SizeLimitX { get; protected set; } = new SizeLimit();
+
+        /// <summary>Size bounds (px) of the plot's secondary Y axis area; free unless a view model sets them.</summary>
+        public virtual SizeLimit SizeLimitY2 { get; protected set; } = new SizeLimit();
+
         /// <summary>The plot this view model feeds.</summary>
         public IPlotter ScottPlott { get; set; }
 
