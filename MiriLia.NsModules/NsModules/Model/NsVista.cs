@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Linq;
+
 namespace MiriLia.NsModules.Model
 {
     /// <summary>An analysis window of a project opened on one of its measurements.</summary>
@@ -5,5 +8,11 @@ namespace MiriLia.NsModules.Model
     {
         /// <summary>The unit of the levels the window shows.</summary>
         public Db.UnitàDiMisura UnitàDiMisura { get; set; }
+
+        /// <summary>The measurements the window shows.</summary>
+        public List<Misura> MisureAssociate { get; } = new List<Misura>();
+
+        /// <summary>The first measurement the window shows, null when none.</summary>
+        public Misura FirstMisuraAssociata => MisureAssociate.FirstOrDefault();
     }
 }
