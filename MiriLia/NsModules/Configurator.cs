@@ -152,6 +152,8 @@ public class MainSettings2
     public GraphicSettings GraphicSettings { get; set; } = new();
     /// <summary>The environment program's forms settings, by form.</summary>
     public FormsConfig FormsConfig { get; set; } = new();
+    /// <summary>The projects opened lately, the latest first.</summary>
+    public List<Configurazione.RecentProject> RecentProjects { get; set; }
 }
 
 public class FormsConfig

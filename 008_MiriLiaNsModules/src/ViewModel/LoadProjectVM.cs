@@ -1,9 +1,8 @@
-using Delta.RavenDkLib;
-using MiriLia.CommonInterfaces.Enum;
 using MiriLia.NsModules.Configurazione;
 using MiriLia.NsModules.Db;
 using MiriLia.NsModules.Model;
 using MiriLia.NsModules.ResourceDictionaries;
+using MiriLia.NsModules.ResourceDictionaries.ViewModel;
 using MiriLia.NsUtility;
 using Newtonsoft.Json;
 using System;
@@ -15,6 +14,8 @@ using Telerik.Windows.Data;
 
 namespace MiriLia.NsModules.ViewModel
 {
+    using Modules = MiriLia.NsModules.Db.Modules;
+
     public class LoadProjectVM : ViewModelBase, ResourceDictionaries.ViewModel.IBusyWindow
     {
         private MainVMBase _mainVM;

@@ -44,6 +44,14 @@ namespace MiriLia.NsModules.View
                 ViewModel.ApriProgetto(new NsProject(TimeSerie.CreaProgetto(vm.GetProject(), vm.Dl5ToLoad)));
         }
 
+        /// <summary>The stored project chosen (the licence enabling the environment module lists them) is opened.</summary>
+        private void MIOpenProject_Click(object sender, RoutedEventArgs e)
+        {
+            var vm = new LoadProjectVM(ViewModel.License.License.EnabledModules.Ens, ViewModel, Db.Modules.NS3);
+            if (new LoadProjectView(vm).ShowDialog(this, ViewModel).GetValueOrDefault() && vm.ProjectAccepted != null)
+                ViewModel.ApriProgetto(vm.ProjectAccepted);
+        }
+
         /// <summary>The settings of the project open; OK stores the project with them.</summary>
         private void MIProjectSettings_Click(object sender, RoutedEventArgs e)
         {

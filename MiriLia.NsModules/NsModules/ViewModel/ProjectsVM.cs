@@ -1,5 +1,10 @@
+using System;
+using System.IO;
 using System.Threading;
+using MiriLia.NsModules.Db;
+using MiriLia.NsModules.ResourceDictionaries.ViewModel;
 using MiriLia.NsUtility;
+using Newtonsoft.Json;
 
 namespace MiriLia.NsModules.ViewModel
 {
@@ -16,6 +21,29 @@ namespace MiriLia.NsModules.ViewModel
         {
             _mainVM = mainVM;
         }
+
+        private RelayCommand _importDemoProjectsCommand;
+
+        /// <summary>
+        /// Stores the demo projects shipped beside the program (Demo/*.json, each a stored project)
+        /// while the busy window given as parameter shows busy; it lists them again when no longer busy.
+        /// </summary>
+        public RelayCommand ImportDemoProjectsCommand => _importDemoProjectsCommand ??= new RelayCommand(p =>
+        {
+            var window = p as IBusyWindow;
+            if (window != null) window.IsBusy = true;
+            try
+            {
+                using var session = TimeSerie.OpenSession();
+                foreach (var file in Directory.EnumerateFiles(Path.Combine(AppContext.BaseDirectory, "Demo"), "*.json"))
+                    TimeSerie.SaveProject(JsonConvert.DeserializeObject<Project>(File.ReadAllText(file)), false, session);
+                TimeSerie.SaveChanges(session);
+            }
+            finally
+            {
+                if (window != null) window.IsBusy = false;
+            }
+        }, p => true);
 
         /// <summary>Set while no project is being saved.</summary>
         public ManualResetEvent EventProjectSaved { get; } = new ManualResetEvent(true);
