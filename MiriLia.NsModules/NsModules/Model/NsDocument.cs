@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MiriLia.NsModules.Db;
+using MiriLia.NsModules.Legacy;
 using MiriLia.NsModules.ViewModel;
 using MiriLia.NsModules.NsIsolation;
 using MiriLia.NsUtility;
@@ -54,7 +55,40 @@ namespace MiriLia.NsModules.Model
         public NsCategoryMisure CategoryMisure { get; }
 
         /// <summary>Every measurement of the document.</summary>
-        public IEnumerable<Misura> Misure => CategoryMisure.Sections.SelectMany(s => s.Misure);
+        public List<Misura> Misure => CategoryMisure.Sections.SelectMany(s => s.Misure).ToList();
+
+        /// <summary>The file or cloud session the measurements came from.</summary>
+        public string File => Internal.File;
+
+        public string OriginalPath => Internal.OriginalPath;
+
+        public DateTime RecordTime => Internal.RecordTime;
+
+        public string Notes => Internal.Notes;
+
+        /// <summary>The cloud workspace the measurements were downloaded from (empty for a local file).</summary>
+        public string Workspace => Internal.Misure.Select(m => m.CloudWorkspace).FirstOrDefault(w => !string.IsNullOrEmpty(w)) ?? string.Empty;
+
+        /// <summary>From the first to the last sample of the document's measurements (the record time when it has none).</summary>
+        public IntervalloDateTime Intervallo => Misure.Count == 0
+            ? new IntervalloDateTime(RecordTime, RecordTime)
+            : new IntervalloDateTime(Misure.Min(m => m.FirstTimeStamp), Misure.Max(m => m.LastTimeStamp));
+
+        /// <summary>The metadata of each measurement, one block each.</summary>
+        public string MetadataString => string.Join(Environment.NewLine + Environment.NewLine, Misure.Select(m => m.MetadataString));
+
+        /// <summary>The instruments of the measuring system the project's current report (else its first) names.</summary>
+        public IEnumerable<StrumentoMisurazione> Strumenti
+        {
+            get
+            {
+                var sistema = Project?.Reports.OrderByDescending(r => r.IsCurrentReport).FirstOrDefault()?.Internal.Config.SistemaDiMisura;
+                return Configurator.Instance.SistemiDiMisura.FirstOrDefault(s => s.Name == sistema)?.StrumentiMisurazione ?? new List<StrumentoMisurazione>();
+            }
+        }
+
+        /// <summary>Serial number of the sound level meter among the instruments (empty when none).</summary>
+        public string FonoSN => Strumenti.FirstOrDefault(s => s.Strumento == StrumentazioneEnum.SoundLevelMeter)?.SerialNumber ?? string.Empty;
 
         /// <summary>Measurements added to the document whose samples are not stored yet.</summary>
         public List<Misura> NuoveMisure { get; } = new List<Misura>();
