@@ -27,6 +27,15 @@ namespace MiriLia.NsModules
 
         public override string Name { get => Sorgente?.Name; set { Sorgente.Name = value; OnPropertyChanged(nameof(Name)); } }
 
+        public string Description { get => Sorgente?.Description; set { Sorgente.Description = value; OnPropertyChanged(nameof(Description)); } }
+
+        /// <summary>The source's intervals with their levels on the measurement last given to SetLivelliIntervalli.</summary>
+        public List<IntervalloSorgente> IntervalliConLivelli { get; set; } = [];
+
+        /// <summary>Measures each interval of the source on the measurement's main time history (the events table).</summary>
+        public void SetLivelliIntervalli(Misura misura) =>
+            IntervalliConLivelli = Sorgente.Intervalli.OrderBy(i => i.Start).Select(i => new IntervalloSorgente(i, misura.MainTimeHistory)).ToList();
+
         public override TreeViewElementBase FindElementById(string id) => Id == id ? this : null;
 
         public override void SetUnmodified() => Status = ModifyStatus.Unmodified;
