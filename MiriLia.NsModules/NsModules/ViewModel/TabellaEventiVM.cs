@@ -1,0 +1,79 @@
+using System.Collections.ObjectModel;
+using MiriLia.NsModules.Db;
+using MiriLia.NsModules.Model;
+using MiriLia.NsUtility;
+
+namespace MiriLia.NsModules.ViewModel
+{
+    /// <summary>
+    /// The events of a source on a measured parameter, with their levels (SEL, Leq...), and its
+    /// LAeq,TR per day and time slot of the project's standard (NsLaeqTR).
+    /// </summary>
+    public class TabellaEventiVM : ViewModelBase
+    {
+        private Misura _misuraSelezionata;
+        private ObservableCollection<NsLaeqTR> _laeqTRs = new();
+        private List<NsSorgente> _sorgentiEvento = [];
+
+        public TabellaEventiVM(MainWindowViewModel mainVM, NsSorgente sorgente)
+        {
+            MainVM = mainVM;
+            Sorgente = sorgente;
+            Misure = mainVM.CurrentProject.GetAllMisure(m => m.Metadata is not OctaveMeasureDoc && m.MainTimeHistory?.Count > 0);
+            MisuraSelezionata = Misure.FirstOrDefault();
+        }
+
+        public MainWindowViewModel MainVM { get; }
+        public NsSorgente Sorgente { get; }
+        public List<Misura> Misure { get; }
+        public List<IntervalloSorgente> Intervalli => Sorgente.IntervalliConLivelli;
+        public bool IsMultiSorgente => MainVM.CurrentProject.Sorgenti.Count > 1;
+        /// <summary>Updates a row of the events table (set by the view).</summary>
+        public Action<int, IntervalloSorgente> UpdateTableEvent { get; set; }
+        /// <summary>Brings an event into view (set by the view).</summary>
+        public Action<IntervalloSorgente> ScrollToSelectedItem { get; set; }
+
+        public Misura MisuraSelezionata
+        {
+            get => _misuraSelezionata;
+            set { _misuraSelezionata = value; OnPropertyChanged(nameof(MisuraSelezionata)); Calcola(); }
+        }
+
+        public ObservableCollection<NsLaeqTR> LaeqTRs
+        {
+            get => _laeqTRs;
+            set { _laeqTRs = value; OnPropertyChanged(nameof(LaeqTRs)); }
+        }
+
+        /// <summary>The other sources an event can be moved to.</summary>
+        public List<NsSorgente> SorgentiEvento
+        {
+            get => _sorgentiEvento;
+            set { _sorgentiEvento = value; OnPropertyChanged(nameof(SorgentiEvento)); }
+        }
+
+        public bool? WaitCursor(bool attesa) => MainVM.ComandiGrafici.WaitCursor(attesa);
+
+        public void InitSorgenti(IntervalloSorgente intervallo) =>
+            SorgentiEvento = MainVM.CurrentProject.Sorgenti.Where(s => s.Id != Sorgente.Id).ToList();
+
+        /// <summary>The levels of each event on the chosen parameter and the LAeq,TR per day and slot.</summary>
+        private void Calcola()
+        {
+            if (_misuraSelezionata == null)
+                return;
+            Sorgente.SetLivelliIntervalli(_misuraSelezionata);
+            var normativa = MainVM.CurrentProject.Config.NormativaDiRiferimento ?? new Normativa();
+            LaeqTRs = new ObservableCollection<NsLaeqTR>
+            {
+                new NsLaeqTR
+                {
+                    Sorgente = Sorgente,
+                    Misura = _misuraSelezionata,
+                    LaeqTRPerSorgente = new NsLaeqTRPerSorgente { Date = NsLaeqTR.LaeqTRPerPeriodo(normativa, Sorgente) }
+                }
+            };
+            OnPropertyChanged(nameof(Intervalli));
+        }
+    }
+}
