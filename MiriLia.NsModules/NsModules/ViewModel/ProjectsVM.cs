@@ -25,7 +25,7 @@ namespace MiriLia.NsModules.ViewModel
         private RelayCommand _importDemoProjectsCommand;
 
         /// <summary>
-        /// Stores the demo projects shipped beside the program (Demo/*.json, each a stored project)
+        /// Stores the demo projects shipped beside the program (Demo/*.json, each a stored project; none where that folder isn't shipped)
         /// while the busy window given as parameter shows busy; it lists them again when no longer busy.
         /// </summary>
         public RelayCommand ImportDemoProjectsCommand => _importDemoProjectsCommand ??= new RelayCommand(p =>
@@ -34,8 +34,10 @@ namespace MiriLia.NsModules.ViewModel
             if (window != null) window.IsBusy = true;
             try
             {
+                var folder = Path.Combine(AppContext.BaseDirectory, "Demo");
+                if (!Directory.Exists(folder)) return;
                 using var session = TimeSerie.OpenSession();
-                foreach (var file in Directory.EnumerateFiles(Path.Combine(AppContext.BaseDirectory, "Demo"), "*.json"))
+                foreach (var file in Directory.EnumerateFiles(folder, "*.json"))
                     TimeSerie.SaveProject(JsonConvert.DeserializeObject<Project>(File.ReadAllText(file)), false, session);
                 TimeSerie.SaveChanges(session);
             }
