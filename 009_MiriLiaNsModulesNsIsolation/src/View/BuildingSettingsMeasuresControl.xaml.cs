@@ -8,7 +8,6 @@ using Telerik.Windows.Data;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 
-using static MiriLia.BaseLayoutDlls;
 using Telerik.Windows.DragDrop;
 using System.Collections.ObjectModel;
 

@@ -16,7 +16,6 @@ using MiriLia.NsModules.ResourceDictionaries;
 using MiriLia.NsModules.ResourceDictionaries.View;
 using MiriLia.NsModules.ResourceDictionaries.ViewModel;
 using MiriLia.NsUtility;
-using Galdetix.NsEnvironment;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 

@@ -17,6 +17,7 @@ using MiriLia.NsModules.View;
 using MiriLia.NsModules.ViewModel;
 using MiriLia.NsUtility;
 using System.Linq.Expressions;
+using AxisSettingsVM = MiriLia.NsModules.NsIsolation.ViewModel.AxisSettingsVM;
 
 namespace MiriLia.NsModules.NsIsolation.View
 {

@@ -2,6 +2,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
 {
     using Db;
     using Model;
+    using MiriLia.NsModules.Model;
     using NsEnvironment;
     using ResourceDictionaries;
     using Telerik.Windows.Data;

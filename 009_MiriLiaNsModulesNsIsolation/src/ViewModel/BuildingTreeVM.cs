@@ -9,7 +9,7 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using MiriLia.ResourceDictionaries;
+using MiriLia.NsModules.ResourceDictionaries;
 using Telerik.Windows.Data;
 #nullable enable
 namespace MiriLia.NsModules.NsIsolation.ViewModel

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MiriLia.NsModules.Model;
+using MiriLia.NsModules.NsIsolation.Model;
 using MiriLia.NsModules.NsIsolation.ViewModel;
 using MiriLia.NsModules.NsIsolation.ViewModel.Indexes;
 using MiriLia.NsModules.NsIsolation.ViewModel.Levels;

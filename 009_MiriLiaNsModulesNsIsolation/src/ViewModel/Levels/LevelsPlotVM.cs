@@ -3,6 +3,9 @@ using System.Windows;
 using Telerik.Windows.Data;
 using MiriLia.NsUtility.tUtility;
 using NsCursor = MiriLia.NsModules.Model.NsCursor;
+using MiriLia.NsModules.NsIsolation.Model;
+using ScottPlot;
+using System.Drawing;
 
 namespace MiriLia.NsModules.NsIsolation.ViewModel.Levels;
 

@@ -2,6 +2,7 @@ using System.Windows;
 using MiriLia.NsModules.ViewModel;
 using Telerik.Windows.Data;
 using MiriLia.NsUtility;
+using MiriLia.NsModules.NsIsolation.Model;
 
 namespace MiriLia.NsModules.NsIsolation.ViewModel.Levels;
 

@@ -1,0 +1,45 @@
+using System.Collections.ObjectModel;
+using MiriLia.NsUtility;
+
+namespace MiriLia.NsModules.ViewModel
+{
+    /// <summary>
+    /// A table of a plot's values: one row per timestamp, one cell per column after the time column.
+    /// </summary>
+    public class PlotTableVM : MainVMPartBase
+    {
+        private List<string> _headers = new List<string>();
+        private ObservableCollection<NsTablePlot> _timeHistory = new ObservableCollection<NsTablePlot>();
+
+        public PlotTableVM(MainWindowViewModel mainVM) : base(mainVM) { }
+
+        public List<string> Headers
+        {
+            get { return _headers; }
+            set { _headers = value; OnPropertyChanged("Headers"); }
+        }
+
+        public ObservableCollection<NsTablePlot> TimeHistory
+        {
+            get { return _timeHistory; }
+            set { _timeHistory = value; OnPropertyChanged("TimeHistory"); }
+        }
+    }
+
+    /// <summary>
+    /// One row of a plot table.
+    /// </summary>
+    public class NsTablePlot
+    {
+        public DateTime TimeStamp { get; set; }
+        public List<TablePlotCell> Values { get; set; } = new List<TablePlotCell>();
+    }
+
+    /// <summary>
+    /// One cell of a plot table row.
+    /// </summary>
+    public class TablePlotCell
+    {
+        public List<double> CellValue { get; set; } = new List<double>();
+    }
+}
