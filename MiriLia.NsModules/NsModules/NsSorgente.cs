@@ -27,6 +27,19 @@ namespace MiriLia.NsModules
 
         public override string Name { get => Sorgente?.Name; set { Sorgente.Name = value; OnPropertyChanged(nameof(Name)); } }
 
+        /// <summary>The source's intervals, each wrapping the stored one.</summary>
+        public List<IntervalloSorgente> Intervalli => Sorgente?.Intervalli.Select(i => new IntervalloSorgente(i)).ToList();
+
+        /// <summary>Id of the source that covers a whole measurement (it has no stored source).</summary>
+        public const string ID_INTERA_MISURA = "#CCCCCCC#";
+
+        /// <summary>A source covering the whole measurement: its one interval is the measurement's.</summary>
+        public static Sorgente GetSorgenteInteraMisura(IntervalloDateTime intervallo) =>
+            new Sorgente { Id = ID_INTERA_MISURA, Name = ResourceDictionaries.Utility.LoadString("SorgenteInteraMisura"), Intervalli = [intervallo] };
+
+        /// <summary>The whole-measurement source as a tree element, with no project.</summary>
+        public static NsSorgente GetSorgenteInteraMisura2(IntervalloDateTime intervallo) => new(GetSorgenteInteraMisura(intervallo), null, false);
+
         public override TreeViewElementBase FindElementById(string id) => Id == id ? this : null;
 
         public override void SetUnmodified() => Status = ModifyStatus.Unmodified;

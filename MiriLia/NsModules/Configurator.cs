@@ -162,6 +162,9 @@ public class FormsConfig
     public NoiseStudioFormConfig NoiseStudio { get; set; }
     /// <summary>The new-project form (the environment program keeps its folder and import choices).</summary>
     public object NewProject { get; set; }
+    /// <summary>The tonal search settings last confirmed (the environment program reads them back as its ConfRicercaTonaliVM).</summary>
+    [Newtonsoft.Json.JsonProperty("ConfRicercaTonali")]
+    public object ConfRicercaTonaliSalvata { get; set; }
 }
 
 public class NoiseStudioFormConfig

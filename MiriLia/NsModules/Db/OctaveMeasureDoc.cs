@@ -53,6 +53,8 @@ namespace MiriLia.NsModules.Db
         public List<double> bands { get; set; } = new List<double>();
         /// <summary>The intervals of the spectrum that are shown (the whole series when it has none).</summary>
         public List<IntervalloDateTime> Intervalli { get; set; }
+        /// <summary>Id of the source whose intervals the spectrum was computed on (empty for the whole measurement).</summary>
+        public string SorgenteId { get; set; }
         /// <summary>True for a third-octave spectrum, false for an octave one.</summary>
         public bool Third { get; set; }
         /// <summary>"AVG" for an averaged spectrum; otherwise the spectrum is a time history.</summary>
