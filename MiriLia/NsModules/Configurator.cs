@@ -165,6 +165,8 @@ public class FormsConfig
     /// <summary>The tonal search settings last confirmed (the environment program reads them back as its ConfRicercaTonaliVM).</summary>
     [Newtonsoft.Json.JsonProperty("ConfRicercaTonali")]
     public object ConfRicercaTonaliSalvata { get; set; }
+    /// <summary>The frequency ranges and thresholds of the last ISO 1996-2:2017 survey search of tonal components.</summary>
+    public Interfaces.RicercaTonaliSurveyParameters ConfRicercaTonaliIso1996_2_2017 { get; set; }
 }
 
 public class NoiseStudioFormConfig

@@ -3,7 +3,6 @@ using MiriLia.NsModules.Interfaces;
 using MiriLia.NsModules.Model;
 using MiriLia.NsModules.ResourceDictionaries;
 using MiriLia.NsModules.ViewModel;
-using MiriLia.NsModules.ViewModel.Report.FormulePrevisionali;
 using MiriLia.NsUtility;
 using log4net;
 using ScottPlot;
