@@ -725,7 +725,7 @@ namespace MiriLia.NsModules.ViewModel
                         }
                         else
                         {
-                            tonali = Document?.Tonali?.TonaliSingole;
+                            tonali = misura.Document?.Tonali?.TonaliSingole;
                         }
                         // Keeps confirmed components plus those found with the same window length
                         // and peak value, so cached results from other settings are not reused.

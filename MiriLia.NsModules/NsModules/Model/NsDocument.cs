@@ -95,6 +95,9 @@ namespace MiriLia.NsModules.Model
 
         public List<NsSorgente> Sorgenti { get; set; }
 
+        /// <summary>The tonal components last found on the whole measurement.</summary>
+        public Interfaces.ComponentiTonali Tonali { get => Internal.Tonali; set => Internal.Tonali = value; }
+
         public void AddSorgente(IEnumerable<Sorgente> sorgenti)
         {
             foreach (var sorgente in sorgenti)

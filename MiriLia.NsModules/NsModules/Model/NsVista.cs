@@ -14,5 +14,10 @@ namespace MiriLia.NsModules.Model
 
         /// <summary>The first measurement the window shows, null when none.</summary>
         public Misura FirstMisuraAssociata => MisureAssociate.FirstOrDefault();
+
+        /// <summary>The intervals of the masks drawn on the documents of the measurements the window shows.</summary>
+        public List<NsUtility.IntervalloDateTime> IntervalliMaschereAssociate =>
+            MisureAssociate.Select(m => m.Document).Where(d => d != null).Distinct()
+                .SelectMany(d => d.Sorgenti.Where(s => s.Sorgente.Maschera)).SelectMany(s => s.Sorgente.Intervalli).ToList();
     }
 }

@@ -9,6 +9,26 @@ namespace MiriLia.NsModules.Db
     {
         public OctaveMeasureDoc() { }
 
+        /// <summary>A copy of the metadata of src (the lists are shared).</summary>
+        public OctaveMeasureDoc(OctaveMeasureDoc src) : base(src)
+        {
+            LabelSpettro = src.LabelSpettro;
+            spectreAverageType = src.spectreAverageType;
+            spectreAverageWeight = src.spectreAverageWeight;
+            bands = src.bands;
+            Intervalli = src.Intervalli;
+            SorgenteId = src.SorgenteId;
+            Third = src.Third;
+            spectreType = src.spectreType;
+            Active = src.Active;
+            auxiliaryPond = src.auxiliaryPond;
+            IsFFT = src.IsFFT;
+            IntervalloMisura = src.IntervalloMisura;
+            MainMeasureId = src.MainMeasureId;
+            UseAllTimeStamps = src.UseAllTimeStamps;
+            ValoreDiSpicco = src.ValoreDiSpicco;
+        }
+
         /// <summary>A spectrum entered by hand: its label, weighting, period (ms), kind (INST, AVG, MAX, MIN), time constant and bands.</summary>
         public OctaveMeasureDoc(string label, string ponderation, double period, string spectreAverageType, string spectreAverageWeight, List<double> bands, string name)
         {
@@ -55,6 +75,21 @@ namespace MiriLia.NsModules.Db
         public List<IntervalloDateTime> Intervalli { get; set; }
         /// <summary>Id of the source whose intervals the spectrum was computed on (empty for the whole measurement).</summary>
         public string SorgenteId { get; set; }
+        /// <summary>A moving-minimum spectrum series: the length of its moving window.</summary>
+        public TimeSpan? IntervalloMisura { get; set; }
+        /// <summary>A moving-minimum spectrum series: the id of the measurement it was computed from.</summary>
+        public string MainMeasureId { get; set; }
+        /// <summary>A moving-minimum spectrum series: true when computed on every time stamp, not only on the intervals.</summary>
+        public bool UseAllTimeStamps { get; set; }
+        /// <summary>A moving-minimum spectrum series: the prominence (dB) its tonal components were filtered with.</summary>
+        public int ValoreDiSpicco { get; set; }
+
+        /// <summary>True when both are moving-minimum spectrum series computed with the same settings from the same measurement and source.</summary>
+        public bool CompareSpettroMinimi(OctaveMeasureDoc altro) =>
+            measureId == TimeSerie.NAME_SERIE_MINIMALSPECTRE && altro.measureId == TimeSerie.NAME_SERIE_MINIMALSPECTRE &&
+            MainMeasureId == altro.MainMeasureId && UseAllTimeStamps == altro.UseAllTimeStamps &&
+            IntervalloMisura == altro.IntervalloMisura && (SorgenteId ?? string.Empty) == (altro.SorgenteId ?? string.Empty) &&
+            ValoreDiSpicco == altro.ValoreDiSpicco;
         /// <summary>True for a third-octave spectrum, false for an octave one.</summary>
         public bool Third { get; set; }
         /// <summary>"AVG" for an averaged spectrum; otherwise the spectrum is a time history.</summary>

@@ -43,6 +43,8 @@ public class Document
     public List<MeasureDoc> Misure { get; set; } = new();
     /// <summary>The masks drawn on the document's measurements.</summary>
     public List<Sorgente> Sorgenti { get; set; } = new();
+    /// <summary>The tonal components last found on the whole measurement (those of a source stay on the source).</summary>
+    public MiriLia.NsModules.Interfaces.ComponentiTonali Tonali { get; set; }
 }
 
 /// <summary>A report of a project with its settings.</summary>
