@@ -16,6 +16,9 @@ namespace MiriLia.NsUtility
             Leq = NumCampioni == 0 ? 0 : 10 * Math.Log10(livelli.Average(l => Math.Pow(10, 0.1 * l)));
         }
 
+        /// <summary>The interval alone, with no samples measured in it.</summary>
+        public IntervalloSorgente(IntervalloDateTime intervallo) => Internal = intervallo;
+
         public IntervalloDateTime Internal { get; }
         public DateTime Start => Internal.Start;
         /// <summary>Energy mean of the samples: 10·lg(Σ10^(Lᵢ/10) / N).</summary>

@@ -3,7 +3,6 @@ using MiriLia.NsModules.Interfaces;
 using MiriLia.NsModules.Model;
 using MiriLia.NsModules.ResourceDictionaries;
 using MiriLia.NsModules.ViewModel;
-using MiriLia.NsModules.ViewModel.Report.FormulePrevisionali;
 using MiriLia.NsUtility;
 using log4net;
 using ScottPlot;
@@ -726,7 +725,7 @@ namespace MiriLia.NsModules.ViewModel
                         }
                         else
                         {
-                            tonali = Document?.Tonali?.TonaliSingole;
+                            tonali = misura.Document?.Tonali?.TonaliSingole;
                         }
                         // Keeps confirmed components plus those found with the same window length
                         // and peak value, so cached results from other settings are not reused.
