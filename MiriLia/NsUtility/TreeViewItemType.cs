@@ -27,4 +27,9 @@ public enum TreeViewItemType
     SpettroMinimiMobile = 1 << 16,
     ReportBasic = 1 << 17,
     ReportTemplate = 1 << 18,
+    MISURASINGOLA = 1 << 19,
+    MACROMISURAPADRE = 1 << 20,
+    MACROMISURATEMPORALE = 1 << 21,
+    DOSE = 1 << 22,
+    CURSORI = 1 << 23,
 }

@@ -1,6 +1,7 @@
 using MiriLia.NsModules.Model;
 using MiriLia.NsUtility;
 using System;
+using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Linq;
 using Utility = MiriLia.NsModules.ResourceDictionaries.Utility;
@@ -138,8 +139,8 @@ namespace MiriLia.NsModules.ViewModel
 				// Enabled when there is no original measurement, or when the original's ItemType
 				// has any of these flags set.
 				bool isEnabled = Misura?.MisuraOriginal == null 
-								 || ( Misura.MisuraOriginal.ItemType & (Model.ItemType.MISURASINGOLA | Model.ItemType.MACROMISURAPADRE |
-																			Model.ItemType.MACROMISURATEMPORALE | Model.ItemType.DOSE) ) > 0;
+								 || ( Misura.MisuraOriginal.ItemType & (TreeViewItemType.MISURASINGOLA | TreeViewItemType.MACROMISURAPADRE |
+																			TreeViewItemType.MACROMISURATEMPORALE | TreeViewItemType.DOSE) ) > 0;
 
 				if (!isEnabled && ParentVM != null && Misura != null)
 				{
@@ -150,7 +151,7 @@ namespace MiriLia.NsModules.ViewModel
 						// Otherwise the original must be checked in MisureAssociabili. CURSORI
 						// items also need more than one vertical cursor in the active view. If the
 						// original is not found, the item stays disabled.
-						isEnabled = (misuraOrig.IsChecked) ? (Misura.ItemType == Model.ItemType.CURSORI ? ParentVM?.MainVM?.VistaAttiva?.Internal?.VerticalCursors?.Count > 1 : true) : false;
+						isEnabled = (misuraOrig.IsChecked) ? (Misura.ItemType == TreeViewItemType.CURSORI ? ParentVM?.MainVM?.VistaAttiva?.Internal?.VerticalCursors?.Count > 1 : true) : false;
 					}
 				}
 

@@ -14,5 +14,8 @@ namespace MiriLia.NsModules.Model
 
         /// <summary>The first measurement the window shows, null when none.</summary>
         public Misura FirstMisuraAssociata => MisureAssociate.FirstOrDefault();
+
+        /// <summary>The window's plot (its cursors), null until a ScottPlot plot is current.</summary>
+        public View.ScottPlotBase Internal => CurrentPlot as View.ScottPlotBase;
     }
 }
