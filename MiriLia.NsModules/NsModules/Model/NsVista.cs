@@ -19,5 +19,8 @@ namespace MiriLia.NsModules.Model
         public List<NsUtility.IntervalloDateTime> IntervalliMaschereAssociate =>
             MisureAssociate.Select(m => m.Document).Where(d => d != null).Distinct()
                 .SelectMany(d => d.Sorgenti.Where(s => s.Sorgente.Maschera)).SelectMany(s => s.Sorgente.Intervalli).ToList();
+
+        /// <summary>The window's plot (its cursors), null until a ScottPlot plot is current.</summary>
+        public View.ScottPlotBase Internal => CurrentPlot as View.ScottPlotBase;
     }
 }
