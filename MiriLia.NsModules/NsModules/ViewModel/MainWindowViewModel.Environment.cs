@@ -54,6 +54,9 @@ namespace MiriLia.NsModules.ViewModel
             TimeSerie.SaveProject(CurrentProject.GetDbProject(), true, session);
         }
 
+        /// <summary>The steps that can be undone, last one on top (shows and hides of measurements in the results panel).</summary>
+        public Stack<UndoCommand> UndoCommands { get; } = new Stack<UndoCommand>();
+
         /// <summary>The series waiting to be drawn in the view being opened.</summary>
         public List<TimeHistory> SerieDaCaricare { get; } = new List<TimeHistory>();
 
