@@ -57,6 +57,18 @@ namespace MiriLia.NsModules.ViewModel
         /// <summary>The steps that can be undone, last one on top (shows and hides of measurements in the results panel).</summary>
         public Stack<UndoCommand> UndoCommands { get; } = new Stack<UndoCommand>();
 
+        /// <summary>Makes vista the active tab, opening it in a new tab first when it is not open.</summary>
+        public void AttivaTab(NsVista vista)
+        {
+            var tab = TabViste2.FirstOrDefault(v => v.Id == vista.Id);
+            if (tab == null)
+            {
+                TabViste2.Add(vista);
+                tab = vista;
+            }
+            VistaAttiva2 = tab;
+        }
+
         /// <summary>The series waiting to be drawn in the view being opened.</summary>
         public List<TimeHistory> SerieDaCaricare { get; } = new List<TimeHistory>();
 
