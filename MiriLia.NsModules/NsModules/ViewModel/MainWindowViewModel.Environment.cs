@@ -44,6 +44,8 @@ namespace MiriLia.NsModules.ViewModel
         public void ApriProgetto(NsProject project)
         {
             Projects.Add(project.Id);
+            if (!ProjectVM.Projects.Contains(project))
+                ProjectVM.Projects.Add(project);
             CurrentProject = project;
         }
 
@@ -68,6 +70,24 @@ namespace MiriLia.NsModules.ViewModel
             }
             VistaAttiva2 = tab;
         }
+
+        /// <summary>
+        /// Selects the document documentId of the open projects and, among its measurements, misuraId
+        /// (the one selected stays when the document has no such measurement).
+        /// </summary>
+        public void SetSelecteDocument(string documentId, string misuraId)
+        {
+            var documento = ProjectVM.Projects.SelectMany(p => p.NsDocs).FirstOrDefault(d => d.Id == documentId);
+            if (documento == null)
+                return;
+            SelectedDocument = documento;
+            MisuraSelected = documento.Misure.FirstOrDefault(m => m.Id == misuraId) ?? MisuraSelected;
+        }
+
+        private Misura _misuraMap;
+
+        /// <summary>The measurement drawn on the map plot of the active view.</summary>
+        public Misura MisuraMap { get => _misuraMap; set { _misuraMap = value; OnPropertyChanged(nameof(MisuraMap)); } }
 
         /// <summary>The series waiting to be drawn in the view being opened.</summary>
         public List<TimeHistory> SerieDaCaricare { get; } = new List<TimeHistory>();

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Threading;
 using MiriLia.NsModules.Db;
+using MiriLia.NsModules.Model;
 using MiriLia.NsModules.ResourceDictionaries.ViewModel;
 using MiriLia.NsUtility;
 using Newtonsoft.Json;
@@ -47,6 +49,9 @@ namespace MiriLia.NsModules.ViewModel
             }
         }, p => true);
 
+        /// <summary>The projects open in the program.</summary>
+        public ObservableCollection<NsProject> Projects { get; } = new ObservableCollection<NsProject>();
+
         /// <summary>Set while no project is being saved.</summary>
         public ManualResetEvent EventProjectSaved { get; } = new ManualResetEvent(true);
 
@@ -62,6 +67,7 @@ namespace MiriLia.NsModules.ViewModel
                 {
                     _mainVM.SalvaProgetto();
                     _mainVM.Projects.Remove(_mainVM.CurrentProject.Id);
+                    Projects.Remove(_mainVM.CurrentProject);
                     _mainVM.CurrentProject = null;
                 }
             }
