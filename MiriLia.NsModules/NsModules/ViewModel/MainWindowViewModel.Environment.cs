@@ -44,6 +44,8 @@ namespace MiriLia.NsModules.ViewModel
         public void ApriProgetto(NsProject project)
         {
             Projects.Add(project.Id);
+            if (!ProjectVM.Projects.Contains(project))
+                ProjectVM.Projects.Add(project);
             CurrentProject = project;
         }
 
@@ -53,6 +55,39 @@ namespace MiriLia.NsModules.ViewModel
             using var session = TimeSerie.OpenSession();
             TimeSerie.SaveProject(CurrentProject.GetDbProject(), true, session);
         }
+
+        /// <summary>The steps that can be undone, last one on top (shows and hides of measurements in the results panel).</summary>
+        public Stack<UndoCommand> UndoCommands { get; } = new Stack<UndoCommand>();
+
+        /// <summary>Makes vista the active tab, opening it in a new tab first when it is not open.</summary>
+        public void AttivaTab(NsVista vista)
+        {
+            var tab = TabViste2.FirstOrDefault(v => v.Id == vista.Id);
+            if (tab == null)
+            {
+                TabViste2.Add(vista);
+                tab = vista;
+            }
+            VistaAttiva2 = tab;
+        }
+
+        /// <summary>
+        /// Selects the document documentId of the open projects and, among its measurements, misuraId
+        /// (the one selected stays when the document has no such measurement).
+        /// </summary>
+        public void SetSelecteDocument(string documentId, string misuraId)
+        {
+            var documento = ProjectVM.Projects.SelectMany(p => p.NsDocs).FirstOrDefault(d => d.Id == documentId);
+            if (documento == null)
+                return;
+            SelectedDocument = documento;
+            MisuraSelected = documento.Misure.FirstOrDefault(m => m.Id == misuraId) ?? MisuraSelected;
+        }
+
+        private Misura _misuraMap;
+
+        /// <summary>The measurement drawn on the map plot of the active view.</summary>
+        public Misura MisuraMap { get => _misuraMap; set { _misuraMap = value; OnPropertyChanged(nameof(MisuraMap)); } }
 
         /// <summary>The series waiting to be drawn in the view being opened.</summary>
         public List<TimeHistory> SerieDaCaricare { get; } = new List<TimeHistory>();
