@@ -1,4 +1,3 @@
-using MiriLia.NsPlotter.ViewModel;
 using MiriLia.NsUtility;
 using System;
 using System.Collections.Generic;

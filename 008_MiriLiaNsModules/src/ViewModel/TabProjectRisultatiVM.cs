@@ -10,7 +10,6 @@ namespace MiriLia.NsModules.ViewModel
     using System.Windows.Data;
     using System.Windows.Threading;
 
-    using MiriLia.NsAnalysisBase.NsFilter.NsIir;
     using MiriLia.NsModules.Db;
     using MiriLia.NsModules.Model;
     using MiriLia.NsModules.ResourceDictionaries;
@@ -19,7 +18,6 @@ namespace MiriLia.NsModules.ViewModel
 
     using Telerik.Windows.Data;
 
-    using static MiriLia.NsModules.Db.SDE;
     using System.Windows;
 
     public class TabProjectRisultatiVM : MainVMPartBase, IVisualizerMisura

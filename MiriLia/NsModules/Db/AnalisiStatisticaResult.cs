@@ -35,6 +35,8 @@ public class StatisticParameters
     public List<double> Percentili { get; set; } = new();
     public List<IntervalloDateTime> Maschere { get; set; } = new();
     public List<double> Bande { get; set; } = new();
+    /// <summary>Id of the measurement the analysis was run on.</summary>
+    public string IdMisura { get; set; }
 }
 
 /// <summary>Result of a statistical analysis: class values (or percentiles) with their plot settings.</summary>
