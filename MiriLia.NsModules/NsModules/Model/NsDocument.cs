@@ -98,6 +98,9 @@ namespace MiriLia.NsModules.Model
         /// <summary>The tonal components last found on the whole measurement.</summary>
         public Interfaces.ComponentiTonali Tonali { get => Internal.Tonali; set => Internal.Tonali = value; }
 
+        /// <summary>The statistical analyses saved on the document.</summary>
+        public List<AnalisiStatistica> Analisi => Internal.Analisi;
+
         public void AddSorgente(IEnumerable<Sorgente> sorgenti)
         {
             foreach (var sorgente in sorgenti)

@@ -45,6 +45,8 @@ public class Document
     public List<Sorgente> Sorgenti { get; set; } = new();
     /// <summary>The tonal components last found on the whole measurement (those of a source stay on the source).</summary>
     public MiriLia.NsModules.Interfaces.ComponentiTonali Tonali { get; set; }
+    /// <summary>The statistical analyses run on the document's measurements, saved with it.</summary>
+    public List<AnalisiStatistica> Analisi { get; set; } = new();
 }
 
 /// <summary>A report of a project with its settings.</summary>
