@@ -81,22 +81,51 @@ namespace MiriLia.NsModules.View
                 _spectralVM.BarValues = valori.ToList();
                 _spectralVM.SpettriMedi.Clear();
                 _spectralVM.Globali.Clear();
+                _spectralVM.RefreshAction = () => { ColoraBarre(); Disponi(); };
+                _spectralVM.HilightBarAction = index => AddRemoveCursor(index, true, false);
             }
             PlotCtl.Clear();
             _bars.Clear();
             _spettriMedi.Clear();
             VerticalCursors.Clear();
             HorizontalCursors.Clear();
-            var bar = PlotCtl.AddBar(valori, Color.SteelBlue);
-            bar.Orientation = _currentOrientation;
-            bar.BorderColor = Color.Black;
-            _bars.Add(bar);
-            _xs = bar.Positions;
+            _xs = Enumerable.Range(0, valori.Length).Select(i => (double)i).ToArray();
             _ys = valori;
             var finiti = valori.Where(double.IsFinite).ToList();
             _min_max = finiti.Count > 0 ? (finiti.Min(), finiti.Max()) : (0, 0);
-            SetNegative(_bars);
+            ColoraBarre();
             Disponi();
+        }
+
+        /// <summary>
+        /// Draws the bars: in one colour, or with the view model's SpettroPieno each in the colour of
+        /// the colour map's class that holds its level (the colours under and over the classes outside them).
+        /// </summary>
+        private void ColoraBarre()
+        {
+            foreach (var vecchia in _bars)
+                PlotCtl.Remove(vecchia);
+            _bars.Clear();
+            var settings = _spectralVM?.SpettroPieno == true ? _spectralVM.Settings : null;
+            if (settings == null || settings.Intensities.Count == 0)
+                _bars.Add(PlotCtl.AddBar(_ys, Color.SteelBlue));
+            else
+            {
+                for (var i = 0; i < _ys.Length; i++)
+                {
+                    var classe = settings.Intensities.FirstOrDefault(c => _ys[i] >= c.Range.Start && _ys[i] < c.Range.End);
+                    var colore = classe?.Color ?? (_ys[i] < settings.Intensities.Min(c => c.Range.Start) ? settings.ColorUnderIntensity : settings.ColorOverIntensity);
+                    var barra = PlotCtl.AddBar(new[] { _ys[i] }, colore);
+                    barra.Positions = new[] { _xs[i] };
+                    _bars.Add(barra);
+                }
+            }
+            foreach (var bar in _bars)
+            {
+                bar.Orientation = _currentOrientation;
+                bar.BorderColor = Color.Black;
+            }
+            SetNegative(_bars);
         }
 
         /// <summary>Puts the band labels and the level range on the axes of the current layout.</summary>

@@ -114,6 +114,28 @@ namespace MiriLia.NsModules.ViewModel
             return true;
         }
 
+        private RelayCommand _loadMisuraCommand;
+
+        /// <summary>
+        /// Loads the measurement given (a Misura, or each one of a NamedSection) into the active view, in place
+        /// of the one with its id there, makes it the selected one and draws its main series on the view's plot.
+        /// </summary>
+        public RelayCommand LoadMisuraCommand => _loadMisuraCommand ??= new RelayCommand(p =>
+        {
+            var misure = p is NamedSection sezione ? sezione.Misure : p is Misura m ? new List<Misura> { m } : new List<Misura>();
+            foreach (var misura in misure)
+            {
+                var indice = VistaAttiva.MisureAssociate.FindIndex(a => a.Id == misura.Id);
+                if (indice >= 0)
+                    VistaAttiva.MisureAssociate[indice] = misura;
+                else
+                    VistaAttiva.MisureAssociate.Add(misura);
+                MisuraSelected = misura;
+                if (misura.MainTimeHistory != null)
+                    Plot?.ScottPlott?.TimeHistory(misura.MainTimeHistory, misura.Id, misura.Name, new List<Cursor>(), misura.MainTimeHistory.Period, VistaAttiva.UnitàDiMisura);
+            }
+        }, p => VistaAttiva != null);
+
         private void CheckLicense()
         {
             IsLicensed = License.EnsAttivo(DateTime.Now);

@@ -90,6 +90,28 @@ namespace MiriLia.NsModules.ViewModel
             return string.Join(Environment.NewLine, righe);
         }
 
+        /// <summary>True when the bars take the colours of the colour map (<see cref="Settings"/>) by their level.</summary>
+        public bool SpettroPieno { get; set; }
+
+        /// <summary>The colour map's palette the bars follow when <see cref="SpettroPieno"/>.</summary>
+        public ColorbarSettingsVM Settings { get; set; }
+
+        /// <summary>Draws the bars again with the current settings (set by the plot that shows them).</summary>
+        public Action RefreshAction { get; set; }
+
+        /// <summary>Puts a cursor on the bar of the band index (set by the plot that shows them).</summary>
+        public Action<int> HilightBarAction { get; set; }
+
+        public void Refresh() => RefreshAction?.Invoke();
+
+        /// <summary>Shows the band of tonale with a cursor on its bar (nothing when the band is not shown).</summary>
+        public void HilightTonale(Interfaces.SingolaTonale tonale)
+        {
+            var index = Bands.IndexOf(tonale.Band);
+            if (index >= 0)
+                HilightBarAction?.Invoke(index);
+        }
+
         /// <summary>Adds the spectrum shown to the project's measurements (set by the view that asks the user).</summary>
         public Action<MainWindowViewModel, SpectralHistogramVM> AddToProjectMeasurementsAction { get; set; }
     }

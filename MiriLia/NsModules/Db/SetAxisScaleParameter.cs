@@ -5,4 +5,6 @@ public class SetAxisScaleParameter
 {
     public bool ShowTimeAxis { get; set; } = true;
     public bool ShowFrequencyAxis { get; set; } = true;
+    /// <summary>The first measurement of the active view (a Misura of the WPF library, which this project can't name).</summary>
+    public object FirstMisuraAssociata { get; set; }
 }
