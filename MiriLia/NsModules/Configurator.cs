@@ -25,6 +25,19 @@ public class Configurator
     /// <summary>The measuring systems (instruments and calibration) the reports choose from.</summary>
     public List<NsUtility.Config.SistemiDiMisura> SistemiDiMisura { get; set; } = new();
 
+    /// <summary>
+    /// The parameters of the equal-loudness formulas of ISO 226:2003 by third-octave band (Table 1 of the standard:
+    /// exponent αf, magnitude Lu, hearing threshold Tf).
+    /// </summary>
+    public Dictionary<double, Interfaces.LpParameters> LpParameters { get; set; } = Tabella226(
+        [20, 25, 31.5, 40, 50, 63, 80, 100, 125, 160, 200, 250, 315, 400, 500, 630, 800, 1000, 1250, 1600, 2000, 2500, 3150, 4000, 5000, 6300, 8000, 10000, 12500],
+        [0.532, 0.506, 0.480, 0.455, 0.432, 0.409, 0.387, 0.367, 0.349, 0.330, 0.315, 0.301, 0.288, 0.276, 0.267, 0.259, 0.253, 0.250, 0.246, 0.244, 0.243, 0.243, 0.243, 0.242, 0.242, 0.245, 0.254, 0.271, 0.301],
+        [-31.6, -27.2, -23.0, -19.1, -15.9, -13.0, -10.3, -8.1, -6.2, -4.5, -3.1, -2.0, -1.1, -0.4, 0.0, 0.3, 0.5, 0.0, -2.7, -4.1, -1.0, 1.7, 2.5, 1.2, -2.1, -7.1, -11.2, -10.7, -3.1],
+        [78.5, 68.7, 59.5, 51.1, 44.0, 37.5, 31.5, 26.5, 22.1, 17.9, 14.4, 11.4, 8.6, 6.2, 4.4, 3.0, 2.2, 2.4, 3.5, 1.7, -1.3, -4.2, -6.0, -5.4, -1.5, 6.0, 12.6, 13.9, 12.3]);
+
+    private static Dictionary<double, Interfaces.LpParameters> Tabella226(double[] bande, double[] alfa, double[] lu, double[] tf) =>
+        bande.Select((b, i) => (b, i)).ToDictionary(x => x.b, x => new Interfaces.LpParameters { Alfa_f = alfa[x.i], Lu = lu[x.i], Tf = tf[x.i] });
+
     private static Configurator Load()
     {
         if (File.Exists(SettingsFile))
