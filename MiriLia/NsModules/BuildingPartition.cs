@@ -40,6 +40,8 @@ public class BuildingPartition : IBuildingElement, IBuildingReport, IIndexesCont
     public NoiseType NoiseType { get; set; }
     /// <summary>Surface of the partition in m².</summary>
     public double Area { get; set; }
+    /// <summary>Floor plan with the partition highlighted.</summary>
+    public System.Drawing.Bitmap? Map { get; set; }
     public string Description { get; set; }
     public Room R1 { get; set; }
     public Room R2 { get; set; }

@@ -29,6 +29,9 @@ namespace MiriLia.NsUtility
         public double Area { get; set; }
         /// <summary>Volume in m³.</summary>
         public double Volume { get; set; }
+        /// <summary>Floor plan with the room highlighted, and the plan point picked inside the room.</summary>
+        public System.Drawing.Bitmap? Map { get; set; }
+        public System.Drawing.Point? Position { get; set; }
         public Apartment Parent { get; set; }
         /// <summary>The partitions for which this room is the receiving room.</summary>
         public List<BuildingPartition> Partitions { get; set; } = new();

@@ -7,6 +7,7 @@ using MiriLia.NsModules.Model;
 using MiriLia.NsModules.NsIsolation.Model;
 using MiriLia.NsModules.ViewModel;
 using MiriLia.NsUtility;
+using NsMisuraView = MiriLia.NsModules.NsIsolation.Model.NsMisuraView;
 
 namespace MiriLia.NsModules.NsIsolation.ViewModel
 {

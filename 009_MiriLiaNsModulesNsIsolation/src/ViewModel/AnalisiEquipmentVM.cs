@@ -13,6 +13,9 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
     using MiriLia.NsModules.NsIsolation.ViewModel.Commands;
     using System.Collections.Concurrent;
     using System.Diagnostics;
+    using System.Collections.ObjectModel;
+    using System.Windows;
+    using MiriLia.NsUtility;
     using AxisSettings = MiriLia.NsModules.Model.AxisSettings;
 
     public class AnalisiEquipmentVM: MainVMPartBase, IAnalisiAttiva
@@ -249,7 +252,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         {
             this.Id = id;
             this.Levels = new EquipmentLevelsAnalisiVM(mainVM, be, this);
-            Normativa? normativaIso = Configurator.Instance.GetNormativaBuilding(mainVM.CurrentProject?.Building?.NormativaEquipmentName);
+            NormativaBuilding? normativaIso = Configurator.Instance.GetNormativaBuilding(mainVM.CurrentProject?.Building?.NormativaEquipmentName);
             // Low-frequency analysis starts at the first low band, otherwise at the first medium
             // band. With no standard found, the first band is 0.
             FirstBand = mainVM.CurrentProject?.Building?.EquipmentLowFrequency == true ? normativaIso?.LowFrequencies.FirstOrDefault() ?? 0 : normativaIso?.MediumFrequencies.FirstOrDefault() ?? 0;

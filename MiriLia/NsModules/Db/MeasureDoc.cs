@@ -41,6 +41,11 @@ namespace MiriLia.NsModules.Db
         /// <summary>True for an equivalent level (LAeq, LCeq...): its parameter names one.</summary>
         [Newtonsoft.Json.JsonIgnore]
         public bool IsLeq => parameter?.Contains("eq") == true;
+        /// <summary>True for a level with FAST or SLOW time integration.</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public bool IsFast => string.Equals(integration, "FAST", StringComparison.OrdinalIgnoreCase);
+        [Newtonsoft.Json.JsonIgnore]
+        public bool IsSlow => string.Equals(integration, "SLOW", StringComparison.OrdinalIgnoreCase);
 
         /// <summary>The name the measurement is shown by: its name (or parameter), with the measure id when conMisura.</summary>
         public virtual string Label(bool conMisura = false) => conMisura ? $"{name ?? parameter} {measureId}".Trim() : name ?? parameter;

@@ -14,6 +14,8 @@ public class Building
     public string Description { get; set; }
     public int NumFloors { get; set; }
     public int NumSubFloors { get; set; }
+    /// <summary>Floor plan image of each floor, by floor number.</summary>
+    public Dictionary<int, System.Drawing.Bitmap> Map { get; set; } = new();
     public List<Apartment> Apartments { get; set; } = new();
     public string NormativaMisuraName { get; set; }
     public string NormativaEquipmentName { get; set; }

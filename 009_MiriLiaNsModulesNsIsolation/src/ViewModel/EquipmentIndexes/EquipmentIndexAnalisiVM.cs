@@ -11,6 +11,8 @@ using System.Linq;
 
 namespace MiriLia.NsModules.NsIsolation.ViewModel.EquipmentIndexes
 {
+    using Model = MiriLia.NsModules.Model;
+    using static MiriLia.NsModules.Model.Analisi;
     /// <summary>
     /// Computes the equipment sound-level indexes for one piece of building equipment from the
     /// analysis levels, background noise and reverberation.

@@ -8,6 +8,7 @@ using MiriLia.NsModules.NsIsolation.ViewModel;
 using MiriLia.NsModules.NsIsolation.ViewModel.Partitions;
 using MiriLia.NsModules.ViewModel;
 using MiriLia.NsUtility;
+using NsMisuraView = MiriLia.NsModules.ViewModel.NsMisuraView;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

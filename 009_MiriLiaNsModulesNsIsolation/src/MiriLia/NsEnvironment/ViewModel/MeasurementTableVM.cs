@@ -5,6 +5,9 @@ using MiriLia.NsModules.ResourceDictionaries;
 using MiriLia.NsModules.ViewModel;
 using MiriLia.NsUtility;
 using Telerik.Windows.Controls;
+using System.Collections.ObjectModel;
+using NsTablePlot = MiriLia.NsModules.ViewModel.NsTablePlot;
+using TablePlotCell = MiriLia.NsModules.ViewModel.TablePlotCell;
 
 namespace MiriLia.NsEnvironment.ViewModel
 {
