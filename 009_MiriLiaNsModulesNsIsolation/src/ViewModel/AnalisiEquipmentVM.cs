@@ -491,10 +491,10 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
 
                 // Only the first vertical cursor decides the timestamp used for the spectrum and
                 // the table.
-                if (MainVM.TabCursori.VerticalCursors.Count > 0)
+                if (MainVM.TabCursori.VerticalNsCursors.Count > 0)
                 {
-                    Levels.Spectral.Timestamp = MainVM.TabCursori.VerticalCursors[0].PositionXDT;
-                    Levels.Table.SetValues(MainVM.TabCursori.VerticalCursors[0].PositionXDT, MisuraSelected);
+                    Levels.Spectral.Timestamp = MainVM.TabCursori.VerticalNsCursors[0].PositionXDT;
+                    Levels.Table.SetValues(MainVM.TabCursori.VerticalNsCursors[0].PositionXDT, MisuraSelected);
                 }
 
             }

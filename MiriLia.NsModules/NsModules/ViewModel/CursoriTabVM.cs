@@ -39,7 +39,18 @@ namespace MiriLia.NsModules.ViewModel
                 CursorRange = new IntervalloDateTime(_cursorV0DT < _cursorV1DT ? _cursorV0DT : _cursorV1DT, _cursorV0DT < _cursorV1DT ? _cursorV1DT : _cursorV0DT);
         }
 
-        public ObservableCollection<NsCursor> Cursori { get => _cursori; set { _cursori = value; OnPropertyChanged(nameof(Cursori)); } }
+        public ObservableCollection<NsCursor> Cursori { get => _cursori; set { _cursori = value; OnPropertyChanged(nameof(Cursori)); VerticalNsCursors = new ObservableCollection<NsCursor>(System.Linq.Enumerable.Where(value, c => c.Type != Db.CursorType.Orizzontale)); } }
+
+        /// <summary>The vertical (time, frequency) cursors among Cursori.</summary>
+        public ObservableCollection<NsCursor> VerticalNsCursors { get => _verticalNsCursors; set { _verticalNsCursors = value; OnPropertyChanged(nameof(VerticalNsCursors)); } }
+        private ObservableCollection<NsCursor> _verticalNsCursors = new ObservableCollection<NsCursor>();
+
+        /// <summary>Takes the cursor off the tab.</summary>
+        public void RemoveCursor(NsCursor cursor)
+        {
+            Cursori.Remove(cursor);
+            VerticalNsCursors.Remove(cursor);
+        }
 
         /// <summary>The last analysis window has closed: no cursors are left to show.</summary>
         public void CloseVista()

@@ -12,6 +12,7 @@ using MiriLia.NsModules.Model;
 
 namespace MiriLia.NsModules.NsIsolation.ViewModel.Indexes
 {
+    using Model = MiriLia.NsModules.Model;
     public class IndexesVM : MainVMPartBase
     {
         private bool _useOctave;
