@@ -6,6 +6,7 @@ using MiriLia.NsModules.NsIsolation.ViewModel.Indexes;
 using MiriLia.NsModules.NsIsolation.ViewModel.Levels;
 using MiriLia.NsModules.NsIsolation.ViewModel.Reverberation;
 using MiriLia.NsModules.ViewModel;
+using MainVMPartBase = MiriLia.NsModules.ViewModel.MainVMPartBase;
 
 namespace MiriLia.NsModules.NsIsolation.Model;
 
