@@ -6,6 +6,7 @@ using MiriLia.NsModules.ViewModel;
 
 namespace MiriLia.NsModules.NsIsolation.View
 {
+    using Modules = MiriLia.NsModules.Db.Modules;
     /// <summary>The dialogs of the main window's commands and the docking layout kept between runs.</summary>
     public partial class IsolationMainWindow
     {

@@ -12,6 +12,7 @@ using MiriLia.NsUtility;
 
 namespace MiriLia.NsModules.NsIsolation.ViewModel
 {
+    using Modules = MiriLia.NsModules.Db.Modules;
     /// <summary>
     /// The project of IsolationMainVM: what it creates for it (the project and its tree, the
     /// processing tab, the plots, the cursor tab) and the project commands of the main window.
@@ -82,7 +83,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
             };
             project.AddDocuments(Sessioni(building));
             // isorep: the project's report, whose settings the report tree edits and the report header shows
-            project.Reports.Add(new NsReport(new Report { CreationTime = DateTime.Now }, project, License.License));
+            project.Reports.Add(new NsReport(new Db.Report { CreationTime = DateTime.Now }, project, License.License));
             ApriProgetto(project);
             SalvaProgetto();
         }

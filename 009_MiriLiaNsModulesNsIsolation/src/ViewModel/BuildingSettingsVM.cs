@@ -28,6 +28,7 @@ using Utility = MiriLia.NsModules.ResourceDictionaries.Utility;
 
 namespace MiriLia.NsModules.NsIsolation.ViewModel
 {
+    using Modules = MiriLia.NsModules.Db.Modules;
     public class BuildingSettingsVM : NsUtility.ViewModelBase, INoiseStudioParent, IDataErrorInfo
     {
         private IsolationMainVM _mainVM;

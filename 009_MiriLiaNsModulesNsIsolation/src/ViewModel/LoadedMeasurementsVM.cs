@@ -17,6 +17,7 @@ using Telerik.Windows.Controls;
 using MiriLia.NsUtility;
 using MiriLia.NsModules.Db;
 using MiriLia.NsModules.ViewModel;
+using NsMisuraView = MiriLia.NsModules.NsIsolation.Model.NsMisuraView;
 
 namespace MiriLia.NsModules.NsIsolation.ViewModel
 {

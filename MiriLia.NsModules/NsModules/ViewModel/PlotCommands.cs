@@ -34,13 +34,13 @@ namespace MiriLia.NsModules.ViewModel
         /// Shows (true) or takes away (false) the wait cursor; returns whether it was shown before,
         /// so the caller can put it back as it was.
         /// </summary>
-        public bool WaitCursor(bool wait)
+        public bool? WaitCursor(bool? wait)
         {
             var before = false;
             void Imposta()
             {
                 before = Mouse.OverrideCursor == Cursors.Wait;
-                Mouse.OverrideCursor = wait ? Cursors.Wait : null;
+                Mouse.OverrideCursor = wait == true ? Cursors.Wait : null;
             }
             var dispatcher = Application.Current?.Dispatcher;
             if (dispatcher == null || dispatcher.CheckAccess())
