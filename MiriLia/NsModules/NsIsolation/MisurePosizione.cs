@@ -28,6 +28,9 @@ public class MisurePosizione : IBuildingElement
     [JsonIgnore]
     public ObservableCollection<OctaveMeasureDoc> Misure2 { get; set; } = new();
     public bool IsHidden { get; set; }
+    /// <summary>Sessions assigned to the position whose parsing is deferred, by session id.</summary>
+    [JsonIgnore]
+    public Dictionary<string, Dl5> TempMeasurements { get; } = new();
     /// <summary>Decays set by hand, per measurement id and band, of the interrupted source and of the impulse response.</summary>
     public Dictionary<string, Dictionary<double, Decadimento>> DecadimentiSource { get; set; } = new();
     public Dictionary<string, Dictionary<double, Decadimento>> DecadimentiImpulse { get; set; } = new();
