@@ -13,6 +13,8 @@ public class Apartment
     /// <summary>The lowest floor of the unit and the number of floors it spans.</summary>
     public int Floor { get; set; }
     public int Floors { get; set; } = 1;
+    /// <summary>Number of underground floors the unit spans.</summary>
+    public int SubFloors { get; set; }
     public List<Room> Rooms { get; set; } = new();
     public ClasseTerritoriale ClasseEdificio { get; set; }
     [JsonIgnore]
