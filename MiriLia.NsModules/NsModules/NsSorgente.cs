@@ -27,6 +27,9 @@ namespace MiriLia.NsModules
 
         public override string Name { get => Sorgente?.Name; set { Sorgente.Name = value; OnPropertyChanged(nameof(Name)); } }
 
+        /// <summary>True for a mask: its intervals are left out of the analyses.</summary>
+        public bool Maschera => Sorgente?.Maschera == true;
+
         public string Description { get => Sorgente?.Description; set { Sorgente.Description = value; OnPropertyChanged(nameof(Description)); } }
 
         /// <summary>The source's intervals with their levels on the measurement last given to SetLivelliIntervalli.</summary>

@@ -79,6 +79,10 @@ namespace MiriLia.NsUtility
             return ret;
         }
 
+        /// <summary>The interval cut so that it starts no earlier than the first time stamp of the measurement.</summary>
+        public IntervalloDateTime Normalize(DateTime primoIstante) =>
+            new IntervalloDateTime(Start < primoIstante ? primoIstante : Start, End < primoIstante ? primoIstante : End) { Id = Id, Max = Max, MaxTimestamp = MaxTimestamp, Rumore = Rumore };
+
         /// <summary>Orders intervals by start.</summary>
         public static Comparison<IntervalloDateTime> Comparison { get; } = (x, y) => x.Start.CompareTo(y.Start);
     }

@@ -149,6 +149,29 @@ namespace MiriLia.NsUtility
             };
         }
 
+        /// <summary>Puts each time stamp on the period grid that starts at the first one (the nearest whole number of periods).</summary>
+        public void NormalizeTimeStamps()
+        {
+            if (Count == 0 || Period <= 0)
+                return;
+            var inizio = Timestamps[0];
+            Timestamps = Timestamps.Select(t => inizio.AddMilliseconds(Math.Round((t - inizio).TotalMilliseconds / Period) * Period)).ToArray();
+        }
+
+        /// <summary>
+        /// Octave values spread on third-octave bands: each third takes the value of the octave it lies in
+        /// (the thirds 2^(±1/3) around the octave's centre); thirds outside the octaves given are NaN.
+        /// </summary>
+        public static double[] ToOctaveThird(double[] valori, double[] ottave, double[] terzi) =>
+            terzi.Select(t =>
+            {
+                int i = Array.FindIndex(ottave, o => Math.Abs(Math.Log2(t / o)) < 0.5);
+                return i >= 0 && i < valori.Length ? valori[i] : double.NaN;
+            }).ToArray();
+
+        /// <summary>Each record's octave values spread on third-octave bands (see the static ToOctaveThird).</summary>
+        public double[][] ToOctaveThird(double[] ottave, double[] terzi) => Values.Select(v => ToOctaveThird(v, ottave, terzi)).ToArray();
+
         public DateTime FirstTimstamp() => Timestamps[0];
 
         /// <summary>The span of the whole series, from its first to its last record.</summary>

@@ -50,6 +50,10 @@ namespace MiriLia.NsModules.Db
         /// <summary>The name the measurement is shown by: its name (or parameter), with the measure id when conMisura.</summary>
         public virtual string Label(bool conMisura = false) => conMisura ? $"{name ?? parameter} {measureId}".Trim() : name ?? parameter;
 
+        /// <summary>The name the reverberation tables show the measurement by: its label and its measure.</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public string Label2 => Label(true);
+
         public string Id { get; set; }
         public string measureId { get; set; }
         public string name { get; set; }

@@ -96,9 +96,8 @@ namespace MiriLia.NsModules.Db
         public string spectreType { get; set; }
         /// <summary>False when the measurement is left out of the analyses of its element.</summary>
         public bool Active { get; set; } = true;
-        /// <summary>The name the reverberation tables show the measurement by: its label and its measure.</summary>
-        [Newtonsoft.Json.JsonIgnore]
-        public string Label2 => Label(true);
+        /// <summary>How the decays of the recording were obtained (that of its last band).</summary>
+        public DecayType DecayType { get; set; } = DecayType.Unknown;
         [Newtonsoft.Json.JsonIgnore]
         public bool IsAverage => spectreType == "AVG";
         /// <summary>Only a spectrum recorded in time can hold a decay.</summary>

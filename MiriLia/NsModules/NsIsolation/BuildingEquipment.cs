@@ -68,6 +68,9 @@ public class BuildingEquipment : ViewModelBase, IBuildingElement, IBuildingRepor
     public SourcePosition GetPosition() => null;
 
     [JsonIgnore]
+    /// <summary>True when the equipment has a name and the room it is heard in.</summary>
+    public bool Valid => !string.IsNullOrWhiteSpace(Name) && R1 != null;
+
     public bool IsComplete => Misure.Take(2).Any(m => m.IsComplete);
 
     [JsonIgnore]
