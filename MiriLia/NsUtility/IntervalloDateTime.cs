@@ -12,6 +12,15 @@ namespace MiriLia.NsUtility
             End = end;
         }
 
+        /// <summary>A copy of the interval (its noise windows shared).</summary>
+        public IntervalloDateTime(IntervalloDateTime src) : this(src.Start, src.End)
+        {
+            Id = src.Id;
+            Max = src.Max;
+            MaxTimestamp = src.MaxTimestamp;
+            Rumore = src.Rumore;
+        }
+
         public DateTime Start { get; set; }
         public DateTime End { get; set; }
         public TimeSpan Durata => End - Start;
@@ -81,7 +90,7 @@ namespace MiriLia.NsUtility
 
         /// <summary>The interval cut so that it starts no earlier than the first time stamp of the measurement.</summary>
         public IntervalloDateTime Normalize(DateTime primoIstante) =>
-            new IntervalloDateTime(Start < primoIstante ? primoIstante : Start, End < primoIstante ? primoIstante : End) { Id = Id, Max = Max, MaxTimestamp = MaxTimestamp, Rumore = Rumore };
+            new IntervalloDateTime(this) { Start = Start < primoIstante ? primoIstante : Start, End = End < primoIstante ? primoIstante : End };
 
         /// <summary>Orders intervals by start.</summary>
         public static Comparison<IntervalloDateTime> Comparison { get; } = (x, y) => x.Start.CompareTo(y.Start);
