@@ -16,6 +16,18 @@ namespace MiriLia.NsUtility
             Values = new double[n][];
         }
 
+        /// <summary>A copy of the series (its time stamps, holes and values copied).</summary>
+        public TimeHistory(TimeHistory src)
+        {
+            Name = src.Name;
+            Timestamps = src.Timestamps.ToArray();
+            EndOffset = src.EndOffset;
+            HolesIndex = src.HolesIndex.ToList();
+            Values = src.Values.Select(v => v?.ToArray()).ToArray();
+            Period = src.Period;
+            ValoreSpicco = src.ValoreSpicco;
+        }
+
         public string Name { get; set; }
         public DateTime[] Timestamps { get; set; } = [];
         /// <summary>Number of samples at the end that the plots leave out (an interval not complete).</summary>
