@@ -37,10 +37,18 @@ namespace MiriLia.NsUtility
         /// <summary>
         /// Energy mean of levels in dB: 10·lg((1/n)·Σ10^(L/10)).
         /// </summary>
-        public static double MediadB(IEnumerable<double> valori)
+        public static double MediadB(this IEnumerable<double> valori)
         {
             var livelli = valori.ToArray();
             return 10 * Math.Log10(livelli.Sum(l => Math.Pow(10, l / 10)) / livelli.Length);
+        }
+
+        /// <summary>Energy mean of several series, record by record and band by band (over the records all of them have).</summary>
+        public static double[][] MediadB(IEnumerable<double[][]> serie)
+        {
+            var tutte = serie.ToArray();
+            int n = tutte.Min(v => v.Length);
+            return Enumerable.Range(0, n).Select(i => Enumerable.Range(0, tutte[0][i].Length).Select(j => MediadB(tutte.Select(v => v[i][j]))).ToArray()).ToArray();
         }
     }
 }
