@@ -40,6 +40,8 @@ namespace MiriLia.NsUtility
         /// <summary>Peak value used when the series was filtered (0 when not filtered).</summary>
         public double ValoreSpicco { get; set; }
         public int Count => Timestamps.Length;
+        /// <summary>True when each record holds one value (a level, not a spectrum).</summary>
+        public bool IsSingleValueSignal => Rank == 1;
 
         /// <summary>The number of columns of the records.</summary>
         public int Rank => Values.FirstOrDefault(v => v != null)?.Length ?? 0;
