@@ -6,7 +6,7 @@ using MiriLia.NsUtility;
 
 namespace MiriLia.Tests;
 
-/// <summary>The ISO 226:2003 table the colour map's tonal search hands to Analisi.AnalisiTonali.</summary>
+/// <summary>The ISO 226 tables the colour map's tonal search hands to Analisi.AnalisiTonali.</summary>
 public class ColorMapTests
 {
     static readonly DateTime T0 = new(2026, 1, 1, 10, 0, 0);
@@ -30,5 +30,19 @@ public class ColorMapTests
         Assert.Equal(trovato, tonali?.TonaliSingole.Count == 1);
         if (trovato)
             Assert.Equal(40.021, tonali.TonaliSingole[0].Phon, 3);
+    }
+
+    [Fact]
+    public void A_40_dB_tone_at_1_kHz_is_40_phon_by_the_1987_table()
+    {
+        // At 1 kHz the loudness level equals the sound pressure level: with αf 1, bf 0, Tf 4.2 the
+        // 1987 form gives 4.2 + 1·(40 − 4.2)/(1 + 0·(40 − 4.2)) = 40 phon.
+        Analisi.LoadModules();
+        TimeHistory Spettro(double a, double b) => new() { Timestamps = [T0], Values = [[a, b]] };
+        var tonali = Analisi.AnalisiTonali.RicercaTonali(new RicercaTonaliParameters(Spettro(0, 40), Spettro(0, 40), [100, 1000],
+            TimeSpan.FromMinutes(10), 600, new Normativa { Iso = PhonLevelNormative.Lkeq_nmedia_1987_655 }, new Configurator().LpParameters1987,
+            new Sorgente { Id = "S1" }, "D1", true));
+
+        Assert.Equal(40, Assert.Single(tonali.TonaliSingole).Phon, 1);
     }
 }
