@@ -132,5 +132,10 @@ namespace MiriLia.NsModules.ViewModel
             SliceMoveRight = null;
             PlotMapResetEvent = null;
         }
+
+        private SpectralColorMapVM _spectralColorMapVM;
+
+        /// <summary>The view model of the spectral colour map of the measurement.</summary>
+        public SpectralColorMapVM SpectralColorMapVM { get => _spectralColorMapVM; set { _spectralColorMapVM = value; OnPropertyChanged(nameof(SpectralColorMapVM)); } }
     }
 }

@@ -53,5 +53,11 @@ namespace MiriLia.NsModules.ViewModel
 
         /// <summary>The band's time history.</summary>
         public TimeHistory TimeHistory { get => _timeHistory; set { _timeHistory = value; OnPropertyChanged(nameof(TimeHistory)); } }
+
+        /// <summary>True when the active view shows the plot with this id.</summary>
+        internal bool IsTabAttivo(string plotId) => MainVM?.VistaAttiva2?.PlotId.Contains(plotId) ?? false;
+
+        /// <summary>Tells the views bound to the band's time history that its values have been filled in (they are set in place after it is assigned).</summary>
+        internal void SetVisteCompatibili() => OnPropertyChanged(nameof(TimeHistory));
     }
 }
