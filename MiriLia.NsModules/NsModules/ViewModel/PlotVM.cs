@@ -35,7 +35,7 @@ namespace MiriLia.NsModules.ViewModel
 
         public SpectralHistogramVM SpectralHistogramVM { get => _spectralHistogramVM; set { _spectralHistogramVM = value; OnPropertyChanged(nameof(SpectralHistogramVM)); } }
 
-        public SpectralProfileVM SpectralProfileVM { get => _spectralProfileVM; set { _spectralProfileVM = value; OnPropertyChanged(nameof(SpectralProfileVM)); } }
+        public SpectralProfileVM SpectralProfileVM { get => _spectralProfileVM ??= new SpectralProfileVM(MainVM); set { _spectralProfileVM = value; OnPropertyChanged(nameof(SpectralProfileVM)); } }
 
         /// <summary>Asks the user for axis settings (null when cancelled).</summary>
         public Func<MainWindowViewModel, SetAxisScaleParameter, AxisSettingsVM> AxisSettings { get; set; }
@@ -135,7 +135,7 @@ namespace MiriLia.NsModules.ViewModel
 
         private SpectralColorMapVM _spectralColorMapVM;
 
-        /// <summary>The view model of the spectral colour map of the measurement.</summary>
-        public SpectralColorMapVM SpectralColorMapVM { get => _spectralColorMapVM; set { _spectralColorMapVM = value; OnPropertyChanged(nameof(SpectralColorMapVM)); } }
+        /// <summary>The view model of the spectral colour map of the measurement (made with the plot's first use of it).</summary>
+        public SpectralColorMapVM SpectralColorMapVM { get => _spectralColorMapVM ??= new SpectralColorMapVM(MainVM); set { _spectralColorMapVM = value; OnPropertyChanged(nameof(SpectralColorMapVM)); } }
     }
 }
