@@ -167,6 +167,9 @@ public class MainSettings2
     public FormsConfig FormsConfig { get; set; } = new();
     /// <summary>The projects opened lately, the latest first.</summary>
     public List<Configurazione.RecentProject> RecentProjects { get; set; }
+    /// <summary>The standard of the project being analysed (its time slots split the events table's LAeq,TR); not saved.</summary>
+    [JsonIgnore]
+    public Normativa NormativaInUso { get; set; }
 }
 
 public class FormsConfig

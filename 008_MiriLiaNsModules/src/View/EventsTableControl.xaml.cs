@@ -253,6 +253,13 @@ public partial class EventsTableControl {
         // Publishes the current view model as an application-wide resource under this key. The
         // entry is overwritten on every DataContext change, including with null.
         Application.Current.Resources["DATA_TableEventiVM"] = DataContext;
+        // The LAeq,TR columns follow the levels the view model computes (on each measurement chosen).
+        if (ViewModel != null) {
+            InitTableLaeqTR(ViewModel.LaeqTRs);
+            ViewModel.PropertyChanged += (s, a) => { if (a.PropertyName == nameof(TabellaEventiVM.LaeqTRs)) InitTableLaeqTR(ViewModel.LaeqTRs); };
+        }
     }
+
+    private void ExportToExcel_Click(object sender, RoutedEventArgs e) => SaveToExcel();
     #endregion
 }

@@ -1,7 +1,6 @@
 using MiriLia.NsModules.ResourceDictionaries;
 using MiriLia.NsModules.ViewModel;
 using MiriLia.NsUtility;
-using ScottPlot.Plottables;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -63,7 +63,10 @@ namespace MiriLia.NsModules.ViewModel
             if (_misuraSelezionata == null)
                 return;
             Sorgente.SetLivelliIntervalli(_misuraSelezionata);
-            var normativa = MainVM.CurrentProject.Config.NormativaDiRiferimento ?? new Normativa();
+            // The source's Leq over the whole measurement (the table's Leq column).
+            Analisi.AnalisiSorgenti.SetLivelli(new Interfaces.SetLivelliParameters(Sorgente.Sorgente, _misuraSelezionata.Metadata?.parameter, _misuraSelezionata.Id,
+                _misuraSelezionata.MainTimeHistory.Period, UnitàDiMisura.dB, [], null, null, false, null, _misuraSelezionata.MainTimeHistory, true));
+            var normativa = Configurator.Instance.MainSettings2.NormativaInUso = MainVM.CurrentProject.Config.NormativaDiRiferimento ?? new Normativa();
             LaeqTRs = new ObservableCollection<NsLaeqTR>
             {
                 new NsLaeqTR
