@@ -17,6 +17,7 @@ using MiriLia.NsModules.Converter;
 using System.Drawing;
 using MiriLia.NsModules.Interfaces;
 using MiriLia.NsEnvironment.View;
+using CursorType = MiriLia.NsModules.Db.CursorType;
 
 namespace MiriLia.NsModules.View
 { 

@@ -33,7 +33,7 @@ namespace MiriLia.NsModules.Model
         public bool Selezionato { get; set; }
 
         /// <summary>Where the cursor stands on the x axis: an OLE date on a time axis, a frequency on a spectrum.</summary>
-        public virtual double PositionXD { get => _positionXD; set { _positionXD = value; OnPropertyChanged(nameof(PositionXD)); } }
+        public virtual double PositionXD { get => _positionXD; set { _positionXD = value; OnPropertyChanged(nameof(PositionXD)); _mainVM?.TabCursori?.SetCursorValue?.Invoke(this, false); } }
 
         /// <summary>PositionXD as a time.</summary>
         public DateTime PositionXDT { get => DateTime.FromOADate(PositionXD); set => PositionXD = value.ToOADate(); }

@@ -57,5 +57,8 @@ namespace MiriLia.NsModules.ViewModel
         {
             Cursori = new ObservableCollection<NsCursor>();
         }
+
+        /// <summary>Set by the view that holds the plots: puts a cursor whose value is set in the tab on them (the flag: while dragging).</summary>
+        public Action<NsCursor, bool> SetCursorValue { get; set; }
     }
 }

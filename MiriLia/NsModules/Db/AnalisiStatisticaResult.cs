@@ -86,6 +86,8 @@ public class CursorBase
     public int Id { get; set; }
     public string Name { get; set; }
     public CursorType Type { get; set; }
+    /// <summary>Where a horizontal cursor stands on the y axis (a level, or a band's position on a colour map).</summary>
+    public double PositionY { get; set; }
 }
 
 /// <summary>Cursor of a statistics plot that moves by steps of one class.</summary>
