@@ -109,7 +109,7 @@ namespace MiriLia.NsModules.NsIsolation.Model
             Active = src.Active;
         }
 
-        public SpectreValue(LevelsPlotEnum type, double[] bands, double[] values, string id, OctaveMeasureDoc omd)
+        public SpectreValue(LevelsPlotEnum type, double[] bands, double[] values, string id, OctaveMeasureDoc omd = null)
         {
             Id = id;
             Type = type;
@@ -290,7 +290,7 @@ namespace MiriLia.NsModules.NsIsolation.Model
                     {
                         _setActive = true;
                         MeasureDoc.Active = value;
-                        Parent.MainVM?.PartitionAttiva?.OnPropertyChanged(nameof(Partizione.PosizioneSorgente));
+                        Parent.MainVM?.PartitionAttiva?.OnPropertyChanged(nameof(ViewModel.AnalisiVM.PosizioneSorgente));
                         Parent.InitTable(Posizione, true);
                         _setActive = false;
                     }
@@ -432,7 +432,7 @@ namespace MiriLia.NsModules.NsIsolation.Model
             DecayType = decayType;
             // With no explicit type, passing details makes this an average row. Otherwise it is a
             // single measurement.
-            var type = plotType == LevelsPlotEnum.None ? (details == null ? LevelsPlotEnum.ReverberationMisura : LevelsPlotEnum.ReverberationAverage) : plotType;
+            var type = plotType == LevelsPlotEnum.None ? (details == null ? LevelsPlotEnum.ReverberationDetail : LevelsPlotEnum.ReverberationAverage) : plotType;
             // Detail Ids use at most the first 10 characters of the measurement name, for example
             // "[Mean]Measuremen". Average rows use the sector name, and other rows use an empty
             // Id.

@@ -26,7 +26,7 @@ namespace MiriLia.NsModules.NsIsolation.Model
         /// Active flag is copied through the property setter, so pairing and table refresh run at
         /// construction.
         /// </summary>
-        public SpectreValueReverberation(MiriLia.NsModules.Db.SettoriDecadimento dinamica, double[] bands, double[] arrayValues, string misuraName, MiriLia.NsModules.Db.OctaveMeasureDoc omd, string header = null)
+        public SpectreValueReverberation(MiriLia.NsModules.Db.SettoriDecadimento dinamica, double[] bands, double[] arrayValues, string misuraName, MiriLia.NsModules.Db.OctaveMeasureDoc omd = null, string header = null)
             : base(dinamica, bands, arrayValues, misuraName, LevelsPlotEnum.ReverberationAverage, omd)
         {            
             this.Header = header ?? string.Empty;

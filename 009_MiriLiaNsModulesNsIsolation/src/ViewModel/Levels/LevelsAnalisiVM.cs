@@ -61,7 +61,7 @@ public class LevelsAnalisiVM : MainVMPartBase
             {
                 // The cast reaches ScottPlott through the base type; plots whose control is not
                 // created yet are skipped by the null-conditional calls.
-                var mainVMPart = (NsModules.ViewModel.MainVMPartBase)p;
+                var mainVMPart = (SpectralVMBase)p;
                 mainVMPart.ScottPlott?.SetAxisX(levelsSettings.AscissaFrequenza);
                 mainVMPart.ScottPlott?.SetAxisY(levelsSettings.AmpiezzadB);
             }

@@ -3,6 +3,7 @@ using MiriLia.NsModules.ViewModel;
 using Telerik.Windows.Data;
 using MiriLia.NsUtility;
 using MiriLia.NsModules.NsIsolation.Model;
+using MiriLia.NsModules.Db;
 
 namespace MiriLia.NsModules.NsIsolation.ViewModel.Levels;
 
@@ -169,8 +170,8 @@ public class LevelsTableVM : BaseTableVM
         {
             if (value)
             {
-                gridViewPlotFrom.DrawSpectrals(new List<SpectreValue> { spectreValue });
-                snrPlotTo.DrawSpectrals(new List<SpectreValue> { spectreValue });
+                gridViewPlotFrom.DrawSpectrals(new List<SpectreValue> { spectreValue }, null, false);
+                snrPlotTo.DrawSpectrals(new List<SpectreValue> { spectreValue }, null, false);
             }
             else
             {

@@ -161,7 +161,7 @@ public class ReverbTimePlotVM : SpectralVMBase
     {
         if (Plot != null)
         {
-            Table.SetReverberationTime(Plot.ReverberationInterval, _showSchroeder);
+            Table.SetReverberationTime(Plot.ReverberationInterval, _showSchroeder, true);
         }
     }
 
@@ -365,8 +365,8 @@ public class ReverbTimePlotVM : SpectralVMBase
     {
         if (this.Plot != null && Table.RiverberoMedio.ContainsKey(Table.Dinamica))
         {
-            this.Plot.RefreshTimeHistory(Table.Dinamica.ToString(), Table.RiverberoMedio[Table.Dinamica]);
-            this.Plot.DrawDecayLine(Table.DecadimentiMediPerDinamica[Table.Dinamica][Table.BandSelected], Table.Dinamica, coerce: true, refresh: true);
+            this.Plot.RefreshTimeHistory(Table.Dinamica.ToString(), Table.RiverberoMedio[Table.Dinamica], UnitàDiMisura.dB);
+            this.Plot.DrawDecayLine(Table.DecadimentiMediPerDinamica[Table.Dinamica][Table.BandSelected], Table.Dinamica, true, true);
             Table.SetReverberationTime(ShowSchroeder, false);
         }
     }
@@ -379,7 +379,7 @@ public class ReverbTimePlotVM : SpectralVMBase
             TimeHistory? thRev = riverberi[Table.Dinamica].FirstOrDefault(r => r.Name == name);
             if (thRev != null)
             {
-                this.Plot.RefreshTimeHistory(Table.Dinamica.ToString(), thRev);
+                this.Plot.RefreshTimeHistory(Table.Dinamica.ToString(), thRev, UnitàDiMisura.dB);
 
                 // Decays of measures that come from an attachment are stored under the name with
                 // an "_attach" suffix, while the time history is looked up by the plain name.
