@@ -183,6 +183,11 @@ public class FormsConfig
     public object ConfRicercaTonaliSalvata { get; set; }
     /// <summary>The frequency ranges and thresholds of the last ISO 1996-2:2017 survey search of tonal components.</summary>
     public Interfaces.RicercaTonaliSurveyParameters ConfRicercaTonaliIso1996_2_2017 { get; set; }
+    /// <summary>The sources summary and the per-period summary as last closed (the environment program reads them back as its view models).</summary>
+    [Newtonsoft.Json.JsonProperty("RiassuntoSorgenti")]
+    public object RiassuntoSorgentiSalvato { get; set; }
+    [Newtonsoft.Json.JsonProperty("SorgentiPerPeriodo")]
+    public object SorgentiPerPeriodoSalvato { get; set; }
 }
 
 public class NoiseStudioFormConfig

@@ -1,3 +1,5 @@
+using MiriLia.NsUtility;
+
 namespace MiriLia.NsModules.Db;
 
 /// <summary>How a level of the sources summary is shown.</summary>
@@ -70,4 +72,46 @@ public class RiassuntoElement
     /// <summary>The total activation time (attivazioni) or the total duration of the rows.</summary>
     public static TimeSpan Durata(IEnumerable<RiassuntoElement> elementi, bool attivazioni) =>
         TimeSpan.FromTicks(elementi.Sum(e => (attivazioni ? e.Sorgente.DurataAttivazioneNelPeriodo : e.Sorgente.DurataComplessiva).Ticks));
+
+    /// <summary>
+    /// A row of the summary: the levels of the source (Analisi.AnalisiSorgenti.SetLivelli) on each parameter
+    /// (with the name of its series and the series) and the percentiles asked; a period keeps its bounds.
+    /// </summary>
+    public static RiassuntoElement Calcola(Sorgente sorgente, IEnumerable<(RiassuntoParametro Parametro, string Serie, TimeHistory Misura)> parametri, List<double> percentili)
+    {
+        var (inizio, fine) = (sorgente.IstanteIniziale, sorgente.IstanteFinale);
+        var elemento = new RiassuntoElement { Sorgente = sorgente };
+        foreach (var (parametro, serie, misura) in parametri)
+        {
+            Model.Analisi.AnalisiSorgenti.SetLivelli(new Interfaces.SetLivelliParameters(sorgente, serie, parametro.Id, misura.Period,
+                UnitàDiMisura.dB, [], null, null, false, null, misura, true, percentili));
+            elemento.Parametri.Add(parametro);
+        }
+        if (sorgente.IsPartial)
+            (sorgente.IstanteIniziale, sorgente.IstanteFinale) = (inizio, fine);
+        return elemento;
+    }
+
+    /// <summary>The level of the per-period summary that each time-history level shows (Laeq: the Leq, MxAF/MnAF: the highest/lowest fast level).</summary>
+    public static readonly Dictionary<LivelliSorgente, LivelliSorgente> LivelliTimeHistory = new()
+    {
+        { LivelliSorgente.Laeq, LivelliSorgente.LAeP }, { LivelliSorgente.MxAF, LivelliSorgente.LAFMax }, { LivelliSorgente.MnAF, LivelliSorgente.LAFMin },
+    };
+
+    /// <summary>
+    /// A level of a source along its periods as a time history of the given period (ms): one sample for each
+    /// period row of the source (IsPartial, same Id), stamped at the period's end; periods without the level are left out.
+    /// </summary>
+    public static TimeHistory SerieDeiPeriodi(IEnumerable<RiassuntoElement> elementi, string sorgenteId, string parametroId, LivelliSorgente livello, double periodo)
+    {
+        var righe = LivelliTimeHistory.TryGetValue(livello, out var calcolato)
+            ? Con(elementi.Where(e => e.Sorgente.IsPartial && e.Sorgente.Id == sorgenteId), parametroId, calcolato).ToList()
+            : [];
+        return new TimeHistory
+        {
+            Period = periodo,
+            Timestamps = righe.Select(r => r.Elemento.Sorgente.IstanteFinale).ToArray(),
+            Values = righe.Select(r => new[] { Convert.ToDouble(r.Livelli[calcolato]) }).ToArray()
+        };
+    }
 }
