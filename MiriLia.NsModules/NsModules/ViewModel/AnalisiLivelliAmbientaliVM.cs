@@ -8,13 +8,63 @@ namespace MiriLia.NsModules.ViewModel
     /// <summary>
     /// The environmental levels report: for each chosen source and time slot of a measured
     /// parameter, its environmental and corrected levels (one LivelliAmbientaliReportVM each, the
-    /// last one shown).
+    /// last one shown). Its settings (ConfAnalisiLivelliAmbientaliControl) choose the parameter and
+    /// the sources.
     /// </summary>
     public class AnalisiLivelliAmbientaliVM : ViewModelBase
     {
         public AnalisiLivelliAmbientaliVM(MainWindowViewModel mainVM)
         {
             MainVM = mainVM;
+            Parametri = ParametriAnalisi.Elenca(mainVM.CurrentProject);
+            _parametroSelezionato = ParametriAnalisi.Iniziale(Parametri, mainVM.MisuraSelected);
+            SorgentiDisponibili = mainVM.CurrentProject?.Sorgenti.Where(s => !s.Maschera).ToList() ?? [];
+        }
+
+        private NsMisuraView _parametroSelezionato;
+
+        public List<NsMisuraView> Parametri { get; }
+
+        public NsMisuraView ParametroSelezionato
+        {
+            get => _parametroSelezionato;
+            set { _parametroSelezionato = value; OnPropertyChanged(nameof(ParametroSelezionato)); OnPropertyChanged(nameof(CanAccept)); }
+        }
+
+        /// <summary>The sources of the project that can be chosen, and those chosen.</summary>
+        public List<NsSorgente> SorgentiDisponibili { get; }
+        public ObservableCollection<NsSorgente> SorgentiSelezionate { get; } = new();
+
+        public bool CanAccept => ParametroSelezionato?.Misura != null && SorgentiSelezionate.Count > 0;
+
+        /// <summary>Before the settings show: with none chosen yet, every source is.</summary>
+        public void InitSorgentiSelezionate()
+        {
+            if (SorgentiSelezionate.Count == 0)
+                foreach (var sorgente in SorgentiDisponibili)
+                    SorgentiSelezionate.Add(sorgente);
+            OnPropertyChanged(nameof(CanAccept));
+        }
+
+        public void SelezionaSorgente(NsSorgente sorgente)
+        {
+            if (!SorgentiSelezionate.Contains(sorgente))
+                SorgentiSelezionate.Add(sorgente);
+            OnPropertyChanged(nameof(CanAccept));
+        }
+
+        public void DeselezionaSorgente(NsSorgente sorgente)
+        {
+            SorgentiSelezionate.Remove(sorgente);
+            OnPropertyChanged(nameof(CanAccept));
+        }
+
+        /// <summary>The levels of the chosen sources over the chosen parameter, in the slots of the project's standard.</summary>
+        public void Calcola()
+        {
+            var misura = ParametriAnalisi.Caricata(ParametroSelezionato);
+            Calcola(SorgentiSelezionate.Select(s => s.Sorgente), misura.Metadata, misura.MainTimeHistory,
+                MainVM.CurrentProject.Config.NormativaDiRiferimento ?? new Normativa(), [], true);
         }
 
         public MainWindowViewModel MainVM { get; }

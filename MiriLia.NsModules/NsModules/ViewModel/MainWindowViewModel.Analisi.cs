@@ -17,41 +17,36 @@ namespace MiriLia.NsModules.ViewModel
         /// <summary>The report tab.</summary>
         public TabReportVM TabReport => _tabReport ??= new TabReportVM(this);
 
-        private List<FasciaOraria> FasceDiRiferimento => CurrentProject?.Config?.NormativaDiRiferimento?.FasceOrarie ?? [];
-
-        /// <summary>The most disturbing hour of each time slot and day of the selected measurement.</summary>
+        /// <summary>The most disturbing period of each time slot and day of the parameter chosen in its settings.</summary>
         public RelayCommand PeriodoMaggiorRumoreCommand => _periodoMaggiorRumoreCommand ??= new RelayCommand(_ =>
-            MostraAnalisi(new PeriodoMaggiorDisturboControl
-            {
-                DataContext = new PeriodoMaggiorRumoreVM(this, MisuraSelezionataCaricata().Name, MisuraSelected.MainTimeHistory, TimeSpan.FromHours(1), FasceDiRiferimento)
-            }), _ => MisuraSelected != null);
+        {
+            var vm = new PeriodoMaggiorRumoreVM(this);
+            ConfiguraEMostra(vm, new ConfPeriodoMaggiorDisturboControl(), vm.Calcola, new PeriodoMaggiorDisturboControl());
+        }, _ => CurrentProject != null);
 
-        /// <summary>The Lden of each source of the project over the selected measurement.</summary>
+        /// <summary>The Lden of the sources chosen in its settings over the parameter chosen there.</summary>
         public RelayCommand LdenCommand => _ldenCommand ??= new RelayCommand(_ =>
         {
-            var misura = MisuraSelezionataCaricata();
-            MostraAnalisi(new LdenControl
-            {
-                DataContext = new LdenVM(this, misura.Id, misura.MainTimeHistory, CurrentProject.Sorgenti.Select(s => s.Sorgente),
-                    FasceDiRiferimento, misura.Intervallo, [])
-            });
-        }, _ => MisuraSelected != null && CurrentProject != null);
+            var vm = new LdenVM(this);
+            ConfiguraEMostra(vm, new LdenConfControl(), vm.Calcola, new LdenControl());
+        }, _ => CurrentProject != null);
 
-        /// <summary>The environmental and corrected levels of each source of the project over the selected measurement.</summary>
+        /// <summary>The environmental and corrected levels of the sources chosen in its settings over the parameter chosen there.</summary>
         public RelayCommand LivelliAmbientaliCommand => _livelliAmbientaliCommand ??= new RelayCommand(_ =>
         {
-            var misura = MisuraSelezionataCaricata();
             var vm = new AnalisiLivelliAmbientaliVM(this);
-            vm.Calcola(CurrentProject.Sorgenti.Select(s => s.Sorgente), misura.Metadata, misura.MainTimeHistory,
-                CurrentProject.Config.NormativaDiRiferimento ?? new Normativa(), [], true);
-            MostraAnalisi(new TabNoisePollutionControl { DataContext = vm });
-        }, _ => MisuraSelected != null && CurrentProject != null);
+            ConfiguraEMostra(vm, new ConfAnalisiLivelliAmbientaliControl(), vm.Calcola, new TabNoisePollutionControl());
+        }, _ => CurrentProject != null);
 
-        private Model.Misura MisuraSelezionataCaricata()
+        /// <summary>Shows the settings of an analysis over vm; on OK computes it and shows the result over the same vm.</summary>
+        private void ConfiguraEMostra(object vm, FrameworkElement impostazioni, Action calcola, FrameworkElement risultato)
         {
-            if (MisuraSelected.MainTimeHistory == null || MisuraSelected.MainTimeHistory.Count == 0)
-                MisuraSelected.LoadTimeHistory();
-            return MisuraSelected;
+            impostazioni.DataContext = vm;
+            if (new OkCancelWindow { Content = impostazioni, DataContext = vm }.ShowDialog(Application.Current.MainWindow, this) != true)
+                return;
+            calcola();
+            risultato.DataContext = vm;
+            MostraAnalisi(risultato);
         }
 
         private void MostraAnalisi(FrameworkElement contenuto) =>

@@ -4,21 +4,52 @@ using MiriLia.NsUtility;
 namespace MiriLia.NsModules.ViewModel
 {
     /// <summary>
-    /// The most disturbing period of each time slot and day of a measured parameter; the table can
-    /// be taken into the report (GetExcelTable, set by its view).
+    /// The most disturbing period of each time slot and day of a measured parameter; its settings
+    /// (ConfPeriodoMaggiorDisturboControl) choose the parameter and the slot (none: every slot of the
+    /// project's standard). The table can be taken into the report (GetExcelTable, set by its view).
     /// </summary>
     public class PeriodoMaggiorRumoreVM : ViewModelBase
     {
-        public PeriodoMaggiorRumoreVM(MainWindowViewModel mainVM, string parametro, TimeHistory serie, TimeSpan durata, List<FasciaOraria> fasce)
+        private NsMisuraView _parametroSelezionato;
+        private List<PeriodoMaggiorRumore> _periodi = [];
+
+        public PeriodoMaggiorRumoreVM(MainWindowViewModel mainVM)
         {
             MainVM = mainVM;
-            Parametro = parametro;
-            Periodi = PeriodoMaggiorRumore.Calcola(serie, durata, fasce);
+            Parametri = ParametriAnalisi.Elenca(mainVM.CurrentProject);
+            _parametroSelezionato = ParametriAnalisi.Iniziale(Parametri, mainVM.MisuraSelected);
+            Fasce = mainVM.CurrentProject?.Config?.NormativaDiRiferimento?.FasceOrarie ?? [];
         }
 
         public MainWindowViewModel MainVM { get; }
-        public string Parametro { get; }
-        public List<PeriodoMaggiorRumore> Periodi { get; }
+        public List<NsMisuraView> Parametri { get; }
+
+        public NsMisuraView ParametroSelezionato
+        {
+            get => _parametroSelezionato;
+            set { _parametroSelezionato = value; OnPropertyChanged(nameof(ParametroSelezionato)); OnPropertyChanged(nameof(CanAccept)); }
+        }
+
+        public List<FasciaOraria> Fasce { get; }
+        public FasciaOraria FasciaSelezionata { get; set; }
+
+        /// <summary>Length of the period looked for.</summary>
+        public TimeSpan Durata { get; set; } = TimeSpan.FromHours(1);
+
+        public bool CanAccept => ParametroSelezionato?.Misura != null;
+
+        public string Parametro { get; private set; }
+
+        public List<PeriodoMaggiorRumore> Periodi { get => _periodi; private set { _periodi = value; OnPropertyChanged(nameof(Periodi)); } }
+
         public Func<byte[]> GetExcelTable { get; set; }
+
+        /// <summary>Looks for the most disturbing period of the chosen parameter in the chosen slot (or in every slot).</summary>
+        public void Calcola()
+        {
+            var misura = ParametriAnalisi.Caricata(ParametroSelezionato);
+            Parametro = misura.Name;
+            Periodi = PeriodoMaggiorRumore.Calcola(misura.MainTimeHistory, Durata, FasciaSelezionata != null ? [FasciaSelezionata] : Fasce);
+        }
     }
 }
