@@ -132,5 +132,10 @@ namespace MiriLia.NsModules.ViewModel
             SliceMoveRight = null;
             PlotMapResetEvent = null;
         }
+
+        private PercentiliGridVM _percentiliVM;
+
+        /// <summary>The percentiles table of a statistics plot (PercentiliControl), over the statistic shown.</summary>
+        public PercentiliGridVM PercentiliVM { get => _percentiliVM ??= new PercentiliGridVM(MainVM); set { _percentiliVM = value; OnPropertyChanged(nameof(PercentiliVM)); } }
     }
 }

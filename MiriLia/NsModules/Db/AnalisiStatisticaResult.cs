@@ -79,6 +79,8 @@ public class AnalisiStatisticaResult
     public List<Color> Color { get; set; } = new();
     public List<double> Opacity { get; set; } = new();
     public List<int> LineWeight { get; set; } = new();
+    /// <summary>Spectral statistics: the value of each percentile of Parameters.Percentili, one row per band of Bande.</summary>
+    public double[][] SpectralEntries { get; set; }
 }
 
 public class CursorBase

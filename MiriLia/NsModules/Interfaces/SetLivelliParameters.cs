@@ -135,6 +135,8 @@ public interface IStatisticsAnalysis
     AnalisiStatisticaResult ProbabilitàCumulativa(AnalisiStatisticaResult dp, Sorgente s, string documentId);
     AnalisiStatisticaResult CalcoloPercentili(StatisticParameters pars, AnalisiStatisticaResult pc, Sorgente s, string documentId);
     double SingoloPercentile(decimal classRange, double level, double[] values);
+    double[] CalcolaPercentiliPerBanda(StatisticParameters par, OctaveMeasureDoc omd, TimeHistory thLoaded, Sorgente s, double banda, string docId, UnitàDiMisura um);
+    AnalisiStatisticaResult SpectralStatisticPerPeriod(StatisticParameters par, Sorgente s, string analisiName, string docId, OctaveMeasureDoc omd, UnitàDiMisura um);
 }
 
 public interface ILden

@@ -1,0 +1,34 @@
+using System.Windows;
+using MiriLia.NsModules.Db;
+using MiriLia.NsModules.ResourceDictionaries.View;
+using MiriLia.NsModules.View;
+using MiriLia.NsUtility;
+
+namespace MiriLia.NsModules.ViewModel
+{
+    /// <summary>The members of the main view model that the statistics analyses use (issue 13 point 1).</summary>
+    public partial class MainWindowViewModel
+    {
+        private RelayCommand _analisiStatisticaCommand;
+
+        /// <summary>
+        /// The statistical analysis of the type given (a ConfAnalisiStatisticaVM.ConfStatisticaType or its name,
+        /// from the Statistics menu): its settings, then the analysis kept on the document and shown.
+        /// </summary>
+        public RelayCommand AnalisiStatisticaCommand => _analisiStatisticaCommand ??= new RelayCommand(p =>
+        {
+            var tipo = p is ConfAnalisiStatisticaVM.ConfStatisticaType t ? t : Enum.Parse<ConfAnalisiStatisticaVM.ConfStatisticaType>(p?.ToString() ?? "Std");
+            var vm = new ConfAnalisiStatisticaVM(this, tipo);
+            if (new OkCancelWindow { Content = new ConfAnalisiStatisticaControl { DataContext = vm }, DataContext = vm }.ShowDialog(Application.Current.MainWindow, this) == true)
+                MostraAnalisiStatistica(vm.Calcola());
+        }, _ => CurrentProject != null);
+
+        /// <summary>The statistics that the active statistics tab shows, null when the active tab is not one.</summary>
+        public Model.NsVistaStatistica VistaStatAttiva => VistaAttiva2 as Model.NsVistaStatistica;
+
+        private void MostraAnalisiStatistica(AnalisiStatistica analisi)
+        {
+            ShowInfo(analisi.Name);
+        }
+    }
+}
