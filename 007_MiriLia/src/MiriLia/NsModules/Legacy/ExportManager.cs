@@ -368,8 +368,9 @@ namespace MiriLia.NsModules.Legacy
                     for (int i = 0; i < reportInsulation.Partition.Indexes.Count; i++)
                     {
                         // The same report object is changed on each pass; the index and position
-                        // name must be set before its values are read.
-                        reportInsulation.IndexIndex = i;
+                        // name must be set before its values are read. i counts positions: each
+                        // position's block details its own first index (the chosen one).
+                        reportInsulation.IndexIndex = 0;
                         reportInsulation.PositionName = reportInsulation.Partition.Indexes.ElementAt(i).Key;
 
                         //--------------------set dei valori puri del report

@@ -15,7 +15,8 @@
 //   {{page}}                                a page break.
 //   {{shape LEFT TOP WIDTH HEIGHT}}TEXT{{/shape}}  a text box (points, invariant culture) with its own text and fields;
 //                                           where it stands in the file does not matter (SaveAs2 writes them at the end).
-//   {{object CLASS|FILE}}                   an embedded object (Selection.InlineShapes.AddOLEObject).
+//   {{object CLASS|FILE}}                   an embedded object (Selection.InlineShapes.AddOLEObject), or a pasted image
+//                                           ({{object Picture|}}).
 //   {{format color=wdColorRed}}TEXT{{/format color=wdColorRed}}  formatting written by the code: color, shading (WdColor
 //                                           names) and subscript (1).
 // Items nest as they do in the document; a tag the stand-in does not know stays text. The text itself may not hold "{{".

@@ -227,8 +227,34 @@ internal class FormatSpan
         range.Story.Formats.LastOrDefault(f => f.Property == property && f.Range.Start <= range.Start && range.End <= f.Range.End)?.Value;
 }
 
-/// <summary>The stand-in's clipboard, shared by its Word and Excel (Range.Copy, Excel's Range.Copy; Paste, PasteExcelTable).</summary>
+/// <summary>
+/// The stand-in's clipboard, shared by its Word and Excel (Range.Copy, Excel's Range.Copy; Paste, PasteExcelTable). On
+/// Windows, when something else has been put on the system clipboard since (the report code's images), Paste puts a
+/// picture, as Word pastes what the system clipboard holds.
+/// </summary>
 internal static class Clipboard
 {
-    internal static Story Content { get; set; }
+    static Story _content;
+    static uint _sequence;
+
+    internal static Story Content
+    {
+        get => OperatingSystem.IsWindows() && GetClipboardSequenceNumber() != _sequence ? Picture() : _content;
+        set
+        {
+            _content = value;
+            if (OperatingSystem.IsWindows()) _sequence = GetClipboardSequenceNumber();
+        }
+    }
+
+    static Story Picture()
+    {
+        var clip = new Story(null);
+        clip.Text.Append(Story.InlineObject);
+        clip.Objects.Add(new InlineShape(new Range(clip, 0, 1), "Picture", null));
+        return clip;
+    }
+
+    [System.Runtime.InteropServices.DllImport("user32.dll")]
+    static extern uint GetClipboardSequenceNumber();
 }
