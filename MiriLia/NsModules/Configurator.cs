@@ -157,8 +157,11 @@ public class MainSettings2
     public Dictionary<LayoutConfig, string> Layouts { get; set; } = new();
     /// <summary>The isolation program's forms settings; it reads them back as its own FormsConfig.</summary>
     public object FormsConfigIsolation { get; set; }
-    public List<NsUtility.NormativaBuilding> NormativeBuilding { get; set; } = new();
-    public List<NsUtility.StandardIndex> RiferimentiNormativiInsulation { get; set; } = new();
+    /// <summary>The building standards, from NormativePredefinite until the settings file holds them (then as stored).</summary>
+    [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
+    public List<NsUtility.NormativaBuilding> NormativeBuilding { get; set; } = NsUtility.NormativePredefinite.Building();
+    [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
+    public List<NsUtility.StandardIndex> RiferimentiNormativiInsulation { get; set; } = NsUtility.NormativePredefinite.Riferimenti();
     public ReverberationSettings ReverberationSettings { get; set; } = new();
     /// <summary>The environmental noise standards (territorial classes) that projects refer to.</summary>
     public List<Normativa> Normative { get; set; } = new();
