@@ -19,7 +19,13 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         {
             INormativaView view = new NormativaBuildingView(this, obj as StandardIndex);
             view.OkCommand = new RelayCommand(_ => Configurator.Instance.SetRiferimentoNormativoInsulation((StandardIndex)view.Normativa));
-            view.ShowDialog(Application.Current.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive) ?? Application.Current.MainWindow, this);
+            var owner = Application.Current.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive) ?? Application.Current.MainWindow;
+            if (view.ShowDialog(owner, this) == true && owner?.DataContext is BuildingSettingsVM wizard)
+            {
+                // the wizard it was opened from offers the stored standard at once, chosen
+                wizard.RiferimentiNormativi = Configurator.Instance.MainSettings2.RiferimentiNormativiInsulation.ToList();
+                wizard.RiferimentoNormativoSelected = (StandardIndex)view.Normativa;
+            }
         });
     }
 }
