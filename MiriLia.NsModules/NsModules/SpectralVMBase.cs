@@ -13,29 +13,23 @@ namespace MiriLia.NsModules
     /// shown, the range of them the plot is filtered to, and the bands' positions on the plot's
     /// log10 frequency axis.
     /// </summary>
-    public class SpectralVMBase : ViewModelBase
+    public class SpectralVMBase : MainVMPartBase
     {
         private List<double> _bands = new List<double>();
         private int _filterStart;
         private int _filterEnd = -1;
         private OctaveMeasureDoc _measureDoc;
 
-        public SpectralVMBase()
+        public SpectralVMBase() : base((MainWindowViewModel)null)
         {
         }
 
-        public SpectralVMBase(MainWindowViewModel mainVM)
+        public SpectralVMBase(MainWindowViewModel mainVM) : base(mainVM)
         {
-            MainVM = mainVM;
         }
-
-        /// <summary>Id of the plot this view model feeds (the same id on every copy of the view model).</summary>
-        public string Id { get; } = Guid.NewGuid().ToString();
-
-        public MainWindowViewModel MainVM { get; set; }
 
         /// <summary>The spectral measurement shown.</summary>
-        public OctaveMeasureDoc MeasureDoc
+        public new OctaveMeasureDoc MeasureDoc
         {
             get => _measureDoc;
             set { _measureDoc = value; OnPropertyChanged(nameof(MeasureDoc)); }
@@ -48,9 +42,6 @@ namespace MiriLia.NsModules
 
         /// <summary>Size bounds (px) of the plot's secondary Y axis area; free unless a view model sets them.</summary>
         public virtual SizeLimit SizeLimitY2 { get; protected set; } = new SizeLimit();
-
-        /// <summary>The plot this view model feeds.</summary>
-        public IPlotter ScottPlott { get; set; }
 
         /// <summary>Band centre frequencies (Hz); setting them shows them all again.</summary>
         public List<double> Bands

@@ -17,7 +17,7 @@ using MiriLia.NsModules.View;
 using MiriLia.NsModules.ViewModel;
 using MiriLia.NsUtility;
 using System.Linq.Expressions;
-using AxisSettingsVM = MiriLia.NsModules.NsIsolation.ViewModel.AxisSettingsVM;
+using AxisSettingsVM = MiriLia.NsModules.ViewModel.AxisSettingsVM;
 
 namespace MiriLia.NsModules.NsIsolation.View
 {
@@ -59,7 +59,7 @@ namespace MiriLia.NsModules.NsIsolation.View
         /// Reuses the existing time history when there is one, and only builds a new one the first
         /// time a measurement is shown.
         /// </summary>
-        public void ShowMeasurement(NsMisuraView misura, bool show = true)
+        public void ShowMeasurement(MiriLia.NsModules.NsIsolation.Model.NsMisuraView misura, bool show = true)
         {
             _log.Log.Debug("Begin");
             try
@@ -147,7 +147,7 @@ namespace MiriLia.NsModules.NsIsolation.View
         private AxisSettingsVM? AxisSettingsDlg(MainWindowViewModel mainVM, SetAxisScaleParameter parameter)
         {
             AxisSettingsVM? axisSettingsVM = null;
-            var view = new AxisSettingsView(mainVM, parameter);
+            var view = new MiriLia.NsModules.View.AxisSettingsView(mainVM, parameter);
             if (view.ShowDialog(Window.GetWindow(this), null) == true)
             {
                 axisSettingsVM = view.ViewModel;

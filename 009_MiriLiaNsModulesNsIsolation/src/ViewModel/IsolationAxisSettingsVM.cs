@@ -7,7 +7,7 @@ using MiriLia.NsModules.ViewModel;
 
 namespace MiriLia.NsModules.NsIsolation.ViewModel;
 
-public class IsolationAxisSettingsVM : AxisSettingsVM
+public class IsolationAxisSettingsVM : MiriLia.NsModules.ViewModel.AxisSettingsVM
 {
     private IsolationMainVM? _isolationMainVM 
     {

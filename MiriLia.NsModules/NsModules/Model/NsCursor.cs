@@ -17,6 +17,8 @@ namespace MiriLia.NsModules.Model
             Selezionato = selezionato;
             if (cursor is Cursor c && c.Position.HasValue)
                 _positionXD = c.Position.Value.ToOADate();
+            else if (cursor is CursorFrequency f)
+                _positionXD = f.PositionXD;
         }
 
         private double _positionXD;

@@ -126,5 +126,65 @@ namespace MiriLia.NsModules.View
                 _mouseTooltip = null;
             }
         }
+
+        /// <summary>
+        /// Highlights interval idIntervallo of the source (its intervals are numbered as in
+        /// HilightTimeHistory: "sourceId_n") in the source's colour, with the running Leq of the
+        /// interval (when given) drawn over it.
+        /// </summary>
+        public void HilightIntervallo(NsSorgente sorgente, string idIntervallo, TimeHistory runningLeq)
+        {
+            ClearHighlight(idIntervallo);
+            var intervallo = sorgente.Sorgente.Intervalli.Where((i, n) => $"{sorgente.Id}_{n}" == idIntervallo).FirstOrDefault();
+            if (intervallo == null)
+                return;
+            var zona = new List<IPlottable> { PlotCtl.AddHorizontalSpan(intervallo.Start.ToOADate() - _origineX, intervallo.End.ToOADate() - _origineX, System.Drawing.Color.FromArgb(80, sorgente.Color)) };
+            if (runningLeq?.Count > 0)
+                zona.Add(PlotCtl.AddScatterStep(runningLeq.Timestamps.Select(t => t.ToOADate() - _origineX).ToArray(), runningLeq.Values.Select(v => v.Length > 0 ? v[0] : double.NaN).ToArray(), sorgente.Color, 2, sorgente.Name));
+            _evidenziazioni[idIntervallo] = zona;
+            Control.Render(false);
+        }
+
+        /// <summary>Shows (true) or takes away the dimension line between vertical cursors 0 and 1, labelled with the time between them.</summary>
+        public void ShowQuotation(bool show)
+        {
+            ClearHighlight(QUOTATION_ID);
+            if (show && VerticalCursors.TryGetValue(0, out var v0) && VerticalCursors.TryGetValue(1, out var v1))
+            {
+                var y = PlotCtl.GetAxisLimits().YMax;
+                var durata = TimeSpan.FromDays(Math.Abs(v1.X - v0.X));
+                _evidenziazioni[QUOTATION_ID] = new List<IPlottable>
+                {
+                    PlotCtl.AddLine(v0.X, y, v1.X, y, System.Drawing.Color.Black),
+                    PlotCtl.AddTooltip(durata.ToString(@"hh\:mm\:ss"), (v0.X + v1.X) / 2, y),
+                };
+            }
+            Control.Render(false);
+        }
+
+        private const string QUOTATION_ID = "Quotation";
+        private const string FASCE_ID = "FasceOrarie";
+
+        /// <summary>Shows (true) or takes away the time bands, each in the colour of its number among numFasce.</summary>
+        public void ShowFasceOrarie(bool show, List<IntervalloDateTime> fasce, int numFasce)
+        {
+            ClearHighlight(FASCE_ID);
+            if (show && fasce != null)
+            {
+                var colori = Enumerable.Range(0, Math.Max(1, numFasce)).Select(_ => _colorManagerPlot.NextColour()).ToList();
+                _evidenziazioni[FASCE_ID] = fasce.Select((f, n) => (IPlottable)PlotCtl.AddHorizontalSpan(f.Start.ToOADate() - _origineX, f.End.ToOADate() - _origineX, System.Drawing.Color.FromArgb(60, colori[n % colori.Count]))).ToList();
+            }
+            Control.Render(false);
+        }
+
+        /// <summary>Highlights (show) or takes away the interval in color; clear takes away the other highlights first.</summary>
+        public void HilightGenericIntervallo(IntervalloDateTime intervallo, System.Drawing.Color color, bool show = true, bool clear = false)
+        {
+            var id = $"{intervallo.Start.Ticks}_{intervallo.End.Ticks}";
+            ClearHighlight(clear ? null : id);
+            if (show)
+                _evidenziazioni[id] = new List<IPlottable> { PlotCtl.AddHorizontalSpan(intervallo.Start.ToOADate() - _origineX, intervallo.End.ToOADate() - _origineX, color) };
+            Control.Render(false);
+        }
     }
 }

@@ -57,5 +57,17 @@ namespace MiriLia.NsModules.ViewModel
         {
             Cursori = new ObservableCollection<NsCursor>();
         }
+
+        /// <summary>
+        /// Vertical cursor id was dragged on a plot: each cursor of the tab with that id takes the X
+        /// of the point it was left on (PlotCommands.VCursorPositions), and moves with it the same
+        /// cursor on the other plots.
+        /// </summary>
+        public void SincronizzaCursoriVerticali(int id)
+        {
+            if (MainVM?.ComandiGrafici.VCursorPositions.TryGetValue(id, out var posizione) == true && posizione.Points.Count > posizione.PointPrecisionX)
+                foreach (var cursore in System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(Cursori, c => c.Id == id && c.Type != Db.CursorType.Orizzontale)))
+                    cursore.PositionXD = posizione.Points[posizione.PointPrecisionX].pointX;
+        }
     }
 }

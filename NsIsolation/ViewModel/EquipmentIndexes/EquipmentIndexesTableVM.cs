@@ -1,11 +1,14 @@
 using System.Linq;
+using MiriLia.NsModules;
+using MiriLia.NsModules.NsIsolation;
 using MiriLia.NsModules.NsIsolation.Model;
+using MiriLia.NsModules.NsIsolation.ViewModel;
 using MiriLia.NsModules.NsIsolation.ViewModel.Levels;
 using MiriLia.NsModules.ViewModel;
 using MiriLia.NsUtility;
 using Telerik.Windows.Data;
 
-namespace MiriLia.NsModules.NsIsolation.ViewModel.EquipmentIndexes
+namespace MiriLia.NsIsolation.ViewModel.EquipmentIndexes
 {
     /// <summary>
     /// The tables of UNI EN ISO 16032 Prospetto 1 of an equipment (each level as measured, nT and n)

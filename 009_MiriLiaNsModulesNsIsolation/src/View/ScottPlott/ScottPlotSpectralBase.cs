@@ -22,7 +22,7 @@ using System.Windows.Threading;
 using WpfPlot = ScottPlot.WpfPlot;
 
 
-public abstract class ScottPlotSpectralBase : ScottPlotBase, IDisposable {
+public abstract partial class ScottPlotSpectralBase : ScottPlotBase, IDisposable {
     #region Constants
 
     public const int OFFSET_INSIEME_IDX = 100;
