@@ -35,8 +35,23 @@ public class Configurator
         [-31.6, -27.2, -23.0, -19.1, -15.9, -13.0, -10.3, -8.1, -6.2, -4.5, -3.1, -2.0, -1.1, -0.4, 0.0, 0.3, 0.5, 0.0, -2.7, -4.1, -1.0, 1.7, 2.5, 1.2, -2.1, -7.1, -11.2, -10.7, -3.1],
         [78.5, 68.7, 59.5, 51.1, 44.0, 37.5, 31.5, 26.5, 22.1, 17.9, 14.4, 11.4, 8.6, 6.2, 4.4, 3.0, 2.2, 2.4, 3.5, 1.7, -1.3, -4.2, -6.0, -5.4, -1.5, 6.0, 12.6, 13.9, 12.3]);
 
-    private static Dictionary<double, Interfaces.LpParameters> Tabella226(double[] bande, double[] alfa, double[] lu, double[] tf) =>
-        bande.Select((b, i) => (b, i)).ToDictionary(x => x.b, x => new Interfaces.LpParameters { Alfa_f = alfa[x.i], Lu = lu[x.i], Tf = tf[x.i] });
+    /// <summary>The parameters of the ISO 226:1987 formulas by third-octave band (exponent αf, bf, hearing threshold Tf).</summary>
+    public Dictionary<double, Interfaces.LpParameters> LpParameters1987 { get; set; } = Tabella226(
+        [20, 25, 31.5, 40, 50, 63, 80, 100, 125, 160, 200, 250, 315, 400, 500, 630, 800, 1000, 1250, 1600, 2000, 2500, 3150, 4000, 5000, 6300, 8000, 10000, 12500],
+        [2.347, 2.190, 2.050, 1.879, 1.724, 1.579, 1.512, 1.466, 1.426, 1.394, 1.372, 1.344, 1.304, 1.256, 1.203, 1.135, 1.062, 1.000, 0.967, 0.943, 0.932, 0.933, 0.937, 0.952, 0.974, 1.027, 1.135, 1.266, 1.501],
+        null,
+        [74.3, 65.0, 56.3, 48.4, 41.7, 35.5, 29.8, 25.1, 20.7, 16.8, 13.8, 11.2, 8.9, 7.2, 6.0, 5.0, 4.4, 4.2, 3.7, 2.6, 1.0, -1.2, -3.6, -3.9, -1.1, 6.6, 15.3, 16.4, 11.6],
+        [0.00561, 0.00527, 0.00481, 0.00404, 0.00383, 0.00286, 0.00259, 0.00257, 0.00256, 0.00255, 0.00254, 0.00248, 0.00229, 0.00201, 0.00162, 0.00111, 0.00052, 0, -0.00039, -0.00067, -0.00092, -0.00105, -0.00104, -0.00088, -0.00055, 0, 0.00089, 0.00211, 0.00488]);
+
+    /// <summary>The parameters of the ISO 226:2023 formulas by third-octave band (exponent αf, magnitude Lu, hearing threshold Tf).</summary>
+    public Dictionary<double, Interfaces.LpParameters> LpParameters2023 { get; set; } = Tabella226(
+        [20, 25, 31.5, 40, 50, 63, 80, 100, 125, 160, 200, 250, 315, 400, 500, 630, 800, 1000, 1250, 1600, 2000, 2500, 3150, 4000, 5000, 6300, 8000, 10000, 12500],
+        [0.635, 0.602, 0.569, 0.537, 0.509, 0.482, 0.456, 0.433, 0.412, 0.391, 0.373, 0.357, 0.343, 0.330, 0.320, 0.311, 0.303, 0.300, 0.295, 0.292, 0.290, 0.290, 0.289, 0.289, 0.289, 0.293, 0.303, 0.323, 0.354],
+        [-31.5, -27.2, -23.1, -19.3, -16.1, -13.1, -10.4, -8.2, -6.3, -4.6, -3.2, -2.1, -1.2, -0.5, 0.0, 0.4, 0.5, 0.0, -2.7, -4.2, -1.2, 1.4, 2.3, 1.0, -2.3, -7.2, -11.2, -10.9, -3.5],
+        [78.1, 68.7, 59.5, 51.1, 44.0, 37.5, 31.5, 26.5, 22.1, 17.9, 14.4, 11.4, 8.4, 5.8, 3.8, 2.1, 1.0, 0.8, 1.9, 0.5, -1.5, -3.1, -4.0, -3.8, -1.8, 2.5, 6.8, 8.4, 14.4]);
+
+    private static Dictionary<double, Interfaces.LpParameters> Tabella226(double[] bande, double[] alfa, double[] lu, double[] tf, double[] bf = null) =>
+        bande.Select((b, i) => (b, i)).ToDictionary(x => x.b, x => new Interfaces.LpParameters { Alfa_f = alfa[x.i], Lu = lu?[x.i] ?? 0, Tf = tf[x.i], bf = bf?[x.i] ?? 0 });
 
     private static Configurator Load()
     {
@@ -167,6 +182,9 @@ public class MainSettings2
     public FormsConfig FormsConfig { get; set; } = new();
     /// <summary>The projects opened lately, the latest first.</summary>
     public List<Configurazione.RecentProject> RecentProjects { get; set; }
+    /// <summary>The standard of the project being analysed (its time slots split the events table's LAeq,TR); not saved.</summary>
+    [JsonIgnore]
+    public Normativa NormativaInUso { get; set; }
 }
 
 public class FormsConfig
