@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using MiriLia.NsModules.BaseStrutture;
 using MiriLia.NsModules.Db;
 using MiriLia.NsModules.Model;
 using MiriLia.NsModules.NsIsolation.Model;
@@ -84,6 +85,35 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
                     detail.MeasureDoc.Active = detail.Active;
             OnPropertyChanged(nameof(Projects));
             ExpandOrCollapseAll?.Invoke(livello >= 3 ? "ER" : "EA");
+        }
+
+        /// <summary>
+        /// Adds the spectrum of vm as a new document of the project, gives it to the position (or
+        /// equipment slot) chosen, saves the project and shows the measurement in the lists.
+        /// </summary>
+        public void AddMeasurement(AddToProjectMeasurementsVM vm)
+        {
+            if (CurrentProject is not IsolationProject project || vm.SelectedElement == null)
+                return;
+            var omd = vm.GetOctaveMeasureDoc();
+            var doc = new NsDocument(new Document { Name = vm.Name, RecordTime = vm.Start }, project) { Id = Guid.NewGuid().ToString() };
+            var misura = new Misura(omd) { MainTimeHistory = vm.GetTimeHistory() };
+            doc.NuoveMisure.Add(misura);
+            if (omd.Third)
+                doc.CategoryMisure.ThirdOctaveMeasures.Add(misura);
+            else
+                doc.CategoryMisure.OctaveMeasures.Add(misura);
+            if (vm.SelectedElement is MisurePosizione mp)
+            {
+                doc.MeasureType = mp.MeasureType;
+                mp.AddOctave(omd);
+            }
+            else if (vm.SelectedElement is MisureImpianto mi)
+                mi.AddMeasure(omd);
+            project.AddDocuments(new List<NsDocument> { doc });
+            ProjectManager.SaveProject(project.GetDbProject());
+            _mainVM.ProcessingTab.SetMeasurements(project.NsDocs);
+            OnPropertyChanged(nameof(Projects));
         }
 
         private void AttivaMisura(OctaveMeasureDoc omd, bool attiva)

@@ -26,4 +26,24 @@ public class IsolationStartTests
             File.Delete(path);
         }
     }
+    /// <summary>J2: the room picked on a floor plan is the area of the clicked colour up to its walls.</summary>
+    [Fact]
+    public void RoomPickedOnThePlanStopsAtTheWalls()
+    {
+        const int B = -1, W = 0, V = 7;
+        // 5 x 4 plan: a room (B) closed by a wall (W) in column 2, another room of the same colour right of it.
+        int[] plan =
+        [
+            B, B, W, B, B,
+            B, B, W, B, B,
+            B, B, W, B, B,
+            B, B, W, W, W,
+        ];
+
+        var painted = Images.RiempiArea(plan, 5, 1, 1, V);
+
+        Assert.Equal([0, 1, 5, 6, 10, 11, 15, 16], painted.OrderBy(i => i));
+        Assert.Equal([V, V, W, B, B], plan[..5]);
+        Assert.Equal([V, V, W, W, W], plan[15..]);
+    }
 }

@@ -1507,15 +1507,16 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
                     // Categories without cloud data contribute nothing.
                     if (smc.Internal != null)
                     {
-                        mp.Misure.AddRange(smc.SoundMeasures.Select(sm => new Db.OctaveMeasureDoc
+                        // A category is one measure of a session.
+                        mp.Misure.Add(new Db.OctaveMeasureDoc
                         {
-                            CloudMeasureId = sm.Internal.id,
-                            CloudSessionId = smc.Internal.id,
+                            CloudMeasureId = smc.Internal.id,
+                            CloudSessionId = RoomMeasurements.FilteredSoundSessions.QueryableSourceCollection.Cast<RoomSoundSession>().FirstOrDefault(r => r.SoundMeasureCategory.Contains(smc))?.Id,
                             CloudWorkspace = smc.WorkspaceId,
-                            CloudLabel = sm.MeasureId,
-                            name = sm.Internal.name,
-                            Id = key + " - " + sm.MeasureId
-                        }));
+                            CloudLabel = smc.Name,
+                            name = smc.Name,
+                            Id = key + " - " + smc.Name
+                        });
                     }
                 }
             }

@@ -358,13 +358,13 @@ public class LoadedMeasurementsForEquipmentsVM : LoadedMeasurementsVM
                 var misureAsOctave = doc.Misure.Where(m => m.Metadata is OctaveMeasureDoc)
                     .Select(m => m.Metadata as OctaveMeasureDoc);
                 // A document is taken as an equipment recording only when it has a
-                // fast-for-equipment measure, a slow-for-equipment measure and at least one Leq
+                // FAST measure, a SLOW measure and at least one Leq
                 // measure, is not a sound session or reverberation document, and has at least one
                 // octave spectrum compatible with the building. Otherwise it falls through to the
                 // reverberation check below.
-                if (doc.Misure.Any(m => m.Metadata.IsFastForEquipment))
+                if (doc.Misure.Any(m => m.Metadata.IsFast))
                 {
-                    if (doc.Misure.Any(m => m.Metadata.IsSlowForEquipment))
+                    if (doc.Misure.Any(m => m.Metadata.IsSlow))
                     {
                         if (doc.Misure.Any(m => m.IsLeq()))
                         {

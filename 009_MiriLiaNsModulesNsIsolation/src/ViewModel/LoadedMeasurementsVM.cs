@@ -515,7 +515,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
                     var newMisure = new List<NsMisuraViewWithType>();
                     foreach (var id in ids!)
                     {
-                        var mv = _allMeasures.FirstOrDefault(mv => mv.Misura.Id == id);
+                        var mv = _allMeasures.FirstOrDefault(mv => mv.Misura.Id == id.Id);
                         if (mv != null)
                             newMisure.Add(mv);
                     }
