@@ -65,9 +65,21 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         public RelayCommand SaveProjectCommand => _saveProjectCommand ??= new RelayCommand(p => SalvaProgetto(), p => ProjectVM.CurrentProject != null);
         public RelayCommand CloseProjectCommand => _closeProjectCommand ??= new RelayCommand(p => ChiudiProgetto(), p => ProjectVM.CurrentProject != null);
 
+        /// <summary>
+        /// The wizard for building (null for a new one); its tree shows the building it edits in the
+        /// projects of ProjectVM, which get back the open project afterwards.
+        /// </summary>
+        private Building ApriWizard(Building building)
+        {
+            var aperti = ProjectVM.Projects;
+            var result = EditBuildingAction(building);
+            ProjectVM.Projects = aperti;
+            return result;
+        }
+
         private void NuovoProgetto()
         {
-            var building = EditBuildingAction(null);
+            var building = ApriWizard(null);
             if (building == null)
                 return;
             ChiudiProgetto();
@@ -96,7 +108,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         private void ModificaEdificio()
         {
             var project = ProjectVM.CurrentProject;
-            var building = EditBuildingAction(project.Building);
+            var building = ApriWizard(project.Building);
             if (building == null)
                 return;
             project.Building = building;

@@ -129,12 +129,14 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         /// <summary>
         /// The collection view model of the measures, used in the measures page of the wizard.
         /// </summary>
-        public RoomMeasurementsVM RoomMeasurements { get; set; } = new RoomMeasurementsVM();
+        public RoomMeasurementsVM RoomMeasurements { get => _roomMeasurements; set { _roomMeasurements = value; OnPropertyChanged(nameof(RoomMeasurements)); } }
+        private RoomMeasurementsVM _roomMeasurements = new RoomMeasurementsVM();
 
         /// <summary>
         /// The collection view model used for download the measures, used in the second page of the wizard.
         /// </summary>
-        public DownloadPageVM DownloadPage { get; set; } = new DownloadPageVM();
+        public DownloadPageVM DownloadPage { get => _downloadPage; set { _downloadPage = value; OnPropertyChanged(nameof(DownloadPage)); } }
+        private DownloadPageVM _downloadPage = new DownloadPageVM();
 
         private RadObservableCollection<FrequencyBand> _lowFrequencyBands = new RadObservableCollection<FrequencyBand>();
         private FrequencyBand _lowFrequencyBand = new FrequencyBand(50, true);
