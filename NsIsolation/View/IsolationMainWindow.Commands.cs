@@ -1,6 +1,8 @@
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
+using MiriLia.NsEnvironment.View;
+using MiriLia.NsEnvironment.ViewModel;
 using MiriLia.NsModules.Db;
 using MiriLia.NsModules.ViewModel;
 
@@ -12,6 +14,10 @@ namespace MiriLia.NsModules.NsIsolation.View
     {
         partial void Collega()
         {
+            // The user signs in at the licence server first: the licence (its building module) and
+            // the signed-in user are what the project lists and the cloud downloads go by.
+            Loaded += (s, e) => new LicenseManagerView { DataContext = new LicenseManagerVM(Configurator.Instance.MainSettings2.UrlBase, string.Empty, ViewModel) }
+                .ShowDialog(this, ViewModel);
             ViewModel.EditBuildingAction = building =>
             {
                 var view = new BuildingSettingsView(ViewModel, building);
