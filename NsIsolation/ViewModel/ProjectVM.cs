@@ -62,8 +62,9 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         {
             SelectedElement = element;
             SelectionChanged?.Invoke(element as IBuildingElement);
+            // A unit is shown in the tree by its ApartmentTree.
             if (open)
-                _mainVM.ApriElemento(element);
+                _mainVM.ApriElemento(element is ApartmentTree unit ? unit.Internal : element);
         }
 
         /// <summary>Gives the selected element the measurements and opens its partition.</summary>
