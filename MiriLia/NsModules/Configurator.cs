@@ -172,8 +172,11 @@ public class MainSettings2
     public Dictionary<LayoutConfig, string> Layouts { get; set; } = new();
     /// <summary>The isolation program's forms settings; it reads them back as its own FormsConfig.</summary>
     public object FormsConfigIsolation { get; set; }
-    public List<NsUtility.NormativaBuilding> NormativeBuilding { get; set; } = new();
-    public List<NsUtility.StandardIndex> RiferimentiNormativiInsulation { get; set; } = new();
+    /// <summary>The building standards, from NormativePredefinite until the settings file holds them (then as stored).</summary>
+    [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
+    public List<NsUtility.NormativaBuilding> NormativeBuilding { get; set; } = NsUtility.NormativePredefinite.Building();
+    [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
+    public List<NsUtility.StandardIndex> RiferimentiNormativiInsulation { get; set; } = NsUtility.NormativePredefinite.Riferimenti();
     public ReverberationSettings ReverberationSettings { get; set; } = new();
     /// <summary>The environmental noise standards (territorial classes) that projects refer to.</summary>
     public List<Normativa> Normative { get; set; } = new();
@@ -198,6 +201,11 @@ public class FormsConfig
     public object ConfRicercaTonaliSalvata { get; set; }
     /// <summary>The frequency ranges and thresholds of the last ISO 1996-2:2017 survey search of tonal components.</summary>
     public Interfaces.RicercaTonaliSurveyParameters ConfRicercaTonaliIso1996_2_2017 { get; set; }
+    /// <summary>The sources summary and the per-period summary as last closed (the environment program reads them back as its view models).</summary>
+    [Newtonsoft.Json.JsonProperty("RiassuntoSorgenti")]
+    public object RiassuntoSorgentiSalvato { get; set; }
+    [Newtonsoft.Json.JsonProperty("SorgentiPerPeriodo")]
+    public object SorgentiPerPeriodoSalvato { get; set; }
 }
 
 public class NoiseStudioFormConfig
