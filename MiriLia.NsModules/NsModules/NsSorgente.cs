@@ -8,7 +8,7 @@ namespace MiriLia.NsModules
     /// A noise source of an open project, in the project tree: the stored source (a copy of it when
     /// copia is true, so that changes don't reach the original) under its project.
     /// </summary>
-    public class NsSorgente : TreeViewElementBase
+    public partial class NsSorgente : TreeViewElementBase
     {
         public NsSorgente(Sorgente sorgente, NsProject project, bool copia)
         {

@@ -32,4 +32,15 @@ public enum TreeViewItemType
     MACROMISURATEMPORALE = 1 << 21,
     DOSE = 1 << 22,
     CURSORI = 1 << 23,
+    WaveForm = 1 << 24,
+    PolarPlot = 1 << 25,
+    ModalParam = 1 << 26,
+}
+
+/// <summary>The kinds of analysis window (NsVistaBase.VistaType) that show no cursors.</summary>
+public static class VistaType
+{
+    public const TreeViewItemType WaveForm = TreeViewItemType.WaveForm;
+    public const TreeViewItemType PolarPlot = TreeViewItemType.PolarPlot;
+    public const TreeViewItemType ModalParam = TreeViewItemType.ModalParam;
 }

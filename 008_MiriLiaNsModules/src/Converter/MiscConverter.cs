@@ -1,9 +1,7 @@
 using MiriLia.NsModules.Db;
-using MiriLia.NsModules.Mapping;
 using MiriLia.NsModules.Model;
 using MiriLia.NsModules.ResourceDictionaries;
 using MiriLia.NsModules.ViewModel;
-using MiriLia.NsModules.ViewModels;
 using log4net.Filter;
 using System;
 using System.Windows;

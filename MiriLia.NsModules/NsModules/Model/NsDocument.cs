@@ -15,7 +15,7 @@ namespace MiriLia.NsModules.Model
     /// node of the project tree: its measurements grouped in CategoryMisure, and the sources that
     /// apply to them.
     /// </summary>
-    public class NsDocument : TreeViewElementBase
+    public partial class NsDocument : TreeViewElementBase
     {
         private bool? _isSelected = false;
 

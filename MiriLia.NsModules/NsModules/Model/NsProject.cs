@@ -14,7 +14,7 @@ namespace MiriLia.NsModules.Model
     /// A project open in a program: its stored settings and building, its measurement documents
     /// (the root of the project tree), its sources and its reports.
     /// </summary>
-    public class NsProject : TreeViewElementBase
+    public partial class NsProject : TreeViewElementBase
     {
         public NsProject() { }
 

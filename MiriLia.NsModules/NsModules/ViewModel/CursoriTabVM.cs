@@ -6,7 +6,7 @@ using MiriLia.NsUtility;
 namespace MiriLia.NsModules.ViewModel
 {
     /// <summary>The cursor tab: the cursors of the analysis window open.</summary>
-    public class CursoriTabVM : ViewModelBase
+    public partial class CursoriTabVM : ViewModelBase
     {
         private ObservableCollection<NsCursor> _cursori = new ObservableCollection<NsCursor>();
 

@@ -84,10 +84,10 @@ namespace MiriLia.NsModules.ViewModel
             MisuraSelected = documento.Misure.FirstOrDefault(m => m.Id == misuraId) ?? MisuraSelected;
         }
 
-        private Misura _misuraMap;
+        private NsMisuraView _misuraMap;
 
         /// <summary>The measurement drawn on the map plot of the active view.</summary>
-        public Misura MisuraMap { get => _misuraMap; set { _misuraMap = value; OnPropertyChanged(nameof(MisuraMap)); } }
+        public NsMisuraView MisuraMap { get => _misuraMap; set { _misuraMap = value; OnPropertyChanged(nameof(MisuraMap)); } }
 
         /// <summary>The series waiting to be drawn in the view being opened.</summary>
         public List<TimeHistory> SerieDaCaricare { get; } = new List<TimeHistory>();

@@ -9,7 +9,7 @@ namespace MiriLia.NsModules.ViewModel
     /// Commands of the plots that the main view model hands to every screen: the wait cursor and
     /// the values read under the plots' cursors, which the cursor tab shows.
     /// </summary>
-    public class PlotCommands : ViewModelBase
+    public partial class PlotCommands : ViewModelBase
     {
         protected readonly MainWindowViewModel _mainVM;
 

@@ -6,7 +6,7 @@ namespace MiriLia.NsModules.ViewModel
     /// <summary>
     /// A table of a plot's values: one row per timestamp, one cell per column after the time column.
     /// </summary>
-    public class PlotTableVM : MainVMPartBase
+    public partial class PlotTableVM : MainVMPartBase
     {
         private List<string> _headers = new List<string>();
         private ObservableCollection<NsTablePlot> _timeHistory = new ObservableCollection<NsTablePlot>();

@@ -9,7 +9,7 @@ namespace MiriLia.NsModules.ViewModel
     /// go with it, and the axis settings asked of the user (AxisSettings, set by the view that
     /// opens the dialog) and given to the plot (SetAxis, set by the view that holds the plot).
     /// </summary>
-    public class PlotVM : ViewModelBase, IDisposable
+    public partial class PlotVM : ViewModelBase, IDisposable
     {
         private string _title = string.Empty;
         private SpectralHistogramVM _spectralHistogramVM;

@@ -15,7 +15,7 @@ namespace MiriLia.NsModules.ViewModel
     /// current one after asking the user, and the event set while no project is being saved.
     /// Written by env (issue 12) for the About screen's update download, since ui had not yet.
     /// </summary>
-    public class ProjectsVM : ViewModelBase
+    public partial class ProjectsVM : ViewModelBase
     {
         private readonly MainWindowViewModel _mainVM;
 

@@ -9,11 +9,12 @@ namespace MiriLia.NsModules.ViewModel
     /// player, the source interval being played, and the search of sources (masks) that the plot
     /// showing the measurement runs. Minimal form written with the plotting layer (owner: ui).
     /// </summary>
-    public class SorgentiCommands
+    public partial class SorgentiCommands
     {
         public SorgentiCommands(MainWindowViewModel mainVM)
         {
             Player = new AudioPlayerVM(mainVM);
+            _mainVM = mainVM;
         }
 
         public AudioPlayerVM Player { get; }

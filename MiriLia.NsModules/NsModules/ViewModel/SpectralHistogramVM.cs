@@ -11,7 +11,7 @@ namespace MiriLia.NsModules.ViewModel
     /// View model of the spectral histogram: the band levels of the measurement at the cursor
     /// time (BarValues) and the program that shows it.
     /// </summary>
-    public class SpectralHistogramVM : SpectralVMBase
+    public partial class SpectralHistogramVM : SpectralVMBase
     {
         private List<double> _barValues = new List<double>();
 

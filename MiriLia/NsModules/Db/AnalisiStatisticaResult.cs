@@ -51,7 +51,7 @@ public class AnalisiStatisticaResult
     {
         DocumentId = documentId;
         Color = Enumerable.Repeat(System.Drawing.Color.Black, numeroSerie).ToList();
-        Opacity = Enumerable.Repeat(1.0, numeroSerie).ToList();
+        Opacity = Enumerable.Repeat(255, numeroSerie).ToList();
         LineWeight = Enumerable.Repeat(1, numeroSerie).ToList();
     }
 
@@ -77,8 +77,11 @@ public class AnalisiStatisticaResult
     /// <summary>Heat map: covered period, level range and the class × slot matrix.</summary>
     public (IntervalloDateTime, Intervallo<double>, double[,]) TimeEntries;
     public List<Color> Color { get; set; } = new();
-    public List<double> Opacity { get; set; } = new();
+    /// <summary>Alpha (0-255) of each series' colour.</summary>
+    public List<int> Opacity { get; set; } = new();
     public List<int> LineWeight { get; set; } = new();
+    /// <summary>True for the per-period results, whose X axis is time.</summary>
+    public bool HasTimeScale => TimeEntries.Item1 != null;
 }
 
 public class CursorBase
@@ -86,6 +89,10 @@ public class CursorBase
     public int Id { get; set; }
     public string Name { get; set; }
     public CursorType Type { get; set; }
+    /// <summary>Where the cursor stands on X (vertical cursors), null until placed.</summary>
+    public double? PositionX { get; set; }
+    /// <summary>Where the cursor stands on Y (horizontal cursors), null until placed.</summary>
+    public double? PositionY { get; set; }
 }
 
 /// <summary>Cursor of a statistics plot that moves by steps of one class.</summary>

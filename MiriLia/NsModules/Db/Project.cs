@@ -47,6 +47,14 @@ public class Document
     public MiriLia.NsModules.Interfaces.ComponentiTonali Tonali { get; set; }
     /// <summary>The statistical analyses run on the document's measurements, saved with it.</summary>
     public List<AnalisiStatistica> Analisi { get; set; } = new();
+    /// <summary>How the impulses of the document are drawn.</summary>
+    public ImpostazioniImpulsi Impulsi { get; set; } = new();
+}
+
+/// <summary>How the impulses of a document are drawn: their colour (ARGB).</summary>
+public class ImpostazioniImpulsi
+{
+    public int Color { get; set; }
 }
 
 /// <summary>A report of a project with its settings.</summary>

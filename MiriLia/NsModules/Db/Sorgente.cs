@@ -7,7 +7,7 @@ namespace MiriLia.NsModules.Db
     /// <summary>
     /// A noise source: the time intervals in which it is active.
     /// </summary>
-    public class Sorgente
+    public partial class Sorgente
     {
         public Sorgente()
         {

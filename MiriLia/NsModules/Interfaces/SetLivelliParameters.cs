@@ -135,6 +135,7 @@ public interface IStatisticsAnalysis
     AnalisiStatisticaResult ProbabilitàCumulativa(AnalisiStatisticaResult dp, Sorgente s, string documentId);
     AnalisiStatisticaResult CalcoloPercentili(StatisticParameters pars, AnalisiStatisticaResult pc, Sorgente s, string documentId);
     double SingoloPercentile(decimal classRange, double level, double[] values);
+    double DensitàProbabilità(AnalisiStatisticaResult distribuzione, Intervallo<double> range);
 }
 
 public interface ILden
