@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows;
 using MiriLia.NsModules.Db;
 using MiriLia.NsModules.Model;
@@ -18,6 +19,7 @@ namespace MiriLia.NsModules.View
         {
             InitializeComponent();
             DataContext = ViewModel;
+            InitTabViste();
         }
 
         /// <summary>After the splash the user signs in, then the licence is checked while the program runs.</summary>
@@ -72,6 +74,63 @@ namespace MiriLia.NsModules.View
         private void MIAppSettings_Click(object sender, RoutedEventArgs e)
         {
             new AppSettingsView(new AppSettingsVM(ViewModel)).ShowDialog(this, ViewModel);
+        }
+
+        /// <summary>
+        /// s2-envres: joins the project tree (selection, double click opening a window on a measurement, expand and collapse
+        /// from the View menu), the tabs of the analysis windows and the table view with the main view model.
+        /// </summary>
+        private void InitTabViste()
+        {
+            ViewModel.NuovoTabPlot = vista =>
+            {
+                var plot = new MainPlotControl { DataContext = ViewModel };
+                TabViste.Items.Add(new System.Windows.Controls.TabItem { Header = vista.Name, Content = plot, Tag = vista });
+                return plot;
+            };
+            ViewModel.RemoveVista = (paneId, plotIds) =>
+            {
+                foreach (var tab in TabViste.Items.OfType<System.Windows.Controls.TabItem>().Where(t => ((NsVistaBase)t.Tag).PaneId == paneId || ((NsVistaBase)t.Tag).Id == paneId).ToList())
+                    TabViste.Items.Remove(tab);
+            };
+            ViewModel.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(MainWindowViewModel.VistaAttiva2))
+                    TabViste.SelectedItem = TabViste.Items.OfType<System.Windows.Controls.TabItem>().FirstOrDefault(t => t.Tag == ViewModel.VistaAttiva2);
+            };
+            TreeProjects.TreeViewProjects_SelectionChangedEvent += (s, e) => ViewModel.SelezionaElemento(TreeProjects.TreeViewProjects_SelectedItem);
+            TreeProjects.TreeViewProjects_ItemDoubleClickEvent += (s, e) =>
+            {
+                if (ViewModel.SelectedItem is Misura misura)
+                    ViewModel.ApriVista(misura);
+            };
+            MenuVisualizza.MIExpandTreeview.Click += (s, e) => ViewModel.ProjectVM.ExpandOrCollapseAll?.Invoke("E");
+            MenuVisualizza.MICollapseTreeview.Click += (s, e) => ViewModel.ProjectVM.ExpandOrCollapseAll?.Invoke("C");
+            MenuVisualizza.MITableView.Click += (s, e) => ViewModel.IsTableView = !ViewModel.IsTableView;
+            TabellaVista.Grid.ItemsSource = ViewModel.PlotTable.TimeHistory;
+            ViewModel.PlotTable.PropertyChanged += (s, e) => MostraTabella();
+            ViewModel.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(MainWindowViewModel.IsTableView))
+                    TabellaVista.Visibility = ViewModel.IsTableView ? Visibility.Visible : Visibility.Collapsed;
+            };
+        }
+
+        /// <summary>The table of the active view: the time, then a column per measurement (the first value of each row).</summary>
+        private void MostraTabella()
+        {
+            var grid = TabellaVista.Grid;
+            grid.Columns.Clear();
+            grid.Columns.Add(new Telerik.Windows.Controls.GridViewDataColumn { Header = "Time", DataMemberBinding = new System.Windows.Data.Binding("TimeStamp") });
+            for (int i = 0; i < ViewModel.PlotTable.Headers.Count; i++)
+                grid.Columns.Add(new Telerik.Windows.Controls.GridViewDataColumn { Header = ViewModel.PlotTable.Headers[i], DataMemberBinding = new System.Windows.Data.Binding($"Values[{i}].CellValue[0]") });
+            grid.ItemsSource = ViewModel.PlotTable.TimeHistory;
+        }
+
+        private void TabViste_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+        {
+            if (e.OriginalSource == TabViste && TabViste.SelectedItem is System.Windows.Controls.TabItem tab)
+                ViewModel.SelezionaVista((NsVistaBase)tab.Tag);
         }
     }
 }

@@ -41,11 +41,14 @@ namespace MiriLia.NsModules.ViewModel
         }
 
         /// <summary>
-        /// The probability of the levels between the two outermost vertical cursors, for each probability
-        /// density among the results (through the statistics engine).
+        /// The probability of the levels between the two outermost vertical cursors (placed where the active plot
+        /// shows them), for each probability density among the results (through the statistics engine).
         /// </summary>
         public void DensitàProbabilità(List<AnalisiStatisticaResult> risultati, List<CursorStatistic> cursori)
         {
+            if (_mainVM.TagTabAttiva is ScottPlotBase plot)
+                foreach (var c in cursori.Where(c => c.Type == CursorType.V && plot.VerticalCursors.ContainsKey(c.Id)))
+                    c.PositionX = plot.VerticalCursors[c.Id].X;
             var posizioni = cursori.Where(c => c.Type == CursorType.V && c.PositionX is double).Select(c => (double)c.PositionX).ToList();
             if (posizioni.Count < 2)
             {

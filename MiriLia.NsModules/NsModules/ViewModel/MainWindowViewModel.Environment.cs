@@ -47,6 +47,7 @@ namespace MiriLia.NsModules.ViewModel
             if (!ProjectVM.Projects.Contains(project))
                 ProjectVM.Projects.Add(project);
             CurrentProject = project;
+            TabRisultati.InitStatistiche(project);
         }
 
         /// <summary>Stores the current project as it is now.</summary>

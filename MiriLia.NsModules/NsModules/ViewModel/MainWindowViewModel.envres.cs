@@ -120,5 +120,76 @@ namespace MiriLia.NsModules.ViewModel
             }
             TabRisultati.SelectedMisuraChanged();
         }, _ => UndoCommands.Count > 0);
+        /// <summary>
+        /// Opens a new analysis window of the measurement's project on misura (the tree's double click): its
+        /// time history drawn in a new tab, the results panel showing the window.
+        /// </summary>
+        public void ApriVista(Misura misura)
+        {
+            if (misura.Project == null)
+                return;
+            var aperta = TabViste2.OfType<NsVista>().FirstOrDefault(v => v.MisureAssociate.Contains(misura));
+            if (aperta != null)
+            {
+                SelezionaVista(aperta);
+                return;
+            }
+            CurrentProject = misura.Project;
+            SelectedDocument = misura.Document;
+            MisuraSelected = misura;
+            var vista = new NsVista { Id = Guid.NewGuid().ToString(), Name = misura.Name, UnitàDiMisura = UnitàDiMisura.dB };
+            var window = NuovoTabPlot?.Invoke(vista) ?? new MainPlotControl { DataContext = this };
+            var plot = new PlotVM(this, new ScottPlotMisura(window.MainPlot, window, misura.Document?.Id ?? string.Empty), ModulesEnum.NS3);
+            Plots[vista.Id] = plot;
+            Plot = plot;
+            vista.CurrentPlot = plot.ScottPlott;
+            TabRisultati.AddVista(misura.Name, vista.Id, vista);
+            AttivaTab(vista);
+            LoadMisura(misura, true, true);
+            TabRisultati.SelectedMisuraChanged(vista);
+        }
+
+        /// <summary>The tab of vista was chosen: it becomes the active window, with its plot, cursors and results.</summary>
+        public void SelezionaVista(NsVistaBase vista)
+        {
+            if (vista == null || ReferenceEquals(vista, VistaAttiva2) && Plot == Plots.GetValueOrDefault(vista.Id))
+                return;
+            VistaAttiva2 = vista;
+            if (Plots.TryGetValue(vista.Id, out var plot))
+                Plot = plot;
+            if (vista is NsVista nsVista)
+            {
+                TabCursori.AggiornaCursori(nsVista);
+                TabRisultati.TabChanged(nsVista);
+            }
+            else
+                TabRisultati.ViewTabStatistiche(vista.CurrentPlot);
+            if (IsTableView)
+                PlotTable.SetTable(null);
+        }
+        private RelayCommand _proprietàStatisticaCommand;
+
+        /// <summary>Asks the look (opacity, line weight) of the statistic drawn given (an NsStatisticaView) and redraws the statistics plot with it.</summary>
+        public RelayCommand ProprietàStatisticaCommand => _proprietàStatisticaCommand ??= new RelayCommand(p =>
+        {
+            var view = new ProprietaStatisticaView(new ProprietàStatisticaVisualizzataVM(this, (NsStatisticaView)p));
+            if (view.ShowDialog(System.Windows.Application.Current.MainWindow, this).GetValueOrDefault())
+                (TagTabAttiva as ScottPlotStatistic)?.Refresh();
+        }, p => p is NsStatisticaView);
+
+        /// <summary>The element chosen in the project tree: it becomes the selection, with its project, document and measurement.</summary>
+        public void SelezionaElemento(object elemento)
+        {
+            SelectedItem = elemento;
+            if (elemento is not TreeViewElementBase nodo)
+                return;
+            if (nodo.Project != null)
+                CurrentProject = nodo.Project;
+            var documento = nodo is NsProject progetto ? progetto.NsDocs.FirstOrDefault() : nodo.Document;
+            if (documento != null)
+                SelectedDocument = documento;
+            if (nodo is Misura misura)
+                MisuraSelected = misura;
+        }
     }
 }

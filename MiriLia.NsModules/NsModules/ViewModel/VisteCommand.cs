@@ -7,7 +7,7 @@ using MiriLia.NsUtility;
 namespace MiriLia.NsModules.ViewModel
 {
     /// <summary>The commands of the results panel on the views of the project.</summary>
-    public class VisteCommand
+    public partial class VisteCommand
     {
         private readonly MainWindowViewModel _mainVM;
 
