@@ -60,7 +60,7 @@ namespace MiriLia.NsModules.ViewModel
 
         /// <summary>
         /// Loads misura into the active view (its samples are read first when it has none) and draws it on the
-        /// view's plot, clearing the plot first when clear.
+        /// view's plot, clearing the plot first when clear (a series hidden before is shown again).
         /// </summary>
         public void LoadMisura(Misura misura, bool clear, bool offsetZero)
         {
@@ -71,7 +71,9 @@ namespace MiriLia.NsModules.ViewModel
             if (!VistaAttiva.MisureAssociate.Any(m => m.Id == misura.Id))
                 VistaAttiva.MisureAssociate.Add(misura);
             MisuraMap ??= new NsMisuraView(misura, TabRisultati, true);
-            if (misura.MainTimeHistory?.Count > 0)
+            if (!clear && Plot?.ScottPlott is ScottPlotBase plot && plot.Signals.ContainsKey(misura.Id))
+                Plot.ShowHideMisura(misura, true);
+            else if (misura.MainTimeHistory?.Count > 0)
                 Plot?.ScottPlott?.TimeHistory(misura.MainTimeHistory, misura.Id, misura.Name, new List<Cursor>(), misura.MainTimeHistory.Period,
                     VistaAttiva.UnitàDiMisura, clear, misura.Color.A == 0 ? (System.Drawing.Color?)null : misura.Color, lineWeight: Math.Max(1, misura.LineWeight), offsetZero: offsetZero);
         }
