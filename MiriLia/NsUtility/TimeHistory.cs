@@ -241,5 +241,8 @@ namespace MiriLia.NsUtility
                 Values = copiaValori ? Values.Select(v => (double[])v?.Clone()).ToArray() : Values
             };
         }
+
+        /// <summary>Id of the measurement document the series was read from (null when not read from one).</summary>
+        public string Id { get; set; }
     }
 }

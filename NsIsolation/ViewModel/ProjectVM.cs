@@ -77,11 +77,11 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         }
 
         /// <summary>Gives the measurements of the tree the include flags of the table rows and refreshes the tree.</summary>
-        public void AllineaBuildingTree(IEnumerable<SpectreValue> details, int livello)
+        public void AllineaBuildingTree(IEnumerable<DinamicaSpectreValue> details, int livello)
         {
-            foreach (var detail in details ?? Enumerable.Empty<SpectreValue>())
-                if (detail.MeasureDoc != null)
-                    detail.MeasureDoc.Active = detail.Active;
+            foreach (var detail in details ?? Enumerable.Empty<DinamicaSpectreValue>())
+                if (detail.Value?.MeasureDoc != null)
+                    detail.Value.MeasureDoc.Active = detail.Value.Active;
             OnPropertyChanged(nameof(Projects));
             ExpandOrCollapseAll?.Invoke(livello >= 3 ? "ER" : "EA");
         }

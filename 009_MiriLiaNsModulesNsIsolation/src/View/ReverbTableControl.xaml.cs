@@ -213,7 +213,7 @@ namespace MiriLia.NsModules.NsIsolation.View
 				Header = "",
 				DataMemberBinding = new Binding
 				{
-					Path = new PropertyPath(nameof(ReverberationMeasure.DecayType)),
+					Path = new PropertyPath(nameof(DinamicaSpectreValue.DecayType)),
 					Converter = new DecayTypeToIcon()
 				},
 				ImageWidth = 16,
@@ -225,7 +225,7 @@ namespace MiriLia.NsModules.NsIsolation.View
 			GridViewDataColumn dinamicaColumn = new GridViewDataColumn()
 			{
 				Header = Utility.LoadString("ReverberationDinamicaColHeader"),
-				DataMemberBinding = new Binding { Path = new PropertyPath(nameof(ReverberationMeasure.DinamicaText)) },
+				DataMemberBinding = new Binding { Path = new PropertyPath(nameof(DinamicaSpectreValue.DinamicaText)) },
 				IsVisible = master,
 				IsSortable = false,
 				IsReadOnly = true,
@@ -280,7 +280,7 @@ namespace MiriLia.NsModules.NsIsolation.View
 				Header = headerHz,
 				DataMemberBinding = new Binding
 				{
-					Path = new PropertyPath($"{nameof(ReverberationMeasure.Value)}.Values[" + Bands[i].ToString().Replace(',', '.') + "]"),
+					Path = new PropertyPath($"{nameof(DinamicaSpectreValue.Value)}.Values[" + Bands[i].ToString().Replace(',', '.') + "]"),
 					StringFormat = "F2",
 					Converter = new MillisecondsToSeconds(),
 					ConverterParameter = Bands[i].ToString()
@@ -302,7 +302,7 @@ namespace MiriLia.NsModules.NsIsolation.View
 					var id = dataContext.MainVM.PartitionAttiva.Partition.Id;
 					gridViewClm.SetBinding(GridViewColumn.IsVisibleProperty, new Binding()
 					{
-						Path = new PropertyPath($"{nameof(AnalisiNavigationItem.MainVM)}.{nameof(AnalisiVM.Partitions)}[{id}].{nameof(PartitionVM.Reverberation)}.{nameof(ReverbAnalisiVM.Table)}.{nameof(ReverbTableVM.BandsVisibility)}[{i}]"),
+						Path = new PropertyPath($"{nameof(AnalisiNavigationItem.MainVM)}.{nameof(IsolationMainVM.Partitions)}[{id}].{nameof(AnalisiVM.Reverberation)}.{nameof(ReverbAnalisiVM.Table)}.{nameof(ReverbTableVM.BandsVisibility)}[{i}]"),
 						Mode = BindingMode.TwoWay
 					});
 				}
@@ -313,7 +313,7 @@ namespace MiriLia.NsModules.NsIsolation.View
 					var id = dataContext.MainVM.EquipmentAttivo.Equipment.Id;
 					gridViewClm.SetBinding(GridViewColumn.IsVisibleProperty, new Binding()
 					{
-						Path = new PropertyPath($"{nameof(AnalisiNavigationItem.MainVM)}.{nameof(AnalisiVM.Equipments)}[{id}].{nameof(PartitionVM.Reverberation)}.{nameof(ReverbAnalisiVM.Table)}.{nameof(ReverbTableVM.BandsVisibility)}[{i}]"),
+						Path = new PropertyPath($"{nameof(AnalisiNavigationItem.MainVM)}.{nameof(IsolationMainVM.Equipments)}[{id}].{nameof(AnalisiVM.Reverberation)}.{nameof(ReverbAnalisiVM.Table)}.{nameof(ReverbTableVM.BandsVisibility)}[{i}]"),
 						Mode = BindingMode.TwoWay
 					});
 				}
@@ -387,11 +387,11 @@ namespace MiriLia.NsModules.NsIsolation.View
 			grid.SetBinding(RadGridView.ItemsSourceProperty,
 						new Binding()
 						{
-							Path = new PropertyPath($"{nameof(AnalisiNavigationItem.MainVM)}.{nameof(AnalisiVM.Partitions)}[{id}].{nameof(PartitionVM.Reverberation)}.{nameof(ReverbAnalisiVM.Table)}.{nameof(ReverbTableVM.TableMaster)}"),
+							Path = new PropertyPath($"{nameof(AnalisiNavigationItem.MainVM)}.{nameof(IsolationMainVM.Partitions)}[{id}].{nameof(AnalisiVM.Reverberation)}.{nameof(ReverbAnalisiVM.Table)}.{nameof(ReverbTableVM.TableMaster)}"),
 						});
 			grid.SetBinding(RadGridView.SelectedItemProperty, new Binding()
 			{
-				Path = new PropertyPath($"{nameof(AnalisiNavigationItem.MainVM)}.{nameof(AnalisiVM.Partitions)}[{id}].{nameof(PartitionVM.Reverberation)}.{nameof(ReverbAnalisiVM.Table)}.{nameof(ReverbTableVM.TableMasterActiveRow)}"),
+				Path = new PropertyPath($"{nameof(AnalisiNavigationItem.MainVM)}.{nameof(IsolationMainVM.Partitions)}[{id}].{nameof(AnalisiVM.Reverberation)}.{nameof(ReverbAnalisiVM.Table)}.{nameof(ReverbTableVM.TableMasterActiveRow)}"),
 				Mode = BindingMode.TwoWay
 			});
 		}
@@ -402,11 +402,11 @@ namespace MiriLia.NsModules.NsIsolation.View
 			grid.SetBinding(RadGridView.ItemsSourceProperty,
 						new Binding()
 						{
-							Path = new PropertyPath($"{nameof(AnalisiNavigationItem.MainVM)}.{nameof(AnalisiVM.Equipments)}[{id}].{nameof(EquipmentVM.Reverberation)}.{nameof(ReverbAnalisiVM.TableEquipment)}.{nameof(ReverbTableVM.TableMaster)}"),
+							Path = new PropertyPath($"{nameof(AnalisiNavigationItem.MainVM)}.{nameof(IsolationMainVM.Equipments)}[{id}].{nameof(AnalisiEquipmentVM.Reverberation)}.{nameof(ReverbAnalisiVM.TableEquipment)}.{nameof(ReverbTableVM.TableMaster)}"),
 						});
 			grid.SetBinding(RadGridView.SelectedItemProperty, new Binding()
 			{
-				Path = new PropertyPath($"{nameof(AnalisiNavigationItem.MainVM)}.{nameof(AnalisiVM.Equipments)}[{id}].{nameof(EquipmentVM.Reverberation)}.{nameof(ReverbAnalisiVM.TableEquipment)}.{nameof(ReverbTableVM.TableMasterActiveRow)}"),
+				Path = new PropertyPath($"{nameof(AnalisiNavigationItem.MainVM)}.{nameof(IsolationMainVM.Equipments)}[{id}].{nameof(AnalisiEquipmentVM.Reverberation)}.{nameof(ReverbAnalisiVM.TableEquipment)}.{nameof(ReverbTableVM.TableMasterActiveRow)}"),
 				Mode = BindingMode.TwoWay
 			});
 		}
@@ -516,12 +516,12 @@ namespace MiriLia.NsModules.NsIsolation.View
 			{
 				rbtt.SetBinding(ToggleButton.IsCheckedProperty, new Binding()
 				{
-					Path = new PropertyPath($"{nameof(ReverberationMeasure.Value)}.{nameof(MeasureBase<DinamicaMeasureValue>.Active)}"),
+					Path = new PropertyPath($"{nameof(DinamicaSpectreValue.Value)}.{nameof(SpectreValue.Active)}"),
 					Mode = BindingMode.TwoWay
 				});
 				rbtt.SetBinding(ToolTipProperty, new Binding()
 				{
-					Path = new PropertyPath($"{nameof(ReverberationMeasure.Value)}.{nameof(MeasureBase<DinamicaMeasureValue>.ActiveTooltip)}")
+					Path = new PropertyPath($"{nameof(DinamicaSpectreValue.Value)}.{nameof(SpectreValue.ActiveTooltip)}")
 				});
 			}
 		}

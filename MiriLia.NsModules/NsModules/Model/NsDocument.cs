@@ -194,5 +194,8 @@ namespace MiriLia.NsModules.Model
             CategoryMisure.SetUnmodified();
             Status = ModifyStatus.None;
         }
+
+        /// <summary>The files the document's session brought (a reverberation table, recordings…).</summary>
+        public List<SoundSessionAttachment> Attachments => Internal.Attachments;
     }
 }

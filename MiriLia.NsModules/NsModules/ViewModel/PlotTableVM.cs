@@ -24,6 +24,18 @@ namespace MiriLia.NsModules.ViewModel
             get { return _timeHistory; }
             set { _timeHistory = value; OnPropertyChanged("TimeHistory"); }
         }
+
+        private Action<List<string>, List<string>, string, List<string>> _setTableColumns;
+
+        /// <summary>
+        /// Set by the view: builds the grid's columns from the headers (with the event headers, the
+        /// unit header and values when the table has them); the columns are built when it is set.
+        /// </summary>
+        public Action<List<string>, List<string>, string, List<string>> SetTableColumns
+        {
+            get => _setTableColumns;
+            set { _setTableColumns = value; value?.Invoke(Headers, new List<string>(), string.Empty, new List<string>()); }
+        }
     }
 
     /// <summary>

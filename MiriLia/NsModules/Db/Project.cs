@@ -47,6 +47,8 @@ public class Document
     public MiriLia.NsModules.Interfaces.ComponentiTonali Tonali { get; set; }
     /// <summary>The statistical analyses run on the document's measurements, saved with it.</summary>
     public List<AnalisiStatistica> Analisi { get; set; } = new();
+    /// <summary>The files the session brought (their bytes are read with TimeSerie.GetAttachment).</summary>
+    public List<SoundSessionAttachment> Attachments { get; set; } = new();
 }
 
 /// <summary>A report of a project with its settings.</summary>

@@ -32,6 +32,7 @@ public static partial class TimeSerie
         }) ?? []);
         using var session = OpenSession();
         session.Store(document);
+        SalvaAllegati(session, document, dl5.Attachments);
         foreach (var measure in document.Misure)
         {
             var th = dl5.GetTimeHistory(measure.measureId);

@@ -76,8 +76,12 @@ public static partial class TimeSerie
     /// The whole series name of the document, sampled every period ms (0: read from the first two
     /// samples). The stand-in keeps one series per name, so spectral and broadband series read alike.
     /// </summary>
-    public static TimeHistory GetTimeHistoryByDocId4(string docId, string name, double period, bool spettrale) =>
-        ToTimeHistory(name, Leggi(docId, name), period);
+    public static TimeHistory GetTimeHistoryByDocId4(string docId, string name, double period, bool spettrale)
+    {
+        var th = ToTimeHistory(name, Leggi(docId, name), period);
+        th.Id = docId;
+        return th;
+    }
 
     /// <summary>The samples of the series that fall in the filter intervals (Start &lt; t &lt;= End).</summary>
     public static TimeHistory GetTimeHistoryByDocId5(string docId, string name, List<IntervalloDateTime> filtro) =>

@@ -113,6 +113,7 @@ namespace Telerik.Windows.Controls
         public bool IsFilterable { get; set; } = true;
         public bool IsReadOnly { get; set; }
         public bool IsSortable { get; set; } = true;
+        public bool IsResizable { get; set; } = true;
         public int ToolTipShowDuration { get; set; }
         public AggregateFunctionCollection AggregateFunctions { get; } = new AggregateFunctionCollection();
 

@@ -21,7 +21,7 @@ using static MiriLia.NsModules.NsIsolation.Model.NsInstrReverberationDefinition;
 
 namespace MiriLia.NsModules.NsIsolation.ViewModel.Reverberation;
 
-public class ReverbTableVM : BaseTableVM
+public partial class ReverbTableVM : BaseTableVM
 {
     public Action UpdateReverberationTimeAction { get; set; }
 
