@@ -20,5 +20,14 @@ namespace MiriLia.NsModules
                     yield return nipote;
             }
         }
+
+        /// <summary>The nearest element of type T above element in the visual tree (null when none).</summary>
+        public static T GetVisualParent<T>(this DependencyObject element) where T : DependencyObject
+        {
+            var parent = element == null ? null : VisualTreeHelper.GetParent(element);
+            while (parent != null && parent is not T)
+                parent = VisualTreeHelper.GetParent(parent);
+            return parent as T;
+        }
     }
 }

@@ -50,5 +50,18 @@ namespace MiriLia.NsUtility
             int n = tutte.Min(v => v.Length);
             return Enumerable.Range(0, n).Select(i => Enumerable.Range(0, tutte[0][i].Length).Select(j => MediadB(tutte.Select(v => v[i][j]))).ToArray()).ToArray();
         }
+
+        /// <summary>
+        /// The step nearest to x among the round steps d·10^n with d a divisor of 10 (1, 2, 5),
+        /// so that ticks spaced by it fall on round values (e.g. 350 → 200 or 500, 700 → 500, 80 → 100);
+        /// x itself when it is not positive.
+        /// </summary>
+        public static double RoundToNearestDivisor(double x)
+        {
+            if (!(x > 0))
+                return x;
+            var potenza = Math.Pow(10, Math.Floor(Math.Log10(x)));
+            return new[] { 1d, 2, 5, 10 }.Select(d => d * potenza).MinBy(s => Math.Abs(s - x));
+        }
     }
 }

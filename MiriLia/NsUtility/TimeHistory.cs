@@ -241,5 +241,20 @@ namespace MiriLia.NsUtility
                 Values = copiaValori ? Values.Select(v => (double[])v?.Clone()).ToArray() : Values
             };
         }
+
+        /// <summary>
+        /// The series of band column of src (one value per record; a record of a single value gives
+        /// that value), with its time stamps, holes and period.
+        /// </summary>
+        public TimeHistory(TimeHistory src, int column)
+        {
+            Name = src.Name;
+            Timestamps = src.Timestamps.ToArray();
+            EndOffset = src.EndOffset;
+            HolesIndex = src.HolesIndex.ToList();
+            Values = src.Values.Select(v => v == null ? null : new[] { v.Length == 1 ? v[0] : v[column] }).ToArray();
+            Period = src.Period;
+            ValoreSpicco = src.ValoreSpicco;
+        }
     }
 }

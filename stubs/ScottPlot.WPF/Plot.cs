@@ -272,11 +272,16 @@ public class Plot
 
     public void YTicks(double[] positions, string[] labels) => YAxis.ManualTickPositions(positions, labels);
 
-    public void Legend(bool enable = true, Alignment? location = null)
+    public Renderable.Legend Legend(bool enable = true, Alignment? location = null)
     {
         LegendVisible = enable;
         LegendLocation = location ?? LegendLocation;
+        _legend.IsVisible = LegendVisible;
+        _legend.Location = LegendLocation;
+        return _legend;
     }
+
+    readonly Renderable.Legend _legend = new();
 
     #endregion
 

@@ -150,7 +150,7 @@ namespace MiriLia.NsModules.NsIsolation.View
                 && cursor.Id < _cursorBaseIndex + 100
                 && _plot != null)
             {
-                _plot.PosizonaCursore(0, 1000);
+                _plot.PosizonaCursore(0, 1000, true);
             }
         }
 

@@ -47,7 +47,7 @@ namespace MiriLia.NsModules.NsIsolation.View
                             sp.MinimizePlot();
                             // A fresh Guid per call gives every tile's series its own key, so
                             // redrawing one tile never overwrites the series of another.
-                            sp.TimeHistoryMulti(thad.TimeHistory, Guid.NewGuid().ToString(), "", null, thad.TimeHistory.Period, default(Db.UnitàDiMisura), color: System.Drawing.Color.Black, bandIndex: thad.BandIndex);
+                            sp.TimeHistoryMulti(thad.TimeHistory, Guid.NewGuid().ToString(), "", null, thad.TimeHistory.Period, default(Db.UnitàDiMisura), misuraColor: System.Drawing.Color.Black, bandSelectedIndex: thad.BandIndex);
                             // The table update is turned off only while the decay line is drawn
                             // and then set back to its earlier value, so drawing the tile preview
                             // leaves the shared active table unchanged.

@@ -20,6 +20,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using TimeSpan = System.TimeSpan;
 using Cursor = MiriLia.NsModules.Db.Cursor;
+using CursorType = MiriLia.NsModules.Db.CursorType;
 
 namespace MiriLia.NsModules.NsIsolation.View
 {

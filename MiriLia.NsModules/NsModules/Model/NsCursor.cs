@@ -39,5 +39,31 @@ namespace MiriLia.NsModules.Model
 
         /// <summary>PositionXD as a time.</summary>
         public DateTime PositionXDT { get => DateTime.FromOADate(PositionXD); set => PositionXD = value.ToOADate(); }
+
+        /// <summary>The values read under the cursor, by parameter, as the cursor tab and the tooltips show them.</summary>
+        public System.Collections.ObjectModel.ObservableCollection<CursorPosition> PositionsY { get; set; } = new System.Collections.ObjectModel.ObservableCollection<CursorPosition>();
+
+        /// <summary>Format in which the cursor tab shows the cursor's position.</summary>
+        public string Mask { get; set; }
+
+        /// <summary>
+        /// Puts the cursor at x (an OLE date on a time cursor, whose stored time follows) and sets
+        /// the value of parameter name read under it to y.
+        /// </summary>
+        public void SetCursorPosition(double x, double y, CursorType type, string name)
+        {
+            PositionXD = x;
+            if (type == CursorType.Time && Internal is Cursor c)
+                c.Position = DateTime.FromOADate(x);
+            var valore = System.Linq.Enumerable.FirstOrDefault(PositionsY, p => p.ParameterName == name);
+            if (valore == null)
+                PositionsY.Add(new CursorPosition(name, y));
+            else
+                valore.ParameterValue = y;
+            OnPropertyChanged(nameof(PositionsY));
+        }
+
+        /// <summary>The band (Hz) a frequency cursor stands at, with its index among the bands; null on the other cursors.</summary>
+        public System.Collections.Generic.KeyValuePair<double, int>? SelectedBand => Internal is CursorFrequency f ? new System.Collections.Generic.KeyValuePair<double, int>(PositionXD, f.Index) : null;
     }
 }

@@ -179,8 +179,11 @@ namespace MiriLia.NsModules.View
         /// <summary>Shows (true) or takes away the legend of the series.</summary>
         protected virtual void ShowLegend(bool showLegend)
         {
-            PlotCtl.Legend(showLegend);
+            _legend = PlotCtl.Legend(showLegend);
         }
+
+        /// <summary>The legend of the series, once shown.</summary>
+        protected ScottPlot.Renderable.Legend _legend;
 
         /// <summary>
         /// Shows (show) or takes away vertical cursor id (a new id when -1) at objInitialPosition

@@ -186,5 +186,21 @@ namespace MiriLia.NsModules.View
                 _evidenziazioni[id] = new List<IPlottable> { PlotCtl.AddHorizontalSpan(intervallo.Start.ToOADate() - _origineX, intervallo.End.ToOADate() - _origineX, color) };
             Control.Render(false);
         }
+
+        /// <summary>Shows (show) or hides series id; returns its colour (default when the plot has no such series).</summary>
+        public System.Drawing.Color ShowHideTimeHistory(string id, bool show)
+        {
+            if (!Signals.TryGetValue(id, out var signal))
+                return default;
+            signal.IsVisible = show;
+            Control.Render(false);
+            return signal.Color;
+        }
+
+        /// <summary>Draws a measurement's level time history (dB, SPL) as series id.</summary>
+        public (int, System.Drawing.Color?) TimeHistory(TimeHistory th, string id, string parameter, List<Db.Cursor> cursori, double sampleFreq)
+        {
+            return TimeHistory(th, id, parameter, cursori, sampleFreq, Db.UnitàDiMisura.SPL);
+        }
     }
 }

@@ -20,4 +20,7 @@ public class CursorPosition
     public bool Visible { get; set; }
     /// <summary>Index of the sample read (-1 when the value is not a sample's).</summary>
     public int Index { get; set; }
+
+    /// <summary>The value as the tooltips show it: "name: value".</summary>
+    public string Label => $"{ParameterName}: {ParameterValue:N2}";
 }

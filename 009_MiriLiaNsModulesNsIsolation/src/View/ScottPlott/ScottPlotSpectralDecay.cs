@@ -118,8 +118,8 @@ namespace MiriLia.NsModules.NsIsolation.View.ScottPlott
             switch (type)
             {
                 case LevelsPlotEnum.ReverberationGlobals:
-                    if (_spettri.ContainsKey(SpectreValue.GetDetailId(type)))
-                        label = _spettri[SpectreValue.GetDetailId(type)].Label;
+                    if (_spettri.ContainsKey(SpectreValue.GetDetailId(type.ToString(), null)))
+                        label = _spettri[SpectreValue.GetDetailId(type.ToString(), null)].Label;
                     break;
                 case LevelsPlotEnum.ReverberationAverage:
                     if (dinamica != null && _spettri.ContainsKey(dinamica))

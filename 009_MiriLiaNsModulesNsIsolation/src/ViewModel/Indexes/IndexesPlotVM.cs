@@ -107,7 +107,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel.Indexes
         {
             if (this.MainVM is IsolationMainVM mainVM && mainVM.PartitionAttiva != null && mainVM.CurrentProject != null)
             {
-                mainVM.PartitionAttiva.Indexes.InizializzaIndici(forceInitParts: true);
+                mainVM.PartitionAttiva.Indexes.InizializzaIndici(initLevelsTable: true);
                 mainVM.CurrentProject.Status = ModifyStatus.Changed;
             }
         }
