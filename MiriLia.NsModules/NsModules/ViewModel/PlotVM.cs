@@ -137,5 +137,10 @@ namespace MiriLia.NsModules.ViewModel
 
         /// <summary>The view model of the spectral colour map of the measurement (made with the plot's first use of it).</summary>
         public SpectralColorMapVM SpectralColorMapVM { get => _spectralColorMapVM ??= new SpectralColorMapVM(MainVM); set { _spectralColorMapVM = value; OnPropertyChanged(nameof(SpectralColorMapVM)); } }
+
+        private PercentiliGridVM _percentiliVM;
+
+        /// <summary>The percentiles table of a statistics plot (PercentiliControl), over the statistic shown.</summary>
+        public PercentiliGridVM PercentiliVM { get => _percentiliVM ??= new PercentiliGridVM(MainVM); set { _percentiliVM = value; OnPropertyChanged(nameof(PercentiliVM)); } }
     }
 }
