@@ -73,9 +73,6 @@ namespace MiriLia.NsModules.ViewModel
                     cursore.PositionXD = posizione.Points[posizione.PointPrecisionX].pointX;
         }
 
-        /// <summary>Moves a plot's cursor to the position of the cursor given (drag: as if the user had dragged it); set by the plot control shown.</summary>
-        public Action<NsCursor, bool> SetCursorValue { get; set; }
-
         /// <summary>Adds a cursor of a plot to the tab (of the view vistaId); returns it as the tab shows it.</summary>
         public NsCursor AddCursor(Db.CursorBase cursor, string vistaId)
         {
