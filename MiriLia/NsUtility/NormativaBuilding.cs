@@ -39,15 +39,15 @@ public class NormativaBuilding
         return indici.Count == 0 ? Name : $"{Name} ({string.Join(", ", indici)})";
     }
 
-    /// <summary>Takes the indexes, with their limits per class, of the reference standard.</summary>
+    /// <summary>
+    /// Takes the limits per class of the reference standard for the indexes it rates, adding those
+    /// this standard lacks; this standard's other indexes stay, with no limit.
+    /// </summary>
     public void InitLimits(StandardIndex riferimento)
     {
-        Indexes = riferimento?.Indexes.Select(i => new IndexDescription
-        {
-            Code = i.Code,
-            Description = i.Description,
-            Type = i.Type,
-            Limits = i.Limits.ToList()
-        }).ToList() ?? new();
+        foreach (var index in Indexes)
+            index.Limits = riferimento?.Indexes.FirstOrDefault(i => i.EqualsCodeRaw(index.Code))?.Limits.ToList() ?? new();
+        Indexes.AddRange((riferimento?.Indexes ?? []).Where(i => !Indexes.Any(x => x.EqualsCodeRaw(i.Code)))
+            .Select(i => new IndexDescription { Code = i.Code, Description = i.Description, Type = i.Type, Limits = i.Limits.ToList() }).ToList());
     }
 }

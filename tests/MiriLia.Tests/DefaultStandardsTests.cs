@@ -33,4 +33,22 @@ public class DefaultStandardsTests
 
         Assert.Equal(atteso, valori.Compliance);
     }
+
+    /// <summary>
+    /// The report tree gives the measurement standard the limits of the reference standard: R'w
+    /// ≥ 55 dB in hospitals (D) by DPCM 5/12/1997, while DnT, which the DPCM does not rate, is
+    /// still computed, with no limit.
+    /// </summary>
+    [Fact]
+    public void NormaDiMisuraPrendeILimitiSenzaPerdereIndici()
+    {
+        var configurator = new Configurator();
+        var misura = configurator.GetNormativaBuilding("UNI EN ISO 16283");
+
+        misura.InitLimits(configurator.GetRiferimentoNormativoInsulation("DPCM 5/12/1997"));
+
+        Assert.Equal(55, misura.Indexes.Single(i => i.EqualsKey(IndexEnum.RPrime)).Limits.Single(l => l.ClassId == "D").Value);
+        Assert.Empty(misura.Indexes.Single(i => i.EqualsKey(IndexEnum.DnT)).Limits);
+        Assert.Contains(misura.Indexes, i => i.EqualsKey(IndexEnum.RasMax));
+    }
 }
