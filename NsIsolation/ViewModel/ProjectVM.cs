@@ -67,14 +67,18 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
                 _mainVM.ApriElemento(element is ApartmentTree unit ? unit.Internal : element);
         }
 
-        /// <summary>Gives the selected element the measurements and opens its partition.</summary>
+        /// <summary>Gives the selected element the measurements and opens its partition (or equipment).</summary>
         public void SetMeasurements(IEnumerable<NsMisuraViewWithType> measurements)
         {
             if (CurrentProject is IsolationProject project && SelectedElement is IBuildingElement element)
             {
                 project.SetMeasurements(measurements, element);
-                OnPropertyChanged(nameof(Projects));
-                _mainVM.ApriPartizione(element.GetPartition(), element.GetPosition());
+                AggiornaAlbero();
+                // A partition already open reads its measurements again; an equipment opens its own pane.
+                var aperta = element.GetPartition() is { } bp && _mainVM.Partitions.TryGetValue(bp.Id, out var analisi) ? analisi : null;
+                _mainVM.ApriElemento(element);
+                if (aperta != null)
+                    aperta.PosizioneSorgente = aperta.PosizioneSorgente;
             }
         }
 
@@ -84,7 +88,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
             foreach (var detail in details ?? Enumerable.Empty<DinamicaSpectreValue>())
                 if (detail.Value?.MeasureDoc != null)
                     detail.Value.MeasureDoc.Active = detail.Value.Active;
-            OnPropertyChanged(nameof(Projects));
+            AggiornaAlbero();
             ExpandOrCollapseAll?.Invoke(livello >= 3 ? "ER" : "EA");
         }
 
@@ -114,8 +118,11 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
             project.AddDocuments(new List<NsDocument> { doc });
             ProjectManager.SaveProject(project.GetDbProject());
             _mainVM.ProcessingTab.SetMeasurements(project.NsDocs);
-            OnPropertyChanged(nameof(Projects));
+            AggiornaAlbero();
         }
+
+        /// <summary>The building tree reads the projects again, with the measurements of their positions.</summary>
+        private void AggiornaAlbero() => _mainVM.BuildingTree.OnPropertyChanged(nameof(BuildingTreeVM.TreeProjects));
 
         private void AttivaMisura(OctaveMeasureDoc omd, bool attiva)
         {
