@@ -30,7 +30,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
 
         /// <summary>
         /// The sessions of the workspaces (read from the cloud when none are given); sessions, when
-        /// given, are the rows offered instead of the cloud ones.
+        /// given, are the rows offered until the sessions of a workspace are read.
         /// </summary>
         public RoomMeasurementsVM(IsolationMainVM mainVM, Room room, INoiseStudioParent parent, IEnumerable<NsWorkspace> workspaces,
             IEnumerable<RoomSoundSession> sessions, SpectreType spectreType, bool download)
@@ -38,14 +38,17 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         {
             _room = room;
             _spectreType = spectreType;
-            if (sessions != null)
-                SetRighe(sessions);
-            else
-                PropertyChanged += (s, e) =>
+            var date = sessions?.ToList() ?? new List<RoomSoundSession>();
+            SetRighe(date);
+            // The sessions of a workspace read from the cloud come before those given that they don't hold.
+            PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(SoundSessions))
                 {
-                    if (e.PropertyName == nameof(SoundSessions))
-                        SetRighe(SoundSessions.Where(Compatibile).Select(ss => new RoomSoundSession(ss)));
-                };
+                    var cloud = (SoundSessions ?? new()).Where(Compatibile).Select(ss => new RoomSoundSession(ss)).ToList();
+                    SetRighe(cloud.Concat(date.Where(r => cloud.All(c => c.Id != r.Id))));
+                }
+            };
         }
 
         public QueryableCollectionView FilteredSoundSessions { get => _filteredSoundSessions; private set { _filteredSoundSessions = value; OnPropertyChanged(nameof(FilteredSoundSessions)); } }
