@@ -79,6 +79,8 @@ public class AnalisiStatisticaResult
     public List<Color> Color { get; set; } = new();
     public List<double> Opacity { get; set; } = new();
     public List<int> LineWeight { get; set; } = new();
+    /// <summary>Spectral statistics: the value of each percentile of Parameters.Percentili, one row per band of Bande.</summary>
+    public double[][] SpectralEntries { get; set; }
 }
 
 public class CursorBase
@@ -86,6 +88,8 @@ public class CursorBase
     public int Id { get; set; }
     public string Name { get; set; }
     public CursorType Type { get; set; }
+    /// <summary>Where a horizontal cursor stands on the y axis (a level, or a band's position on a colour map).</summary>
+    public double PositionY { get; set; }
 }
 
 /// <summary>Cursor of a statistics plot that moves by steps of one class.</summary>
