@@ -244,5 +244,20 @@ namespace MiriLia.NsUtility
 
         /// <summary>Id of the measurement document the series was read from (null when not read from one).</summary>
         public string Id { get; set; }
+
+        /// <summary>
+        /// The series of band column of src (one value per record; a record of a single value gives
+        /// that value), with its time stamps, holes and period.
+        /// </summary>
+        public TimeHistory(TimeHistory src, int column)
+        {
+            Name = src.Name;
+            Timestamps = src.Timestamps.ToArray();
+            EndOffset = src.EndOffset;
+            HolesIndex = src.HolesIndex.ToList();
+            Values = src.Values.Select(v => v == null ? null : new[] { v.Length == 1 ? v[0] : v[column] }).ToArray();
+            Period = src.Period;
+            ValoreSpicco = src.ValoreSpicco;
+        }
     }
 }
