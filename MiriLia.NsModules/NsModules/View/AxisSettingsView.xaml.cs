@@ -10,7 +10,7 @@ namespace MiriLia.NsModules.View
         public AxisSettingsView(MainWindowViewModel mainVM, SetAxisScaleParameter par)
         {
             InitializeComponent();
-            DataContext = new AxisSettingsVM(mainVM, par);
+            DataContext = mainVM.NewAxisSettingsVM(par);
         }
 
         public AxisSettingsVM ViewModel => DataContext as AxisSettingsVM;
