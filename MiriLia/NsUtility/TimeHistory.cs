@@ -242,6 +242,9 @@ namespace MiriLia.NsUtility
             };
         }
 
+        /// <summary>Id of the measurement document the series was read from (null when not read from one).</summary>
+        public string Id { get; set; }
+
         /// <summary>
         /// The series of band column of src (one value per record; a record of a single value gives
         /// that value), with its time stamps, holes and period.
