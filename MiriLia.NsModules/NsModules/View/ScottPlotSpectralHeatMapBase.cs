@@ -1,3 +1,7 @@
+using System.Linq;
+using MiriLia.NsModules.Db;
+using MiriLia.NsModules.Model;
+
 namespace MiriLia.NsModules.View
 {
     /// <summary>The spectral heat map of a colour map screen, fed by its SpectralColorMapVM.</summary>
@@ -6,6 +10,21 @@ namespace MiriLia.NsModules.View
         public ScottPlotSpectralHeatMapBase(ScottPlot.WpfPlot control, MainPlotControl window, string docId, ViewModel.SpectralColorMapVM spectralVM) : base(control, window, docId)
         {
             _spectralVM = spectralVM;
+        }
+
+        /// <summary>
+        /// Draws again the spectra of the first measurement of the active view: its main series or, when the
+        /// view model's series type says so, the series filtered by peak value (SpectralColorMapVM.FiltraSonogramma).
+        /// </summary>
+        public override void Refresh()
+        {
+            var tipo = (_spectralVM as ViewModel.SpectralColorMapVM)?.SelectedTipoMisura?.Tipo;
+            var misura = _mainVM?.VistaAttiva?.FirstMisuraAssociata;
+            if (tipo != null && misura?.Metadata is OctaveMeasureDoc omd)
+                PlotSpectralHeatMap(tipo == TipoMisuraVisualizzataEnum.FiltroSpicco ? misura.FiltroSpiccoTimeHistory : misura.MainTimeHistory,
+                    _mainVM.TabCursori.Cursori.Select(c => c.Internal), omd);
+            else
+                base.Refresh();
         }
     }
 }
