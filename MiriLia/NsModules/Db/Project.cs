@@ -49,6 +49,15 @@ public class Document
     public List<AnalisiStatistica> Analisi { get; set; } = new();
     /// <summary>The files the session brought (their bytes are read with TimeSerie.GetAttachment).</summary>
     public List<SoundSessionAttachment> Attachments { get; set; } = new();
+
+    /// <summary>How the impulses of the document are drawn.</summary>
+    public ImpostazioniImpulsi Impulsi { get; set; } = new();
+}
+
+/// <summary>How the impulses of a document are drawn: their colour (ARGB).</summary>
+public class ImpostazioniImpulsi
+{
+    public int Color { get; set; }
 }
 
 /// <summary>A report of a project with its settings.</summary>
