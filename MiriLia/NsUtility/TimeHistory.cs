@@ -256,5 +256,8 @@ namespace MiriLia.NsUtility
             Period = src.Period;
             ValoreSpicco = src.ValoreSpicco;
         }
+
+        /// <summary>Id of the measurement document the series was read from (null when not read from one).</summary>
+        public string Id { get; set; }
     }
 }
