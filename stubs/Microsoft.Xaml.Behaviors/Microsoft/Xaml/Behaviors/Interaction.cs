@@ -5,7 +5,7 @@ using System.Windows;
 
 namespace Microsoft.Xaml.Behaviors;
 
-public static class Interaction
+public static partial class Interaction
 {
     private static readonly DependencyProperty BehaviorsProperty =
         DependencyProperty.RegisterAttached("ShadowBehaviors", typeof(BehaviorCollection), typeof(Interaction));
