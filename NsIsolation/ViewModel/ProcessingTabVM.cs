@@ -79,6 +79,9 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
                 plot = new IsolationPlotVM(_mainVM) { PlotId = id, Title = misura.Display };
                 Plots[id] = plot;
             }
+            // The samples are read from the store the first time the measurement is opened.
+            if (misura.Misura.MainTimeHistory == null || misura.Misura.MainTimeHistory.Count == 0)
+                misura.Misura.LoadTimeHistory();
             _mainVM.MisuraSelected = misura.Misura;
             _mainVM.Plot = plot;
             ShowMeasurementAction?.Invoke(misura, plot, true);
