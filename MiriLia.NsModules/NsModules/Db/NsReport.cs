@@ -20,7 +20,7 @@ namespace MiriLia.NsModules.Db
         /// <summary>True for the report being written now.</summary>
         public bool IsCurrentReport { get; set; }
 
-        /// <summary>The header data of the templates: who, where and in which conditions, from config.</summary>
+        /// <summary>The header data of the templates: who, where, in which conditions and with which instruments, from config.</summary>
         public ReportTemplateGeneral GetReportGeneral(NsProject project, ReportConfig config) => new ReportTemplateGeneral
         {
             Località = config.Località,
@@ -36,6 +36,8 @@ namespace MiriLia.NsModules.Db
             Pressione = config.PressioneAtmosferica,
             Umidità = config.UmiditàRelativa,
             MeasurementsDate = config.MeasurementsDate,
+            Strumentazione = Configurator.Instance.SistemiDiMisura.FirstOrDefault(s => s.Name == config.SistemaDiMisura)?.StrumentiMisurazione,
+            RegSensibilità = config.RegolazioneSensibilitàAcustica,
             LowFrequencyAnalysis = project?.Building?.EquipmentLowFrequency ?? false,
             HighFrequencyAnalysis = project?.Building?.EquipmentHighFrequency ?? false,
         };
