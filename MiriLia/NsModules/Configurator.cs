@@ -167,6 +167,9 @@ public class MainSettings2
     public FormsConfig FormsConfig { get; set; } = new();
     /// <summary>The projects opened lately, the latest first.</summary>
     public List<Configurazione.RecentProject> RecentProjects { get; set; }
+    /// <summary>The standard of the project being analysed (its time slots split the events table's LAeq,TR); not saved.</summary>
+    [JsonIgnore]
+    public Normativa NormativaInUso { get; set; }
 }
 
 public class FormsConfig
@@ -180,6 +183,11 @@ public class FormsConfig
     public object ConfRicercaTonaliSalvata { get; set; }
     /// <summary>The frequency ranges and thresholds of the last ISO 1996-2:2017 survey search of tonal components.</summary>
     public Interfaces.RicercaTonaliSurveyParameters ConfRicercaTonaliIso1996_2_2017 { get; set; }
+    /// <summary>The sources summary and the per-period summary as last closed (the environment program reads them back as its view models).</summary>
+    [Newtonsoft.Json.JsonProperty("RiassuntoSorgenti")]
+    public object RiassuntoSorgentiSalvato { get; set; }
+    [Newtonsoft.Json.JsonProperty("SorgentiPerPeriodo")]
+    public object SorgentiPerPeriodoSalvato { get; set; }
 }
 
 public class NoiseStudioFormConfig
