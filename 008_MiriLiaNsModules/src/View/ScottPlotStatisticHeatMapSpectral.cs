@@ -1,6 +1,5 @@
 using MiriLia.Modules.Plotter;
 using MiriLia.NsModules.Db;
-using MiriLia.NsModules.desktop.Report.TrueView;
 using MiriLia.NsModules.ResourceDictionaries;
 using MiriLia.NsModules.ViewModel;
 using MiriLia.NsUtility;

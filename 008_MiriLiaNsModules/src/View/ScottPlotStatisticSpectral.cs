@@ -1,4 +1,3 @@
-using MiriLia.NsModules.desktop.Report.TrueView;
 using MiriLia.NsModules.Db;
 using MiriLia.NsModules.ResourceDictionaries;
 using MiriLia.NsModules.ViewModel;

@@ -98,7 +98,7 @@ namespace MiriLia.NsModules.ViewModel
                 Parent = project,
             };
             var window = NuovoTabPlot?.Invoke(vista) ?? new MainPlotControl { DataContext = this };
-            vista.CurrentPlot = new ScottPlotStatisticDistribution(window.MainPlot, window, statistiche, statistiche.FirstOrDefault()?.DocumentId ?? string.Empty);
+            vista.CurrentPlot = NuovoPlotStatistica(window, statistiche, statisticaType);
             TabViste2.Add(vista);
             VistaAttiva2 = vista;
         }

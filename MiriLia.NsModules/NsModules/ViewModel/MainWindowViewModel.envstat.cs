@@ -26,9 +26,25 @@ namespace MiriLia.NsModules.ViewModel
         /// <summary>The statistics that the active statistics tab shows, null when the active tab is not one.</summary>
         public Model.NsVistaStatistica VistaStatAttiva => VistaAttiva2 as Model.NsVistaStatistica;
 
+        /// <summary>The plot of a statistics tab for the layout tipo asks for.</summary>
+        private ScottPlotStatistic NuovoPlotStatistica(MainPlotControl window, List<AnalisiStatisticaResult> statistiche, ConfAnalisiStatisticaVM.ConfStatisticaType tipo)
+        {
+            var docId = statistiche.FirstOrDefault()?.DocumentId ?? string.Empty;
+            return tipo switch
+            {
+                ConfAnalisiStatisticaVM.ConfStatisticaType.ProfiloTemporale => new ScottPlotStatisticHeatMap(window.MainPlot, window, statistiche, docId),
+                ConfAnalisiStatisticaVM.ConfStatisticaType.Spectral => new ScottPlotStatisticSpectral(window.MainPlot, window, statistiche[0], docId),
+                _ => new ScottPlotStatisticDistribution(window.MainPlot, window, statistiche, docId)
+            };
+        }
+
+        /// <summary>The analysis joins the statistics of the results panel, which opens its tabs.</summary>
         private void MostraAnalisiStatistica(AnalisiStatistica analisi)
         {
-            ShowInfo(analisi.Name);
+            var vista = new NsAnalisiStatisticaView(analisi, analisi.Distribuzioni, analisi.ProbabilitàCumulative, analisi.CalcoloPercentilii,
+                analisi.DistribuzioniTemporali, analisi.SpectralStatistics, analisi.DocumentId, TabRisultati);
+            TabRisultati.AnalisiStatistiche.Add(vista);
+            TabRisultati.OpenItemCommand.Execute(vista);
         }
     }
 }

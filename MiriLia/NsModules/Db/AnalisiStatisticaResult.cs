@@ -15,12 +15,13 @@ public enum StatisticType
     SpettroTemporale,
     CumulativeProbability,
     ProbabilityDensityFunction,
-    CurvePerPeriod,
     DESCRITTIVA_SPETTRALE,
     Heatmap,
     Percentile,
     SPECTRAL,
-    Spectrum,
+    // The results panel names the engine's spectral statistics per period and per band so.
+    CurvePerPeriod = PercentiliBandaTemporale,
+    Spectrum = DESCRITTIVA_SPETTRALE,
 }
 
 /// <summary>Settings of a statistical analysis of the levels.</summary>
