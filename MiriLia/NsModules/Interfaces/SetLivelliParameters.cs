@@ -137,6 +137,7 @@ public interface IStatisticsAnalysis
     double SingoloPercentile(decimal classRange, double level, double[] values);
     double[] CalcolaPercentiliPerBanda(StatisticParameters par, OctaveMeasureDoc omd, TimeHistory thLoaded, Sorgente s, double banda, string docId, UnitàDiMisura um);
     AnalisiStatisticaResult SpectralStatisticPerPeriod(StatisticParameters par, Sorgente s, string analisiName, string docId, OctaveMeasureDoc omd, UnitàDiMisura um);
+    double DensitàProbabilità(AnalisiStatisticaResult distribuzione, Intervallo<double> range);
 }
 
 public interface ILden
