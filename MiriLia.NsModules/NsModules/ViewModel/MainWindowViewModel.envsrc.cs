@@ -13,10 +13,50 @@ namespace MiriLia.NsModules.ViewModel
         private RelayCommand _riassuntoSorgentiCommand;
         private RelayCommand _riassuntoSorgentiPerPeriodoCommand;
 
-        /// <summary>The source given (an NsSorgente) in its editor, with its events table and LAeq,TR; the window's owner is the main window.</summary>
+        private RelayCommand _selezionaSorgentiCommand;
+        private RelayCommand _unisciSorgentiCommand;
+
+        /// <summary>The source given (an NsSorgente, else the one selected) in its editor, with its events table and LAeq,TR; the window's owner is the main window.</summary>
         public RelayCommand TabellaEventiCommand => _tabellaEventiCommand ??= new RelayCommand(p =>
-            new OkCancelWindow { Content = new SorgenteControl { Sorgente = (NsSorgente)p }, Title = ((NsSorgente)p).Name }.Show(Application.Current.MainWindow),
-            p => p is NsSorgente && CurrentProject != null);
+        {
+            var sorgente = p as NsSorgente ?? Sorgente;
+            new OkCancelWindow { Content = new SorgenteControl { Sorgente = sorgente }, Title = sorgente.Name }.Show(Application.Current.MainWindow);
+        }, p => (p as NsSorgente ?? Sorgente) != null && CurrentProject != null);
+
+        /// <summary>The sources the active view shows, chosen in the SelectSourcesView dialog.</summary>
+        public RelayCommand SelezionaSorgentiCommand => _selezionaSorgentiCommand ??= new RelayCommand(_ =>
+        {
+            var vm = new SelectSourcesVM(Sorgente, CurrentProject.Sorgenti, TabRisultati.SorgentiDisponibili, false);
+            if (new SelectSourcesView(vm).ShowDialog(Application.Current.MainWindow, this) != true)
+                return;
+            VistaAttiva.SorgentiAssociate.Clear();
+            VistaAttiva.SorgentiAssociate.AddRange(vm.ElementiSelected.Select(s => s.Id));
+            TabRisultati.SetSorgentiDisponibili();
+            LoadSorgentiAssociate();
+        }, _ => CurrentProject?.Sorgenti.Count > 0 && VistaAttiva != null);
+
+        /// <summary>A new source, named in the SelectSourcesView dialog, active whenever one of the sources chosen there is.</summary>
+        public RelayCommand UnisciSorgentiCommand => _unisciSorgentiCommand ??= new RelayCommand(_ =>
+        {
+            var vm = new SelectSourcesVM(Sorgente, CurrentProject.Sorgenti, TabRisultati.SorgentiDisponibili, true);
+            if (new SelectSourcesView(vm).ShowDialog(Application.Current.MainWindow, this) != true)
+                return;
+            var unita = new Db.Sorgente
+            {
+                Id = Guid.NewGuid().ToString(),
+                Name = vm.NomeRaggruppato,
+                Intervalli = IntervalloDateTime.MergeIntervalli(vm.ElementiSelected.SelectMany(s => s.Sorgente.Intervalli).ToList(), [], false).ToList()
+            };
+            AggiungiSorgente(unita);
+        }, _ => CurrentProject?.Sorgenti.Count > 1);
+
+        /// <summary>Adds the source to the project open and to the sources of the results panel.</summary>
+        public void AggiungiSorgente(Db.Sorgente sorgente)
+        {
+            CurrentProject.Sorgenti.Add(new NsSorgente(sorgente, CurrentProject, false));
+            CurrentProject.Status = ModifyStatus.Modified;
+            TabRisultati.SetSorgentiDisponibili();
+        }
 
         /// <summary>The summary of the levels of the project's sources.</summary>
         public RelayCommand RiassuntoSorgentiCommand => _riassuntoSorgentiCommand ??= new RelayCommand(_ =>

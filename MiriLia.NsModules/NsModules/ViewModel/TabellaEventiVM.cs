@@ -57,6 +57,25 @@ namespace MiriLia.NsModules.ViewModel
         public void InitSorgenti(IntervalloSorgente intervallo) =>
             SorgentiEvento = MainVM.CurrentProject.Sorgenti.Where(s => s.Id != Sorgente.Id).ToList();
 
+        private RelayCommand _separaEventoCommand;
+
+        /// <summary>
+        /// The event given (an IntervalloSorgente) taken out of the source into a new source, named in the
+        /// SeparaSorgenteView dialog (with the source's description and settings when linked to it).
+        /// </summary>
+        public RelayCommand SeparaEventoCommand => _separaEventoCommand ??= new RelayCommand(p =>
+        {
+            var evento = (IntervalloSorgente)p;
+            var vm = new SeparaSorgenteVM(MainVM, $"{Sorgente.Name} 2");
+            if (new View.SeparaSorgenteView(vm).ShowDialog(System.Windows.Application.Current.MainWindow, MainVM) != true)
+                return;
+            var nuova = vm.CollegaToOriginale ? new Sorgente(Sorgente.Sorgente) : new Sorgente();
+            (nuova.Id, nuova.Name, nuova.Intervalli) = (Guid.NewGuid().ToString(), vm.NuovoNome, [evento.Internal]);
+            Sorgente.Sorgente.Intervalli.Remove(evento.Internal);
+            MainVM.AggiungiSorgente(nuova);
+            Calcola();
+        }, p => p is IntervalloSorgente);
+
         /// <summary>The levels of each event on the chosen parameter and the LAeq,TR per day and slot.</summary>
         private void Calcola()
         {
