@@ -50,6 +50,22 @@ namespace MiriLia.NsModules.ViewModel
             AggiungiSorgente(unita);
         }, _ => CurrentProject?.Sorgenti.Count > 1);
 
+        private RelayCommand _reportCommand;
+
+        /// <summary>The project's report in a tab of the views (on a Word template when the parameter is "Template"): opened once, then made active.</summary>
+        public RelayCommand ReportCommand => _reportCommand ??= new RelayCommand(p =>
+        {
+            var tipo = "Template".Equals(p) ? TreeViewItemType.ReportTemplate : TreeViewItemType.ReportBasic;
+            var vista = TabViste2.FirstOrDefault(v => v.VistaType == tipo);
+            if (vista == null)
+            {
+                vista = tipo == TreeViewItemType.ReportTemplate ? new NsVistaReportTemplate() : new NsVistaReport();
+                (vista.Id, vista.Name, vista.Parent) = (Guid.NewGuid().ToString(), $"Report {CurrentProject.Name}", CurrentProject);
+                TabViste2.Add(vista);
+            }
+            VistaAttiva2 = vista;
+        }, _ => CurrentProject != null);
+
         /// <summary>Adds the source to the project open and to the sources of the results panel.</summary>
         public void AggiungiSorgente(Db.Sorgente sorgente)
         {
