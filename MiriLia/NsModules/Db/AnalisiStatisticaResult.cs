@@ -15,12 +15,13 @@ public enum StatisticType
     SpettroTemporale,
     CumulativeProbability,
     ProbabilityDensityFunction,
-    CurvePerPeriod,
     DESCRITTIVA_SPETTRALE,
     Heatmap,
     Percentile,
     SPECTRAL,
-    Spectrum,
+    // The results panel names the engine's spectral statistics per period and per band so.
+    CurvePerPeriod = PercentiliBandaTemporale,
+    Spectrum = DESCRITTIVA_SPETTRALE,
 }
 
 /// <summary>Settings of a statistical analysis of the levels.</summary>
@@ -80,11 +81,10 @@ public class AnalisiStatisticaResult
     /// <summary>Alpha (0-255) of each series' colour.</summary>
     public List<int> Opacity { get; set; } = new();
     public List<int> LineWeight { get; set; } = new();
-    /// <summary>Spectral statistics: the value of each percentile of Parameters.Percentili, one row per band of Bande.</summary>
-    public double[][] SpectralEntries { get; set; }
-
     /// <summary>True for the per-period results, whose X axis is time.</summary>
     public bool HasTimeScale => TimeEntries.Item1 != null;
+    /// <summary>Spectral statistics: the value of each percentile of Parameters.Percentili, one row per band of Bande.</summary>
+    public double[][] SpectralEntries { get; set; }
 }
 
 public class CursorBase
