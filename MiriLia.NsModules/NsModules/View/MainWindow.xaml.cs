@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using MiriLia.NsModules.Db;
@@ -88,10 +89,13 @@ namespace MiriLia.NsModules.View
                 TabViste.Items.Add(new System.Windows.Controls.TabItem { Header = vista.Name, Content = plot, Tag = vista });
                 return plot;
             };
-            ViewModel.RemoveVista = (paneId, plotIds) =>
+            ViewModel.TabViste2.CollectionChanged += (s, e) =>
             {
-                foreach (var tab in TabViste.Items.OfType<System.Windows.Controls.TabItem>().Where(t => ((NsVistaBase)t.Tag).PaneId == paneId || ((NsVistaBase)t.Tag).Id == paneId).ToList())
-                    TabViste.Items.Remove(tab);
+                foreach (NsVistaBase vista in e.OldItems ?? new List<NsVistaBase>())
+                    foreach (var tab in TabViste.Items.OfType<System.Windows.Controls.TabItem>().Where(t => t.Tag == vista).ToList())
+                        TabViste.Items.Remove(tab);
+                foreach (NsVistaBase vista in e.NewItems ?? new List<NsVistaBase>())
+                    ViewModel.CreaPlotVista(vista);
             };
             ViewModel.PropertyChanged += (s, e) =>
             {

@@ -59,23 +59,46 @@ namespace MiriLia.NsModules.ViewModel
         }
 
         /// <summary>
-        /// Loads misura into the active view (its samples are read first when it has none) and draws it on the
+        /// Loads misura into the active view and draws it (its samples are read first when it has none) on the
         /// view's plot, clearing the plot first when clear (a series hidden before is shown again).
         /// </summary>
         public void LoadMisura(Misura misura, bool clear, bool offsetZero)
         {
             if (VistaAttiva == null)
                 return;
-            if (misura.MainTimeHistory == null || misura.MainTimeHistory.Count == 0)
-                misura.LoadTimeHistory();
             if (!VistaAttiva.MisureAssociate.Any(m => m.Id == misura.Id))
                 VistaAttiva.MisureAssociate.Add(misura);
             MisuraMap ??= new NsMisuraView(misura, TabRisultati, true);
             if (!clear && Plot?.ScottPlott is ScottPlotBase plot && plot.Signals.ContainsKey(misura.Id))
                 Plot.ShowHideMisura(misura, true);
-            else if (misura.MainTimeHistory?.Count > 0)
-                Plot?.ScottPlott?.TimeHistory(misura.MainTimeHistory, misura.Id, misura.Name, new List<Cursor>(), misura.MainTimeHistory.Period,
-                    VistaAttiva.UnitàDiMisura, clear, misura.Color.A == 0 ? (System.Drawing.Color?)null : misura.Color, lineWeight: Math.Max(1, misura.LineWeight), offsetZero: offsetZero);
+            else if (Plot?.ScottPlott != null)
+                Disegna(Plot.ScottPlott, misura, VistaAttiva.UnitàDiMisura, clear, offsetZero);
+        }
+
+        private static void Disegna(IPlotter plot, Misura misura, UnitàDiMisura um, bool clear, bool offsetZero)
+        {
+            if (misura.MainTimeHistory == null || misura.MainTimeHistory.Count == 0)
+                misura.LoadTimeHistory();
+            if (misura.MainTimeHistory?.Count > 0)
+                plot.TimeHistory(misura.MainTimeHistory, misura.Id, misura.Name, new List<Cursor>(), misura.MainTimeHistory.Period,
+                    um, clear, misura.Color.A == 0 ? (System.Drawing.Color?)null : misura.Color, lineWeight: Math.Max(1, misura.LineWeight), offsetZero: offsetZero);
+        }
+
+        /// <summary>
+        /// Gives a window of measurements added to the tabs with no plot yet its tab and time-history plot, with the
+        /// measurements it shows drawn; it becomes the plot open.
+        /// </summary>
+        public void CreaPlotVista(NsVistaBase vistaBase)
+        {
+            if (vistaBase is not NsVista vista || vista.CurrentPlot != null)
+                return;
+            var window = NuovoTabPlot?.Invoke(vista) ?? new MainPlotControl { DataContext = this };
+            var plot = new PlotVM(this, new ScottPlotMisura(window.MainPlot, window, vista.FirstMisuraAssociata?.Document?.Id ?? string.Empty), ModulesEnum.NS3);
+            Plots[vista.Id] = plot;
+            Plot = plot;
+            vista.CurrentPlot = plot.ScottPlott;
+            foreach (var misura in vista.MisureAssociate)
+                Disegna(plot.ScottPlott, misura, vista.UnitàDiMisura, false, true);
         }
 
         /// <summary>Highlights on the plot of the active view the sources the view is associated with.</summary>
@@ -140,14 +163,10 @@ namespace MiriLia.NsModules.ViewModel
             SelectedDocument = misura.Document;
             MisuraSelected = misura;
             var vista = new NsVista { Id = Guid.NewGuid().ToString(), Name = misura.Name, UnitàDiMisura = UnitàDiMisura.dB };
-            var window = NuovoTabPlot?.Invoke(vista) ?? new MainPlotControl { DataContext = this };
-            var plot = new PlotVM(this, new ScottPlotMisura(window.MainPlot, window, misura.Document?.Id ?? string.Empty), ModulesEnum.NS3);
-            Plots[vista.Id] = plot;
-            Plot = plot;
-            vista.CurrentPlot = plot.ScottPlott;
             TabRisultati.AddVista(misura.Name, vista.Id, vista);
             AttivaTab(vista);
-            LoadMisura(misura, true, true);
+            CreaPlotVista(vista);
+            LoadMisura(misura, false, true);
             TabRisultati.SelectedMisuraChanged(vista);
         }
 
