@@ -167,6 +167,7 @@ namespace MiriLia.NsModules.ViewModel
             AttivaTab(vista);
             CreaPlotVista(vista);
             LoadMisura(misura, false, true);
+            TabRisultati.SetSorgentiDisponibili();
             TabRisultati.SelectedMisuraChanged(vista);
         }
 
@@ -181,7 +182,8 @@ namespace MiriLia.NsModules.ViewModel
             if (vista is NsVista nsVista)
             {
                 TabCursori.AggiornaCursori(nsVista);
-                TabRisultati.TabChanged(nsVista);
+                TabRisultati.SetSorgentiDisponibili();
+                TabRisultati.SelectedMisuraChanged(nsVista);
             }
             else
                 TabRisultati.ViewTabStatistiche(vista.CurrentPlot);
