@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using MiriLia.NsModules.Model;
@@ -19,7 +20,7 @@ namespace MiriLia.NsModules.View
 
         private void ListViste_Loaded(object sender, RoutedEventArgs e)
         {
-            foreach (var vista in ViewModel.ElementiSelected)
+            foreach (var vista in ViewModel.ElementiSelected.Where(v => v != null))
                 ListViste.SelectedItems.Add(vista);
         }
 
