@@ -83,18 +83,24 @@ namespace MiriLia.NsModules.ViewModel
             new RiassuntoSorgentiView(this, true).ShowDialog(Application.Current.MainWindow, this), _ => CurrentProject != null);
 
         /// <summary>
-        /// Draws the series: in a new view named nome (the first series waiting to be loaded in it), or
-        /// over the plot of the active view.
+        /// Draws the series: in a new view named nome (a new tab of the main window, with the first series
+        /// waiting to be loaded in it), or over the plot of the active view.
         /// </summary>
         public void MostraSerie(List<TimeHistory> serie, bool nuovaVista, string nome)
         {
             if (serie.Count == 0)
                 return;
             if (nuovaVista)
-                CreateAndAddNewVista(new NsVista { Id = Guid.NewGuid().ToString(), Name = nome }, serie[0], true);
+            {
+                var vista = new NsVista { Id = Guid.NewGuid().ToString(), Name = nome, Parent = CurrentProject };
+                var window = NuovoTabPlot?.Invoke(vista) ?? new MainPlotControl { DataContext = this };
+                vista.CurrentPlot = new ScottPlotMisura(window.MainPlot, window);
+                CreateAndAddNewVista(vista, serie[0], true);
+            }
+            var plot = VistaAttiva2?.CurrentPlot as IPlotter ?? Plot?.ScottPlott;
             var um = VistaAttiva?.UnitàDiMisura ?? Db.UnitàDiMisura.dB;
             for (int i = 0; i < serie.Count; i++)
-                Plot?.ScottPlott?.TimeHistory(serie[i], serie[i].Name, serie[i].Name, new List<Db.Cursor>(), serie[i].Period, um, clear: nuovaVista && i == 0);
+                plot?.TimeHistory(serie[i], serie[i].Name, serie[i].Name, new List<Db.Cursor>(), serie[i].Period, um, clear: nuovaVista && i == 0);
         }
     }
 }
