@@ -90,14 +90,14 @@ namespace MiriLia.NsModules.ViewModel
         {
             if (serie.Count == 0)
                 return;
+            var plot = VistaAttiva2?.CurrentPlot as IPlotter ?? Plot?.ScottPlott;
             if (nuovaVista)
             {
                 var vista = new NsVista { Id = Guid.NewGuid().ToString(), Name = nome, Parent = CurrentProject };
                 var window = NuovoTabPlot?.Invoke(vista) ?? new MainPlotControl { DataContext = this };
-                vista.CurrentPlot = new ScottPlotMisura(window.MainPlot, window);
+                vista.CurrentPlot = plot = new ScottPlotMisura(window.MainPlot, window);
                 CreateAndAddNewVista(vista, serie[0], true);
             }
-            var plot = VistaAttiva2?.CurrentPlot as IPlotter ?? Plot?.ScottPlott;
             var um = VistaAttiva?.UnitàDiMisura ?? Db.UnitàDiMisura.dB;
             for (int i = 0; i < serie.Count; i++)
                 plot?.TimeHistory(serie[i], serie[i].Name, serie[i].Name, new List<Db.Cursor>(), serie[i].Period, um, clear: nuovaVista && i == 0);
