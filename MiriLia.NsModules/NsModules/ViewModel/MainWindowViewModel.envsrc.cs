@@ -26,6 +26,8 @@ namespace MiriLia.NsModules.ViewModel
         /// <summary>The sources the active view shows, chosen in the SelectSourcesView dialog.</summary>
         public RelayCommand SelezionaSorgentiCommand => _selezionaSorgentiCommand ??= new RelayCommand(_ =>
         {
+            if (!(CurrentProject?.Sorgenti.Count > 0) || VistaAttiva == null)
+                return;
             var vm = new SelectSourcesVM(Sorgente, CurrentProject.Sorgenti, TabRisultati.SorgentiDisponibili, false);
             if (new SelectSourcesView(vm).ShowDialog(Application.Current.MainWindow, this) != true)
                 return;
@@ -33,11 +35,13 @@ namespace MiriLia.NsModules.ViewModel
             VistaAttiva.SorgentiAssociate.AddRange(vm.ElementiSelected.Select(s => s.Id));
             TabRisultati.SetSorgentiDisponibili();
             LoadSorgentiAssociate();
-        }, _ => CurrentProject?.Sorgenti.Count > 0 && VistaAttiva != null);
+        });
 
         /// <summary>A new source, named in the SelectSourcesView dialog, active whenever one of the sources chosen there is.</summary>
         public RelayCommand UnisciSorgentiCommand => _unisciSorgentiCommand ??= new RelayCommand(_ =>
         {
+            if (!(CurrentProject?.Sorgenti.Count > 1))
+                return;
             var vm = new SelectSourcesVM(Sorgente, CurrentProject.Sorgenti, TabRisultati.SorgentiDisponibili, true);
             if (new SelectSourcesView(vm).ShowDialog(Application.Current.MainWindow, this) != true)
                 return;
@@ -48,13 +52,15 @@ namespace MiriLia.NsModules.ViewModel
                 Intervalli = IntervalloDateTime.MergeIntervalli(vm.ElementiSelected.SelectMany(s => s.Sorgente.Intervalli).ToList(), [], false).ToList()
             };
             AggiungiSorgente(unita);
-        }, _ => CurrentProject?.Sorgenti.Count > 1);
+        });
 
         private RelayCommand _reportCommand;
 
         /// <summary>The project's report in a tab of the views (on a Word template when the parameter is "Template"): opened once, then made active.</summary>
         public RelayCommand ReportCommand => _reportCommand ??= new RelayCommand(p =>
         {
+            if (CurrentProject == null)
+                return;
             var tipo = "Template".Equals(p) ? TreeViewItemType.ReportTemplate : TreeViewItemType.ReportBasic;
             var vista = TabViste2.FirstOrDefault(v => v.VistaType == tipo);
             if (vista == null)
@@ -64,7 +70,7 @@ namespace MiriLia.NsModules.ViewModel
                 TabViste2.Add(vista);
             }
             VistaAttiva2 = vista;
-        }, _ => CurrentProject != null);
+        });
 
         /// <summary>Adds the source to the project open and to the sources of the results panel.</summary>
         public void AggiungiSorgente(Db.Sorgente sorgente)
@@ -76,11 +82,17 @@ namespace MiriLia.NsModules.ViewModel
 
         /// <summary>The summary of the levels of the project's sources.</summary>
         public RelayCommand RiassuntoSorgentiCommand => _riassuntoSorgentiCommand ??= new RelayCommand(_ =>
-            new RiassuntoSorgentiView(this, false).ShowDialog(Application.Current.MainWindow, this), _ => CurrentProject != null);
+            MostraRiassunto(false));
 
         /// <summary>The summary of the levels of the project's sources period by period.</summary>
         public RelayCommand RiassuntoSorgentiPerPeriodoCommand => _riassuntoSorgentiPerPeriodoCommand ??= new RelayCommand(_ =>
-            new RiassuntoSorgentiView(this, true).ShowDialog(Application.Current.MainWindow, this), _ => CurrentProject != null);
+            MostraRiassunto(true));
+
+        private void MostraRiassunto(bool perPeriodo)
+        {
+            if (CurrentProject != null)
+                new RiassuntoSorgentiView(this, perPeriodo).ShowDialog(Application.Current.MainWindow, this);
+        }
 
         /// <summary>
         /// Draws the series: in a new view named nome (a new tab of the main window, with the first series

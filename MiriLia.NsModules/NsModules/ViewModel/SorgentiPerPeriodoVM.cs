@@ -37,9 +37,9 @@ namespace MiriLia.NsModules.ViewModel
         public Action<Stream> GetExcelStreamFunc { get; set; }
 
         [JsonIgnore]
-        public RelayCommand TimeHistoryNewViewCommand => _timeHistoryNewViewCommand ??= new RelayCommand(_ => CreaTimeHistory(true), _ => Sorgenti.Count > 0);
+        public RelayCommand TimeHistoryNewViewCommand => _timeHistoryNewViewCommand ??= new RelayCommand(_ => CreaTimeHistory(true));
         [JsonIgnore]
-        public RelayCommand TimeHistoryActiveViewCommand => _timeHistoryActiveViewCommand ??= new RelayCommand(_ => CreaTimeHistory(false), _ => Sorgenti.Count > 0 && MainVM.VistaAttiva != null);
+        public RelayCommand TimeHistoryActiveViewCommand => _timeHistoryActiveViewCommand ??= new RelayCommand(_ => CreaTimeHistory(false));
 
         protected override List<LivelliSorgente> LivelliPredefiniti =>
             [.. base.LivelliPredefiniti, LivelliSorgente.Laeq, LivelliSorgente.MxAF, LivelliSorgente.MnAF];
@@ -56,6 +56,8 @@ namespace MiriLia.NsModules.ViewModel
         /// <summary>Each chosen level of each chosen source on each chosen parameter along the periods, drawn in a new view or the active one.</summary>
         private void CreaTimeHistory(bool nuovaVista)
         {
+            if (Sorgenti.Count == 0 || (!nuovaVista && MainVM.VistaAttiva2 == null))
+                return;
             var conf = ConfiguraTimeHistory?.Invoke(MainVM, this);
             if (conf == null)
                 return;
