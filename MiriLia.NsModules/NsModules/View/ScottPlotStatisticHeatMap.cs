@@ -78,7 +78,7 @@ namespace MiriLia.NsModules.View
                 if (c.Type == CursorType.V)
                     ViewVerticalCursor(true, c.Id, c.PositionX ?? minX + stepX * (c.Id + 1));
                 else
-                    ViewHorizontalCursor(true, c.Id, c.PositionY ?? (minY + _intensità.GetLength(0) / 2.0));
+                    ViewHorizontalCursor(true, c.Id, c.PositionY);
             }
         }
 
