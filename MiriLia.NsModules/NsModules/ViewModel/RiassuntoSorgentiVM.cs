@@ -28,7 +28,7 @@ namespace MiriLia.NsModules.ViewModel
             RiassuntoSorgentiVM salvato = perPeriodo ? forms.SorgentiPerPeriodo : forms.RiassuntoSorgenti;
             Ripristina(salvato);
             SorgentiDisponibili = mainVM.CurrentProject.Sorgenti.Where(s => !s.Sorgente.IsAudio && !s.Maschera).ToList();
-            MisureDisponibili = mainVM.CurrentProject.GetAllMisure(m => m.Metadata is not OctaveMeasureDoc)
+            MisureDisponibili = mainVM.CurrentProject.GetAllMisure(m => m.Metadata is not null and not OctaveMeasureDoc && m.MainTimeHistory != null)
                 .Select(m => new NsMisuraView(m.Id, m.Name) { Misura = m }).ToList();
             SorgentiSelezionate = new(SorgentiDisponibili.Where(s => salvato?.SorgentiSelezionateId?.Contains(s.Id) ?? true));
             MisureSelezionate = new(MisureDisponibili.Where(m => salvato?.MisureSelezionateId?.Contains(m.Id) ?? true));

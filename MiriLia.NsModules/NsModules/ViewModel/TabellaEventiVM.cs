@@ -19,7 +19,7 @@ namespace MiriLia.NsModules.ViewModel
         {
             MainVM = mainVM;
             Sorgente = sorgente;
-            Misure = mainVM.CurrentProject.GetAllMisure(m => m.Metadata is not OctaveMeasureDoc && m.MainTimeHistory?.Count > 0);
+            Misure = mainVM.CurrentProject.GetAllMisure(m => m.Metadata is not null and not OctaveMeasureDoc && m.MainTimeHistory != null);
             MisuraSelezionata = Misure.FirstOrDefault();
         }
 
@@ -81,10 +81,13 @@ namespace MiriLia.NsModules.ViewModel
         {
             if (_misuraSelezionata == null)
                 return;
+            // The samples of a measurement not shown yet are read first.
+            _misuraSelezionata.LoadTimeHistory();
             Sorgente.SetLivelliIntervalli(_misuraSelezionata);
             // The source's Leq over the whole measurement (the table's Leq column).
-            Analisi.AnalisiSorgenti.SetLivelli(new Interfaces.SetLivelliParameters(Sorgente.Sorgente, _misuraSelezionata.Metadata?.parameter, _misuraSelezionata.Id,
-                _misuraSelezionata.MainTimeHistory.Period, UnitàDiMisura.dB, [], null, null, false, null, _misuraSelezionata.MainTimeHistory, true));
+            if (_misuraSelezionata.MainTimeHistory.Count > 0)
+                Analisi.AnalisiSorgenti.SetLivelli(new Interfaces.SetLivelliParameters(Sorgente.Sorgente, _misuraSelezionata.Metadata?.parameter, _misuraSelezionata.Id,
+                    _misuraSelezionata.MainTimeHistory.Period, UnitàDiMisura.dB, [], null, null, false, null, _misuraSelezionata.MainTimeHistory, true));
             var normativa = Configurator.Instance.MainSettings2.NormativaInUso = MainVM.CurrentProject.Config.NormativaDiRiferimento ?? new Normativa();
             LaeqTRs = new ObservableCollection<NsLaeqTR>
             {
