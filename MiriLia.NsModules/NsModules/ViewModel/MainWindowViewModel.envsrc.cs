@@ -56,7 +56,7 @@ namespace MiriLia.NsModules.ViewModel
 
         private RelayCommand _reportCommand;
 
-        /// <summary>The project's report in a tab of the views (on a Word template when the parameter is "Template"): opened once, then made active.</summary>
+        /// <summary>The project's report in a tab of the views (on a Word template when the parameter is "Template"), with the report's toolbar: opened once, then made active.</summary>
         public RelayCommand ReportCommand => _reportCommand ??= new RelayCommand(p =>
         {
             if (CurrentProject == null)
@@ -67,6 +67,9 @@ namespace MiriLia.NsModules.ViewModel
             {
                 vista = tipo == TreeViewItemType.ReportTemplate ? new NsVistaReportTemplate() : new NsVistaReport();
                 (vista.Id, vista.Name, vista.Parent) = (Guid.NewGuid().ToString(), $"Report {CurrentProject.Name}", CurrentProject);
+                // The main window's new tab shows the report's toolbar (its export into a Word template) in place of a plot.
+                if (NuovoTabPlot?.Invoke(vista)?.Parent is System.Windows.Controls.ContentControl tab)
+                    tab.Content = new ToolbarReportControl { DataContext = this };
                 TabViste2.Add(vista);
             }
             VistaAttiva2 = vista;
@@ -107,7 +110,8 @@ namespace MiriLia.NsModules.ViewModel
             {
                 var vista = new NsVista { Id = Guid.NewGuid().ToString(), Name = nome, Parent = CurrentProject };
                 var window = NuovoTabPlot?.Invoke(vista) ?? new MainPlotControl { DataContext = this };
-                vista.CurrentPlot = plot = new ScottPlotMisura(window.MainPlot, window);
+                Plots[vista.Id] = Plot = new PlotVM(this, new ScottPlotMisura(window.MainPlot, window), Db.ModulesEnum.NS3);
+                vista.CurrentPlot = plot = Plot.ScottPlott;
                 CreateAndAddNewVista(vista, serie[0], true);
             }
             var um = VistaAttiva?.UnitàDiMisura ?? Db.UnitàDiMisura.dB;
