@@ -85,14 +85,9 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         {
             if (bp == null)
                 return;
-            if (Partitions.TryGetValue(bp.Id, out var analisi))
+            if (!Partitions.TryGetValue(bp.Id, out var analisi))
             {
-                if (sp != null && analisi.PosizioneSorgente?.Id != sp.Id)
-                    analisi.PosizioneSorgente = sp;
-            }
-            else
-            {
-                analisi = LoadPartitionView?.Invoke(bp, sp);
+                analisi = LoadPartitionView?.Invoke(bp, null);
                 if (analisi == null)
                     return;
                 Partitions[bp.Id] = analisi;
@@ -100,6 +95,10 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
             PartitionAttiva = analisi;
             AnalisiAttiva = analisi;
             ShowCursorsTab = true;
+            // The position is set once the analysis is the active one: its level and reverberation
+            // tables fill the plots and read the position of the active analysis.
+            if (sp != null && analisi.PosizioneSorgente?.Id != sp.Id)
+                analisi.PosizioneSorgente = sp;
         }
 
         /// <summary>Opens (or makes active) the analysis of an equipment.</summary>
