@@ -4,7 +4,6 @@ namespace MiriLia.Models.Analysis { }
 namespace MiriLia.Modules.Plotter.Interface { }
 namespace MiriLia.NsIsolation.Model.Analysis { }
 namespace MiriLia.NsIsolation.Model.Reports { }
-namespace MiriLia.NsIsolation.ViewModel.EquipmentIndexes { }
 namespace MiriLia.NsIsolation.ViewModel.EquipmentLevels { }
 namespace MiriLia.NsIsolation.ViewModel.ReverberationFile { }
 namespace MiriLia.NsModules.DataEngine { }
