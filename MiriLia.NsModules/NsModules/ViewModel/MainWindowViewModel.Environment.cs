@@ -47,6 +47,7 @@ namespace MiriLia.NsModules.ViewModel
             if (!ProjectVM.Projects.Contains(project))
                 ProjectVM.Projects.Add(project);
             CurrentProject = project;
+            TabRisultati.InitStatistiche(project);
         }
 
         /// <summary>Stores the current project as it is now.</summary>
@@ -84,10 +85,10 @@ namespace MiriLia.NsModules.ViewModel
             MisuraSelected = documento.Misure.FirstOrDefault(m => m.Id == misuraId) ?? MisuraSelected;
         }
 
-        private Misura _misuraMap;
+        private NsMisuraView _misuraMap;
 
         /// <summary>The measurement drawn on the map plot of the active view.</summary>
-        public Misura MisuraMap { get => _misuraMap; set { _misuraMap = value; OnPropertyChanged(nameof(MisuraMap)); } }
+        public NsMisuraView MisuraMap { get => _misuraMap; set { _misuraMap = value; OnPropertyChanged(nameof(MisuraMap)); } }
 
         /// <summary>The series waiting to be drawn in the view being opened.</summary>
         public List<TimeHistory> SerieDaCaricare { get; } = new List<TimeHistory>();
