@@ -145,6 +145,7 @@ namespace MiriLia.NsModules.ViewModel
             }
             TabRisultati.SelectedMisuraChanged();
         }, _ => UndoCommands.Count > 0);
+
         /// <summary>
         /// Opens a new analysis window of the measurement's project on misura (the tree's double click): its
         /// time history drawn in a new tab, the results panel showing the window.
@@ -190,6 +191,7 @@ namespace MiriLia.NsModules.ViewModel
             if (IsTableView)
                 PlotTable.SetTable(null);
         }
+
         private RelayCommand _proprietàStatisticaCommand;
 
         /// <summary>Asks the look (opacity, line weight) of the statistic drawn given (an NsStatisticaView) and redraws the statistics plot with it.</summary>
