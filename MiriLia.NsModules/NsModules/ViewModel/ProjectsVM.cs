@@ -66,6 +66,7 @@ namespace MiriLia.NsModules.ViewModel
                 if (_mainVM.CurrentProject != null)
                 {
                     _mainVM.SalvaProgetto();
+                    _mainVM.TabRisultati.RemoveProject(_mainVM.CurrentProject);
                     _mainVM.Projects.Remove(_mainVM.CurrentProject.Id);
                     Projects.Remove(_mainVM.CurrentProject);
                     _mainVM.CurrentProject = null;
