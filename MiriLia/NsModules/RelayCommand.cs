@@ -16,7 +16,12 @@ public class RelayCommand : ICommand
         _canExecute = canExecute;
     }
 
-    public event EventHandler CanExecuteChanged;
+    /// <summary>Raised when what the commands' predicates read may have changed (the WPF library forwards CommandManager.RequerySuggested here).</summary>
+    public static event EventHandler RequerySuggested;
+
+    public static void InvalidateRequerySuggested() => RequerySuggested?.Invoke(null, EventArgs.Empty);
+
+    public event EventHandler CanExecuteChanged { add => RequerySuggested += value; remove => RequerySuggested -= value; }
 
     public bool CanExecute(object parameter) => _canExecute == null || _canExecute(parameter);
 

@@ -10,6 +10,14 @@ namespace MiriLia.NsModules.ResourceDictionaries.ViewModel
     /// </summary>
     public class MainVMBase : ViewModelBase
     {
+        // CommandManager keeps its handlers weakly: this one lives as long as the program, so the commands are asked again after each input
+        private static readonly System.EventHandler _requery = (s, e) => RelayCommand.InvalidateRequerySuggested();
+
+        static MainVMBase()
+        {
+            System.Windows.Input.CommandManager.RequerySuggested += _requery;
+        }
+
         /// <summary>The signed-in user and what the licence grants.</summary>
         public NsLicense License { get; set; } = new NsLicense();
 
