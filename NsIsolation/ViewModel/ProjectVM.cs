@@ -62,8 +62,9 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         {
             SelectedElement = element;
             SelectionChanged?.Invoke(element as IBuildingElement);
-            // A unit is shown in the tree by its ApartmentTree.
-            if (open)
+            // A unit is shown in the tree by its ApartmentTree. The building wizard shows its building
+            // in these projects too: its elements open no pane.
+            if (open && CurrentProject == _mainVM.CurrentProject)
                 _mainVM.ApriElemento(element is ApartmentTree unit ? unit.Internal : element);
         }
 
