@@ -135,10 +135,9 @@ public interface IStatisticsAnalysis
     AnalisiStatisticaResult ProbabilitàCumulativa(AnalisiStatisticaResult dp, Sorgente s, string documentId);
     AnalisiStatisticaResult CalcoloPercentili(StatisticParameters pars, AnalisiStatisticaResult pc, Sorgente s, string documentId);
     double SingoloPercentile(decimal classRange, double level, double[] values);
+    double DensitàProbabilità(AnalisiStatisticaResult distribuzione, Intervallo<double> range);
     double[] CalcolaPercentiliPerBanda(StatisticParameters par, OctaveMeasureDoc omd, TimeHistory thLoaded, Sorgente s, double banda, string docId, UnitàDiMisura um);
     AnalisiStatisticaResult SpectralStatisticPerPeriod(StatisticParameters par, Sorgente s, string analisiName, string docId, OctaveMeasureDoc omd, UnitàDiMisura um);
-
-    double DensitàProbabilità(AnalisiStatisticaResult distribuzione, Intervallo<double> range);
 }
 
 public interface ILden
