@@ -26,5 +26,12 @@ namespace MiriLia.NsModules.View
             else
                 base.Refresh();
         }
+
+        /// <summary>The band picked by the horizontal cursor becomes the profile's, and the profile is drawn again.</summary>
+        protected override void HLineDragged(int key)
+        {
+            base.HLineDragged(key);
+            _mainVM?.ComandiGrafici.OnPropertyChanged("FrequencySelected");
+        }
     }
 }
