@@ -341,9 +341,8 @@ namespace MiriLia.NsModules.NsIsolation.View
         var mi = sender as RadMenuItem;
         if (mi != null)
         {
-            // The measurement comes from the menu item's DataContext, not from the stored
-            // right-clicked item.
-            var clickItem = mi.DataContext as OctaveMeasureDoc;
+            // The measurement is the right-clicked item (the menu shares the tree's DataContext).
+            var clickItem = _clickedTreeViewItem?.DataContext as OctaveMeasureDoc;
             if (clickItem != null)
             {
                 DlgProprietàMisura(clickItem);
