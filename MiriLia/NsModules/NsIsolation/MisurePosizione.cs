@@ -1,5 +1,6 @@
 using MiriLia.NsModules.Db;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using MiriLia.NsUtility;
 using Newtonsoft.Json;
 
@@ -10,7 +11,7 @@ namespace MiriLia.NsModules.NsIsolation;
 /// at a source position.
 /// </summary>
 [JsonObject(IsReference = true)]
-public class MisurePosizione : IBuildingElement
+public class MisurePosizione : IBuildingElement, INotifyPropertyChanged
 {
     public MisurePosizione()
     {
@@ -25,8 +26,15 @@ public class MisurePosizione : IBuildingElement
     public SourcePosition Position { get; set; }
     public MeasureType MeasureType { get; set; }
     public List<OctaveMeasureDoc> Misure { get; set; } = new();
+    /// <summary>
+    /// The measurements as the building tree shows them: a copy of Misure, made at the first reading
+    /// (also for a position read back from storage) and again by AllineaMisure2, which the tree is told of.
+    /// </summary>
     [JsonIgnore]
-    public ObservableCollection<OctaveMeasureDoc> Misure2 { get; set; } = new();
+    public ObservableCollection<OctaveMeasureDoc> Misure2 { get => _misure2 ??= new(Misure); set { _misure2 = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Misure2))); } }
+    private ObservableCollection<OctaveMeasureDoc> _misure2;
+
+    public event PropertyChangedEventHandler PropertyChanged;
     public bool IsHidden { get; set; }
     /// <summary>Sessions assigned to the position whose parsing is deferred, by session id.</summary>
     [JsonIgnore]
