@@ -43,7 +43,10 @@ public class Configurator
         [74.3, 65.0, 56.3, 48.4, 41.7, 35.5, 29.8, 25.1, 20.7, 16.8, 13.8, 11.2, 8.9, 7.2, 6.0, 5.0, 4.4, 4.2, 3.7, 2.6, 1.0, -1.2, -3.6, -3.9, -1.1, 6.6, 15.3, 16.4, 11.6],
         [0.00561, 0.00527, 0.00481, 0.00404, 0.00383, 0.00286, 0.00259, 0.00257, 0.00256, 0.00255, 0.00254, 0.00248, 0.00229, 0.00201, 0.00162, 0.00111, 0.00052, 0, -0.00039, -0.00067, -0.00092, -0.00105, -0.00104, -0.00088, -0.00055, 0, 0.00089, 0.00211, 0.00488]);
 
-    /// <summary>The parameters of the ISO 226:2023 formulas by third-octave band (exponent αf, magnitude Lu, hearing threshold Tf).</summary>
+    /// <summary>
+    /// The parameters of the ISO 226:2023 formulas by third-octave band (exponent αf, magnitude Lu, hearing threshold Tf).
+    /// Unchecked: at 1 kHz the 2023 formula's term 10^0.072 stands for Tf = 2.4 dB, so with Tf = 0.8 dB here a 40 dB tone reads 40.11 phon.
+    /// </summary>
     public Dictionary<double, Interfaces.LpParameters> LpParameters2023 { get; set; } = Tabella226(
         [20, 25, 31.5, 40, 50, 63, 80, 100, 125, 160, 200, 250, 315, 400, 500, 630, 800, 1000, 1250, 1600, 2000, 2500, 3150, 4000, 5000, 6300, 8000, 10000, 12500],
         [0.635, 0.602, 0.569, 0.537, 0.509, 0.482, 0.456, 0.433, 0.412, 0.391, 0.373, 0.357, 0.343, 0.330, 0.320, 0.311, 0.303, 0.300, 0.295, 0.292, 0.290, 0.290, 0.289, 0.289, 0.289, 0.293, 0.303, 0.323, 0.354],
