@@ -17,7 +17,7 @@ namespace MiriLia.NsModules.ViewModel
         private ProjectsVM _projectVM;
         private bool _isLicensed;
 
-        /// <summary>True while the licence grants the environment module.</summary>
+        /// <summary>True while the licence grants the program's module (building insulation for NsIsolation, else environment).</summary>
         public bool IsLicensed { get => _isLicensed; private set { _isLicensed = value; OnPropertyChanged("IsLicensed"); } }
 
         /// <summary>Checks the licence now and then every minute until StopLicenseTick.</summary>
@@ -139,7 +139,7 @@ namespace MiriLia.NsModules.ViewModel
 
         private void CheckLicense()
         {
-            IsLicensed = License.EnsAttivo(DateTime.Now);
+            IsLicensed = Module == ModulesEnum.NS_ISOLATION ? License.SisAttivo(DateTime.Now) : License.EnsAttivo(DateTime.Now);
             if (!IsLicensed)
                 ShowInfo(ResourceDictionaries.Utility.LoadString("LicenzaNonValida"));
         }

@@ -44,6 +44,10 @@ namespace MiriLia.NsModules.Licenze
         /// <summary>True while the licence grants the environment module (NS-ENS) and it has not expired at now.</summary>
         public bool EnsAttivo(DateTime now) =>
             License.EnabledModules.Ens && (License.EnabledModules.EnsExpiration == DateTime.MinValue || now < License.EnabledModules.EnsExpiration);
+
+        /// <summary>True while the licence grants the building insulation module and it has not expired at now.</summary>
+        public bool SisAttivo(DateTime now) =>
+            License.EnabledModules.Sis && (License.EnabledModules.Ns3Expiration == DateTime.MinValue || now < License.EnabledModules.Ns3Expiration);
     }
 
     public class License
