@@ -9,6 +9,13 @@ public static class DateTimeExtensions
     /// <summary>The instant rounded to the nearest whole second.</summary>
     public static DateTime RoundToSecond(this DateTime istante) =>
         new DateTime((istante.Ticks + TimeSpan.TicksPerSecond / 2) / TimeSpan.TicksPerSecond * TimeSpan.TicksPerSecond, istante.Kind);
+
+    /// <summary>The instant rounded to the nearest multiple of periodo milliseconds (as it is when periodo is not positive).</summary>
+    public static DateTime RoundToMilliSecond(this DateTime istante, double periodo)
+    {
+        var passo = (long)(periodo * TimeSpan.TicksPerMillisecond);
+        return passo <= 0 ? istante : new DateTime((istante.Ticks + passo / 2) / passo * passo, istante.Kind);
+    }
 }
 
 public static class Facility

@@ -241,5 +241,30 @@ namespace MiriLia.NsUtility
                 Values = copiaValori ? Values.Select(v => (double[])v?.Clone()).ToArray() : Values
             };
         }
-    }
+
+        /// <summary>
+        /// The spectra as colour-map intensities: for each group of numeroBande values of the records, one
+        /// band × record matrix with the highest band in row 0; range takes the lowest and highest value.
+        /// </summary>
+        public List<double[,]> RuotaIntensità(int numeroBande, Intervallo<double> range)
+        {
+            var matrici = new List<double[,]>();
+            var gruppi = Count == 0 || numeroBande <= 0 ? 0 : Values[0].Length / numeroBande;
+            for (int g = 0; g < gruppi; g++)
+            {
+                var matrice = new double[numeroBande, Count];
+                for (int t = 0; t < Count; t++)
+                    for (int b = 0; b < numeroBande; b++)
+                        matrice[numeroBande - 1 - b, t] = Values[t][g * numeroBande + b];
+                matrici.Add(matrice);
+            }
+            var valori = matrici.SelectMany(m => m.Cast<double>()).ToList();
+            if (valori.Count > 0)
+            {
+                range.Start = valori.Min();
+                range.End = valori.Max();
+            }
+            return matrici;
+        }
+}
 }

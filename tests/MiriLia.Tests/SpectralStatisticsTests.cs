@@ -30,4 +30,19 @@ public class SpectralStatisticsTests
         Assert.Equal([42.5, 40.2], analisi.SpectralStatistics.SpectralEntries[0]);
         Assert.Equal([54.0, 50.0], analisi.SpectralStatistics.SpectralEntries[1]);
     }
+
+    [Fact]
+    public void Spectra_per_period_as_a_band_by_period_heat_map()
+    {
+        var t0 = new DateTime(2026, 1, 1, 10, 0, 0);
+        // Two periods of a two-band spectrum (500 Hz, 1 kHz).
+        var th = new TimeHistory { Timestamps = [t0, t0.AddHours(1)], Values = [[40, 50], [42, 55]], Period = 3600000 };
+        var range = new Intervallo<double>();
+
+        var matrici = th.RuotaIntensità(2, range);
+
+        // Row 0 is the highest band, one column per period; the range spans the lowest and highest level.
+        Assert.Equal(new double[,] { { 50, 55 }, { 40, 42 } }, Assert.Single(matrici));
+        Assert.Equal((40.0, 55.0), (range.Start, range.End));
+    }
 }

@@ -199,7 +199,7 @@ namespace MiriLia.NsModules.View
             {
                 var line = PlotCtl.AddVerticalLine(GetVCursorDefPositionX(objInitialPosition), color ?? Color.Black);
                 var cursor = new NsVerticalLine(line, id, this) { DragEnabled = enableDrag, PositionLabel = true };
-                line.Dragged += (s, e) => VLineDragged(id);
+                line.Dragged += (s, e) => VLineDraggedDopoRitardo(id);
                 VerticalCursors.Add(id, cursor);
             }
             Control.Render(false);

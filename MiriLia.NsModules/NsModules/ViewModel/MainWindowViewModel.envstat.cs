@@ -30,10 +30,14 @@ namespace MiriLia.NsModules.ViewModel
         private ScottPlotStatistic NuovoPlotStatistica(MainPlotControl window, List<AnalisiStatisticaResult> statistiche, ConfAnalisiStatisticaVM.ConfStatisticaType tipo)
         {
             var docId = statistiche.FirstOrDefault()?.DocumentId ?? string.Empty;
+            // The spectra per period open on the first percentile asked for.
+            if (tipo == ConfAnalisiStatisticaVM.ConfStatisticaType.ProfiloSpectral)
+                ComandiGrafici.PercentilePerPeriodoSelected = statistiche.FirstOrDefault()?.Parameters?.Percentili.FirstOrDefault();
             return tipo switch
             {
                 ConfAnalisiStatisticaVM.ConfStatisticaType.ProfiloTemporale => new ScottPlotStatisticHeatMap(window.MainPlot, window, statistiche, docId),
                 ConfAnalisiStatisticaVM.ConfStatisticaType.Spectral => new ScottPlotStatisticSpectral(window.MainPlot, window, statistiche[0], docId),
+                ConfAnalisiStatisticaVM.ConfStatisticaType.ProfiloSpectral => new ScottPlotStatisticHeatMapSpectral(window.MainPlot, window, statistiche, docId),
                 _ => new ScottPlotStatisticDistribution(window.MainPlot, window, statistiche, docId)
             };
         }

@@ -27,6 +27,22 @@ public enum StatisticType
 /// <summary>Settings of a statistical analysis of the levels.</summary>
 public class StatisticParameters
 {
+    public StatisticParameters()
+    {
+    }
+
+    /// <summary>A copy of the settings of src (with copies of its lists).</summary>
+    public StatisticParameters(StatisticParameters src)
+    {
+        ClassRange = src.ClassRange;
+        TimeHistories = [.. src.TimeHistories];
+        TimeRange = src.TimeRange;
+        Percentili = [.. src.Percentili];
+        Maschere = [.. src.Maschere];
+        Bande = [.. src.Bande];
+        IdMisura = src.IdMisura;
+    }
+
     /// <summary>Width of the level classes in dB.</summary>
     public decimal ClassRange { get; set; }
     public List<TimeHistory> TimeHistories { get; set; } = new();
