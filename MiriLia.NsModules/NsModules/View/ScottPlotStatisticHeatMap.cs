@@ -9,7 +9,7 @@ namespace MiriLia.NsModules.View
 {
     /// <summary>
     /// Heat map of a statistic per time slot (TimeEntries: the slots covered, the level range and the
-    /// class × slot matrix, highest class in row 0): one column per slot of Parameters.TimeRange, one row
+    /// class × slot matrix, row 0 drawn on top): one column per slot of Parameters.TimeRange, one row
     /// per class. Vertical cursors stand on slots, horizontal ones on classes.
     /// </summary>
     public class ScottPlotStatisticHeatMap : ScottPlotStatistic
@@ -42,7 +42,7 @@ namespace MiriLia.NsModules.View
                 colorbar.MinValue = _intensità.Cast<double>().DefaultIfEmpty(0).Min();
                 colorbar.MaxValue = _intensità.Cast<double>().DefaultIfEmpty(0).Max();
 
-                // Rows run from the top (the highest class) down, so row r from the bottom is class min + r × width.
+                // Rows run from the top down (the engine puts the highest class on top), so row r from the bottom is class min + r × width.
                 var righe = _intensità.GetLength(0);
                 PlotCtl.SetAxisLimits(_minX, _maxX, 0, righe);
                 PlotCtl.SetOuterViewLimits(_minX, _maxX, 0, righe);
@@ -118,6 +118,13 @@ namespace MiriLia.NsModules.View
             return punti;
         }
 
-        private string Classe(int rigaDalBasso) => $"{_minY + rigaDalBasso * (double)(_statistica?.ClassRange ?? 0):N1}";
+        /// <summary>The class of a row counted from the bottom: its label when the statistic has one per row.</summary>
+        private string Classe(int rigaDalBasso)
+        {
+            var righe = _intensità.GetLength(0);
+            return _statistica?.Labels?.Count == righe
+                ? _statistica.Labels[righe - 1 - rigaDalBasso]
+                : $"{_minY + rigaDalBasso * (double)(_statistica?.ClassRange ?? 0):N1}";
+        }
     }
 }

@@ -23,6 +23,25 @@ namespace MiriLia.NsModules.ViewModel
                 MostraAnalisiStatistica(vm.Calcola());
         }, _ => CurrentProject != null);
 
+        private RelayCommand _statisticheNelTempoCommand;
+
+        /// <summary>
+        /// The level statistics in time of the selected statistics measurement (View menu): their table
+        /// (StatisticsTimeTableVM) and their heat map in a statistics tab.
+        /// </summary>
+        public RelayCommand StatisticheNelTempoCommand => _statisticheNelTempoCommand ??= new RelayCommand(_ =>
+        {
+            var misura = MisuraSelected;
+            var tabella = new MiriLia.NsEnvironment.ViewModel.StatisticsTimeTableVM(this, misura.Document, misura.Name);
+            MostraAnalisi(new Telerik.Windows.Controls.RadGridView { DataContext = tabella, ItemsSource = tabella.Eventi });
+            var mappa = Model.NsStatistics.ToAnalisiStatisticaResult(tabella.Eventi.OfType<Model.NsStatistics>().ToList(), misura);
+            if (mappa != null)
+            {
+                TabStatistica([mappa], CurrentProject, ConfAnalisiStatisticaVM.ConfStatisticaType.ProfiloTemporale);
+                TabRisultati.ComandiAnalisi.PlotTabstatistiche([mappa]);
+            }
+        }, _ => MisuraSelected?.Metadata is StatisticsTimeMeasureDoc && MisuraSelected.Document != null && CurrentProject != null);
+
         /// <summary>The statistics that the active statistics tab shows, null when the active tab is not one.</summary>
         public Model.NsVistaStatistica VistaStatAttiva => VistaAttiva2 as Model.NsVistaStatistica;
 

@@ -41,6 +41,9 @@ public class StatisticParameters
         Maschere = [.. src.Maschere];
         Bande = [.. src.Bande];
         IdMisura = src.IdMisura;
+        NomeMisura = src.NomeMisura;
+        Sorgenti = [.. src.Sorgenti];
+        SorgentiId = [.. src.SorgentiId];
     }
 
     /// <summary>Width of the level classes in dB.</summary>
@@ -54,6 +57,10 @@ public class StatisticParameters
     public List<double> Bande { get; set; } = new();
     /// <summary>Id of the measurement the analysis was run on.</summary>
     public string IdMisura { get; set; }
+    public string NomeMisura { get; set; }
+    /// <summary>The sources the analysis covers, and their ids.</summary>
+    public List<Sorgente> Sorgenti { get; set; } = new();
+    public List<string> SorgentiId { get; set; } = new();
 }
 
 /// <summary>Result of a statistical analysis: class values (or percentiles) with their plot settings.</summary>
@@ -101,6 +108,8 @@ public class AnalisiStatisticaResult
     public bool HasTimeScale => TimeEntries.Item1 != null;
     /// <summary>Spectral statistics: the value of each percentile of Parameters.Percentili, one row per band of Bande.</summary>
     public double[][] SpectralEntries { get; set; }
+    /// <summary>Heat map: the label of each class (row of TimeEntries), when the classes come with one.</summary>
+    public List<string> Labels { get; set; }
 }
 
 public class CursorBase
