@@ -98,7 +98,7 @@ namespace MiriLia.NsModules.ViewModel
                 Parent = project,
             };
             var window = NuovoTabPlot?.Invoke(vista) ?? new MainPlotControl { DataContext = this };
-            vista.CurrentPlot = NuovoPlotStatistica(window, statistiche, statisticaType);
+            vista.CurrentPlot = NuovoPlotStatistica(vista, window, statistiche, statisticaType);
             TabViste2.Add(vista);
             VistaAttiva2 = vista;
         }

@@ -45,7 +45,26 @@ namespace MiriLia.NsModules.ViewModel
         /// <summary>The statistics that the active statistics tab shows, null when the active tab is not one.</summary>
         public Model.NsVistaStatistica VistaStatAttiva => VistaAttiva2 as Model.NsVistaStatistica;
 
-        /// <summary>The plot of a statistics tab for the layout tipo asks for.</summary>
+        /// <summary>
+        /// The plot of the statistics tab vista for the layout tipo asks for; a tab of percentiles gets their table
+        /// (Plots[vista.Id].PercentiliVM, which PercentiliControl shows).
+        /// </summary>
+        private ScottPlotStatistic NuovoPlotStatistica(Model.NsVistaStatistica vista, MainPlotControl window, List<AnalisiStatisticaResult> statistiche, ConfAnalisiStatisticaVM.ConfStatisticaType tipo)
+        {
+            var plot = NuovoPlotStatistica(window, statistiche, tipo);
+            var percentili = statistiche.FirstOrDefault(s => s.Type == StatisticType.Percentili);
+            if (percentili != null)
+                Plots[vista.Id] = new PlotVM(this, plot, Module)
+                {
+                    PercentiliVM = new PercentiliGridVM(this)
+                    {
+                        Statistica = percentili,
+                        Percentili = new(percentili.Percentili.Select(p => new PercentiliView { Level = p.Key, Value = p.Value, IdStatistica = percentili.Id }))
+                    }
+                };
+            return plot;
+        }
+
         private ScottPlotStatistic NuovoPlotStatistica(MainPlotControl window, List<AnalisiStatisticaResult> statistiche, ConfAnalisiStatisticaVM.ConfStatisticaType tipo)
         {
             var docId = statistiche.FirstOrDefault()?.DocumentId ?? string.Empty;

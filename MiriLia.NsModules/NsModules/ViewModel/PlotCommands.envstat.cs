@@ -2,9 +2,13 @@ namespace MiriLia.NsModules.ViewModel
 {
     public partial class PlotCommands
     {
-        /// <summary>The detail panes of a plot show while the active tab is a heat map of spectral statistics per period.</summary>
+        /// <summary>
+        /// The details of a statistics plot show while the active tab is a heat map of spectral statistics per period
+        /// (its percentile, the spectrum and the band under the cursors) or has percentiles (their table).
+        /// </summary>
         public System.Windows.Visibility DistribuzioneDettaglioVisibility =>
-            _mainVM.TagTabAttiva is View.ScottPlotStatisticHeatMapSpectral ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+            _mainVM.TagTabAttiva is View.ScottPlotStatisticHeatMapSpectral || (_mainVM.VistaAttiva2 != null && _mainVM.Plots.ContainsKey(_mainVM.VistaAttiva2.Id))
+                ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
 
         private double? _percentilePerPeriodoSelected;
 
