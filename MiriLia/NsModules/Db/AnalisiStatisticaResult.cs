@@ -17,10 +17,10 @@ public enum StatisticType
     ProbabilityDensityFunction,
     DESCRITTIVA_SPETTRALE,
     Heatmap,
-    Percentile,
     SPECTRAL,
-    // The results panel names the engine's spectral statistics per period and per band so.
+    // The results panel and the statistics views name the engine's spectral statistics per period and per band so.
     CurvePerPeriod = PercentiliBandaTemporale,
+    Percentile = PercentiliBandaTemporale,
     Spectrum = DESCRITTIVA_SPETTRALE,
 }
 
