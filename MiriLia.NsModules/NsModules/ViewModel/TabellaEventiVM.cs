@@ -19,7 +19,7 @@ namespace MiriLia.NsModules.ViewModel
         {
             MainVM = mainVM;
             Sorgente = sorgente;
-            Misure = mainVM.CurrentProject.GetAllMisure(m => m.Metadata is not OctaveMeasureDoc && m.MainTimeHistory?.Count > 0);
+            Misure = mainVM.CurrentProject.GetAllMisure(m => m.Metadata is not null and not OctaveMeasureDoc && m.MainTimeHistory != null);
             MisuraSelezionata = Misure.FirstOrDefault();
         }
 
@@ -57,15 +57,37 @@ namespace MiriLia.NsModules.ViewModel
         public void InitSorgenti(IntervalloSorgente intervallo) =>
             SorgentiEvento = MainVM.CurrentProject.Sorgenti.Where(s => s.Id != Sorgente.Id).ToList();
 
+        private RelayCommand _separaEventoCommand;
+
+        /// <summary>
+        /// The event given (an IntervalloSorgente) taken out of the source into a new source, named in the
+        /// SeparaSorgenteView dialog (with the source's description and settings when linked to it).
+        /// </summary>
+        public RelayCommand SeparaEventoCommand => _separaEventoCommand ??= new RelayCommand(p =>
+        {
+            var evento = (IntervalloSorgente)p;
+            var vm = new SeparaSorgenteVM(MainVM, $"{Sorgente.Name} 2");
+            if (new View.SeparaSorgenteView(vm).ShowDialog(System.Windows.Application.Current.MainWindow, MainVM) != true)
+                return;
+            var nuova = vm.CollegaToOriginale ? new Sorgente(Sorgente.Sorgente) : new Sorgente();
+            (nuova.Id, nuova.Name, nuova.Intervalli) = (Guid.NewGuid().ToString(), vm.NuovoNome, [evento.Internal]);
+            Sorgente.Sorgente.Intervalli.Remove(evento.Internal);
+            MainVM.AggiungiSorgente(nuova);
+            Calcola();
+        }, p => p is IntervalloSorgente);
+
         /// <summary>The levels of each event on the chosen parameter and the LAeq,TR per day and slot.</summary>
         private void Calcola()
         {
             if (_misuraSelezionata == null)
                 return;
+            // The samples of a measurement not shown yet are read first.
+            _misuraSelezionata.LoadTimeHistory();
             Sorgente.SetLivelliIntervalli(_misuraSelezionata);
             // The source's Leq over the whole measurement (the table's Leq column).
-            Analisi.AnalisiSorgenti.SetLivelli(new Interfaces.SetLivelliParameters(Sorgente.Sorgente, _misuraSelezionata.Metadata?.parameter, _misuraSelezionata.Id,
-                _misuraSelezionata.MainTimeHistory.Period, UnitàDiMisura.dB, [], null, null, false, null, _misuraSelezionata.MainTimeHistory, true));
+            if (_misuraSelezionata.MainTimeHistory.Count > 0)
+                Analisi.AnalisiSorgenti.SetLivelli(new Interfaces.SetLivelliParameters(Sorgente.Sorgente, _misuraSelezionata.Metadata?.parameter, _misuraSelezionata.Id,
+                    _misuraSelezionata.MainTimeHistory.Period, UnitàDiMisura.dB, [], null, null, false, null, _misuraSelezionata.MainTimeHistory, true));
             var normativa = Configurator.Instance.MainSettings2.NormativaInUso = MainVM.CurrentProject.Config.NormativaDiRiferimento ?? new Normativa();
             LaeqTRs = new ObservableCollection<NsLaeqTR>
             {
