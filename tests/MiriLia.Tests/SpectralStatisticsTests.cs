@@ -5,6 +5,7 @@ using MiriLia.NsUtility;
 namespace MiriLia.Tests;
 
 /// <summary>The spectral statistics that the statistics settings run (CalcoloAnalisiStatistica over Analisi.AnalisiStatistiche).</summary>
+[Collection("TimeSerie.DatabaseFolder")]
 public class SpectralStatisticsTests
 {
     [Fact]
@@ -44,5 +45,32 @@ public class SpectralStatisticsTests
         // Row 0 is the highest band, one column per period; the range spans the lowest and highest level.
         Assert.Equal(new double[,] { { 50, 55 }, { 40, 42 } }, Assert.Single(matrici));
         Assert.Equal((40.0, 55.0), (range.Start, range.End));
+    }
+
+    [Fact]
+    public void Percentiles_of_each_band_in_each_period_of_the_stored_spectra()
+    {
+        Analisi.LoadModules();
+        var t0 = new DateTime(2026, 1, 1, 10, 0, 0);
+        // Four 1 s spectra of two bands, stamped at the end of each second.
+        double[][] spettri = [[40, 60], [44, 61], [50, 70], [52, 75]];
+        TimeSerie.DatabaseFolder = Path.Combine(Path.GetTempPath(), "MiriLiaTests", Guid.NewGuid().ToString());
+        using (var session = TimeSerie.OpenSession())
+        {
+            for (int i = 0; i < spettri.Length; i++)
+                session.TimeSeriesFor("doc", "Spettro").Append(t0.AddSeconds(i + 1), spettri[i]);
+            session.SaveChanges();
+        }
+        var s = new Sorgente { Name = "S", Intervalli = [new IntervalloDateTime(t0, t0.AddSeconds(4))] };
+        var pars = new StatisticParameters { ClassRange = 1m, Percentili = [10, 90], TimeRange = TimeSpan.FromSeconds(2) };
+        var omd = new OctaveMeasureDoc { Id = "doc", name = "Spettro", period = 1000, bands = [500, 1000] };
+
+        var periodi = CalcoloAnalisiStatistica.SpettraleNelTempo("A", pars, s, "doc", omd).SpectralStatistics.SpectralAnalysisPerPeriod;
+
+        // Two periods of 2 s with n = 2 samples each: L10 is the sample at index trunc(3 × 90/100) = 2 → 1, the higher,
+        // L90 the one at trunc(3 × 10/100) = 0, the lower; each period is stamped at its end.
+        Assert.Equal([t0.AddSeconds(2), t0.AddSeconds(4)], periodi[0].Timestamps);
+        Assert.Equal([[44.0, 61.0], [52.0, 75.0]], periodi[0].Values);
+        Assert.Equal([[40.0, 60.0], [50.0, 70.0]], periodi[1].Values);
     }
 }
