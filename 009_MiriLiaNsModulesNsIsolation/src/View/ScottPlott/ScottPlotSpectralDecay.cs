@@ -118,8 +118,8 @@ namespace MiriLia.NsModules.NsIsolation.View.ScottPlott
             switch (type)
             {
                 case LevelsPlotEnum.ReverberationGlobals:
-                    if (_spettri.ContainsKey(SpectreValue.GetDetailId(type.ToString(), null)))
-                        label = _spettri[SpectreValue.GetDetailId(type.ToString(), null)].Label;
+                    if (_spectreValues.LastOrDefault(v => v.Type == type)?.Id is string globalsId && _spettri.ContainsKey(globalsId))
+                        label = _spettri[globalsId].Label;
                     break;
                 case LevelsPlotEnum.ReverberationAverage:
                     if (dinamica != null && _spettri.ContainsKey(dinamica))
