@@ -174,7 +174,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
                     ApriRevisione(unit);
                     break;
                 case OctaveMeasureDoc omd:
-                    LoadMeasurementView?.Invoke(omd, null);
+                    LoadMeasurementView?.Invoke(omd, SpettroMisura(omd));
                     break;
             }
         }
