@@ -32,7 +32,7 @@ namespace MiriLia.NsModules.View
 
         /// <summary>
         /// Draws the spectra of th (the bands of omd) and places the cursors among cursori that
-        /// are plot cursors.
+        /// are plot cursors (or the cursor tab's cursors of plot cursors).
         /// </summary>
         public void PlotSpectralHeatMap(TimeHistory th, IEnumerable<object> cursori, OctaveMeasureDoc omd)
         {
@@ -64,7 +64,7 @@ namespace MiriLia.NsModules.View
             PlotCtl.YAxis.ManualTickPositions(_bande.Select((b, i) => i + 0.5).ToArray(), SpectralVMBase.GetLabelView(_bande.Select(b => b.ToString()).ToArray(), nb < 32).ToArray());
             PlotCtl.XAxis.TickLabelFormat(x => DateTime.FromOADate(x + _origineX).ToString("HH:mm:ss"));
             DefaultAxisLimit2(_unitàDiMisura);
-            foreach (var c in cursori?.OfType<Cursor>() ?? Enumerable.Empty<Cursor>())
+            foreach (var c in cursori?.Select(o => o is Model.NsCursor n ? n.Internal : o).OfType<Cursor>() ?? Enumerable.Empty<Cursor>())
                 AddCursor(c);
             Control.Render(false);
         }
