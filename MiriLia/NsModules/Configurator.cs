@@ -45,13 +45,13 @@ public class Configurator
 
     /// <summary>
     /// The parameters of the ISO 226:2023 formulas by third-octave band (exponent αf, magnitude Lu, hearing threshold Tf).
-    /// Unchecked: at 1 kHz the 2023 formula's term 10^0.072 stands for Tf = 2.4 dB, so with Tf = 0.8 dB here a 40 dB tone reads 40.11 phon.
+    /// At 1 kHz Tf = 2.4 dB, as the formula's term 10^0.072 = 10^(0.3·2.4/10) takes it, so N dB there reads N phon.
     /// </summary>
     public Dictionary<double, Interfaces.LpParameters> LpParameters2023 { get; set; } = Tabella226(
         [20, 25, 31.5, 40, 50, 63, 80, 100, 125, 160, 200, 250, 315, 400, 500, 630, 800, 1000, 1250, 1600, 2000, 2500, 3150, 4000, 5000, 6300, 8000, 10000, 12500],
         [0.635, 0.602, 0.569, 0.537, 0.509, 0.482, 0.456, 0.433, 0.412, 0.391, 0.373, 0.357, 0.343, 0.330, 0.320, 0.311, 0.303, 0.300, 0.295, 0.292, 0.290, 0.290, 0.289, 0.289, 0.289, 0.293, 0.303, 0.323, 0.354],
         [-31.5, -27.2, -23.1, -19.3, -16.1, -13.1, -10.4, -8.2, -6.3, -4.6, -3.2, -2.1, -1.2, -0.5, 0.0, 0.4, 0.5, 0.0, -2.7, -4.2, -1.2, 1.4, 2.3, 1.0, -2.3, -7.2, -11.2, -10.9, -3.5],
-        [78.1, 68.7, 59.5, 51.1, 44.0, 37.5, 31.5, 26.5, 22.1, 17.9, 14.4, 11.4, 8.4, 5.8, 3.8, 2.1, 1.0, 0.8, 1.9, 0.5, -1.5, -3.1, -4.0, -3.8, -1.8, 2.5, 6.8, 8.4, 14.4]);
+        [78.1, 68.7, 59.5, 51.1, 44.0, 37.5, 31.5, 26.5, 22.1, 17.9, 14.4, 11.4, 8.4, 5.8, 3.8, 2.1, 1.0, 2.4, 1.9, 0.5, -1.5, -3.1, -4.0, -3.8, -1.8, 2.5, 6.8, 8.4, 14.4]);
 
     private static Dictionary<double, Interfaces.LpParameters> Tabella226(double[] bande, double[] alfa, double[] lu, double[] tf, double[] bf = null) =>
         bande.Select((b, i) => (b, i)).ToDictionary(x => x.b, x => new Interfaces.LpParameters { Alfa_f = alfa[x.i], Lu = lu?[x.i] ?? 0, Tf = tf[x.i], bf = bf?[x.i] ?? 0 });

@@ -38,9 +38,9 @@ namespace MiriLia.NsModules.Db
         public string classe { get; set; }
         public string format { get; set; }
 
-        /// <summary>True for an equivalent level (LAeq, LCeq...): its parameter names one.</summary>
+        /// <summary>True for an equivalent level (LAeq, LAEQ, LCeq...): its parameter names one, in either case.</summary>
         [Newtonsoft.Json.JsonIgnore]
-        public bool IsLeq => parameter?.Contains("eq") == true;
+        public bool IsLeq => parameter?.Contains("eq", StringComparison.OrdinalIgnoreCase) == true;
         /// <summary>True for a level with FAST or SLOW time integration.</summary>
         [Newtonsoft.Json.JsonIgnore]
         public bool IsFast => string.Equals(integration, "FAST", StringComparison.OrdinalIgnoreCase);

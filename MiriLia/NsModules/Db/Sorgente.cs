@@ -24,6 +24,7 @@ namespace MiriLia.NsModules.Db
             Intervalli = s.Intervalli.ToList();
             Impulsi = s.Impulsi;
             Tonali = s.Tonali;
+            Maschera = s.Maschera;
         }
 
         public string Id { get; set; }
