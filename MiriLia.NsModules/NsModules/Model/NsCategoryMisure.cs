@@ -23,7 +23,8 @@ namespace MiriLia.NsModules.Model
             var section = _sections.FirstOrDefault(s => s.Tipo == tipo);
             if (section == null)
             {
-                section = new NamedSection(tipo) { Parent = this, Id = Id + tipo };
+                // The tree loads the octave and third-octave sections by their Ids "5" and "6" (TreeViewProjectControl).
+                section = new NamedSection(tipo) { Parent = this, Id = tipo == TreeViewItemType.Octave ? "5" : tipo == TreeViewItemType.ThirdOctave ? "6" : Id + tipo };
                 _sections.Add(section);
             }
             return section;

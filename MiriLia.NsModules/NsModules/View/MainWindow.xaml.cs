@@ -21,6 +21,7 @@ namespace MiriLia.NsModules.View
             InitializeComponent();
             DataContext = ViewModel;
             InitTabViste();
+            InitMenuAlbero();
         }
 
         /// <summary>After the splash the user signs in, then the licence is checked while the program runs.</summary>

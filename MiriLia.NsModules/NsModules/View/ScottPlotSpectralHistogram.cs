@@ -163,18 +163,6 @@ namespace MiriLia.NsModules.View
             }
         }
 
-        /// <summary>
-        /// Sizes the font of the axis across the bars (along them when vertical is false) so that
-        /// label fits in availablePx pixels (the tick labels' font, the only one the renderer stand-in keeps).
-        /// </summary>
-        protected void SetLabelFontSize(string label, double availablePx, bool vertical)
-        {
-            if (string.IsNullOrEmpty(label) || availablePx <= 0)
-                return;
-            var axis = vertical ? PlotCtl.YAxis : PlotCtl.XAxis;
-            axis.GetSettings(true).ticks.TickLabelFont.Size = (float)Math.Min(12, availablePx / (label.Length * 0.6));
-        }
-
         /// <summary>Turns the bars from vertical to horizontal and back.</summary>
         public void Ruota()
         {

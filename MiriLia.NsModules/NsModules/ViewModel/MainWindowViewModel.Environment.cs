@@ -119,13 +119,19 @@ namespace MiriLia.NsModules.ViewModel
 
         /// <summary>
         /// Loads the measurement given (a Misura, or each one of a NamedSection) into the active view, in place
-        /// of the one with its id there, makes it the selected one and draws its main series on the view's plot.
+        /// of the one with its id there, makes it the selected one and draws its main series (read first when it has
+        /// no samples) on the view's plot.
         /// </summary>
         public RelayCommand LoadMisuraCommand => _loadMisuraCommand ??= new RelayCommand(p =>
         {
+            // The tree runs it on a double-clicked section without asking CanExecute.
+            if (VistaAttiva == null)
+                return;
             var misure = p is NamedSection sezione ? sezione.Misure : p is Misura m ? new List<Misura> { m } : new List<Misura>();
             foreach (var misura in misure)
             {
+                // A section's measurements from the tree have no samples read yet.
+                misura.LoadTimeHistory();
                 var indice = VistaAttiva.MisureAssociate.FindIndex(a => a.Id == misura.Id);
                 if (indice >= 0)
                     VistaAttiva.MisureAssociate[indice] = misura;
