@@ -11,7 +11,8 @@ namespace MiriLia.NsModules.View
         /// <summary>
         /// The project tree's context menu, filled as it opens for the element clicked: a project imports
         /// measurements from the cloud (the tree's GetMisurazioni), a document and a measurement show their
-        /// properties; the tree is redrawn after the project changed (ComandiMisure.RefreshProject).
+        /// properties; the tree is redrawn after the project changed (ComandiMisure.RefreshProject). The tabs' menu
+        /// closes a window.
         /// </summary>
         private void InitMenuAlbero()
         {
@@ -33,6 +34,10 @@ namespace MiriLia.NsModules.View
                 }
                 e.Handled = menu.Items.Count == 0;
             };
+            // The window of the tab chosen closes (NsVistaBase.Close: its plot, its tab, the cursors when it was the last).
+            var chiudi = new System.Windows.Controls.MenuItem { Header = "Close the window" };
+            chiudi.Click += (s, e) => ((TabViste.SelectedItem as System.Windows.Controls.TabItem)?.Tag as NsVistaBase)?.Close(ViewModel);
+            TabViste.ContextMenu = new System.Windows.Controls.ContextMenu { Items = { chiudi } };
         }
 
         private void VoceMenuAlbero(string header, System.Action azione)
