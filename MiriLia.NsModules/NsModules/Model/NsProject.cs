@@ -70,9 +70,9 @@ namespace MiriLia.NsModules.Model
             Status = ModifyStatus.Modified;
         }
 
-        /// <summary>Stores each session (by its name) as a document of the project and adds it.</summary>
+        /// <summary>Stores each session (by its name; the dictionary is keyed by session id) as a document of the project and adds it.</summary>
         public void AddDocuments(ConcurrentDictionary<string, Dl5> sessions) =>
-            AddDocuments(sessions.Select(s => new NsDocument(TimeSerie.LoadDl5(Id, s.Key, s.Value), this)).ToList());
+            AddDocuments(sessions.Select(s => new NsDocument(TimeSerie.LoadDl5(Id, s.Value.name, s.Value), this)).ToList());
 
         /// <summary>
         /// The project as it is stored, with its documents; the samples of the measurements added
