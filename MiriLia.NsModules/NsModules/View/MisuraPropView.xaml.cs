@@ -19,7 +19,7 @@ namespace MiriLia.NsModules.View
             {
                 var custom = new CustomColorViewModel(System.Windows.Media.Color.FromArgb(colore.A, colore.R, colore.G, colore.B));
                 var testo = new TextBox { MinWidth = 200, Margin = new System.Windows.Thickness(8) };
-                testo.SetBinding(TextBox.TextProperty, new Binding(nameof(CustomColorViewModel.CurrentlyEditedColor)));
+                testo.SetBinding(TextBox.TextProperty, new Binding(nameof(CustomColorViewModel.CurrentlyEditedColor)) { UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
                 return new OkCancelWindow { Title = "Colour", DataContext = custom, Content = testo }.ShowDialog(this).GetValueOrDefault() ? custom : null;
             };
         }
