@@ -25,6 +25,15 @@ namespace MiriLia.NsModules.View
                 GetDownloadFilter = v => new DownloadFilter(v.SelectedSession),
                 BrowseForDl5 = dir => ResourceDictionaries.Utility.GetOpenPath(dir, "dl5").FirstOrDefault()
             };
+            // The download shows its progress: its span as the bar's whole, each chunk moving it on.
+            vm.ProgressBar = (titolo, etichetta, testo, totale) => Dispatcher.Invoke(() =>
+            {
+                Avanzamento.Maximum = totale;
+                Avanzamento.Value = 0;
+                TestoAvanzamento.Text = titolo + " " + etichetta + " " + testo;
+            });
+            vm.ProgressTick = (passo, testo) => { Avanzamento.Value += passo; TestoAvanzamento.Text = testo; };
+            vm.ProgressEnd = () => { Avanzamento.Value = Avanzamento.Maximum; TestoAvanzamento.Text = string.Empty; };
             DataContext = vm;
             OkCommand = new RelayCommand(p => { if (vm.FromFile) vm.UploadAndDownloadDl5(); });
         }
