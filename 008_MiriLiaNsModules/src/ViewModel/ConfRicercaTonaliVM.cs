@@ -52,9 +52,9 @@ namespace MiriLia.NsModules.ViewModel
             ShowFilters = showFilters;
             ShowMinimi = showMinimi;
 
-            // The project's sources (what the results panel lists as available), read without a
-            // null check, so mainVM must not be null even though later lines use mainVM?.
-            Sorgenti = mainVM.CurrentProject.Sorgenti.ToList();
+            // Reads TabRisultati without a null check, so mainVM must not be null even though
+            // later lines use mainVM?.
+            Sorgenti = mainVM.TabRisultati.SorgentiDisponibili.Select(sv => sv.Internal).ToList();
             if (null != mainVM?.VistaAttiva?.FirstMisuraAssociata?.Intervallo)
             {
                 // The whole-measure source goes at index 0, which SetDefault falls back to when no

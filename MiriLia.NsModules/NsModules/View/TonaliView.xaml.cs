@@ -14,6 +14,12 @@ namespace MiriLia.NsModules.View
             Tonali = tonali;
             Sorgente = sorgente;
             DataContext = this;
+            // Closed, it is no longer the colour map's open list, so the search can be run again.
+            Closed += (s, e) =>
+            {
+                foreach (var plot in mainVM?.Plots.Values.Where(p => p.SpectralColorMapVM.TonaliWindow == this).ToList() ?? [])
+                    plot.SpectralColorMapVM.TonaliWindow = null;
+            };
         }
 
         public List<SingolaTonale> Tonali { get; }

@@ -15,8 +15,8 @@ namespace MiriLia.NsModules.ViewModel
         public ConfRicercaTonaliIso1996_2_2017VM(RicercaTonaliSurveyParameters pars, MainWindowViewModel mainVM)
         {
             MainVM = mainVM;
-            // The project's sources (what the results panel lists as available), the whole measurement first.
-            Sorgenti = mainVM.CurrentProject.Sorgenti.ToList();
+            // The sources the results panel lists as available (as ConfRicercaTonaliVM), the whole measurement first.
+            Sorgenti = mainVM.TabRisultati.SorgentiDisponibili.Select(sv => sv.Internal).ToList();
             var misura = mainVM.VistaAttiva?.FirstMisuraAssociata;
             if (misura?.Intervallo != null)
                 Sorgenti.Insert(0, NsSorgente.GetSorgenteInteraMisura2(misura.Intervallo));

@@ -63,5 +63,18 @@ namespace MiriLia.NsModules.ViewModel
             };
             return new ExportManager(ExportType.ExportWordTemplate).ExportOnWordByTemplate(generale, Sezioni, saveAsPath, templatePath);
         }
+
+        private RelayCommand _proprietàCommand;
+
+        /// <summary>The report's properties and instruments in ReportPropertiesView (which reads the templates through this tab); OK keeps them for the export.</summary>
+        public RelayCommand ProprietàCommand => _proprietàCommand ??= new RelayCommand(_ =>
+        {
+            var view = new View.ReportPropertiesView(MainVM, Config);
+            if (view.ShowDialog(System.Windows.Application.Current.MainWindow, MainVM) != true)
+                return;
+            var proprietà = (ReportPropertiesVM)view.DataContext;
+            Config = proprietà.GetConfig();
+            Strumentazione = proprietà.Strumentazione.ToList();
+        }, _ => MainVM.CurrentProject != null);
     }
 }
