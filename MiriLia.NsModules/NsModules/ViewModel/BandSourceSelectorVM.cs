@@ -58,9 +58,10 @@ namespace MiriLia.NsModules.ViewModel
             return false;
         }
 
+        /// <summary>The search reads each watched band's column of the series by its place among the series' bands, so Bands holds them all.</summary>
         public BandsParameters GetBandsParameters() => new()
         {
-            Bands = Selettori.Select(s => s.Value).ToList(),
+            Bands = Bande,
             SoglieSuBanda = Selettori.ToList(),
             SelectorAnd = SelectorAnd
         };

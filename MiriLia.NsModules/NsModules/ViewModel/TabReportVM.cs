@@ -59,6 +59,7 @@ namespace MiriLia.NsModules.ViewModel
                 Umidità = Config.UmiditàRelativa,
                 Pressione = Config.PressioneAtmosferica,
                 MeasurementsDate = Config.MeasurementsDate,
+                RegSensibilità = Config.RegolazioneSensibilitàAcustica,
                 Strumentazione = Strumentazione
             };
             return new ExportManager(ExportType.ExportWordTemplate).ExportOnWordByTemplate(generale, Sezioni, saveAsPath, templatePath);
