@@ -17,16 +17,35 @@ public enum StatisticType
     ProbabilityDensityFunction,
     DESCRITTIVA_SPETTRALE,
     Heatmap,
-    Percentile,
     SPECTRAL,
-    // The results panel names the engine's spectral statistics per period and per band so.
+    // The results panel and the statistics views name the engine's spectral statistics per period and per band so.
     CurvePerPeriod = PercentiliBandaTemporale,
+    Percentile = PercentiliBandaTemporale,
     Spectrum = DESCRITTIVA_SPETTRALE,
 }
 
 /// <summary>Settings of a statistical analysis of the levels.</summary>
 public class StatisticParameters
 {
+    public StatisticParameters()
+    {
+    }
+
+    /// <summary>A copy of the settings of src (with copies of its lists).</summary>
+    public StatisticParameters(StatisticParameters src)
+    {
+        ClassRange = src.ClassRange;
+        TimeHistories = [.. src.TimeHistories];
+        TimeRange = src.TimeRange;
+        Percentili = [.. src.Percentili];
+        Maschere = [.. src.Maschere];
+        Bande = [.. src.Bande];
+        IdMisura = src.IdMisura;
+        NomeMisura = src.NomeMisura;
+        Sorgenti = [.. src.Sorgenti];
+        SorgentiId = [.. src.SorgentiId];
+    }
+
     /// <summary>Width of the level classes in dB.</summary>
     public decimal ClassRange { get; set; }
     public List<TimeHistory> TimeHistories { get; set; } = new();
@@ -38,6 +57,10 @@ public class StatisticParameters
     public List<double> Bande { get; set; } = new();
     /// <summary>Id of the measurement the analysis was run on.</summary>
     public string IdMisura { get; set; }
+    public string NomeMisura { get; set; }
+    /// <summary>The sources the analysis covers, and their ids.</summary>
+    public List<Sorgente> Sorgenti { get; set; } = new();
+    public List<string> SorgentiId { get; set; } = new();
 }
 
 /// <summary>Result of a statistical analysis: class values (or percentiles) with their plot settings.</summary>
@@ -85,6 +108,8 @@ public class AnalisiStatisticaResult
     public bool HasTimeScale => TimeEntries.Item1 != null;
     /// <summary>Spectral statistics: the value of each percentile of Parameters.Percentili, one row per band of Bande.</summary>
     public double[][] SpectralEntries { get; set; }
+    /// <summary>Heat map: the label of each class (row of TimeEntries), when the classes come with one.</summary>
+    public List<string> Labels { get; set; }
 }
 
 public class CursorBase
