@@ -51,5 +51,24 @@ namespace MiriLia.NsModules.ViewModel
             Parametro = misura.Name;
             Periodi = PeriodoMaggiorRumore.Calcola(misura.MainTimeHistory, Durata, FasciaSelezionata != null ? [FasciaSelezionata] : Fasce);
         }
+
+        private RelayCommand _timeHistoryNewViewCommand;
+        private RelayCommand _timeHistoryActiveViewCommand;
+
+        /// <summary>The buttons CreaTimeHistoryNewView and CreaTimeHistoryActiveView of its view.</summary>
+        public RelayCommand TimeHistoryNewViewCommand => _timeHistoryNewViewCommand ??= new RelayCommand(_ => CreaTimeHistory(true), _ => Periodi.Count > 0);
+        public RelayCommand TimeHistoryActiveViewCommand => _timeHistoryActiveViewCommand ??= new RelayCommand(_ => CreaTimeHistory(false), _ => Periodi.Count > 0 && MainVM.VistaAttiva2 != null);
+
+        /// <summary>The samples of the parameter in each period found, drawn in a new view or the active one.</summary>
+        private void CreaTimeHistory(bool nuovaVista)
+        {
+            var serie = ParametroSelezionato.Misura.MainTimeHistory;
+            MainVM.MostraSerie(Periodi.Select(p =>
+            {
+                var th = serie.Filtra(p.Intervallo);
+                th.Name = $"{Parametro} {p.Fascia} {p.Giorno:d}";
+                return th;
+            }).ToList(), nuovaVista, Parametro);
+        }
     }
 }
