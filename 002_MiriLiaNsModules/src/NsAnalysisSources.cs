@@ -847,6 +847,7 @@ public class NsAnalysisSources : BaseLogged, IAnalysisSources
                 var thTmp = new TimeHistory
                 {
                     Timestamps = entries.Timestamps,
+                    Period = entries.Period,
                     Values = new double[entries.Count][]
                 };
                 for (int i = 0; i < entries.Count; ++i)
