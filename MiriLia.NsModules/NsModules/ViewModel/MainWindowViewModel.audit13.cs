@@ -5,7 +5,7 @@ using MiriLia.NsModules.View;
 
 namespace MiriLia.NsModules.ViewModel
 {
-    /// <summary>s2-audit-env13: the automatic search of a source (ConfRicercaSorgentiAutoVM with its band thresholds) from the Operations menu.</summary>
+    /// <summary>s2-audit-env13: the Operations menu's automatic search of a source (ConfRicercaSorgentiAutoVM with its band thresholds) and tonal components.</summary>
     public partial class MainWindowViewModel
     {
         private RelayCommand _ricercaSorgentiAutoCommand;
@@ -34,5 +34,24 @@ namespace MiriLia.NsModules.ViewModel
             else
                 ShowInfo(ResourceDictionaries.Utility.LoadString("NessunaSorgenteTrovata"));
         }, _ => CurrentProject != null && MisuraSelected != null);
+
+        private RelayCommand _tonaliCommand;
+
+        /// <summary>
+        /// The tonal components of the active view's sonogram (its SpectralColorMapVM); with Shift or Ctrl held the
+        /// method is chosen first, in a list over SelectToneModeVM (cancelled: the method stays).
+        /// </summary>
+        public RelayCommand TonaliCommand => _tonaliCommand ??= new RelayCommand(p =>
+        {
+            var colorMap = Plot.SpectralColorMapVM;
+            colorMap.SelectMetodoCalcoloTonaleFunc ??= metodo =>
+            {
+                var vm = new SelectToneModeVM(metodo, this);
+                var lista = new System.Windows.Controls.ListBox { ItemsSource = vm.ToneModes };
+                lista.SetBinding(System.Windows.Controls.Primitives.Selector.SelectedItemProperty, nameof(SelectToneModeVM.ModalitàSelected));
+                return new OkCancelWindow { Content = lista, DataContext = vm }.ShowDialog(Application.Current.MainWindow, this) == true ? vm.ModalitàSelected : metodo;
+            };
+            colorMap.VisualizzaTonaliCommand.Execute(p);
+        }, p => Plot?.SpectralColorMapVM.VisualizzaTonaliCommand.CanExecute(p) == true);
     }
 }
