@@ -38,12 +38,31 @@ namespace MiriLia.NsModules.ViewModel
         private RelayCommand _tonaliCommand;
 
         /// <summary>
-        /// The tonal components of the active view's sonogram (its SpectralColorMapVM); with Shift or Ctrl held the
-        /// method is chosen first, in a list over SelectToneModeVM (cancelled: the method stays).
+        /// The tonal components of the active view's spectrum (its SpectralColorMapVM); with Shift or Ctrl held the
+        /// method is chosen first, in a list over SelectToneModeVM (cancelled: the method stays). The search's dialogs
+        /// are those the colour map control gives it (the same, when that control has not been shown).
         /// </summary>
         public RelayCommand TonaliCommand => _tonaliCommand ??= new RelayCommand(p =>
         {
             var colorMap = Plot.SpectralColorMapVM;
+            colorMap.RicercaTonaliAction ??= (filtri, minimi, mainVM, sorgenteId) =>
+            {
+                if (!filtri && !minimi)
+                    return null;
+                var view = new ConfRicercaTonaliView(mainVM, filtri, minimi, sorgenteId);
+                return view.ShowDialog(Application.Current.MainWindow, this) == true ? view.ViewModel : null;
+            };
+            colorMap.VisualizzaTonaliFunc ??= (tonali, sorgente) =>
+            {
+                var view = new TonaliView(this, tonali, sorgente);
+                view.Show(Application.Current.MainWindow);
+                return view;
+            };
+            colorMap.RicercaTonaliIso1996_2_2017VMAction ??= (mainVM, pars) =>
+            {
+                var view = new MiriLia.NsEnvironment.View.ConfRicercaTonaliIso1996_2_2017View(pars, mainVM);
+                return view.ShowDialog(Application.Current.MainWindow, this) == true ? view.ViewModel : null;
+            };
             colorMap.SelectMetodoCalcoloTonaleFunc ??= metodo =>
             {
                 var vm = new SelectToneModeVM(metodo, this);
