@@ -27,7 +27,8 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         /// <summary>The open project, its building tree and its report tree.</summary>
         public new ProjectVM ProjectVM { get => _projectVM ??= new ProjectVM(this); set { _projectVM = value; OnPropertyChanged(nameof(ProjectVM)); } }
 
-        public BuildingTreeVM BuildingTree => _buildingTree ??= new BuildingTreeVM(this);
+        /// <summary>The main tree: a session dropped on a position is read into the open project at once (the wizard's tree defers it).</summary>
+        public BuildingTreeVM BuildingTree => _buildingTree ??= new BuildingTreeVM(this, null, true);
 
         public ProcessingTabVM ProcessingTab => _processingTab ??= new ProcessingTabVM(this);
 

@@ -79,7 +79,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         /// <summary>Starts the download of a session with the role and position it was given; false when it cannot start.</summary>
         public bool DownloadRoomMeasure(RoomSoundSession rss)
         {
-            var session = SoundSessions.FirstOrDefault(s => s.Internal.id == rss.Id);
+            var session = SoundSessions?.FirstOrDefault(s => s.Internal.id == rss.Id);
             if (session == null)
                 return false;
             _filter = GetDownloadFilter2?.Invoke(this, session) ?? new DownloadFilter(session);

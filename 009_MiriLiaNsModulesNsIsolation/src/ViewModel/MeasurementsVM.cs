@@ -53,6 +53,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         public RoomMeasurementsVM RoomMeasurements { get; set; }
         public RoomMeasurementsVM RoomMeasurements2 => RoomMeasurements;
         public BuildingTreeVM BuildingTree { get; set; }
+        public IsolationMainVM MainVM => _mainVM;
         public bool IsBusy { get; set; }
         public bool HasPositionSelected => _position != null;
         public bool IsPageMeasure { get; set; }
@@ -118,8 +119,9 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
 
         private void CheckInternalParameterCommand_Execute(Object param)
         {
-            // Only raises CanAccept again so that the bound UI re-reads it after an internal
-            // parameter changes.
+            // The session is ticked as its measures are (all, some, none), then CanAccept is read again.
+            if (param is RoomSoundSession session)
+                session.IsSelected = session.SoundMeasureCategory.All(smc => smc.IsSelected) ? true : session.SoundMeasureCategory.Any(smc => smc.IsSelected) ? null : false;
             OnPropertyChanged("CanAccept");
         }
 
