@@ -59,21 +59,46 @@ namespace MiriLia.NsModules.ViewModel
         }
 
         /// <summary>
-        /// Loads misura into the active view (its samples are read first when it has none) and draws it on the
-        /// view's plot, clearing the plot first when clear.
+        /// Loads misura into the active view and draws it (its samples are read first when it has none) on the
+        /// view's plot, clearing the plot first when clear (a series hidden before is shown again).
         /// </summary>
         public void LoadMisura(Misura misura, bool clear, bool offsetZero)
         {
             if (VistaAttiva == null)
                 return;
-            if (misura.MainTimeHistory == null || misura.MainTimeHistory.Count == 0)
-                misura.LoadTimeHistory();
             if (!VistaAttiva.MisureAssociate.Any(m => m.Id == misura.Id))
                 VistaAttiva.MisureAssociate.Add(misura);
             MisuraMap ??= new NsMisuraView(misura, TabRisultati, true);
+            if (!clear && Plot?.ScottPlott is ScottPlotBase plot && plot.Signals.ContainsKey(misura.Id))
+                Plot.ShowHideMisura(misura, true);
+            else if (Plot?.ScottPlott != null)
+                Disegna(Plot.ScottPlott, misura, VistaAttiva.UnitàDiMisura, clear, offsetZero);
+        }
+
+        private static void Disegna(IPlotter plot, Misura misura, UnitàDiMisura um, bool clear, bool offsetZero)
+        {
+            if (misura.MainTimeHistory == null || misura.MainTimeHistory.Count == 0)
+                misura.LoadTimeHistory();
             if (misura.MainTimeHistory?.Count > 0)
-                Plot?.ScottPlott?.TimeHistory(misura.MainTimeHistory, misura.Id, misura.Name, new List<Cursor>(), misura.MainTimeHistory.Period,
-                    VistaAttiva.UnitàDiMisura, clear, misura.Color.A == 0 ? (System.Drawing.Color?)null : misura.Color, lineWeight: Math.Max(1, misura.LineWeight), offsetZero: offsetZero);
+                plot.TimeHistory(misura.MainTimeHistory, misura.Id, misura.Name, new List<Cursor>(), misura.MainTimeHistory.Period,
+                    um, clear, misura.Color.A == 0 ? (System.Drawing.Color?)null : misura.Color, lineWeight: Math.Max(1, misura.LineWeight), offsetZero: offsetZero);
+        }
+
+        /// <summary>
+        /// Gives a window of measurements added to the tabs with no plot yet its tab and time-history plot, with the
+        /// measurements it shows drawn; it becomes the plot open.
+        /// </summary>
+        public void CreaPlotVista(NsVistaBase vistaBase)
+        {
+            if (vistaBase is not NsVista vista || vista.CurrentPlot != null)
+                return;
+            var window = NuovoTabPlot?.Invoke(vista) ?? new MainPlotControl { DataContext = this };
+            var plot = new PlotVM(this, new ScottPlotMisura(window.MainPlot, window, vista.FirstMisuraAssociata?.Document?.Id ?? string.Empty), ModulesEnum.NS3);
+            Plots[vista.Id] = plot;
+            Plot = plot;
+            vista.CurrentPlot = plot.ScottPlott;
+            foreach (var misura in vista.MisureAssociate)
+                Disegna(plot.ScottPlott, misura, vista.UnitàDiMisura, false, true);
         }
 
         /// <summary>Highlights on the plot of the active view the sources the view is associated with.</summary>
@@ -98,7 +123,7 @@ namespace MiriLia.NsModules.ViewModel
                 Parent = project,
             };
             var window = NuovoTabPlot?.Invoke(vista) ?? new MainPlotControl { DataContext = this };
-            vista.CurrentPlot = NuovoPlotStatistica(window, statistiche, statisticaType);
+            vista.CurrentPlot = NuovoPlotStatistica(vista, window, statistiche, statisticaType);
             TabViste2.Add(vista);
             VistaAttiva2 = vista;
         }
@@ -120,6 +145,7 @@ namespace MiriLia.NsModules.ViewModel
             }
             TabRisultati.SelectedMisuraChanged();
         }, _ => UndoCommands.Count > 0);
+
         /// <summary>
         /// Opens a new analysis window of the measurement's project on misura (the tree's double click): its
         /// time history drawn in a new tab, the results panel showing the window.
@@ -138,14 +164,11 @@ namespace MiriLia.NsModules.ViewModel
             SelectedDocument = misura.Document;
             MisuraSelected = misura;
             var vista = new NsVista { Id = Guid.NewGuid().ToString(), Name = misura.Name, UnitàDiMisura = UnitàDiMisura.dB };
-            var window = NuovoTabPlot?.Invoke(vista) ?? new MainPlotControl { DataContext = this };
-            var plot = new PlotVM(this, new ScottPlotMisura(window.MainPlot, window, misura.Document?.Id ?? string.Empty), ModulesEnum.NS3);
-            Plots[vista.Id] = plot;
-            Plot = plot;
-            vista.CurrentPlot = plot.ScottPlott;
             TabRisultati.AddVista(misura.Name, vista.Id, vista);
             AttivaTab(vista);
-            LoadMisura(misura, true, true);
+            CreaPlotVista(vista);
+            LoadMisura(misura, false, true);
+            TabRisultati.SetSorgentiDisponibili();
             TabRisultati.SelectedMisuraChanged(vista);
         }
 
@@ -160,13 +183,15 @@ namespace MiriLia.NsModules.ViewModel
             if (vista is NsVista nsVista)
             {
                 TabCursori.AggiornaCursori(nsVista);
-                TabRisultati.TabChanged(nsVista);
+                TabRisultati.SetSorgentiDisponibili();
+                TabRisultati.SelectedMisuraChanged(nsVista);
             }
             else
                 TabRisultati.ViewTabStatistiche(vista.CurrentPlot);
             if (IsTableView)
                 PlotTable.SetTable(null);
         }
+
         private RelayCommand _proprietàStatisticaCommand;
 
         /// <summary>Asks the look (opacity, line weight) of the statistic drawn given (an NsStatisticaView) and redraws the statistics plot with it.</summary>
