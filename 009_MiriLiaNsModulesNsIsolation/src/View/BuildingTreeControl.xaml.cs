@@ -165,7 +165,9 @@ namespace MiriLia.NsModules.NsIsolation.View
     private void BuildingTree_Loaded(object sender, RoutedEventArgs e)
     {
         var vm = this.DataContext as IsolationMainVM;
-        if(vm != null)
+        // The trees of the wizard and of the measurements dialog show the same projects; the
+        // callbacks stay with the main window's tree, which outlives them.
+        if(vm != null && Window.GetWindow(this) == Application.Current.MainWindow)
         {
             // The view model receives its tree callbacks only when the control loads. If the
             // DataContext is not an IsolationMainVM at that moment, these callbacks stay

@@ -286,7 +286,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
 
                     // Runs on the UI thread while the lock is still held, so the dispatcher must
                     // not wait on this lock.
-                    Application.Current.Dispatcher.Invoke(new Action(() => { p.AllineaMisure2(); }));
+                    Application.Current.Dispatcher.Invoke(new Action(() => { p.AllineaMisure2(); this._mainvM.ProcessingTab.SetMeasurements(this._mainvM.CurrentProject.NsDocs); }));
                     // Marks the project dirty so the import is saved.
                     this._mainvM.CurrentProject.Status = ModifyStatus.Modified;
                 }

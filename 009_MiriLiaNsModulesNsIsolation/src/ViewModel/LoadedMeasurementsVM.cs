@@ -436,6 +436,8 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
                     {
                         LoadFilteredSoundSession(mainVM);
                         FiltraMisure();
+                        if (mainVM.CurrentProject != null)
+                            mainVM.ProcessingTab.SetMeasurements(mainVM.CurrentProject.NsDocs);
                     }));
                 })
                  ;
