@@ -45,6 +45,8 @@ namespace MiriLia.NsModules.NsIsolation.View
         private void Window_Closing(object sender, CancelEventArgs e)
         {
             (Docking.DocumentHost as DocumentHostControl)?.SaveLayout();
+            // The spectral panes share one layout (SpectralResult): the one shown keeps it.
+            TreeHelper.FindChildren<ProcessingPlotSpectralControl>(Docking).FirstOrDefault()?.SaveLayout();
         }
     }
 }

@@ -62,7 +62,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
 
         public RelayCommand NewProjectCommand => _newProjectCommand ??= new RelayCommand(p => NuovoProgetto(), p => EditBuildingAction != null);
         public RelayCommand EditBuildingCommand => _editBuildingCommand ??= new RelayCommand(p => ModificaEdificio(), p => EditBuildingAction != null && ProjectVM.CurrentProject != null);
-        public RelayCommand OpenProjectCommand => _openProjectCommand ??= new RelayCommand(p => ApriProgetto(OpenProjectAction?.Invoke()), p => OpenProjectAction != null);
+        public RelayCommand OpenProjectCommand => _openProjectCommand ??= new RelayCommand(p => ApriProgettoScelto(OpenProjectAction?.Invoke()), p => OpenProjectAction != null);
         public RelayCommand SaveProjectCommand => _saveProjectCommand ??= new RelayCommand(p => SalvaProgetto(), p => ProjectVM.CurrentProject != null);
         public RelayCommand CloseProjectCommand => _closeProjectCommand ??= new RelayCommand(p => ChiudiProgetto(), p => ProjectVM.CurrentProject != null);
 
@@ -118,6 +118,15 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
             ApriProgetto(project);
         }
 
+        /// <summary>The project chosen replaces the open one, which is closed first (saved if the user wants, its panes closed).</summary>
+        private void ApriProgettoScelto(NsProject project)
+        {
+            if (project == null)
+                return;
+            ChiudiProgetto();
+            ApriProgetto(project);
+        }
+
         /// <summary>Makes project the open one: its tree, its measurements, its reports.</summary>
         public void ApriProgetto(NsProject project)
         {
@@ -166,6 +175,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
             Equipments.Clear();
             UnitReviews.Clear();
             Reports.Clear();
+            ProjectVM.Report.CloseReport();
             ProjectVM.Projects = new ObservableCollection<NsProject>();
             CurrentProject = null;
             Projects.Clear();
