@@ -82,6 +82,10 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
             var session = SoundSessions?.FirstOrDefault(s => s.Internal.id == rss.Id);
             if (session == null)
                 return false;
+            // The measure downloaded (one per download, as DownloadPageVM does): the one ticked, else
+            // the session's spectrum of the building's kind.
+            SelectedMeasure = rss.SoundMeasureCategory.FirstOrDefault(c => c.IsSelected)
+                ?? session.SoundMeasureCategory.FirstOrDefault(c => c.Internal?.kind == (_spectreType == SpectreType.Third_Octave ? "SoundTimeThirdOctaveMeasure" : "SoundTimeOctaveMeasure"));
             _filter = GetDownloadFilter2?.Invoke(this, session) ?? new DownloadFilter(session);
             SelectedWorkSpace = Workspaces.FirstOrDefault(w => w.Id == session.WorkspaceId);
             return DownloadMisura(session, -1, false, rss.Type, rss.SourcePosition);
