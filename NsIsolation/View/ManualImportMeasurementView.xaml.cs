@@ -16,7 +16,8 @@ namespace MiriLia.NsModules.NsIsolation.View
             InitializeComponent();
             var vm = new ManualImportMeasurementVM(mainVM, position);
             DataContext = vm;
-            OkCommand = vm.OkCommand;
+            // The measurement added is listed in the processing tab too.
+            OkCommand = new RelayCommand(p => { vm.OkCommand.Execute(p); mainVM.ProcessingTab.SetMeasurements(mainVM.CurrentProject?.NsDocs); });
             // The values read from the file are shown again when the bands change.
             vm.UpdateValues = bands => GridValori.Items.Refresh();
         }
