@@ -38,7 +38,7 @@ namespace MiriLia.NsModules.ViewModel
         private RelayCommand _tonaliCommand;
 
         /// <summary>
-        /// The tonal components of the active view's spectrum (its SpectralColorMapVM); with Shift or Ctrl held the
+        /// The tonal components of the active view's spectrum (its SpectralColorMapVM; none when the view shows no spectrum); with Shift or Ctrl held the
         /// method is chosen first, in a list over SelectToneModeVM (cancelled: the method stays). The search's dialogs
         /// are those the colour map control gives it (the same, when that control has not been shown).
         /// </summary>
@@ -71,6 +71,6 @@ namespace MiriLia.NsModules.ViewModel
                 return new OkCancelWindow { Content = lista, DataContext = vm }.ShowDialog(Application.Current.MainWindow, this) == true ? vm.ModalitàSelected : metodo;
             };
             colorMap.VisualizzaTonaliCommand.Execute(p);
-        }, p => Plot?.SpectralColorMapVM.VisualizzaTonaliCommand.CanExecute(p) == true);
+        }, p => VistaAttiva?.FirstMisuraAssociata?.Metadata is OctaveMeasureDoc && Plot?.SpectralColorMapVM.VisualizzaTonaliCommand.CanExecute(p) == true);
     }
 }
