@@ -12,5 +12,4 @@ namespace Telerik.Windows.Controls
 
     public class RadToggleSwitchButton : RadToggleButton { }
 
-    public class RadRadioButton : RadioButton { }
 }

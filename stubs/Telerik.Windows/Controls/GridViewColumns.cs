@@ -89,10 +89,9 @@ namespace Telerik.Windows.Controls
             get => _width;
             set
             {
-                var original = _width;
                 if (DataControl != null && !DataControl.OnColumnWidthChanging(this, value)) return;
                 _width = value;
-                DataControl?.OnColumnWidthChanged(this, original, value);
+                DataControl?.OnColumnWidthChanged(this, value);
             }
         }
 

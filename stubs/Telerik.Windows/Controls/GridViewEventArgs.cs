@@ -42,15 +42,13 @@ namespace Telerik.Windows.Controls
 
     public class GridViewCellValidatingEventArgs : CancelRoutedEventArgs
     {
-        public GridViewCellValidatingEventArgs(GridViewCell cell, object oldValue, object newValue)
+        public GridViewCellValidatingEventArgs(GridViewCell cell, object newValue)
         {
             Cell = cell;
-            OldValue = oldValue;
             NewValue = newValue;
         }
 
         public GridViewCell Cell { get; }
-        public object OldValue { get; }
         public object NewValue { get; }
         public bool IsValid { get; set; } = true;
         public string ErrorMessage { get; set; }
@@ -77,13 +75,8 @@ namespace Telerik.Windows.Controls
 
     public class GridViewRowEditEndedEventArgs : RadRoutedEventArgs
     {
-        public GridViewRowEditEndedEventArgs(GridViewRow row)
-        {
-            Row = row;
-            EditedItem = row.Item;
-        }
+        public GridViewRowEditEndedEventArgs(GridViewRow row) => EditedItem = row.Item;
 
-        public GridViewRow Row { get; }
         public object EditedItem { get; }
     }
 

@@ -16,7 +16,6 @@ namespace Telerik.Windows.Controls
 
     public class RadToolBar : ToolBar { }
 
-    public class RadDockPanel : DockPanel { }
 
     public class RadExpander : Expander { }
 }

@@ -2,7 +2,6 @@
 using System;
 using System.ComponentModel;
 using System.Globalization;
-using System.Resources;
 using System.Windows;
 using System.Windows.Media;
 
@@ -66,15 +65,12 @@ namespace Telerik.Windows.Controls
         public Color AccentColor { get; set; } = Color.FromRgb(0x25, 0xA0, 0xDA);
     }
 
-    /// <summary>Gives the controls their texts; a derived manager set as Manager can replace any of them.</summary>
+    /// <summary>Gives the controls their texts; a derived manager set as Manager can replace any of them. The stand-in's
+    /// controls carry no texts of their own, so the base manager has none to give.</summary>
     public class LocalizationManager
     {
         public static LocalizationManager Manager { get; set; } = new LocalizationManager();
 
-        public ResourceManager ResourceManager { get; set; }
-
-        public CultureInfo Culture { get; set; }
-
-        public virtual string GetStringOverride(string key) => ResourceManager?.GetString(key, Culture ?? CultureInfo.CurrentUICulture);
+        public virtual string GetStringOverride(string key) => null;
     }
 }

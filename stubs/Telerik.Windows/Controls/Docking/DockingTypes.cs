@@ -25,15 +25,6 @@ namespace Telerik.Windows.Controls.Docking
 
     public class ElementCreatedEventArgs : RadRoutedEventArgs
     {
-        public ElementCreatedEventArgs(RoutedEvent routedEvent, object source, DependencyObject sourceElement, DependencyObject createdElement)
-            : base(routedEvent, source)
-        {
-            SourceElement = sourceElement;
-            CreatedElement = createdElement;
-        }
-
-        public DependencyObject SourceElement { get; }
-        public DependencyObject CreatedElement { get; }
     }
 
     public static class DockingLogicalTreeHelper

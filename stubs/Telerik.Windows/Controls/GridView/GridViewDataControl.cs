@@ -67,7 +67,6 @@ namespace Telerik.Windows.Controls.GridView
         public event EventHandler<GridViewCellValidatingEventArgs> CellValidating;
         public event EventHandler<GridViewCellEditEndedEventArgs> CellEditEnded;
         public event EventHandler<GridViewRowValidatedEventArgs> RowValidated;
-        public event EventHandler<GridViewRowEditEndedEventArgs> RowEditEnded;
         public event EventHandler<GridViewRowDetailsEventArgs> RowDetailsVisibilityChanged;
         public event EventHandler<ColumnWidthChangingEventArgs> ColumnWidthChanging;
         public event EventHandler<ColumnWidthChangedEventArgs> ColumnWidthChanged;
@@ -164,7 +163,7 @@ namespace Telerik.Windows.Controls.GridView
         internal bool OnColumnWidthChanging(GridViewColumn column, GridViewLength newWidth)
         {
             if (_inWidthEvent) return true;
-            var args = new ColumnWidthChangingEventArgs(column, column.Width, newWidth);
+            var args = new ColumnWidthChangingEventArgs(column, newWidth);
             _inWidthEvent = true;
             try { ColumnWidthChanging?.Invoke(this, args); }
             finally { _inWidthEvent = false; }
@@ -178,12 +177,12 @@ namespace Telerik.Windows.Controls.GridView
                 cell.FollowColumn();
         }
 
-        internal void OnColumnWidthChanged(GridViewColumn column, GridViewLength originalWidth, GridViewLength newWidth)
+        internal void OnColumnWidthChanged(GridViewColumn column, GridViewLength newWidth)
         {
             RefreshColumnCells(column);
             if (_inWidthEvent) return;
             _inWidthEvent = true;
-            try { ColumnWidthChanged?.Invoke(this, new ColumnWidthChangedEventArgs(column, originalWidth, newWidth)); }
+            try { ColumnWidthChanged?.Invoke(this, new ColumnWidthChangedEventArgs(column, newWidth)); }
             finally { _inWidthEvent = false; }
         }
 
@@ -192,7 +191,6 @@ namespace Telerik.Windows.Controls.GridView
         internal void OnCellValidating(GridViewCellValidatingEventArgs e) => CellValidating?.Invoke(this, e);
         internal void OnCellEditEnded(GridViewCellEditEndedEventArgs e) => CellEditEnded?.Invoke(this, e);
         internal void OnRowValidated(GridViewRowValidatedEventArgs e) => RowValidated?.Invoke(this, e);
-        internal void OnRowEditEnded(GridViewRowEditEndedEventArgs e) => RowEditEnded?.Invoke(this, e);
         internal void OnRowDetailsVisibilityChanged(GridViewRowDetailsEventArgs e) => RowDetailsVisibilityChanged?.Invoke(this, e);
 
         protected override DependencyObject GetContainerForItemOverride() => new GridViewRow();

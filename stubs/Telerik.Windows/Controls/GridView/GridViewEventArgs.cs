@@ -12,29 +12,25 @@ namespace Telerik.Windows.Controls.GridView
 
     public class ColumnWidthChangingEventArgs : CancelRoutedEventArgs
     {
-        public ColumnWidthChangingEventArgs(GridViewColumn column, GridViewLength originalWidth, GridViewLength newWidth)
+        public ColumnWidthChangingEventArgs(GridViewColumn column, GridViewLength newWidth)
         {
             Column = column;
-            OriginalWidth = originalWidth;
             NewWidth = newWidth;
         }
 
         public GridViewColumn Column { get; }
-        public GridViewLength OriginalWidth { get; }
         public GridViewLength NewWidth { get; }
     }
 
     public class ColumnWidthChangedEventArgs : RadRoutedEventArgs
     {
-        public ColumnWidthChangedEventArgs(GridViewColumn column, GridViewLength originalWidth, GridViewLength newWidth)
+        public ColumnWidthChangedEventArgs(GridViewColumn column, GridViewLength newWidth)
         {
             Column = column;
-            OriginalWidth = originalWidth;
             NewWidth = newWidth;
         }
 
         public GridViewColumn Column { get; }
-        public GridViewLength OriginalWidth { get; }
         public GridViewLength NewWidth { get; }
     }
 

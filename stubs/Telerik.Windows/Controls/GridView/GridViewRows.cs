@@ -213,7 +213,7 @@ namespace Telerik.Windows.Controls.GridView
             var grid = ParentRow.GridViewDataControl;
             if (!IsInEditMode || grid == null) return;
             var editor = _editor;
-            var validating = new GridViewCellValidatingEventArgs(this, Column.ValueFor(ParentRow.Item), editor.GetValue(_editorValue));
+            var validating = new GridViewCellValidatingEventArgs(this, editor.GetValue(_editorValue));
             grid.OnCellValidating(validating);
             if (!validating.IsValid)
             {
@@ -225,7 +225,6 @@ namespace Telerik.Windows.Controls.GridView
             EndEdit();
             grid.OnCellEditEnded(new GridViewCellEditEndedEventArgs(this, editor));
             grid.OnRowValidated(new GridViewRowValidatedEventArgs(ParentRow));
-            grid.OnRowEditEnded(new GridViewRowEditEndedEventArgs(ParentRow));
         }
 
         private void EndEdit()

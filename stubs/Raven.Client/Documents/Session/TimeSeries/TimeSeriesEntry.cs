@@ -6,5 +6,4 @@ public class TimeSeriesEntry
     public DateTime Timestamp { get; set; }
     public double[] Values { get; set; }
     public string Tag { get; set; }
-    public bool IsRollup { get; set; }
 }

@@ -1,5 +1,5 @@
 // Stand-in for GraphQL.Client.Serializer.Newtonsoft.NewtonsoftJsonSerializer: writes a request as the JSON body
-// {"query", "variables", "operationName"} and reads an answer's "data", "errors" and "extensions" with Newtonsoft.Json.
+// {"query"} and reads an answer's "data" with Newtonsoft.Json.
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
@@ -8,37 +8,13 @@ namespace GraphQL.Client.Serializer.Newtonsoft;
 
 public class NewtonsoftJsonSerializer
 {
-    public NewtonsoftJsonSerializer()
-        : this(new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() })
-    {
-    }
+    readonly JsonSerializer _serializer = JsonSerializer.Create(new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() });
 
-    public NewtonsoftJsonSerializer(JsonSerializerSettings jsonSerializerSettings)
-    {
-        JsonSerializerSettings = jsonSerializerSettings;
-    }
-
-    public JsonSerializerSettings JsonSerializerSettings { get; }
-
-    public string SerializeToString(GraphQLRequest request)
-    {
-        var serializer = JsonSerializer.Create(JsonSerializerSettings);
-        var body = new JObject { ["query"] = request.Query };
-        if (request.Variables != null) body["variables"] = JToken.FromObject(request.Variables, serializer);
-        if (request.OperationName != null) body["operationName"] = request.OperationName;
-        return body.ToString(Formatting.None);
-    }
+    public string SerializeToString(GraphQLRequest request) => new JObject { ["query"] = request.Query }.ToString(Formatting.None);
 
     public GraphQLResponse<T> DeserializeFromString<T>(string json)
     {
-        var serializer = JsonSerializer.Create(JsonSerializerSettings);
-        var answer = JObject.Parse(json);
-        var data = answer["data"];
-        return new GraphQLResponse<T>
-        {
-            Data = data == null || data.Type == JTokenType.Null ? default : data.ToObject<T>(serializer),
-            Errors = answer["errors"]?.ToObject<GraphQLError[]>(serializer),
-            Extensions = answer["extensions"] as JObject
-        };
+        var data = JObject.Parse(json)["data"];
+        return new GraphQLResponse<T> { Data = data == null || data.Type == JTokenType.Null ? default : data.ToObject<T>(_serializer) };
     }
 }
