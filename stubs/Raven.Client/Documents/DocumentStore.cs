@@ -1,19 +1,16 @@
 // Stand-in for RavenDB's Raven.Client.Documents.IDocumentStore/DocumentStore: no server, the database is a folder.
 // The folder is Urls[0] (a plain path or a file:// URI) joined with Database, both set by the caller.
-using Raven.Client.Documents.BulkInsert;
 using Raven.Client.Documents.Commands;
 using Raven.Client.Documents.Session;
 
 namespace Raven.Client.Documents;
 
-public interface IDocumentStore : IDisposable
+public interface IDocumentStore
 {
     string[] Urls { get; }
     string Database { get; set; }
     IDocumentStore Initialize();
     IDocumentSession OpenSession();
-    IDocumentSession OpenSession(string database);
-    BulkInsertOperation BulkInsert(string database = null);
 }
 
 public class DocumentStore : IDocumentStore
@@ -28,21 +25,11 @@ public class DocumentStore : IDocumentStore
         return this;
     }
 
-    internal DocumentsFolder FolderOf(string database)
+    public IDocumentSession OpenSession()
     {
         var root = Urls[0];
         if (Uri.TryCreate(root, UriKind.Absolute, out var uri) && uri.IsFile)
             root = uri.LocalPath;
-        return new DocumentsFolder(Path.Combine(root, database ?? Database ?? ""));
-    }
-
-    public IDocumentSession OpenSession() => OpenSession(Database);
-
-    public IDocumentSession OpenSession(string database) => new DocumentSession(FolderOf(database));
-
-    public BulkInsertOperation BulkInsert(string database = null) => new BulkInsertOperation(FolderOf(database ?? Database));
-
-    public void Dispose()
-    {
+        return new DocumentSession(new DocumentsFolder(Path.Combine(root, Database ?? "")));
     }
 }

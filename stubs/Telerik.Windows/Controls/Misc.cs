@@ -16,9 +16,6 @@ namespace Telerik.Windows.Controls
     {
         public static readonly DependencyProperty ToolTipContentProperty = DependencyProperty.RegisterAttached("ToolTipContent",
             typeof(object), typeof(RadToolTipService), new PropertyMetadata(null, (d, e) => ToolTipService.SetToolTip(d, e.NewValue)));
-
-        public static object GetToolTipContent(DependencyObject element) => element.GetValue(ToolTipContentProperty);
-        public static void SetToolTipContent(DependencyObject element, object value) => element.SetValue(ToolTipContentProperty, value);
     }
 
     public class HeaderedContentControl : System.Windows.Controls.HeaderedContentControl { }

@@ -15,10 +15,8 @@ public interface IDocumentSession : IDisposable
     T Load<T>(string id);
     IQueryable<T> Query<T>();
     void Delete<T>(T entity);
-    void Delete(string id);
     void SaveChanges();
     ISessionDocumentTimeSeries TimeSeriesFor(string documentId, string name);
-    ISessionDocumentTimeSeries TimeSeriesFor(object entity, string name);
 }
 
 public class DocumentSession : IDocumentSession
@@ -95,24 +93,13 @@ public class DocumentSession : IDocumentSession
     {
         if (!_tracked.TryGetValue(entity, out var known))
             throw new InvalidOperationException("Entity is not tracked by this session");
-        Delete(known.Id);
-    }
-
-    public void Delete(string id)
-    {
-        if (_byId.Remove(id, out var entity)) _tracked.Remove(entity);
-        _pending.Add(new DeleteCommandData(id));
+        _byId.Remove(known.Id);
+        _tracked.Remove(entity);
+        _pending.Add(new DeleteCommandData(known.Id));
     }
 
     public ISessionDocumentTimeSeries TimeSeriesFor(string documentId, string name) =>
         new SessionDocumentTimeSeries(this, documentId, name);
-
-    public ISessionDocumentTimeSeries TimeSeriesFor(object entity, string name)
-    {
-        if (!_tracked.TryGetValue(entity, out var known))
-            throw new InvalidOperationException("Entity is not tracked by this session");
-        return TimeSeriesFor(known.Id, name);
-    }
 
     internal DocumentsFolder Folder => _folder;
 

@@ -1,15 +1,14 @@
 // Stand-in for RavenDB's Raven.Client.Documents.Session.ISessionDocumentTimeSeries: one named time series of one
-// document. Appends and deletes wait for the session's SaveChanges; Get reads what is saved.
+// document. Appends wait for the session's SaveChanges; Get reads what is saved.
 using Raven.Client.Documents.Session.TimeSeries;
 
 namespace Raven.Client.Documents.Session;
 
 public interface ISessionDocumentTimeSeries
 {
-    void Append(DateTime timestamp, IEnumerable<double> values, string tag = null);
-    void Append(DateTime timestamp, double value, string tag = null);
-    TimeSeriesEntry[] Get(DateTime? from = null, DateTime? to = null, int start = 0, int pageSize = int.MaxValue);
-    void Delete(DateTime? from = null, DateTime? to = null);
+    void Append(DateTime timestamp, IEnumerable<double> values);
+    void Append(DateTime timestamp, double value);
+    TimeSeriesEntry[] Get(DateTime? from = null, DateTime? to = null);
 }
 
 class SessionDocumentTimeSeries : ISessionDocumentTimeSeries
@@ -25,17 +24,12 @@ class SessionDocumentTimeSeries : ISessionDocumentTimeSeries
         _name = name;
     }
 
-    public void Append(DateTime timestamp, IEnumerable<double> values, string tag = null) =>
-        _session.TimeSeriesCommand(_documentId, _name).Operations.Add(
-            new TimeSeriesEntry { Timestamp = timestamp, Values = values.ToArray(), Tag = tag });
+    public void Append(DateTime timestamp, IEnumerable<double> values) =>
+        _session.TimeSeriesCommand(_documentId, _name).Appends.Add(new TimeSeriesEntry { Timestamp = timestamp, Values = values.ToArray() });
 
-    public void Append(DateTime timestamp, double value, string tag = null) => Append(timestamp, new[] { value }, tag);
+    public void Append(DateTime timestamp, double value) => Append(timestamp, new[] { value });
 
-    public TimeSeriesEntry[] Get(DateTime? from = null, DateTime? to = null, int start = 0, int pageSize = int.MaxValue) =>
+    public TimeSeriesEntry[] Get(DateTime? from = null, DateTime? to = null) =>
         _session.Folder.ReadTimeSeries(_documentId, _name)
-            .Where(e => (from == null || e.Timestamp >= from) && (to == null || e.Timestamp <= to))
-            .Skip(start).Take(pageSize).ToArray();
-
-    public void Delete(DateTime? from = null, DateTime? to = null) =>
-        _session.TimeSeriesCommand(_documentId, _name).Operations.Add((from ?? DateTime.MinValue, to ?? DateTime.MaxValue));
+            .Where(e => (from == null || e.Timestamp >= from) && (to == null || e.Timestamp <= to)).ToArray();
 }

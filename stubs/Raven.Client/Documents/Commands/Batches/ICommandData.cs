@@ -39,7 +39,7 @@ public class DeleteCommandData : ICommandData
     public void Execute(DocumentsFolder folder) => folder.Delete(Id);
 }
 
-/// <summary>Appends (TimeSeriesEntry) and deletes ((DateTime From, DateTime To)) on one series, in the order given.</summary>
+/// <summary>Appends on one series; an entry replaces the one saved at the same time.</summary>
 public class TimeSeriesBatchCommandData : ICommandData
 {
     public TimeSeriesBatchCommandData(string id, string name)
@@ -50,20 +50,12 @@ public class TimeSeriesBatchCommandData : ICommandData
 
     public string Id { get; }
     public string Name { get; }
-    public List<object> Operations { get; } = new();
+    public List<TimeSeriesEntry> Appends { get; } = new();
 
     public void Execute(DocumentsFolder folder)
     {
         var entries = new SortedList<DateTime, TimeSeriesEntry>();
-        foreach (var e in folder.ReadTimeSeries(Id, Name)) entries[e.Timestamp] = e;
-        foreach (var operation in Operations)
-        {
-            if (operation is TimeSeriesEntry append)
-                entries[append.Timestamp] = append;
-            else if (operation is ValueTuple<DateTime, DateTime> (var from, var to))
-                foreach (var t in entries.Keys.Where(t => t >= from && t <= to).ToList())
-                    entries.Remove(t);
-        }
+        foreach (var e in folder.ReadTimeSeries(Id, Name).Concat(Appends)) entries[e.Timestamp] = e;
         folder.WriteTimeSeries(Id, Name, entries.Values.ToList());
     }
 }

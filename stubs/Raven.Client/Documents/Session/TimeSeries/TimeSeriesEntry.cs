@@ -5,5 +5,4 @@ public class TimeSeriesEntry
 {
     public DateTime Timestamp { get; set; }
     public double[] Values { get; set; }
-    public string Tag { get; set; }
 }
