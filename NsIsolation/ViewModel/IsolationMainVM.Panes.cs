@@ -92,8 +92,9 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
                     return;
                 Partitions[bp.Id] = analisi;
             }
-            PartitionAttiva = analisi;
+            // The active analysis first: the pane's controls read it when PartitionAttiva hands them their navigation item.
             AnalisiAttiva = analisi;
+            PartitionAttiva = analisi;
             ShowCursorsTab = true;
             // The position is set once the analysis is the active one: its level and reverberation
             // tables fill the plots and read the position of the active analysis.
@@ -113,8 +114,8 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
                     return;
                 Equipments[be.Id] = analisi;
             }
-            EquipmentAttivo = analisi;
             AnalisiAttiva = analisi;
+            EquipmentAttivo = analisi;
             ShowCursorsTab = true;
         }
 

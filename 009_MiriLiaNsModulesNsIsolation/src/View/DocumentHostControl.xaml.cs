@@ -126,6 +126,9 @@ namespace MiriLia.NsModules.NsIsolation.View
                         // Equipment panes use the equipment id as both Tag and Uid, unlike the
                         // other views, which use a random Guid for Uid.
                         retVal = new ViewModel.AnalisiEquipmentVM(vm, be, pane.Uid);
+
+                        if (pane.Content is EquipmentTabControl etc)
+                            etc.ViewModel = retVal;
                     }
 
                 }

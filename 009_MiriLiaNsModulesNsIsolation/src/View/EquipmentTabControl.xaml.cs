@@ -29,7 +29,9 @@ namespace MiriLia.NsModules.NsIsolation.View
 			InitializeComponent();
 		}
 
-		public AnalisiEquipmentVM ViewModel { get; set; }
+		// A dependency property: the pane's tabs get their navigation item once this analysis is the active one.
+		public static readonly DependencyProperty ViewModelProperty = DependencyProperty.Register(nameof(ViewModel), typeof(AnalisiEquipmentVM), typeof(EquipmentTabControl));
+		public AnalisiEquipmentVM ViewModel { get => (AnalisiEquipmentVM)GetValue(ViewModelProperty); set => SetValue(ViewModelProperty, value); }
 
 		/// <summary>
 		/// Reads the pane's Tag, so it is empty when the control is not hosted directly in a

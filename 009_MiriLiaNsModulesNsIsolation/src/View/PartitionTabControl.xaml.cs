@@ -25,7 +25,9 @@ namespace MiriLia.NsModules.NsIsolation.View
     /// </summary>
     public partial class PartitionTabControl : UserControl, IPlotTabControl
     {
-        public AnalisiVM ViewModel { get; set; }
+        // A dependency property: the pane's tabs get their navigation item once this analysis is the active one.
+        public static readonly DependencyProperty ViewModelProperty = DependencyProperty.Register(nameof(ViewModel), typeof(AnalisiVM), typeof(PartitionTabControl));
+        public AnalisiVM ViewModel { get => (AnalisiVM)GetValue(ViewModelProperty); set => SetValue(ViewModelProperty, value); }
         /// <summary>
         /// Empty when the control is not hosted directly in a RadPane or that pane has no Tag.
         /// </summary>
