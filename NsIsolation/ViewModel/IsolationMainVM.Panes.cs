@@ -114,6 +114,8 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
                     return;
                 Equipments[be.Id] = analisi;
             }
+            // The reverberation controls bind an equipment's members only while no partition is active.
+            PartitionAttiva = null;
             AnalisiAttiva = analisi;
             EquipmentAttivo = analisi;
             ShowCursorsTab = true;
