@@ -308,12 +308,12 @@ namespace MiriLia.NsModules.NsIsolation.View
 				}
 				else if (dataContext.MainVM.EquipmentAttivo != null
 					&& dataContext.MainVM.EquipmentAttivo.Equipment != null
-					&& dataContext.MainVM.Partitions.ContainsKey(dataContext.MainVM.EquipmentAttivo.Equipment.Id))
+					&& dataContext.MainVM.Equipments.ContainsKey(dataContext.MainVM.EquipmentAttivo.Equipment.Id))
 				{
 					var id = dataContext.MainVM.EquipmentAttivo.Equipment.Id;
 					gridViewClm.SetBinding(GridViewColumn.IsVisibleProperty, new Binding()
 					{
-						Path = new PropertyPath($"{nameof(AnalisiNavigationItem.MainVM)}.{nameof(IsolationMainVM.Equipments)}[{id}].{nameof(AnalisiVM.Reverberation)}.{nameof(ReverbAnalisiVM.Table)}.{nameof(ReverbTableVM.BandsVisibility)}[{i}]"),
+						Path = new PropertyPath($"{nameof(AnalisiNavigationItem.MainVM)}.{nameof(IsolationMainVM.Equipments)}[{id}].{nameof(AnalisiVM.Reverberation)}.{nameof(ReverbAnalisiVM.TableEquipment)}.{nameof(ReverbTableVM.BandsVisibility)}[{i}]"),
 						Mode = BindingMode.TwoWay
 					});
 				}

@@ -79,7 +79,7 @@ namespace MiriLia.NsModules.NsIsolation.View
                 });
                 ButtonShowSchroeder.SetBinding(Telerik.Windows.Controls.RadToggleButton.IsEnabledProperty, new Binding()
                 {
-                    Path = new PropertyPath($"MainVM.Equipments[{id}].Reverberation.Table.DetailSelected.DecayType"),
+                    Path = new PropertyPath($"MainVM.Equipments[{id}].Reverberation.TableEquipment.DetailSelected.DecayType"),
                     Converter = new DecayTypetoEnableSchroeder()
                 });
                 ButtonShowDifferentialTicks.SetBinding(Telerik.Windows.Controls.RadToggleButton.IsCheckedProperty, new Binding()
