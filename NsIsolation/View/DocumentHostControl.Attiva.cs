@@ -8,8 +8,8 @@ namespace MiriLia.NsModules.NsIsolation.View
 {
     /// <summary>
     /// The analysis panes and the active analysis follow each other: the pane brought to front
-    /// makes its partition or equipment the active one (each analysis keeps its pane's Uid as Id),
-    /// and an analysis made active elsewhere (building tree, unit review) brings its pane to front.
+    /// makes its partition or equipment (each analysis keeps its pane's Uid as Id) or its unit review (by the unit id in the pane's Tag) the active one,
+    /// and an analysis or unit review made active elsewhere (building tree, unit review) brings its pane to front.
     /// </summary>
     public partial class DocumentHostControl
     {
@@ -24,15 +24,19 @@ namespace MiriLia.NsModules.NsIsolation.View
 
         private void MainVM_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(ViewModel.IsolationMainVM.AnalisiAttiva) && sender is ViewModel.IsolationMainVM vm
-                && _tabElement.Items.OfType<RadPane>().FirstOrDefault(p => p.Uid == vm.AnalisiAttiva?.Id) is { } pane)
+            if (sender is not ViewModel.IsolationMainVM vm)
+                return;
+            var pane = e.PropertyName == nameof(vm.AnalisiAttiva) ? _tabElement.Items.OfType<RadPane>().FirstOrDefault(p => p.Uid == vm.AnalisiAttiva?.Id)
+                : e.PropertyName == nameof(vm.ReviewAttiva) ? _tabElement.Items.OfType<RadPane>().FirstOrDefault(p => p.Tag?.ToString() == vm.ReviewAttiva?.Unit.Id && p.Content is UnitReviewControl)
+                : null;
+            if (pane != null)
                 _tabElement.SelectedItem = pane;
         }
 
         private void TabElement_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (e.OriginalSource == _tabElement && _tabElement.SelectedItem is RadPane pane && DataContext is ViewModel.IsolationMainVM vm)
-                vm.AttivaPane(pane.Uid);
+                vm.AttivaPane(pane.Uid, pane.Tag);
         }
     }
 }
