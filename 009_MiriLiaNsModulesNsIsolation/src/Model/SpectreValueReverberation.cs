@@ -124,7 +124,7 @@ namespace MiriLia.NsModules.NsIsolation.Model
                 
                 // The master table is rebuilt for this decay sector only, then the aggregates,
                 // then the project is marked as changed.
-                this.TableReverberation?.SetMaster(this.TableReverberation.MainVM.PartitionAttiva.PosizioneSorgente, listDetails, detailsCalcolati, true);
+                this.TableReverberation?.SetMaster(this.TableReverberation.MainVM.PartitionAttiva?.PosizioneSorgente, listDetails, detailsCalcolati, true);
                 this.TableReverberation?.AggiornaAggregate();
                 if (this.TableReverberation?.MainVM.CurrentProject != null)
                 {
