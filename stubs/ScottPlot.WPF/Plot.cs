@@ -139,15 +139,15 @@ public class Plot
 
     #region limits
 
-    /// <summary>Room taken by the visible plottables of the two axes; NaN where they take none.</summary>
-    public AxisLimits GetDataLimits(int xAxisIndex = 0, int yAxisIndex = 0)
+    /// <summary>Room taken by the visible plottables of the bottom axis and the given Y axis; NaN where they take none
+    /// (every plottable is on the bottom axis).</summary>
+    public AxisLimits GetDataLimits(int yAxisIndex = 0)
     {
         var limits = AxisLimits.None;
         foreach (var p in _plottables.Where(p => p.IsVisible))
         {
             var l = p.GetAxisLimits();
-            limits = limits.Expand(new AxisLimits(
-                p.XAxisIndex == xAxisIndex ? l.XMin : double.NaN, p.XAxisIndex == xAxisIndex ? l.XMax : double.NaN,
+            limits = limits.Expand(new AxisLimits(l.XMin, l.XMax,
                 p.YAxisIndex == yAxisIndex ? l.YMin : double.NaN, p.YAxisIndex == yAxisIndex ? l.YMax : double.NaN));
         }
         return limits;
@@ -176,12 +176,13 @@ public class Plot
         YAxisOf(yAxisIndex).Dims.SetBoundsOuter(yMin, yMax);
     }
 
-    /// <summary>Fits the unlocked Y axes to the data drawn against the given X axis, with a margin (fraction of the span) above and below.</summary>
+    /// <summary>Fits the unlocked Y axes to their data (all drawn against the bottom axis, the only X axis that holds any),
+    /// with a margin (fraction of the span) above and below.</summary>
     public void AxisAutoY(double margin = .1, int xAxisIndex = 0)
     {
         foreach (var y in new[] { YAxis, YAxis2 }.Where(a => !a.Dims.IsLocked))
         {
-            var data = GetDataLimits(xAxisIndex, y.AxisIndex);
+            var data = GetDataLimits(y.AxisIndex);
             Fit(y.Dims, data.YMin, data.YMax, margin);
         }
     }
@@ -189,9 +190,9 @@ public class Plot
     /// <summary>Gives the axes whose limits are still unset the range of their data.</summary>
     void AxisAutoUnset()
     {
-        foreach (var axis in Axes.Where(a => a.Dims.IsNan))
+        foreach (var axis in Axes.Where(a => a.Dims.IsNan && !(a.IsHorizontal && a.AxisIndex != 0)))
         {
-            var data = axis.IsHorizontal ? GetDataLimits(xAxisIndex: axis.AxisIndex) : GetDataLimits(yAxisIndex: axis.AxisIndex);
+            var data = GetDataLimits(axis.IsHorizontal ? 0 : axis.AxisIndex);
             if (axis.IsHorizontal)
                 Fit(axis.Dims, data.XMin, data.XMax, .05);
             else

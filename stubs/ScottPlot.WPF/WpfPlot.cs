@@ -62,10 +62,10 @@ public class WpfPlot : System.Windows.Controls.Control
     }
 
     /// <summary>Data coordinates under the mouse pointer.</summary>
-    public (double x, double y) GetMouseCoordinates(int xAxisIndex = 0, int yAxisIndex = 0)
+    public (double x, double y) GetMouseCoordinates()
     {
         var position = Mouse.GetPosition(this);
-        return (Plot.XAxisOf(xAxisIndex).Dims.GetUnit(position.X), Plot.YAxisOf(yAxisIndex).Dims.GetUnit(position.Y));
+        return (Plot.XAxis.Dims.GetUnit(position.X), Plot.YAxis.Dims.GetUnit(position.Y));
     }
 
     /// <summary>Paints a transparent surface only, so that the mouse reaches the control.</summary>

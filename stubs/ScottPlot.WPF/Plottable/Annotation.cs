@@ -12,7 +12,6 @@ public class Annotation : IPlottable
     internal string Label { get; }
     internal Alignment Alignment { get; }
     public bool IsVisible { get; set; } = true;
-    public int XAxisIndex { get; set; }
     public int YAxisIndex { get; set; }
 
     public AxisLimits GetAxisLimits() => AxisLimits.None;
@@ -31,7 +30,6 @@ public class Tooltip : IPlottable
     internal double X { get; }
     internal double Y { get; }
     public bool IsVisible { get; set; } = true;
-    public int XAxisIndex { get; set; }
     public int YAxisIndex { get; set; }
 
     public AxisLimits GetAxisLimits() => AxisLimits.None;

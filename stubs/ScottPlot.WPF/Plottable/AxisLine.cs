@@ -24,7 +24,6 @@ public abstract class AxisLine : IPlottable, IDraggable
     public double LineWidth { get; set; }
     internal LineStyle LineStyle { get; set; }
     public bool IsVisible { get; set; } = true;
-    public int XAxisIndex { get; set; }
     public int YAxisIndex { get; set; }
 
     /// <summary>The line is drawn up to this value of the other axis.</summary>

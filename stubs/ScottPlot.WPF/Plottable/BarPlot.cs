@@ -12,7 +12,6 @@ public abstract class BarPlotBase : IPlottable
     public Color BorderColor { get; set; }
     public Orientation Orientation { get; set; }
     public bool IsVisible { get; set; } = true;
-    public int XAxisIndex { get; set; }
     public int YAxisIndex { get; set; }
 
     /// <summary>Positions run along X for vertical bars and along Y for horizontal ones.</summary>

@@ -17,7 +17,6 @@ public class Colorbar : IPlottable
     internal double[] TickPositions { get; private set; }
     internal string[] TickLabels { get; private set; }
     public bool IsVisible { get; set; } = true;
-    public int XAxisIndex { get; set; }
     public int YAxisIndex { get; set; }
 
     public void SetTicks(double[] fractions, string[] labels)

@@ -15,7 +15,6 @@ public class Crosshair : IPlottable
     }
 
     public bool IsVisible { get; set; } = true;
-    public int XAxisIndex { get; set; }
     public int YAxisIndex { get; set; }
 
     public AxisLimits GetAxisLimits() => AxisLimits.None;

@@ -21,7 +21,6 @@ public class Heatmap : IPlottable
     public double CellWidth { get; set; } = 1;
     internal double CellHeight { get; set; } = 1;
     public bool IsVisible { get; set; } = true;
-    public int XAxisIndex { get; set; }
     public int YAxisIndex { get; set; }
 
     /// <summary>A null colormap keeps the current one; a missing min or max is taken from the data.</summary>

@@ -4,7 +4,6 @@ namespace ScottPlot.Plottable;
 public interface IPlottable
 {
     bool IsVisible { get; set; }
-    int XAxisIndex { get; set; }
     int YAxisIndex { get; set; }
 
     /// <summary>Room the plottable takes in data units; NaN where it takes none.</summary>

@@ -22,7 +22,6 @@ public class MarkerPlot : IPlottable
     internal double MarkerSize { get; }
     internal Color Color { get; }
     public bool IsVisible { get; set; } = true;
-    public int XAxisIndex { get; set; }
     public int YAxisIndex { get; set; }
 
     public AxisLimits GetAxisLimits() => AxisLimits.Of([X], [Y]);

@@ -12,7 +12,6 @@ public class Polygon : IPlottable
     internal double[] Xs { get; }
     internal double[] Ys { get; }
     public bool IsVisible { get; set; } = true;
-    public int XAxisIndex { get; set; }
     public int YAxisIndex { get; set; }
 
     public AxisLimits GetAxisLimits() => AxisLimits.Of(Xs, Ys);

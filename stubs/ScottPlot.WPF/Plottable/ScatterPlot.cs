@@ -23,7 +23,6 @@ public class ScatterPlot : IPlottable
     public string Label { get; set; }
     internal bool StepDisplay { get; }
     public bool IsVisible { get; set; } = true;
-    public int XAxisIndex { get; set; }
     public int YAxisIndex { get; set; }
     public int PointCount => Xs.Length;
 

@@ -17,7 +17,6 @@ public class SignalPlot : IPlottable
     internal double SampleRate { get; }
     internal Color Color { get; }
     public bool IsVisible { get; set; } = true;
-    public int XAxisIndex { get; set; }
     public int YAxisIndex { get; set; }
 
     public AxisLimits GetAxisLimits() => Ys.Length == 0 ? AxisLimits.None : AxisLimits.Of([0, (Ys.Length - 1) / SampleRate], Ys);

@@ -16,7 +16,6 @@ public class HSpan : IPlottable
     public double X2 { get; set; }
     internal Color Color { get; }
     public bool IsVisible { get; set; } = true;
-    public int XAxisIndex { get; set; }
     public int YAxisIndex { get; set; }
 
     public AxisLimits GetAxisLimits() => AxisLimits.None;
@@ -35,7 +34,6 @@ public class VSpan : IPlottable
     public double Y2 { get; set; }
     internal Color Color { get; }
     public bool IsVisible { get; set; } = true;
-    public int XAxisIndex { get; set; }
     public int YAxisIndex { get; set; }
 
     public AxisLimits GetAxisLimits() => AxisLimits.None;

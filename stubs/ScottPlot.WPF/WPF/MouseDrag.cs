@@ -26,7 +26,7 @@ internal class MouseDrag
         _dragged = plot.GetPlottables().Reverse().OfType<IDraggable>().FirstOrDefault(d =>
         {
             var (p, (x, y)) = ((Plottable.IPlottable)d, Coordinates(e));
-            var (xDims, yDims) = (plot.XAxisOf(p.XAxisIndex).Dims, plot.YAxisOf(p.YAxisIndex).Dims);
+            var (xDims, yDims) = (plot.XAxis.Dims, plot.YAxisOf(p.YAxisIndex).Dims);
             return d.DragEnabled && !xDims.IsNan && !yDims.IsNan &&
                 d.IsUnder(xDims.GetUnit(x), yDims.GetUnit(y), GrabPx * xDims.UnitsPerPx, GrabPx * yDims.UnitsPerPx);
         });
@@ -39,7 +39,7 @@ internal class MouseDrag
         if (_dragged is Plottable.IPlottable p)
         {
             var (x, y) = Coordinates(e);
-            _dragged.DragTo(_control.Plot.XAxisOf(p.XAxisIndex).Dims.GetUnit(x), _control.Plot.YAxisOf(p.YAxisIndex).Dims.GetUnit(y));
+            _dragged.DragTo(_control.Plot.XAxis.Dims.GetUnit(x), _control.Plot.YAxisOf(p.YAxisIndex).Dims.GetUnit(y));
             _control.Render();
         }
     }

@@ -13,9 +13,5 @@ namespace Telerik.Windows.Media.Imaging
         }
 
         public WriteableBitmap Bitmap { get; }
-
-        public int Width => Bitmap.PixelWidth;
-
-        public int Height => Bitmap.PixelHeight;
     }
 }
