@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using MiriLia.NsModules.ResourceDictionaries;
 using MiriLia.NsUtility;
 
 namespace MiriLia.NsModules.ViewModel
@@ -36,22 +37,5 @@ namespace MiriLia.NsModules.ViewModel
             get => _setTableColumns;
             set { _setTableColumns = value; value?.Invoke(Headers, new List<string>(), string.Empty, new List<string>()); }
         }
-    }
-
-    /// <summary>
-    /// One row of a plot table.
-    /// </summary>
-    public class NsTablePlot
-    {
-        public DateTime TimeStamp { get; set; }
-        public List<TablePlotCell> Values { get; set; } = new List<TablePlotCell>();
-    }
-
-    /// <summary>
-    /// One cell of a plot table row.
-    /// </summary>
-    public class TablePlotCell
-    {
-        public List<double> CellValue { get; set; } = new List<double>();
     }
 }

@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Linq;
 using MiriLia.NsModules.Model;
+using MiriLia.NsModules.ResourceDictionaries;
 
 namespace MiriLia.NsModules.ViewModel
 {

@@ -6,8 +6,6 @@ using MiriLia.NsModules.ViewModel;
 using MiriLia.NsUtility;
 using Telerik.Windows.Controls;
 using System.Collections.ObjectModel;
-using NsTablePlot = MiriLia.NsModules.ViewModel.NsTablePlot;
-using TablePlotCell = MiriLia.NsModules.ViewModel.TablePlotCell;
 
 namespace MiriLia.NsEnvironment.ViewModel
 {
