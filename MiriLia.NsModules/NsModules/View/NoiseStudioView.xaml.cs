@@ -21,8 +21,8 @@ namespace MiriLia.NsModules.View
             InitializeComponent();
             var vm = new NoiseStudioVM(mainVM, fromFile, parent)
             {
-                // The whole session is downloaded.
-                GetDownloadFilter = v => new DownloadFilter(v.SelectedSession),
+                // The span of the session to download, chosen in its preview (null when cancelled).
+                GetDownloadFilter = v => { var anteprima = new PreviewMisuraView(v, v.SelectedSession); return anteprima.ShowDialog(this) == true ? anteprima.ViewModel.Filter : null; },
                 BrowseForDl5 = dir => ResourceDictionaries.Utility.GetOpenPath(dir, "dl5").FirstOrDefault()
             };
             // The download shows its progress: its span as the bar's whole, each chunk moving it on.
