@@ -234,7 +234,7 @@ public class Plot
             y.FigureSizePx - y.DataOffsetPx - y.DataSizePx, y.DataOffsetPx));
     }
 
-    internal void Resize(float width, float height)
+    public void Resize(float width, float height)
     {
         (_width, _height) = (width, height);
         ApplyLayout();

@@ -170,9 +170,11 @@ namespace MiriLia.NsModules.View
             Control.Render(false);
         }
 
-        /// <summary>The plot as an image.</summary>
+        /// <summary>The plot as an image, of width x height pixels when both are given (else of the control's size).</summary>
         public Bitmap GetCurrentBitmap(double width = 0, double height = 0)
         {
+            if (width > 0 && height > 0)
+                PlotCtl.Resize((float)width, (float)height);
             return PlotCtl.GetBitmap();
         }
 
