@@ -35,7 +35,7 @@ namespace MiriLia.NsModules.ViewModel
 
         public override string Title => ResourceDictionaries.Utility.LoadString("AppSettingsTitle");
 
-        public override string BindingListLabel => "Name";
+        public override string BindingListLabel => ResourceDictionaries.Utility.LoadString("NormativaLabel");
 
         /// <summary>The settings can always be stored.</summary>
         public override bool CanAccept => true;
