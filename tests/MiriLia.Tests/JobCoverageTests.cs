@@ -1,0 +1,92 @@
+using MiriLia.NsModules;
+using MiriLia.NsModules.Licenze;
+using MiriLia.NsModules.Model;
+using MiriLia.NsModules.NsIsolation;
+using MiriLia.NsUtility;
+
+namespace MiriLia.Tests;
+
+/// <summary>The jobs that had no test of their own: the logic each rests on, reached as its view model reaches it.</summary>
+public class JobCoverageTests
+{
+    static readonly DateTime T0 = new(2026, 1, 1, 10, 0, 0);
+
+    /// <summary>J1: the insulation program runs while its own module (Sis) is granted and not expired, whatever the environment module says.</summary>
+    [Theory]
+    [InlineData(true, "2027-01-01", true)]
+    [InlineData(true, "2026-12-13", false)]
+    [InlineData(false, "0001-01-01", false)]
+    public void InsulationModuleHoldsUntilItsOwnExpiry(bool sis, string scadenza, bool atteso)
+    {
+        var licenza = new NsLicense();
+        licenza.License.EnabledModules.Ens = true;
+        licenza.License.EnabledModules.Sis = sis;
+        licenza.License.EnabledModules.Ns3Expiration = DateTime.Parse(scadenza);
+
+        Assert.Equal(atteso, licenza.SisAttivo(new DateTime(2026, 12, 13)));
+    }
+
+    /// <summary>J3: a slot picked in the tree is found under its own unit only; a partition with empty slots is greyed.</summary>
+    [Fact]
+    public void TreeFindsTheSelectedSlotInItsUnit()
+    {
+        var unita = new Apartment { Name = "A1" };
+        var ricevente = new Room(true) { Name = "Soggiorno", Parent = unita };
+        var emittente = new Room(true) { Name = "Camera", Parent = unita };
+        unita.Rooms.AddRange([ricevente, emittente]);
+        var parete = new BuildingPartition(PartitionType.Vertical) { R1 = ricevente, R2 = emittente, NoiseType = NoiseType.Airborne };
+        ricevente.Partitions.Add(parete);
+        var slot = parete.AddPosition("P1").Misure[1];
+        var tree = new BuildingTree(new Building { Apartments = [unita, new Apartment { Name = "A2" }] });
+
+        Assert.Same(slot, tree.Apartments[0].GetTreeElement(slot));
+        Assert.Null(tree.Apartments[1].GetTreeElement(slot));
+        Assert.False(parete.IsComplete);
+    }
+
+    /// <summary>J9: a mask drawn from before the measurement's first sample is stored from that sample on (IsolationPlotVM.AddMask).</summary>
+    [Fact]
+    public void MaskIsCutToTheFirstSample()
+    {
+        var maschera = new IntervalloDateTime(T0.AddSeconds(-5), T0.AddSeconds(3)).Normalize(T0);
+        var primaDellaMisura = new IntervalloDateTime(T0.AddSeconds(-5), T0.AddSeconds(-2)).Normalize(T0);
+
+        Assert.Equal((T0, T0.AddSeconds(3)), (maschera.Start, maschera.End));
+        Assert.Equal((T0, T0), (primaDellaMisura.Start, primaDellaMisura.End));
+    }
+
+    /// <summary>J15: the level range typed for the reverberation plot is taken when it runs upward inside the limits, else the old one stays.</summary>
+    [Theory]
+    [InlineData(20, 80, 20, 80)]
+    [InlineData(90, 80, 0, 100)]
+    public void ReverberationLevelRangeTypedInsideTheLimits(double inizio, double fine, double attesoInizio, double attesoFine)
+    {
+        var assi = new AxisSettings();
+        assi.ReverberationSettings.AmpiezzadB = new Intervallo<double> { Start = 0, End = 100 };
+
+        assi.ReverberationSettings.OnAmpiezzadbChanged(new Intervallo<double> { Start = inizio, End = fine }, new Intervallo<double> { Start = 0, End = 120 });
+
+        Assert.Equal((attesoInizio, attesoFine), (assi.ReverberationSettings.AmpiezzadB.Start, assi.ReverberationSettings.AmpiezzadB.End));
+    }
+
+    /// <summary>
+    /// §1.7: a percentile typed in the table is read from the sorted samples (PercentiliGridVM):
+    /// L95 of the 19 levels 41 … 59 dB is the ascending sample at index trunc((19 + 1)(100 − 95)/100) = 1, 42 dB.
+    /// </summary>
+    [Fact]
+    public void PercentileTypedInTheTableIsReadFromTheSortedSamples()
+    {
+        Analisi.LoadModules();
+        var livelli = Enumerable.Range(41, 19).Select(l => (double)l).Reverse().ToArray();
+        var serie = new TimeHistory
+        {
+            Period = 1000,
+            Timestamps = livelli.Select((_, i) => T0.AddSeconds(i + 1)).ToArray(),
+            Values = livelli.Select(l => new[] { l }).ToArray()
+        };
+
+        var ordinati = TimeHistory.SortTimeHistories2([serie]);
+
+        Assert.Equal(42, Analisi.SingoloPercentile(1m, null, 95m, ordinati));
+    }
+}
