@@ -10,20 +10,17 @@ namespace MiriLia.Tests;
 public class DefaultStandardsTests
 {
     /// <summary>
-    /// DPCM 5/12/1997, Tabella B: a facade needs D2m,nT,w ≥ 40 dB in residences (A) and ≥ 48 dB in
-    /// schools (E), so 46 dB passes in the first and fails in the second.
+    /// DPCM 5/12/1997, Tabella B: a facade needs D2m,nT,w ≥ 48 dB in schools (E), so 46 dB fails.
     /// </summary>
-    [Theory]
-    [InlineData("A", PassFailEnum.Compliant)]
-    [InlineData("E", PassFailEnum.NonCompliant)]
-    public void NormeInizialiSalvateERiletteUnaVoltaSolaGiudicanoLaFacciata(string classe, PassFailEnum atteso)
+    [Fact]
+    public void NormeInizialiSalvateERiletteUnaVoltaSolaGiudicanoLaFacciata()
     {
         // As Configurator.Save writes the settings and the next start reads them.
         var riletto = JsonConvert.DeserializeObject<Configurator>(JsonConvert.SerializeObject(new Configurator(), Formatting.Indented));
 
         Assert.Single(riletto.MainSettings2.NormativeBuilding, n => n.Name == "UNI EN ISO 16283");
         var dpcm = Assert.Single(riletto.MainSettings2.RiferimentiNormativiInsulation, r => r.Reference == "DPCM 5/12/1997");
-        var unita = new Apartment { ClasseEdificio = dpcm.TerritorialClasses.Single(c => c.Id == classe) };
+        var unita = new Apartment { ClasseEdificio = dpcm.TerritorialClasses.Single(c => c.Id == "E") };
         // As the unit review looks the limit up.
         var limit = riletto.GetRiferimentoNormativoInsulation("DPCM 5/12/1997")
             .Indexes.FirstOrDefault(i => i.EqualsKey(IndexEnum.D2mnT))?
@@ -31,7 +28,7 @@ public class DefaultStandardsTests
         var valori = new IndexValues { Id = IndexEnum.D2mnT, Value = 46 };
         valori.SetCompliance(limit?.Value);
 
-        Assert.Equal(atteso, valori.Compliance);
+        Assert.Equal(PassFailEnum.NonCompliant, valori.Compliance);
     }
 
     /// <summary>

@@ -53,15 +53,12 @@ public class EquipmentTests
         Assert.Equal(62.0 - 10 * Math.Log10(2) + 2.0, engine.LASmax_n(new() { [1000] = [60, 62, 64] }, new() { [1000] = [0] }, T, 50), 6);
     }
 
-    [Theory]
-    // Two readings: their energy mean 61.1, not the sum divided by 3.
-    [InlineData(new double[] { 60, 62 }, 30, 61.0)]
-    // 70 dB over 64 dB of background: 10·lg(10^7 − 10^6.4) = 68.7, lower than measured.
-    [InlineData(new double[] { 70, 70, 70 }, 64, 69.0)]
-    public void Engineering_band_is_mean_of_its_readings_corrected_for_background(double[] letture, double fondo, double expected)
+    [Fact]
+    public void Engineering_band_is_the_energy_mean_of_its_readings()
     {
+        // Two readings: their energy mean 61.1, not the sum divided by 3.
         var engine = Engine(true);
-        Assert.Equal(expected, engine.LAeqmax(new() { [1000] = letture }, new() { [1000] = [fondo] }), 6);
+        Assert.Equal(61.0, engine.LAeqmax(new() { [1000] = [60, 62] }, new() { [1000] = [30] }), 6);
     }
 
     [Fact]

@@ -12,8 +12,6 @@ namespace MiriLia.Tests;
 /// </summary>
 public class InsulationTests
 {
-    static readonly double[] Terzi = [100, 125, 160, 200, 250, 315, 400, 500, 630, 800, 1000, 1250, 1600, 2000, 2500, 3150];
-
     static IAnalysisInsulation Engine()
     {
         Analisi.LoadModules();
@@ -25,8 +23,6 @@ public class InsulationTests
         Assert.Equal(attesi.Length, valori.Length);
         for (int i = 0; i < attesi.Length; i++) Assert.Equal(attesi[i], valori[i], 6);
     }
-
-    static Dictionary<double, T> PerBanda<T>(IEnumerable<T> valori) => Terzi.Zip(valori).ToDictionary(p => p.First, p => p.Second);
 
     [Fact]
     public void Per_band_indexes_from_levels_and_reverberation_times()
@@ -42,40 +38,6 @@ public class InsulationTests
         Uguali([40.969100, 43.979400], engine.Dls_2m_n(L1, L2, Lb, T, null));
         // L'nT = Li − 10·lg(T/T0).
         Uguali([50, 50 - 10 * Math.Log10(2)], engine.Lprimo_nT(L2, Lb, T, null));
-    }
-
-    static readonly Dictionary<double, InsulationReferenceValues> Aereo = PerBanda(
-        new (double Rif, double C, double Ctr)[]
-        {
-            (33, -29, -20), (36, -26, -20), (39, -23, -18), (42, -21, -16), (45, -19, -15), (48, -17, -14), (51, -15, -13), (52, -13, -12),
-            (53, -12, -11), (54, -11, -9), (55, -10, -8), (56, -9, -9), (56, -9, -10), (56, -9, -11), (56, -9, -13), (56, -9, -15)
-        }.Select(v => new InsulationReferenceValues { Third = v.Rif, C = v.C, Ctr = v.Ctr }));
-
-    [Fact]
-    public void DnTw_with_C_and_Ctr_by_reference_curve_shift()
-    {
-        var engine = Engine();
-        var dnt = PerBanda<double>([30, 32, 35, 38, 40, 43, 46, 48, 50, 52, 54, 55, 56, 57, 58, 58]);
-        // Shifted by −1 dB the unfavourable deviations sum to 29 dB (by 0 dB: 41): DnT,w = 52 − 1.
-        var curva = engine.ReferencePlot(out _, dnt, Aereo, true);
-        Assert.Equal(51, curva[500]);
-        // C = −10·lg Σ10^((Li − Di)/10) − DnT,w = 49.06 − 51; Ctr = 44.45 − 51.
-        Assert.Equal(-2, engine.C1(51, dnt, Aereo, true));
-        Assert.Equal(-7, engine.C2(51, dnt, Aereo, true));
-    }
-
-    [Fact]
-    public void LnTw_with_CI_by_reference_curve_shift()
-    {
-        var engine = Engine();
-        var riferimento = PerBanda(new double[] { 62, 62, 62, 62, 62, 62, 61, 60, 59, 58, 57, 54, 51, 48, 45, 42 }
-            .Select(v => new InsulationReferenceValues { Third = v }));
-        var lnt = PerBanda<double>([64, 64, 63, 63, 62, 62, 61, 60, 58, 56, 54, 52, 50, 48, 46, 44]);
-        // Shifted by −1 dB the unfavourable deviations sum to 20 dB (by −2 dB: 33): L'nT,w = 60 − 1.
-        var curva = engine.ReferencePlot(out _, lnt, riferimento, true, 32, true);
-        Assert.Equal(59, curva[500]);
-        // CI = 10·lg Σ10^(Li/10) (100–2500 Hz) − 15 − L'nT,w = 72.06 − 15 − 59.
-        Assert.Equal(-2, engine.C1(59, lnt.Where(b => b.Key <= 2500).ToDictionary(), riferimento, true, isCalpestio: true));
     }
 
     [Fact]

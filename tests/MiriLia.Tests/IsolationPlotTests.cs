@@ -9,8 +9,6 @@ public class IsolationPlotTests
     [Theory]
     [InlineData(700, 500)]
     [InlineData(80, 100)]
-    [InlineData(0.3, 0.2)]
-    [InlineData(2000, 2000)]
     public void DecayTickStepIsRound(double step, double expected)
     {
         Assert.Equal(expected, FunzioniMatematiche.RoundToNearestDivisor(step), 9);

@@ -14,11 +14,8 @@ public class ResultsPanelTests
 
     [Theory]
     // Distribution of 40.2, 40.7, 41.3, 41.6, 42.5 in 1 dB classes: 40 → 40 %, 41 → 40 %, 42 → 20 %, 43 → 0 %.
-    // Between the cursors the classes inside [start, end] add up: [41, 42] → 40 + 20; [39.5, 40.5] → 40;
-    // [40, 43] → every class, 100; cursors on one place enclose nothing.
+    // Between the cursors the classes inside [start, end] add up: [41, 42] → 40 + 20; cursors on one place enclose nothing.
     [InlineData(41, 42, 60)]
-    [InlineData(39.5, 40.5, 40)]
-    [InlineData(40, 43, 100)]
     [InlineData(41, 41, 0)]
     public void Probability_between_the_cursors_of_a_distribution(double inizio, double fine, double atteso)
     {

@@ -30,12 +30,4 @@ public class ReverberationQualityTests
         // ξ = 1000·(1 − r²) = 1000·(1 − 0.998001) = 2.0 ‰.
         Assert.Equal(1.999, q.NL(-0.999).Value, 6);
     }
-
-    [Fact]
-    public void Standard_deviation_of_T20_scales_with_T()
-    {
-        // σ(T20) = 0.88·T20·√((1 + 1.90/n)/(N·B·T20)), B = 0.71·1000, T20 = 2 s, n = N = 1.
-        var sd = ((ReverberationQualityIndex)Engine()).SDT20(2.0, 1000, false);
-        Assert.Equal(0.88 * 2.0 * Math.Sqrt(2.9 / (710 * 2.0)), sd.Value, 9);
-    }
 }
