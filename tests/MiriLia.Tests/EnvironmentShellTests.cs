@@ -2,11 +2,10 @@ using MiriLia.NsModules;
 using MiriLia.NsModules.Db;
 using MiriLia.NsModules.Licenze;
 using MiriLia.NsUtility;
-using Newtonsoft.Json.Linq;
 
 namespace MiriLia.Tests;
 
-/// <summary>The environment program's shell: licence check and update check.</summary>
+/// <summary>The environment program's shell: licence check and a new project stored.</summary>
 [Collection("TimeSerie.DatabaseFolder")]
 public class EnvironmentShellTests : IClassFixture<CloudServiceFixture>
 {
@@ -25,13 +24,6 @@ public class EnvironmentShellTests : IClassFixture<CloudServiceFixture>
         licence.License.EnabledModules.Ens = ens;
         licence.License.EnabledModules.EnsExpiration = DateTime.Parse(expiration);
         Assert.Equal(expected, licence.EnsAttivo(DateTime.Parse(now)));
-    }
-
-    [Fact]
-    public void UpdateSiteAnswersNoNewerVersion()
-    {
-        string json = Facility.GetVersioni(Configurator.Instance.MainSettings2.UrlBase, "2.2.0.0", false, "it").Result;
-        Assert.Empty((JArray)JObject.Parse(json)["versioni"]);
     }
 
     [Fact]

@@ -53,12 +53,16 @@ public class EquipmentTests
         Assert.Equal(62.0 - 10 * Math.Log10(2) + 2.0, engine.LASmax_n(new() { [1000] = [60, 62, 64] }, new() { [1000] = [0] }, T, 50), 6);
     }
 
-    [Fact]
-    public void Engineering_band_is_the_energy_mean_of_its_readings()
+    [Theory]
+    // Two readings: their energy mean 61.1, not the sum divided by 3.
+    [InlineData(new double[] { 60, 62 }, 30, 61.0)]
+    // 4.5 dB over the background, inside the 4–10 dB window: 50 + 10·lg(1 − 10^−0.45) = 48.1, corrected once, not
+    // then taken as under 4 dB and zeroed.
+    [InlineData(new double[] { 50, 50, 50 }, 45.5, 48.0)]
+    public void Engineering_band_is_mean_of_its_readings_corrected_for_background(double[] letture, double fondo, double expected)
     {
-        // Two readings: their energy mean 61.1, not the sum divided by 3.
         var engine = Engine(true);
-        Assert.Equal(61.0, engine.LAeqmax(new() { [1000] = [60, 62] }, new() { [1000] = [30] }), 6);
+        Assert.Equal(expected, engine.LAeqmax(new() { [1000] = letture }, new() { [1000] = [fondo] }), 6);
     }
 
     [Fact]
