@@ -32,17 +32,24 @@ public class ColorMapTests
             Assert.Equal(40.021, tonali.TonaliSingole[0].Phon, 3);
     }
 
-    [Fact]
-    public void A_40_dB_tone_at_1_kHz_is_40_phon_by_the_1987_table()
+    /// <summary>
+    /// At 1 kHz the loudness level equals the sound pressure level. 1987 (αf 1, bf 0, Tf 4.2):
+    /// 4.2 + 1·(40 − 4.2)/(1 + 0·(40 − 4.2)) = 40 phon. ISO 226:2023 (αf 0.3, Lu 0, Tf 2.4): (4·10^-10)^0 = 1
+    /// and 10^(0.3·2.4/10) = 10^0.072, so Ln = 100/3 lg(10^(0.3·40/10) − 10^0.072 + 10^0.072) = 100/3 · 1.2 = 40 phon.
+    /// </summary>
+    [Theory]
+    [InlineData(PhonLevelNormative.Lkeq_nmedia_1987_655)]
+    [InlineData(PhonLevelNormative.ISO2023_226)]
+    public void A_40_dB_tone_at_1_kHz_is_40_phon_by_the_settings_table(PhonLevelNormative iso)
     {
-        // At 1 kHz the loudness level equals the sound pressure level: with αf 1, bf 0, Tf 4.2 the
-        // 1987 form gives 4.2 + 1·(40 − 4.2)/(1 + 0·(40 − 4.2)) = 40 phon.
         Analisi.LoadModules();
+        var configurator = new Configurator();
         TimeHistory Spettro(double a, double b) => new() { Timestamps = [T0], Values = [[a, b]] };
         var tonali = Analisi.AnalisiTonali.RicercaTonali(new RicercaTonaliParameters(Spettro(0, 40), Spettro(0, 40), [100, 1000],
-            TimeSpan.FromMinutes(10), 600, new Normativa { Iso = PhonLevelNormative.Lkeq_nmedia_1987_655 }, new Configurator().LpParameters1987,
+            TimeSpan.FromMinutes(10), 600, new Normativa { Iso = iso },
+            iso == PhonLevelNormative.ISO2023_226 ? configurator.LpParameters2023 : configurator.LpParameters1987,
             new Sorgente { Id = "S1" }, "D1", true));
 
-        Assert.Equal(40, Assert.Single(tonali.TonaliSingole).Phon, 1);
+        Assert.Equal(40, Assert.Single(tonali.TonaliSingole).Phon, 6);
     }
 }
