@@ -1,4 +1,5 @@
 using MiriLia.NsModules;
+using MiriLia.NsModules.Db;
 using MiriLia.NsModules.Licenze;
 using MiriLia.NsModules.Model;
 using MiriLia.NsModules.NsIsolation;
@@ -7,6 +8,7 @@ using MiriLia.NsUtility;
 namespace MiriLia.Tests;
 
 /// <summary>The jobs that had no test of their own: the logic each rests on, reached as its view model reaches it.</summary>
+[Collection("TimeSerie.DatabaseFolder")]
 public class JobCoverageTests
 {
     static readonly DateTime T0 = new(2026, 1, 1, 10, 0, 0);
@@ -88,5 +90,24 @@ public class JobCoverageTests
         var ordinati = TimeHistory.SortTimeHistories2([serie]);
 
         Assert.Equal(42, Analisi.SingoloPercentile(1m, null, 95m, ordinati));
+    }
+
+    /// <summary>
+    /// J11 (and the levels and reverberation tables, which read the same way): a spectral measurement opened alone
+    /// shows its first record band by band, read by the measure's own id as IsolationMainVM.SpettroMisura reads it
+    /// (it read nothing: the series were kept under the document, the measure's id was its bare measure id).
+    /// </summary>
+    [Fact]
+    public void MeasurementOpenedAloneShowsItsFirstSpectrum()
+    {
+        TimeSerie.DatabaseFolder = Path.Combine(Path.GetTempPath(), "MiriLiaTests", Guid.NewGuid().ToString());
+        var dl5 = Assert.Single(new NoiseStudioConnection(null).LocalParsing("CloudData/ws-rumore/sess-001.dl5"));
+        var omd = Assert.Single(TimeSerie.LoadDl5("progetto-1", dl5.name, dl5).Misure.OfType<OctaveMeasureDoc>());
+
+        var th = new TimeSerieService().GetTimeHistoryByDocId(omd.Id, omd.measureId, omd.period, true);
+
+        // The file's first octave record, 125, 250 and 500 Hz.
+        Assert.Equal([125.0, 250, 500], omd.bands);
+        Assert.Equal([60.1, 58.3, 52.0], th.Values[0]);
     }
 }

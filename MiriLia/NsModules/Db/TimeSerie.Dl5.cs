@@ -32,6 +32,8 @@ public static partial class TimeSerie
         }) ?? []);
         using var session = OpenSession();
         session.Store(document);
+        // Each measure's id names the document that holds its series (two sessions have the same measure ids).
+        document.Misure.ForEach(m => m.Id = document.Id + "/" + m.measureId);
         SalvaAllegati(session, document, dl5.Attachments);
         foreach (var measure in document.Misure)
         {

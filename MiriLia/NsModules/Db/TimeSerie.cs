@@ -52,10 +52,16 @@ public static partial class TimeSerie
             session.SaveChanges();
     }
 
+    /// <summary>
+    /// The series name of the document docId; docId may be a measure's id ("document id/measure id", as
+    /// LoadDl5 gives it), which reads that measure's series in its document whatever name the caller uses.
+    /// </summary>
     private static TimeSeriesEntry[] Leggi(string docId, string name, DateTime? from = null, DateTime? to = null)
     {
         using var session = OpenSession();
-        return session.TimeSeriesFor(docId, name).Get(from, to);
+        var entries = session.TimeSeriesFor(docId, name).Get(from, to);
+        int i = docId?.LastIndexOf('/') ?? -1;
+        return entries.Length == 0 && i > 0 ? session.TimeSeriesFor(docId[..i], docId[(i + 1)..]).Get(from, to) : entries;
     }
 
     internal static TimeHistory ToTimeHistory(string name, IEnumerable<TimeSeriesEntry> entries, double period)
