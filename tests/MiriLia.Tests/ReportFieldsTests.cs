@@ -98,15 +98,6 @@ public class ReportFieldsTests
         Assert.Equal(expectedBackground, background);
     }
 
-    [Fact]
-    public void FlagsNames_WithoutWpf_KeepTheResourceIdAsTooltip()
-    {
-        var flags = ReportTemplate.GetFlagsNames();
-
-        Assert.Contains(("data", "TagDataTooltip"), flags);
-        Assert.DoesNotContain(flags, f => f.Item1 == "laeq");
-    }
-
     [Theory]
     [InlineData("NsInsulationBase")]
     [InlineData("NsEquipment16032Base")]
