@@ -110,4 +110,17 @@ public class JobCoverageTests
         Assert.Equal([125.0, 250, 500], omd.bands);
         Assert.Equal([60.1, 58.3, 52.0], th.Values[0]);
     }
+
+    /// <summary>J17: the equipment's reverberation is read at a position of its own (AnalisiEquipmentVM.PosizioneFittizia) that takes the decays of its reverberation and background slot, not the averaged spectra.</summary>
+    [Fact]
+    public void EquipmentReverberationTakesTheDecaysOfItsSlot()
+    {
+        var impianto = new BuildingEquipment(new Room(true) { Name = "Bagno" }) { Name = "WC" };
+        impianto.Misure[2].AddMeasure(new OctaveMeasureDoc { Id = "T2", spectreType = "TH", bands = [500, 1000] });
+        impianto.Misure[2].AddMeasure(new OctaveMeasureDoc { Id = "B2", spectreType = "AVG", bands = [500, 1000] });
+
+        var posizione = new SourcePosition(impianto);
+
+        Assert.Equal(["T2"], posizione.Misure.Single(m => m.MeasureType == MeasureType.Reverbation).Misure.Select(m => m.Id));
+    }
 }
