@@ -94,21 +94,26 @@ public class JobCoverageTests
 
     /// <summary>
     /// J11 (and the levels and reverberation tables, which read the same way): a spectral measurement opened alone
-    /// shows its first record band by band, read by the measure's own id as IsolationMainVM.SpettroMisura reads it
-    /// (it read nothing: the series were kept under the document, the measure's id was its bare measure id).
+    /// shows its first record band by band, read by the measure's own id as IsolationMainVM.SpettroMisura reads it,
+    /// also when another session of the project has the same measure ids (it read nothing: the series are kept
+    /// under the document, and the measure's id was its bare measure id).
     /// </summary>
     [Fact]
     public void MeasurementOpenedAloneShowsItsFirstSpectrum()
     {
         TimeSerie.DatabaseFolder = Path.Combine(Path.GetTempPath(), "MiriLiaTests", Guid.NewGuid().ToString());
-        var dl5 = Assert.Single(new NoiseStudioConnection(null).LocalParsing("CloudData/ws-rumore/sess-001.dl5"));
-        var omd = Assert.Single(TimeSerie.LoadDl5("progetto-1", dl5.name, dl5).Misure.OfType<OctaveMeasureDoc>());
+        var nsc = new NoiseStudioConnection(null);
+        var prima = Assert.Single(nsc.LocalParsing("CloudData/ws-rumore/sess-001.dl5"));
+        var seconda = Assert.Single(nsc.LocalParsing("CloudData/ws-rumore/sess-001.dl5"));
+        seconda.octaveMeasures.values[0].data["LEQ_Z_1000"] = [70, 65, 60];
+        TimeSerie.LoadDl5("progetto-1", prima.name, prima);
+        var omd = Assert.Single(TimeSerie.LoadDl5("progetto-1", seconda.name, seconda).Misure.OfType<OctaveMeasureDoc>());
 
         var th = new TimeSerieService().GetTimeHistoryByDocId(omd.Id, omd.measureId, omd.period, true);
 
-        // The file's first octave record, 125, 250 and 500 Hz.
+        // The second session's first octave record, 125, 250 and 500 Hz.
         Assert.Equal([125.0, 250, 500], omd.bands);
-        Assert.Equal([60.1, 58.3, 52.0], th.Values[0]);
+        Assert.Equal([70.0, 65, 60], th.Values[0]);
     }
 
     /// <summary>J17: the equipment's reverberation is read at a position of its own (AnalisiEquipmentVM.PosizioneFittizia) that takes the decays of its reverberation and background slot, not the averaged spectra.</summary>
