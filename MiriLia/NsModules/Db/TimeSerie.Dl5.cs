@@ -32,7 +32,7 @@ public static partial class TimeSerie
         }) ?? []);
         using var session = OpenSession();
         session.Store(document);
-        // Each measure's id names the document that holds its series (two sessions have the same measure ids).
+        // A measure's id is unique (two sessions have the same measure ids): TimeSerie reads its series by it.
         document.Misure.ForEach(m => m.Id = document.Id + "/" + m.measureId);
         SalvaAllegati(session, document, dl5.Attachments);
         foreach (var measure in document.Misure)

@@ -53,15 +53,15 @@ public static partial class TimeSerie
     }
 
     /// <summary>
-    /// The series name of the document docId; docId may be a measure's id ("document id/measure id", as
-    /// LoadDl5 gives it), which reads that measure's series in its document whatever name the caller uses.
+    /// The series name of the document docId; docId may be a measure's id, which reads that measure's
+    /// series in the document that holds it, whatever name the caller uses.
     /// </summary>
     private static TimeSeriesEntry[] Leggi(string docId, string name, DateTime? from = null, DateTime? to = null)
     {
         using var session = OpenSession();
         var entries = session.TimeSeriesFor(docId, name).Get(from, to);
-        int i = docId?.LastIndexOf('/') ?? -1;
-        return entries.Length == 0 && i > 0 ? session.TimeSeriesFor(docId[..i], docId[(i + 1)..]).Get(from, to) : entries;
+        var documento = entries.Length > 0 ? null : session.Query<Document>().FirstOrDefault(d => d.Misure.Any(m => m.Id == docId));
+        return documento == null ? entries : session.TimeSeriesFor(documento.Id, documento.Misure.First(m => m.Id == docId).measureId).Get(from, to);
     }
 
     internal static TimeHistory ToTimeHistory(string name, IEnumerable<TimeSeriesEntry> entries, double period)
