@@ -56,8 +56,9 @@ public class EquipmentTests
     [Theory]
     // Two readings: their energy mean 61.1, not the sum divided by 3.
     [InlineData(new double[] { 60, 62 }, 30, 61.0)]
-    // 70 dB over 64 dB of background: 10·lg(10^7 − 10^6.4) = 68.7, lower than measured.
-    [InlineData(new double[] { 70, 70, 70 }, 64, 69.0)]
+    // 4.5 dB over the background, inside the 4–10 dB window: 50 + 10·lg(1 − 10^−0.45) = 48.1, corrected once, not
+    // then taken as under 4 dB and zeroed.
+    [InlineData(new double[] { 50, 50, 50 }, 45.5, 48.0)]
     public void Engineering_band_is_mean_of_its_readings_corrected_for_background(double[] letture, double fondo, double expected)
     {
         var engine = Engine(true);
