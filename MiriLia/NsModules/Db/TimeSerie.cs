@@ -52,10 +52,16 @@ public static partial class TimeSerie
             session.SaveChanges();
     }
 
+    /// <summary>
+    /// The series name of the document docId; docId may be a measure's id, which reads that measure's
+    /// series in the document that holds it, whatever name the caller uses.
+    /// </summary>
     private static TimeSeriesEntry[] Leggi(string docId, string name, DateTime? from = null, DateTime? to = null)
     {
         using var session = OpenSession();
-        return session.TimeSeriesFor(docId, name).Get(from, to);
+        var entries = session.TimeSeriesFor(docId, name).Get(from, to);
+        var documento = entries.Length > 0 ? null : session.Query<Document>().FirstOrDefault(d => d.Misure.Any(m => m.Id == docId));
+        return documento == null ? entries : session.TimeSeriesFor(documento.Id, documento.Misure.First(m => m.Id == docId).measureId).Get(from, to);
     }
 
     internal static TimeHistory ToTimeHistory(string name, IEnumerable<TimeSeriesEntry> entries, double period)
