@@ -32,6 +32,8 @@ public static partial class TimeSerie
         }) ?? []);
         using var session = OpenSession();
         session.Store(document);
+        // A measure's id is unique (two sessions have the same measure ids): TimeSerie reads its series by it.
+        document.Misure.ForEach(m => m.Id = document.Id + "/" + m.measureId);
         SalvaAllegati(session, document, dl5.Attachments);
         foreach (var measure in document.Misure)
         {
