@@ -215,6 +215,8 @@ public partial class EventsTableControl {
                     Project = ViewModel.MainVM.CurrentProject
                 };
                 parameter.IntervalloMisura = ViewModel.MainVM.VistaAttiva?.IntervalloTempo;
+                // The table goes into the report under its name.
+                ViewModel.MainVM.TabReport.AggiungiAlReport(parameter.ExcelBytes, (s, t) => MiriLia.NsModules.Legacy.ReportTemplateSezioni.AggiungiLAeqTR(s, t, parameter.Name));
             }
         } catch (Exception ex) {
             log.Log.Error(ex);

@@ -1,3 +1,4 @@
+using MiriLia.NsModules.Legacy;
 using MiriLia.NsModules.Db;
 using MiriLia.NsModules.Model;
 using MiriLia.NsUtility;
@@ -50,6 +51,12 @@ namespace MiriLia.NsModules.ViewModel
         public List<LdenResult> Risultati { get => _risultati; private set { _risultati = value; OnPropertyChanged(nameof(Risultati)); } }
 
         public Func<byte[]> GetExcelTable { get; set; }
+
+        private RelayCommand _reportCommand;
+
+        /// <summary>The button DefReportButton of its view: the table into the report, under the parameter's name.</summary>
+        public RelayCommand ReportCommand => _reportCommand ??= new RelayCommand(_ =>
+            MainVM.TabReport.AggiungiAlReport(GetExcelTable?.Invoke(), (s, t) => s.AggiungiLden(t, ParametroSelezionato.Name)), _ => Risultati?.Count > 0);
 
         /// <summary>The Lden of the chosen source (or of each source) over the chosen parameter, by the chosen standard's slots.</summary>
         public void Calcola()

@@ -1,3 +1,4 @@
+using MiriLia.NsModules.Legacy;
 using MiriLia.NsModules.Model;
 using MiriLia.NsUtility;
 
@@ -43,6 +44,12 @@ namespace MiriLia.NsModules.ViewModel
         public List<PeriodoMaggiorRumore> Periodi { get => _periodi; private set { _periodi = value; OnPropertyChanged(nameof(Periodi)); } }
 
         public Func<byte[]> GetExcelTable { get; set; }
+
+        private RelayCommand _reportCommand;
+
+        /// <summary>The button DefReportButton of its view: the table into the report, under the parameter's name.</summary>
+        public RelayCommand ReportCommand => _reportCommand ??= new RelayCommand(_ =>
+            MainVM.TabReport.AggiungiAlReport(GetExcelTable?.Invoke(), (s, t) => s.AggiungiPeriodoMaggiorRumore(t, Parametro)), _ => Periodi.Count > 0);
 
         /// <summary>Looks for the most disturbing period of the chosen parameter in the chosen slot (or in every slot).</summary>
         public void Calcola()

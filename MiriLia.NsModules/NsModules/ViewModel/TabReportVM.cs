@@ -9,7 +9,7 @@ namespace MiriLia.NsModules.ViewModel
     /// The report tab: the report's properties and instruments, the sections added to it, and its
     /// export into a Word template (part 007's ExportManager).
     /// </summary>
-    public class TabReportVM : ViewModelBase
+    public partial class TabReportVM : ViewModelBase
     {
         private RelayCommand _esportaWordCommand;
 
