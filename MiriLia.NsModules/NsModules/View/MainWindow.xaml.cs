@@ -22,6 +22,7 @@ namespace MiriLia.NsModules.View
             DataContext = ViewModel;
             InitTabViste();
             InitMenuAlbero();
+            InitMenuReport();
         }
 
         /// <summary>After the splash the user signs in, then the licence is checked while the program runs.</summary>

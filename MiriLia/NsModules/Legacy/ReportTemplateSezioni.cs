@@ -24,6 +24,14 @@ public static class ReportTemplateSezioni
         return $"[[{ReportTemplate.PREFIX_TAG_LAEQTR}{key}_table]]";
     }
 
+    /// <summary>The picture of a view's plot under [[GRAPHIC_n]]; returns the placeholder.</summary>
+    public static string AggiungiGrafico(this ReportTemplate sezione, System.Drawing.Bitmap grafico, string didascalia)
+    {
+        var tag = $"[[{ReportTemplate.PREFIX_TAG_GRAFICO}{sezione.Grafici.Count + 1}]]";
+        sezione.Grafici[tag] = [new LegacyReportGrafico { Bitmap = grafico, Didascalia = didascalia }];
+        return tag;
+    }
+
     private static string Aggiungi(Dictionary<string, LegacyObjectTable> tabelle, string prefisso, LegacyObjectTable tabella)
     {
         var tag = $"[[{prefisso}{tabelle.Count + 1}]]";
