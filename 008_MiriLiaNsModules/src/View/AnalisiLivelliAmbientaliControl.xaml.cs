@@ -34,7 +34,14 @@ namespace MiriLia.NsModules.View
 
         private void RiepilogoImpulsiControl_Click(object sender, RoutedEventArgs e)
         {
-            ;
+            // The impulses of the selected document hour by hour (ImpulsiViewControl with its ImpulsePerPeriodControl).
+            if (DataContext is LivelliAmbientaliReportVM report && report.MainVM.SelectedDocument?.SorgenteImpulsi is NsSorgente impulsi)
+            {
+                var vista = new ImpulsiViewControl();
+                vista.PerPeriodo.Plot = new ScottPlotImpulsePerPeriod(vista.PerPeriodo.PlotControl);
+                vista.PerPeriodo.Plot.PlotImpulsi(impulsi.Sorgente, System.TimeSpan.FromHours(1));
+                new Window { Content = vista, Owner = Window.GetWindow(this), Title = impulsi.Name, Width = 600, Height = 400 }.Show();
+            }
         }
         
     }
