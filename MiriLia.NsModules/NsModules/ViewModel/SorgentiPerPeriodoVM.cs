@@ -10,7 +10,7 @@ namespace MiriLia.NsModules.ViewModel
     /// for each source as a whole, then one per period in which it is active. The levels of the
     /// periods can be drawn as time histories, in a new view or in the active one.
     /// </summary>
-    public class SorgentiPerPeriodoVM : RiassuntoSorgentiVM
+    public partial class SorgentiPerPeriodoVM : RiassuntoSorgentiVM
     {
         private RelayCommand _timeHistoryNewViewCommand;
         private RelayCommand _timeHistoryActiveViewCommand;

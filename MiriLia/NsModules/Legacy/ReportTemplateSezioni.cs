@@ -24,6 +24,14 @@ public static class ReportTemplateSezioni
         return $"[[{ReportTemplate.PREFIX_TAG_LAEQTR}{key}_table]]";
     }
 
+    /// <summary>A table of a screen (a spreadsheet) under [[TABLE_n]]; returns the placeholder.</summary>
+    public static string AggiungiTabella(this ReportTemplate sezione, byte[] tabella)
+    {
+        var tag = $"[[{ReportTemplate.PREFIX_TAG_TABLE}{sezione.TabelleExcel.Count + 1}]]";
+        sezione.TabelleExcel[tag] = tabella;
+        return tag;
+    }
+
     /// <summary>The picture of a view's plot under [[GRAPHIC_n]]; returns the placeholder.</summary>
     public static string AggiungiGrafico(this ReportTemplate sezione, System.Drawing.Bitmap grafico, string didascalia)
     {
