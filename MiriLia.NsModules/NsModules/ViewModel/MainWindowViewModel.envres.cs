@@ -108,6 +108,7 @@ namespace MiriLia.NsModules.ViewModel
                 return;
             foreach (var sorgente in CurrentProject.Sorgenti.Where(s => VistaAttiva.SorgentiAssociate.Contains(s.Id)))
                 Plot.ScottPlott.HilightTimeHistory(sorgente, false);
+            ComandiSorgenti.DrawSorgentiAction?.Invoke(CurrentProject.Sorgenti.Where(s => VistaAttiva.SorgentiAssociate.Contains(s.Id)).ToDictionary(s => s.Id), VistaAttiva.IntervalloTempo, true);
         }
 
         /// <summary>

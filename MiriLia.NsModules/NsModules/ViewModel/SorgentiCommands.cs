@@ -24,5 +24,8 @@ namespace MiriLia.NsModules.ViewModel
 
         /// <summary>Searches sources (or adds a mask) in the plot shown: (main view model, with search parameters, show the threshold, bands, level range, search events).</summary>
         public Action<MainWindowViewModel, bool, bool, IList<double>, Intervallo<double>, bool> RicercaSorgentiAction { get; set; }
+
+        /// <summary>Draws the sources of the active view (by id) over its time span (clearing those drawn before: withClear) in the bar under its colour map.</summary>
+        public Action<Dictionary<string, NsSorgente>, IntervalloDateTime, bool> DrawSorgentiAction { get; set; }
     }
 }

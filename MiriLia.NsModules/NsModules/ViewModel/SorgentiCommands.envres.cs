@@ -25,6 +25,7 @@ namespace MiriLia.NsModules.ViewModel
             }
             else
                 mainVM.Plot?.ScottPlott?.ClearHighlight(sorgente.Id, sorgente.Maschera);
+            DrawSorgentiAction?.Invoke(mainVM.CurrentProject?.Sorgenti.Where(s => vista.SorgentiAssociate.Contains(s.Id)).ToDictionary(s => s.Id) ?? new(), vista.IntervalloTempo, true);
             if (mainVM.CurrentProject != null)
                 mainVM.CurrentProject.Status = ModifyStatus.Modified;
         });

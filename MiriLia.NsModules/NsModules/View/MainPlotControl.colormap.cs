@@ -1,0 +1,27 @@
+using System.Linq;
+using System.Windows;
+using MiriLia.NsModules.Db;
+
+namespace MiriLia.NsModules.View
+{
+    public partial class MainPlotControl
+    {
+        private ScottPlotSpectralHeatMapBase _heatMap;
+
+        /// <summary>
+        /// The window's measurement is spectral: its spectra are drawn on the colour map (the plotter of the colour
+        /// map's view model, whose sources plot it owns), which is shown. Once per window.
+        /// </summary>
+        private void SpectralColorMap_Loaded(object sender, RoutedEventArgs e)
+        {
+            var vm = ViewModel;
+            if (_heatMap != null || vm?.Plot == null || vm.VistaAttiva?.FirstMisuraAssociata is not { Metadata: OctaveMeasureDoc omd } misura)
+                return;
+            _heatMap = new ScottPlotSpectralHeatMapBase(SpectralColorMap.PlotSpectralHeatMap, this, misura.Document?.Id ?? string.Empty, vm.Plot.SpectralColorMapVM);
+            vm.Plot.SpectralColorMapVM.ScottPlott = _heatMap;
+            SpectralColorMap.Tag = _heatMap;
+            _heatMap.PlotSpectralHeatMap(misura.MainTimeHistory, vm.TabCursori.Cursori.Select(c => c.Internal), omd);
+            SpectralColorMap.Visibility = Visibility.Visible;
+        }
+    }
+}
