@@ -9,12 +9,24 @@ namespace MiriLia.NsModules.View
         private ScottPlotSpectralHeatMapBase _heatMap;
 
         /// <summary>
-        /// The window's measurement is spectral: its spectra are drawn on the colour map (the plotter of the colour
+        /// The window's plot takes the axis settings. The window's measurement is spectral: its spectra are drawn on the colour map (the plotter of the colour
         /// map's view model, whose sources plot it owns), which is shown. Once per window.
         /// </summary>
         private void SpectralColorMap_Loaded(object sender, RoutedEventArgs e)
         {
             var vm = ViewModel;
+            // The window's axis settings (its toolbars' axis buttons run PlotVM.SetAxisScale): asked in the dialog, given to its plot.
+            if (vm?.Plot is { SetAxis: null } plotVM)
+            {
+                plotVM.AxisSettings ??= (mainVM, par) =>
+                {
+                    var view = new AxisSettingsView(mainVM, par);
+                    var ok = view.ShowDialog(Window.GetWindow(this), null) == true;
+                    view.ViewModel?.SaveSettings();
+                    return ok ? view.ViewModel : null;
+                };
+                plotVM.SetAxis = settings => (plotVM.ScottPlott as ScottPlotBase)?.SetAxis(settings) ?? false;
+            }
             if (_heatMap != null || vm?.Plot == null || vm.VistaAttiva?.FirstMisuraAssociata is not { Metadata: OctaveMeasureDoc omd } misura)
                 return;
             _heatMap = new ScottPlotSpectralHeatMapBase(SpectralColorMap.PlotSpectralHeatMap, this, misura.Document?.Id ?? string.Empty, vm.Plot.SpectralColorMapVM);
