@@ -130,6 +130,13 @@ namespace MiriLia.NsModules.ViewModel
             var misure = p is NamedSection sezione ? sezione.Misure : p is Misura m ? new List<Misura> { m } : new List<Misura>();
             foreach (var misura in misure)
             {
+                // The tonal search's minimum-spectrum series (SpectralColorMapVM.ShowSonogrammaDeiMinimi) opens in a window of its
+                // own: its colour map, loaded on it (IsMinimalSpectre), carries the search on (SonogrammaDeiMinimiShown).
+                if (misura.Metadata?.measureId == TimeSerie.NAME_SERIE_MINIMALSPECTRE)
+                {
+                    ApriVista(misura);
+                    continue;
+                }
                 // A section's measurements from the tree have no samples read yet.
                 misura.LoadTimeHistory();
                 var indice = VistaAttiva.MisureAssociate.FindIndex(a => a.Id == misura.Id);
