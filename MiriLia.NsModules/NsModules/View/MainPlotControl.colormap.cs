@@ -10,7 +10,7 @@ namespace MiriLia.NsModules.View
 
         /// <summary>
         /// The window's plot takes the axis settings. The window's measurement is spectral: its spectra are drawn on the colour map (the plotter of the colour
-        /// map's view model, whose sources plot it owns), which is shown. Once per window.
+        /// map's view model, whose sources plot it owns), which is shown with the profile of its band. Once per window.
         /// </summary>
         private void SpectralColorMap_Loaded(object sender, RoutedEventArgs e)
         {
@@ -34,6 +34,12 @@ namespace MiriLia.NsModules.View
             SpectralColorMap.Tag = _heatMap;
             _heatMap.PlotSpectralHeatMap(misura.MainTimeHistory, vm.TabCursori.Cursori.Select(c => c.Internal), omd);
             SpectralColorMap.Visibility = Visibility.Visible;
+            // The band's profile under it, one of the window's plots (PlotId: it redraws while the window is the active one).
+            var profilo = new ScottPlotSpectralProfile(SpectralProfile.PlotTimeHistory, this, _heatMap);
+            vm.Plot.SpectralProfileVM.ScottPlott = profilo;
+            vm.VistaAttiva.PlotId.Add(profilo.Id);
+            (SpectralProfile.Tag, SpectralProfile.Misura, SpectralProfile.Visibility) = (profilo, misura, Visibility.Visible);
+            vm.ComandiGrafici.OnPropertyChanged("FrequencySelected");
         }
     }
 }
