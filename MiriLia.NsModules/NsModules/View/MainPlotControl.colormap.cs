@@ -1,6 +1,9 @@
 using System.Linq;
 using System.Windows;
 using MiriLia.NsModules.Db;
+using MiriLia.NsModules.ResourceDictionaries.View;
+using MiriLia.NsModules.ViewModel;
+using MiriLia.NsUtility;
 
 namespace MiriLia.NsModules.View
 {
@@ -34,6 +37,14 @@ namespace MiriLia.NsModules.View
             SpectralColorMap.Tag = _heatMap;
             _heatMap.PlotSpectralHeatMap(misura.MainTimeHistory, vm.TabCursori.Cursori.Select(c => c.Internal), omd);
             SpectralColorMap.Visibility = Visibility.Visible;
+            // The colour scale's dialog (ColorPaletteSettingsCommand): with no classes yet, classes of the width it starts with over the levels drawn.
+            vm.Plot.SpectralColorMapVM.GetColorIntensities ??= (intensità, um) =>
+            {
+                var (min, max) = _heatMap.GetMinMaxZ();
+                var classi = intensità.Count > 0 ? intensità : _heatMap.GetIntiensities(new Intervallo<double> { Start = Math.Floor(min), End = Math.Ceiling(max) }, new ColorbarSettingsVM(intensità, um).AmpiezzaClassiIntensità).ToList();
+                var settings = new ColorbarSettingsVM(classi, um);
+                return new OkCancelWindow { Content = new ColorbarSettingsControl(), DataContext = settings }.ShowDialog(Window.GetWindow(this), vm) == true ? settings : null;
+            };
             // The band's profile under it, one of the window's plots (PlotId: it redraws while the window is the active one).
             var profilo = new ScottPlotSpectralProfile(SpectralProfile.PlotTimeHistory, this, _heatMap);
             vm.Plot.SpectralProfileVM.ScottPlott = profilo;
