@@ -10,6 +10,8 @@ namespace MiriLia.NsModules.View
         public ScottPlotSpectralHeatMapBase(ScottPlot.WpfPlot control, MainPlotControl window, string docId, ViewModel.SpectralColorMapVM spectralVM) : base(control, window, docId)
         {
             _spectralVM = spectralVM;
+            // A zoom or pan of the map (mouse or axis settings) reaches its view model, which moves the sources bar with it (AxisChangedAction).
+            control.AxesChanged += (s, e) => spectralVM.AxisChanged(PlotCtl.XAxis, PlotCtl.YAxis);
         }
 
         /// <summary>
