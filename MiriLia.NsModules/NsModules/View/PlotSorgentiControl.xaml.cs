@@ -50,8 +50,7 @@ namespace MiriLia.NsModules.View
             plot.SetAxisLimitsY(0, System.Math.Max(1, _righe));
             if (Owner != null)
                 SynchSorgenti(Owner.PlotCtl.XAxis);
-            else
-                PlotSorgenti.Render();
+            PlotSorgenti.Render();
         }
     }
 }

@@ -108,7 +108,9 @@ namespace MiriLia.NsModules.ViewModel
                 return;
             foreach (var sorgente in CurrentProject.Sorgenti.Where(s => VistaAttiva.SorgentiAssociate.Contains(s.Id)))
                 Plot.ScottPlott.HilightTimeHistory(sorgente, false);
-            ComandiSorgenti.DrawSorgentiAction?.Invoke(CurrentProject.Sorgenti.Where(s => VistaAttiva.SorgentiAssociate.Contains(s.Id)).ToDictionary(s => s.Id), VistaAttiva.IntervalloTempo, true);
+            // The bar of the sources under the colour map, drawn once the control that asks for this has taken it (SpectralColorMapControl.PlotSorgentiControl_Loaded).
+            var sorgenti = CurrentProject.Sorgenti.Where(s => VistaAttiva.SorgentiAssociate.Contains(s.Id)).ToDictionary(s => s.Id);
+            System.Windows.Application.Current?.Dispatcher.InvokeAsync(() => ComandiSorgenti.DrawSorgentiAction?.Invoke(sorgenti, VistaAttiva?.IntervalloTempo, true));
         }
 
         /// <summary>
