@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using MiriLia.NsModules.Db;
+using MiriLia.NsModules.Misurazioni;
 using MiriLia.NsModules.Model;
 using MiriLia.NsUtility;
 

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Media;
 using MiriLia.NsModules.Db;
+using MiriLia.NsModules.Misurazioni;
 using MiriLia.NsModules.Model;
 using MiriLia.NsUtility;
 

@@ -6,6 +6,7 @@ using MiriLia.NsModules.NsIsolation.ViewModel;
 using MiriLia.NsModules.NsIsolation.ViewModel.Indexes;
 using System.Windows;
 using System.Windows.Controls;
+using ScottPlot.WPF;
 
 namespace MiriLia.NsModules.NsIsolation.View
 {
