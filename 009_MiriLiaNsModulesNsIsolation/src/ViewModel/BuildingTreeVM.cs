@@ -9,7 +9,6 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using MiriLia.NsModules.ResourceDictionaries;
 using Telerik.Windows.Data;
 #nullable enable
 namespace MiriLia.NsModules.NsIsolation.ViewModel
