@@ -21,7 +21,16 @@ namespace MiriLia.NsModules.Db
         public bool IsCurrentReport { get; set; }
 
         /// <summary>The header data of the templates: who, where, in which conditions and with which instruments, from config.</summary>
-        public ReportTemplateGeneral GetReportGeneral(NsProject project, ReportConfig config) => new ReportTemplateGeneral
+        public ReportTemplateGeneral GetReportGeneral(NsProject project, ReportConfig config)
+        {
+            var generale = Intestazione(config, Configurator.Instance.SistemiDiMisura.FirstOrDefault(s => s.Name == config.SistemaDiMisura)?.StrumentiMisurazione);
+            generale.LowFrequencyAnalysis = project?.Building?.EquipmentLowFrequency ?? false;
+            generale.HighFrequencyAnalysis = project?.Building?.EquipmentHighFrequency ?? false;
+            return generale;
+        }
+
+        /// <summary>Who, where and in which conditions from config, with the instruments given.</summary>
+        public static ReportTemplateGeneral Intestazione(ReportConfig config, List<StrumentoMisurazione> strumentazione) => new ReportTemplateGeneral
         {
             Località = config.Località,
             Cliente = config.Cliente,
@@ -36,10 +45,8 @@ namespace MiriLia.NsModules.Db
             Pressione = config.PressioneAtmosferica,
             Umidità = config.UmiditàRelativa,
             MeasurementsDate = config.MeasurementsDate,
-            Strumentazione = Configurator.Instance.SistemiDiMisura.FirstOrDefault(s => s.Name == config.SistemaDiMisura)?.StrumentiMisurazione,
+            Strumentazione = strumentazione,
             RegSensibilità = config.RegolazioneSensibilitàAcustica,
-            LowFrequencyAnalysis = project?.Building?.EquipmentLowFrequency ?? false,
-            HighFrequencyAnalysis = project?.Building?.EquipmentHighFrequency ?? false,
         };
     }
 }

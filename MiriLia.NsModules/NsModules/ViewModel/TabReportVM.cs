@@ -44,24 +44,7 @@ namespace MiriLia.NsModules.ViewModel
         /// <summary>Writes the report's fields and sections into the template and saves it at saveAsPath.</summary>
         public string EsportaWord(string templatePath, string saveAsPath)
         {
-            var generale = new ReportTemplateGeneral
-            {
-                Cliente = Config.Cliente,
-                IndirizzoCliente = Config.IndirizzoCliente,
-                Località = Config.Località,
-                Responsabile = Config.Responsabile,
-                IndirizzoResponsabile = Config.IndirizzoResponsabile,
-                ContattiResponsabile = Config.ContattiResponsabile,
-                CertificatoResponsabile = Config.CertificatoResponsabile,
-                Sperimentatore = Config.Sperimentatore,
-                Note = Config.Note,
-                Temperatura = Config.TemperaturaAmbiente,
-                Umidità = Config.UmiditàRelativa,
-                Pressione = Config.PressioneAtmosferica,
-                MeasurementsDate = Config.MeasurementsDate,
-                RegSensibilità = Config.RegolazioneSensibilitàAcustica,
-                Strumentazione = Strumentazione
-            };
+            var generale = NsReport.Intestazione(Config, Strumentazione);
             return new ExportManager(ExportType.ExportWordTemplate).ExportOnWordByTemplate(generale, Sezioni, saveAsPath, templatePath);
         }
 
