@@ -3,17 +3,18 @@ namespace MiriLia.NsUtility;
 /// <summary>
 /// Role of a measurement: in a partition survey the source room level (Emitter), the receiving
 /// room level (Receiver), its background (ReceiverBGN) and the reverberation time; in a
-/// downloaded session main, background or contextual; NULL when not known yet.
+/// downloaded session main, background or contextual; NULL (None) when not known yet. Each spelling
+/// that the code uses for one role is one value.
 /// </summary>
 public enum MeasureType
 {
     NULL,
-    None,
+    None = NULL,
     Emitter,
     Receiver,
     ReceiverBGN,
     Reverbation,
-    Reverberation,
+    Reverberation = Reverbation,
     Main,
     Background,
     Contextual,

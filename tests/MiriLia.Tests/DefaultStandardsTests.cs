@@ -48,4 +48,22 @@ public class DefaultStandardsTests
         Assert.Empty(misura.Indexes.Single(i => i.EqualsKey(IndexEnum.DnT)).Limits);
         Assert.Contains(misura.Indexes, i => i.EqualsKey(IndexEnum.RasMax));
     }
+
+    /// <summary>
+    /// The levels table starts at the index of the standard's first frequency among the measurement's
+    /// bands (LevelsTableVM.InitTimeHistory): every spectrum a default standard declares must hold it,
+    /// or an octave measurement's columns are filled from its lowest bands.
+    /// </summary>
+    [Fact]
+    public void Each_spectrum_a_default_standard_declares_holds_its_first_and_last_band()
+    {
+        foreach (var normativa in NormativePredefinite.Building())
+            foreach (var spettro in normativa.Spectre)
+            {
+                var bande = FrequencyBand.GetBands2(-1, -1, spettro == SpectreType.Third_Octave);
+                Assert.Contains(normativa.FirstFrequency, bande);
+                Assert.Contains(normativa.LastFrequency, bande);
+            }
+        Assert.Contains(NormativePredefinite.Building(), n => n.Spectre.Contains(SpectreType.Octave) && n.Type == NormativaBuildingType.Misurazione);
+    }
 }

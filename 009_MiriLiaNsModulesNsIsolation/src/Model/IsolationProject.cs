@@ -188,7 +188,7 @@ namespace MiriLia.NsModules.NsIsolation.Model
         /// <summary>
         /// Slot rules: immission-only gives 1; emission-only gives 2 when the spectrum can be a
         /// reverberation compatible with the building, else -1 (skip). When both flags are set,
-        /// background noise gives 2, and a reverberation-capable spectrum gives 1 only if its band
+        /// background noise gives the background slot, and a reverberation-capable spectrum gives 1 only if its band
         /// type differs from the building's equipment spectrum type, else 2.
         /// </summary>
         private int GetMisuraImpiantoIndex(NsMisuraViewWithType m, OctaveMeasureDoc omd)
@@ -217,7 +217,7 @@ namespace MiriLia.NsModules.NsIsolation.Model
                 {
                     if (m.MeasureType == MeasureType.Misura_di_rumore_di_fondo)
                     {
-                        result = 2;
+                        result = (int)MisuraTipoEnum.Fondo;
                     }
                     else if (omd.CouldBeReverberation)
                     {

@@ -1785,7 +1785,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         private void InitPartitionTypes()
         {
             PartitionTypes.Clear();
-            foreach (var p in Enum.GetValues(typeof(PartitionType)))
+            foreach (var p in Enum.GetValues<PartitionType>().Distinct())
             {
                 if (p is PartitionType pt)
                 {
@@ -1809,7 +1809,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         private void InitNoiseTypes()
         {
             NoiseTypes.Clear();
-            foreach (var p in Enum.GetValues(typeof(NoiseType)))
+            foreach (var p in Enum.GetValues<NoiseType>().Distinct())
             {
                 if (p is NoiseType pt)
                 {

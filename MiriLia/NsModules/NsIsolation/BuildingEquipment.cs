@@ -11,11 +11,11 @@ namespace MiriLia.NsModules.NsIsolation;
 [JsonObject(IsReference = true)]
 public class BuildingEquipment : ViewModelBase, IBuildingElement, IBuildingReport
 {
-    public const int NUMERO_MISURE = 3;
+    public const int NUMERO_MISURE = 4;
 
     public BuildingEquipment()
     {
-        Misure = Enumerable.Range(1, NUMERO_MISURE).Select(i => new MisureImpianto(this, i)).ToArray();
+        Misure = Enumerable.Range(0, NUMERO_MISURE).Select(i => new MisureImpianto(this, i)).ToArray();
     }
 
     public BuildingEquipment(Room room) : this()
@@ -80,7 +80,7 @@ public class BuildingEquipment : ViewModelBase, IBuildingElement, IBuildingRepor
         GetMeasures().OfType<OctaveMeasureDoc>().SelectMany(m => m.bands).Distinct().OrderBy(b => b);
 
     /// <summary>
-    /// The background levels per band: each band of the background measurement (the third slot)
+    /// The background levels per band: each band of the background measurement (the background slot)
     /// with the column of the time history at its place.
     /// </summary>
     public Dictionary<double, double[]> GetFondo(TimeHistory fondo)

@@ -100,9 +100,9 @@ public class Correzioni
     public string Correzione { get; set; }
 }
 
-/// <summary>The measurement slots of a service equipment by place: the levels and the background (with the decays).</summary>
+/// <summary>The measurement slots of a service equipment by index (= Id): 0 broadband, 1 the levels, 2 the reverberation, 3 the background.</summary>
 public enum MisuraTipoEnum
 {
     Normale = 1,
-    Fondo = 2,
+    Fondo = 3,
 }

@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 
 namespace MiriLia.NsModules.NsIsolation;
 
-/// <summary>One measurement slot of a service equipment; Id is the slot's number, from 1.</summary>
+/// <summary>One measurement slot of a service equipment; Id is the slot's index (0 broadband, 1 levels, 2 reverberation, 3 background).</summary>
 [JsonObject(IsReference = true)]
 public class MisureImpianto : IBuildingElement, INotifyPropertyChanged
 {

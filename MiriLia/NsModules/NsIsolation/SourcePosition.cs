@@ -23,7 +23,7 @@ public class SourcePosition : IBuildingElement, IIndexesContainer
 
     /// <summary>
     /// The position an equipment's reverberation is read at: its reverberation slot holds the
-    /// equipment's time-history spectra of the reverberation and background slot.
+    /// equipment's time-history spectra of the reverberation slot.
     /// </summary>
     public SourcePosition(BuildingEquipment be) : this()
     {
@@ -114,7 +114,6 @@ public class SourcePosition : IBuildingElement, IIndexesContainer
         var type = measureType switch
         {
             MeasureType.Misura_di_rumore_di_fondo or MeasureType.Background => MeasureType.ReceiverBGN,
-            MeasureType.Reverberation => MeasureType.Reverbation,
             _ => measureType
         };
         var index = Array.IndexOf(TIPI_MISURA, type);
