@@ -53,9 +53,12 @@ namespace MiriLia.NsModules
 
         /// <summary>
         /// The decay of a single-value series: from its maximum to its end, with the sectors whose
-        /// levels fall 10, 20 and 30 dB below the start (Scarto dB under the maximum), EDT (the first
-        /// 10 dB from the maximum) and the background noise (from where the level comes within 5 dB
-        /// of the energy mean of the last tenth of the series). Null when it never falls Scarto dB.
+        /// levels fall 10, 20 and 30 dB below the start (Scarto dB under the maximum), the same sectors
+        /// for the quality indexes (DeterminationT10/T20/T30, their Max the background level), EDT (from
+        /// the decay's start down to 10 dB under the maximum; an interrupted noise's decay starts at the
+        /// end of its plateau, the last sample within 3 dB of the maximum, as IdentifyTypeDecay reads it)
+        /// and the background noise (from where the level comes within 5 dB of the energy mean of the
+        /// last tenth of the series). Null when it never falls Scarto dB.
         /// </summary>
         public Decadimento GetSingleDecayIntervals(TimeHistory th, DecayType decayType)
         {
@@ -71,19 +74,21 @@ namespace MiriLia.NsModules
                 return null;
             dec.Intervallo = new IntervalloDateTime(th.Timestamps[iMax], th.Timestamps[^1]);
             dec.Valori.Settori[SettoriDecadimento.Decadimento] = dec.Intervallo;
-            foreach (var (settore, dB) in new[] { (SettoriDecadimento.T10, 10), (SettoriDecadimento.T20, 20), (SettoriDecadimento.T30, 30) })
+            foreach (var (settore, determinazione, dB) in new[] { (SettoriDecadimento.T10, SettoriDecadimento.DeterminationT10, 10), (SettoriDecadimento.T20, SettoriDecadimento.DeterminationT20, 20), (SettoriDecadimento.T30, SettoriDecadimento.DeterminationT30, 30) })
             {
                 int iFine = Primo(L, iStart, dec.Valori.Start - dB);
                 if (iFine < 0)
                     continue;
                 dec.Valori.Settori[settore] = new IntervalloDateTime(th.Timestamps[iStart], th.Timestamps[iFine]);
+                dec.Valori.Settori[determinazione] = new IntervalloDateTime(th.Timestamps[iStart], th.Timestamps[iFine]) { Max = Fondo(L) };
                 if (settore == SettoriDecadimento.T10) dec.Valori.T10 = dec.Valori.Start - dB;
                 if (settore == SettoriDecadimento.T20) dec.Valori.T20 = dec.Valori.Start - dB;
                 if (settore == SettoriDecadimento.T30) dec.Valori.T30 = dec.Valori.Start - dB;
             }
-            int iEdt = Primo(L, iMax, L[iMax] - 10);
+            int iInizio = decayType == DecayType.Sorgente ? Array.FindLastIndex(L, iStart, l => l >= L[iMax] - 3) : iMax;
+            int iEdt = Primo(L, iInizio, L[iMax] - 10);
             if (iEdt >= 0)
-                dec.Valori.Settori[SettoriDecadimento.EDT] = new IntervalloDateTime(th.Timestamps[iMax], th.Timestamps[iEdt]);
+                dec.Valori.Settori[SettoriDecadimento.EDT] = new IntervalloDateTime(th.Timestamps[iInizio], th.Timestamps[iEdt]);
             int iFondo = Primo(L, iStart, Fondo(L) + 5);
             if (iFondo >= 0)
                 dec.Valori.Settori[SettoriDecadimento.RumoreDiFondo] = new IntervalloDateTime(th.Timestamps[iFondo], th.Timestamps[^1]);

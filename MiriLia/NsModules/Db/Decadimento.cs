@@ -2,14 +2,16 @@ using MiriLia.NsUtility;
 
 namespace MiriLia.NsModules.Db;
 
-/// <summary>Parts of a decay and the dynamic ranges its reverberation times are read over.</summary>
+/// <summary>
+/// Parts of a decay and the dynamic ranges its reverberation times are read over. The ranges lie in
+/// the order ReverbTableVM walks them (DinamicaReferencedSchroeder, DinamicaSchroeder ... Dinamica;
+/// EDT, T20, T30, TBest as an instrument writes its blocks); 0 is no range. Stored as a number.
+/// </summary>
 public enum SettoriDecadimento
 {
     Decadimento,
-    Dinamica,
-    DinamicaSchroeder,
     DinamicaReferencedSchroeder,
-    DinamicaSoundInsulation,
+    DinamicaSchroeder,
     EDT,
     T10,
     T20,
@@ -18,6 +20,8 @@ public enum SettoriDecadimento
     DeterminationT10,
     DeterminationT20,
     DeterminationT30,
+    DinamicaSoundInsulation,
+    Dinamica,
     Plateau,
     RumoreDiFondo,
     RumoreInizioRilevamento,
@@ -28,17 +32,17 @@ public enum SettoriDecadimento
     SettoriTerzi,
 }
 
-/// <summary>How a decay was obtained (the English and Italian spellings are aliases).</summary>
+/// <summary>How a decay was obtained (interrupted noise or integrated impulse; the other names are aliases).</summary>
 public enum DecayType
 {
     NonSpecificata,
     Unknown = NonSpecificata,
     Sorgente,
     Source = Sorgente,
-    Impulse,
+    ConstantTime = Sorgente,
     Integrale,
-    SchroederReferenced,
-    ConstantTime,
+    Impulse = Integrale,
+    SchroederReferenced = Integrale,
     Mixed,
     Spectral,
     GlobaleP,
@@ -61,11 +65,11 @@ public class ValoriDecadimento
     public double Max { get; set; }
     /// <summary>Level the decay starts from.</summary>
     public double Start { get; set; }
-    /// <summary>Levels that close the T10, T20, T30, T60 and widest dynamic ranges.</summary>
+    /// <summary>Levels that close the T10, T20, T30, T60 (60 dB below the start) and widest dynamic ranges.</summary>
     public double T10 { get; set; }
     public double T20 { get; set; }
     public double T30 { get; set; }
-    public double T60 { get; set; }
+    public double T60 => Start - 60;
     public double Tmax { get; set; }
     /// <summary>T60 level of the reverberation line.</summary>
     public double T60Rev { get; set; }
@@ -77,7 +81,7 @@ public class ValoriDecadimento
 
     public ValoriDecadimento Copia() => new(Scarto)
     {
-        Max = Max, Start = Start, T10 = T10, T20 = T20, T30 = T30, T60 = T60, Tmax = Tmax, T60Rev = T60Rev, DinamicaMax = DinamicaMax,
+        Max = Max, Start = Start, T10 = T10, T20 = T20, T30 = T30, Tmax = Tmax, T60Rev = T60Rev, DinamicaMax = DinamicaMax,
         DinamicaValue = new(DinamicaValue),
         Settori = Settori.ToDictionary(s => s.Key, s => new IntervalloDateTime(s.Value.Start, s.Value.End) { Id = s.Value.Id })
     };
