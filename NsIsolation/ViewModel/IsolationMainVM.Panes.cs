@@ -107,7 +107,8 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         {
             if (be == null)
                 return;
-            if (!Equipments.TryGetValue(be.Id, out var analisi))
+            bool nuova = !Equipments.TryGetValue(be.Id, out var analisi);
+            if (nuova)
             {
                 analisi = LoadEquipmentView?.Invoke(be);
                 if (analisi == null)
@@ -119,6 +120,10 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
             AnalisiAttiva = analisi;
             EquipmentAttivo = analisi;
             ShowCursorsTab = true;
+            // A new analysis fills its reverberation table once it is the active one (the table reads the
+            // active equipment's position); its aggregate is what the equipment's indexes normalise with.
+            if (nuova)
+                analisi.Reverberation.TableEquipment.InitTable();
         }
 
         /// <summary>Opens (or makes active) the review of a unit.</summary>
