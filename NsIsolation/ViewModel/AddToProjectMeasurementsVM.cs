@@ -20,8 +20,10 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         {
             Source = histogramVM.MeasureDoc;
             Bands = histogramVM.Bands.ToList();
-            Values = histogramVM.BarValues.ToArray();
             var range = mainVM.TabCursori?.CursorRange;
+            // The bars show the spectrum at the cursor: the range's spectra of the measurement are averaged here.
+            var spettri = range != null ? mainVM.CurrentProject?.NsDocs.SelectMany(d => d.Misure).FirstOrDefault(m => m.Metadata == Source)?.MainTimeHistory?.Filtra(range) : null;
+            Values = spettri?.Count > 0 ? Bands.Select((b, i) => spettri.GetValuesAt(i).MediadB()).ToArray() : histogramVM.BarValues.ToArray();
             Start = range?.Start ?? DateTime.Now;
             Period = range != null ? (range.End - range.Start).TotalMilliseconds : Source?.period ?? 0;
             Name = $"{Source?.Label()} {Start:HH:mm:ss}".Trim();

@@ -37,6 +37,8 @@ public partial class ProcessingPlotSpectralControl : UserControl, IPlotProcessin
     public ProcessingPlotSpectralControl()
     {
         InitializeComponent();
+        // The histogram's own view model (SpectralHistogramControl_Loaded gives it the MainVM).
+        SpectralHistogramControl1.DataContext = new SpectralHistogramVM(null, ModulesEnum.nsiso_processing);
     }
 
     public Misura? Misura

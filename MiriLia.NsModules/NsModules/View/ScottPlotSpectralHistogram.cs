@@ -54,14 +54,14 @@ namespace MiriLia.NsModules.View
         }
 
         /// <summary>
-        /// The spectrum of serie over intervallo: per band the energy mean (10 log10 of the mean of
-        /// 10^(L/10)) of levels in dB, the plain mean of other units.
+        /// The spectrum of serie over intervallo (the samples stamped in Start &lt; t &lt;= End): per band
+        /// the energy mean (10 log10 of the mean of 10^(L/10)) of levels in dB, the plain mean of other units.
         /// </summary>
         public void PlotSpectralHistogram(TimeHistory serie, IntervalloDateTime intervallo, OctaveMeasureDoc omc, UnitàDiMisura um, NsVistaBase vista = null)
         {
             if (serie == null || omc == null)
                 return;
-            var righe = Enumerable.Range(0, serie.Count).Where(i => serie.Timestamps[i] >= intervallo.Start && serie.Timestamps[i] <= intervallo.End).ToList();
+            var righe = Enumerable.Range(0, serie.Count).Where(i => intervallo.PointIn(serie.Timestamps[i])).ToList();
             if (righe.Count == 0)
                 return;
             var valori = Enumerable.Range(0, omc.bands.Count).Select(b => um == UnitàDiMisura.dB
