@@ -110,7 +110,7 @@ public class BuildingPartition : IBuildingElement, IBuildingReport, IIndexesCont
 
     /// <summary>
     /// The values (given at valueBands) at the bands; NaN at a band they lack. Levels are given at
-    /// the bands of the reverberation times of their position.
+    /// the position's BandeLivelli, reverberation times at the keys of its ReverberationTime.
     /// </summary>
     public static double[] FiltraBande(double[] bands, IEnumerable<double> values, IEnumerable<double> valueBands)
     {
@@ -120,18 +120,18 @@ public class BuildingPartition : IBuildingElement, IBuildingReport, IIndexesCont
     }
 
     /// <summary>The energy average over the positions of the source room level at each band (ISO 16283-1).</summary>
-    public double[] GetLemittente(double[] bands) => MediaPosizioni(bands, p => p.Lemittente, true);
+    public double[] GetLemittente(double[] bands) => MediaPosizioni(bands, p => p.Lemittente, p => p.BandeLivelli, true);
 
-    public double[] GetLricevente(double[] bands) => MediaPosizioni(bands, p => p.Lricevente, true);
+    public double[] GetLricevente(double[] bands) => MediaPosizioni(bands, p => p.Lricevente, p => p.BandeLivelli, true);
 
-    public double[] GetLfondo(double[] bands) => MediaPosizioni(bands, p => p.Lfondo, true);
+    public double[] GetLfondo(double[] bands) => MediaPosizioni(bands, p => p.Lfondo, p => p.BandeLivelli, true);
 
     /// <summary>The arithmetic mean over the positions of the reverberation time (ms) at each band.</summary>
-    public double[] GetRiverberi(double[] bands) => MediaPosizioni(bands, p => p.Riverberi, false);
+    public double[] GetRiverberi(double[] bands) => MediaPosizioni(bands, p => p.Riverberi, p => p.ReverberationTime.Keys, false);
 
-    private double[] MediaPosizioni(double[] bands, Func<SourcePosition, double[]> valori, bool energetica)
+    private double[] MediaPosizioni(double[] bands, Func<SourcePosition, double[]> valori, Func<SourcePosition, IEnumerable<double>> bandeValori, bool energetica)
     {
-        var perPosizione = Posizioni.Select(p => FiltraBande(bands, valori(p), p.ReverberationTime.Keys)).ToList();
+        var perPosizione = Posizioni.Select(p => FiltraBande(bands, valori(p), bandeValori(p))).ToList();
         return bands.Select((b, i) =>
         {
             var v = perPosizione.Select(p => p[i]).Where(double.IsFinite).ToList();

@@ -31,7 +31,8 @@ public enum NoiseType
     TransmissionGround,
     AbsoluteContinuousNoiseLevel,
     AssoluteImpactNoiseLevel,
-    Hindex,
+    // The Indexes pane's name for the impact indexes, whose unfavourable deviations lie above the reference.
+    Hindex = Impact,
 }
 
 public enum PlantClass

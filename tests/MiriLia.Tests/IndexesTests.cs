@@ -26,6 +26,7 @@ public class IndexesTests
             p.Lemittente = Terzi.Select(b => l1).ToArray();
             p.Lricevente = D.Select(d => l1 - d).ToArray();
             p.Lfondo = Terzi.Select(b => 0d).ToArray();
+            p.BandeLivelli = Terzi;
         }
         Analisi.LoadModules();
         InsulationIndexes.InitIndexes(Analisi.AnalisiIsolamento, bp, bp.GetLemittente(Terzi), bp.GetLricevente(Terzi), bp.GetLfondo(Terzi),

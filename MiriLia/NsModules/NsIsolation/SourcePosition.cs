@@ -47,13 +47,16 @@ public class SourcePosition : IBuildingElement, IIndexesContainer
     public IndexesValues IndexesOct { get; set; } = new();
     [JsonIgnore]
     public List<IndexValues> IndexesReview { get; set; } = new();
-    /// <summary>The averaged source, receiving and background levels (dB) at the bands of ReverberationTime.</summary>
+    /// <summary>The averaged source, receiving and background levels (dB) at BandeLivelli.</summary>
     [JsonIgnore]
     public double[] Lemittente { get; set; } = [];
     [JsonIgnore]
     public double[] Lricevente { get; set; } = [];
     [JsonIgnore]
     public double[] Lfondo { get; set; } = [];
+    /// <summary>The bands (Hz) of the levels: those of the standard's range (the levels table's).</summary>
+    [JsonIgnore]
+    public double[] BandeLivelli { get; set; } = [];
     /// <summary>The reverberation times (ms) in the order of their bands.</summary>
     [JsonIgnore]
     public double[] Riverberi => ReverberationTime.Values.ToArray();

@@ -408,9 +408,9 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel.Indexes
 
                     foreach (SourcePosition pos in MainVM.PartitionAttiva.Partition.Posizioni)
                     {
-                        emittente = BuildingPartition.FiltraBande(bands, pos.Lemittente, pos.ReverberationTime.Keys);
-                        ricevente = BuildingPartition.FiltraBande(bands, pos.Lricevente, pos.ReverberationTime.Keys);
-                        fondo = BuildingPartition.FiltraBande(bands, pos.Lfondo, pos.ReverberationTime.Keys);
+                        emittente = BuildingPartition.FiltraBande(bands, pos.Lemittente, pos.BandeLivelli);
+                        ricevente = BuildingPartition.FiltraBande(bands, pos.Lricevente, pos.BandeLivelli);
+                        fondo = BuildingPartition.FiltraBande(bands, pos.Lfondo, pos.BandeLivelli);
                         riverberi = BuildingPartition.FiltraBande(bands, pos.Riverberi, pos.ReverberationTime.Keys);
 
                         InsulationIndexes.InitIndexes(

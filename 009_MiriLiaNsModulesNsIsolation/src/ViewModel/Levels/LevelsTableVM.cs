@@ -302,9 +302,10 @@ public class LevelsTableVM : BaseTableVM
                         aggBands.Add(vb.ToArray().MediadB());
                     }
                 }
-                // The averages are written back to the source position even when the aggregate
-                // table is not updated.
+                // The averages and their bands are written back to the source position even when
+                // the aggregate table is not updated.
                 AddLivello(posizioneSorgente, tableIndex, aggBands);
+                posizioneSorgente.BandeLivelli = bande;
                 if (aggiornaAggregate)
                 {
                     // Calcolo della media fra le bande calcolare che verranno visualizzate nel secondo plot di posizione sorgente
