@@ -91,6 +91,9 @@ public static class InsulationIndexes
         var curva = a.ReferencePlot(out _, input, riferimenti, isThird, isThird ? 32 : 10, impatto);
         if (!curva.TryGetValue(a.ReferenceFrequency, out var valore))
             return;
+        // ISO 717-2 reads an octave curve at 500 Hz less 5 dB.
+        if (impatto && !isThird)
+            valore -= 5;
         indice.Value = valore;
         indice.TotalUntowardDeviation = curva.Sum(c => Math.Max(0, impatto ? input[c.Key] - c.Value : c.Value - input[c.Key]));
         // CI of ISO 717-2 sums the levels up to 2500 Hz.
