@@ -82,7 +82,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel.Reverberation
             var errorTerms = new Dictionary<double, double>();
             // All three bands or none: if any of 500, 1000 or 2000 is missing, the result is
             // empty.
-            if (TableAggregate.Count > aggIndex && TableAggregate[aggIndex].Values.ContainsKey(500)
+            if (TableAggregate.ContainsKey(aggIndex) && TableAggregate[aggIndex].Values.ContainsKey(500)
                 && TableAggregate[aggIndex].Values.ContainsKey(1000)
                 && TableAggregate[aggIndex].Values.ContainsKey(2000))
             {
