@@ -113,10 +113,10 @@ namespace MiriLia.NsModules.NsIsolation.View
                 {
                     if (this.DataContext is IsolationMainVM mainVm)
                     {
-                        // The hit element's DataContext is the clicked item. It is passed to the
-                        // command as is, which may be the list's own context if the click missed
-                        // an item.
-                        var item = cell.DataContext;
+                        // The clicked row's item, wherever in the row the click lands (its toggle's
+                        // text has the text itself as DataContext). It is passed to the command as
+                        // is, which may be the list's own context if the click missed an item.
+                        var item = (ItemsControl.ContainerFromElement(lb, cell) as FrameworkElement)?.DataContext ?? cell.DataContext;
                         mainVm.ProcessingTab.ShowMeasurementCommand.Execute(item);
                     }
                 }
