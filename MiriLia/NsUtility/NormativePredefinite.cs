@@ -2,7 +2,8 @@ namespace MiriLia.NsUtility;
 
 /// <summary>
 /// The building standards the settings start with, which the building wizard offers and the analyses,
-/// the unit review and the reports look up by name: measurement (UNI EN ISO 16283-1/-2/-3), rating
+/// the unit review and the reports look up by name: measurement (UNI EN ISO 16283-1/-2/-3, in third-octave
+/// bands and in octave bands), rating
 /// (UNI EN ISO 717-1/-2), service equipment (UNI EN ISO 16032, UNI EN ISO 10052) and the reference
 /// standard DPCM 5/12/1997 with its limits per building category (Tabella B), read-only.
 /// </summary>
@@ -16,17 +17,18 @@ public static class NormativePredefinite
     public static List<NormativaBuilding> Building() =>
     [
         Isolamento("UNI EN ISO 16283", NormativaBuildingType.Misurazione),
+        Ottave(Isolamento("UNI EN ISO 16283 (octave bands)", NormativaBuildingType.Misurazione)),
         Isolamento("UNI EN ISO 717", NormativaBuildingType.Valutazione),
         Impianti("UNI EN ISO 16032"),
         Impianti("UNI EN ISO 10052"),
     ];
 
-    /// <summary>Bands 100-3150 Hz (50-80 and 4000-5000 Hz extended), A0 = 10 m², T0 = 0.5 s, rated at 500 Hz; background 10 and 6 dB below the receiving level.</summary>
+    /// <summary>Third-octave bands 100-3150 Hz (50-80 and 4000-5000 Hz extended), A0 = 10 m², T0 = 0.5 s, rated at 500 Hz; background 10 and 6 dB below the receiving level.</summary>
     private static NormativaBuilding Isolamento(string name, NormativaBuildingType type) => new()
     {
         Name = name,
         Type = type,
-        Spectre = [SpectreType.Third_Octave, SpectreType.Octave],
+        Spectre = [SpectreType.Third_Octave],
         LowFrequencies = [50, 63, 80],
         MediumFrequencies = Terzi,
         HighFrequencies = [4000, 5000],
@@ -41,6 +43,14 @@ public static class NormativePredefinite
         SogliaDifferenzaMin = 6,
         Indexes = IndiciIsolamento.Select(i => new IndexDescription(i)).ToList(),
     };
+
+    /// <summary>The same standard for measurements in octave bands: 125-2000 Hz (63 and 4000 Hz extended).</summary>
+    private static NormativaBuilding Ottave(NormativaBuilding n)
+    {
+        (n.Spectre, n.LowFrequencies, n.MediumFrequencies, n.HighFrequencies) = ([SpectreType.Octave], [63], [125, 250, 500, 1000, 2000], [4000]);
+        (n.FirstFrequency, n.LastFrequency) = (125, 2000);
+        return n;
+    }
 
     /// <summary>Octave bands 63-4000 Hz (31.5 and 8000 Hz extended), T0 = 0.5 s; the maximum and equivalent A-weighted levels.</summary>
     private static NormativaBuilding Impianti(string name) => new()

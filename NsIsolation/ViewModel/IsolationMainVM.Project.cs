@@ -60,10 +60,10 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         /// <summary>Set by the main window: closes the panes of the document host.</summary>
         public Action CloseAllPanesAction { get; set; }
 
-        public RelayCommand NewProjectCommand => _newProjectCommand ??= new RelayCommand(p => NuovoProgetto(), p => EditBuildingAction != null);
-        public RelayCommand EditBuildingCommand => _editBuildingCommand ??= new RelayCommand(p => ModificaEdificio(), p => EditBuildingAction != null && ProjectVM.CurrentProject != null);
-        public RelayCommand OpenProjectCommand => _openProjectCommand ??= new RelayCommand(p => ApriProgettoScelto(OpenProjectAction?.Invoke()), p => OpenProjectAction != null);
-        public RelayCommand SaveProjectCommand => _saveProjectCommand ??= new RelayCommand(p => SalvaProgetto(), p => ProjectVM.CurrentProject != null);
+        public RelayCommand NewProjectCommand => _newProjectCommand ??= new RelayCommand(p => NuovoProgetto(), p => IsLicensed && EditBuildingAction != null);
+        public RelayCommand EditBuildingCommand => _editBuildingCommand ??= new RelayCommand(p => ModificaEdificio(), p => IsLicensed && EditBuildingAction != null && ProjectVM.CurrentProject != null);
+        public RelayCommand OpenProjectCommand => _openProjectCommand ??= new RelayCommand(p => ApriProgettoScelto(OpenProjectAction?.Invoke()), p => IsLicensed && OpenProjectAction != null);
+        public RelayCommand SaveProjectCommand => _saveProjectCommand ??= new RelayCommand(p => SalvaProgetto(), p => IsLicensed && ProjectVM.CurrentProject != null);
         public RelayCommand CloseProjectCommand => _closeProjectCommand ??= new RelayCommand(p => ChiudiProgetto(), p => ProjectVM.CurrentProject != null);
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace MiriLia.NsModules.View
     /// </summary>
     public partial class MainWindow : Window
     {
-        public MainWindowViewModel ViewModel { get; } = new MainWindowViewModel();
+        public MainWindowViewModel ViewModel { get; } = new MainWindowViewModel { Module = ModulesEnum.NS3 };
 
         public MainWindow()
         {

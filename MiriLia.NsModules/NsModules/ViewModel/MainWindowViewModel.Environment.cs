@@ -17,8 +17,8 @@ namespace MiriLia.NsModules.ViewModel
         private ProjectsVM _projectVM;
         private bool _isLicensed;
 
-        /// <summary>True while the licence grants the program's module (building insulation for NsIsolation, else environment).</summary>
-        public bool IsLicensed { get => _isLicensed; private set { _isLicensed = value; OnPropertyChanged("IsLicensed"); } }
+        /// <summary>True while the licence grants the program's module (building insulation for NsIsolation, else environment); the commands that follow it are asked again.</summary>
+        public bool IsLicensed { get => _isLicensed; private set { _isLicensed = value; OnPropertyChanged("IsLicensed"); RelayCommand.InvalidateRequerySuggested(); } }
 
         /// <summary>Checks the licence now and then every minute until StopLicenseTick.</summary>
         public void StartLicenseTick()
