@@ -15,7 +15,7 @@ namespace MiriLia.NsModules.View
             InitializeComponent();
         }
 
-        /// <summary>The plot the bars lie under: they take its time axis (its X, an OLE Automation date less its origin).</summary>
+        /// <summary>The plot the bars lie under: they take its time axis (its X, an OLE Automation date).</summary>
         public ScottPlott Owner { get; set; }
 
         /// <summary>Shows the sources over the same time window as the plot's axis xAxis.</summary>
@@ -40,11 +40,10 @@ namespace MiriLia.NsModules.View
                 plot.Clear();
                 _righe = 0;
             }
-            var origine = Owner?.OrigineX ?? 0;
             foreach (var sorgente in sorgenti.Values)
             {
                 foreach (var i in sorgente.Sorgente.Intervalli.Where(i => span == null || (i.End > span.Start && i.Start < span.End)))
-                    plot.AddLine(i.Start.ToOADate() - origine, _righe + 0.5, i.End.ToOADate() - origine, _righe + 0.5, sorgente.Color, 8);
+                    plot.AddLine(i.Start.ToOADate(), _righe + 0.5, i.End.ToOADate(), _righe + 0.5, sorgente.Color, 8);
                 _righe++;
             }
             plot.SetAxisLimitsY(0, System.Math.Max(1, _righe));

@@ -34,8 +34,6 @@ namespace MiriLia.NsModules.View
         protected Dictionary<string, List<IPlottable>> _evidenziazioni = new Dictionary<string, List<IPlottable>>();
         private readonly Dictionary<int, Tooltip> _tooltips = new Dictionary<int, Tooltip>();
         private readonly List<IPlottable> _punti = new List<IPlottable>();
-        /// <summary>X of the first sample when the time axis starts at zero (offsetZero), else 0.</summary>
-        protected double _origineX;
         /// <summary>Range of the colour axis (heat maps); NaN on the other plots.</summary>
         protected double _minZ = double.NaN, _maxZ = double.NaN;
 
@@ -217,7 +215,7 @@ namespace MiriLia.NsModules.View
             return objInitialPosition switch
             {
                 double d => d,
-                DateTime dt => dt.ToOADate() - _origineX,
+                DateTime dt => dt.ToOADate(),
                 _ => PlotCtl.XAxis.Dims.IsNan ? FirstValueOffsetx : PlotCtl.XAxis.Dims.Center,
             };
         }
@@ -247,12 +245,12 @@ namespace MiriLia.NsModules.View
             }
         }
 
-        /// <summary>Puts cursor key at x (y for a horizontal one); drag acts as if the user had dragged it there.</summary>
+        /// <summary>Puts cursor key at x (y for a horizontal one; x -1: a vertical one where the cursor tab holds it); drag acts as if the user had dragged it there.</summary>
         public virtual void PosizonaCursore(int key, double x, bool vertical, string plotIndex = "", bool drag = false, bool isModified = true, string? vistaId = null)
         {
             if (vertical && VerticalCursors.TryGetValue(key, out var v))
             {
-                v.X = x;
+                v.X = x == -1 ? _mainVM?.TabCursori?.Cursori.FirstOrDefault(c => c.Id == key && c.Type != CursorType.Orizzontale)?.PositionXD ?? v.X : x;
                 if (drag)
                     VLineDragged(key, isModified, vistaId);
             }
@@ -281,13 +279,13 @@ namespace MiriLia.NsModules.View
             return points;
         }
 
-        /// <summary>Hands the values under the dragged vertical cursor to the plot commands and shows them.</summary>
+        /// <summary>Hands the values under the dragged vertical cursor to the plot commands (with its date on a time history) and shows them.</summary>
         protected virtual void VLineDragged(int key, bool isModified = true, string? vistaId = null)
         {
             var points = GetPointNearestX(key, out var precision);
             if (points.Count > 0)
             {
-                _mainVM?.ComandiGrafici.SetVCursorPosition(points, precision, true, key, isModified, plot: _mainVM.Plot);
+                _mainVM?.ComandiGrafici.SetVCursorPosition(points, precision, true, key, isModified, isDate: this is ScottPlotMisura, plot: _mainVM.Plot);
                 ViewInfo(key, (points[precision].pointX, points[precision].pointY), true);
             }
         }
@@ -312,8 +310,8 @@ namespace MiriLia.NsModules.View
 
         /// <summary>
         /// Draws time history th as series id (parameter is its name in the legend) and places
-        /// cursori on it. clear takes away what was drawn before; offsetZero starts the time axis
-        /// at zero; preserveZoom keeps the limits shown. Returns the index of the sample nearest to
+        /// cursori on it (X are OLE Automation dates). clear takes away what was drawn before;
+        /// preserveZoom keeps the limits shown. Returns the index of the sample nearest to
         /// the first cursor (-1 without cursors) and the series' colour.
         /// </summary>
         public virtual (int, Color?) TimeHistory(TimeHistory th, string id, string parameter, List<Cursor> cursori, double sampleFreq, UnitàDiMisura um, bool clear = true, Color? misuraColor = null, string bandLabelY = null, int lineWeight = 1, string bandLabelX = null, bool showPuntiValore = false, bool preserveZoom = false, bool offsetZero = true, bool cursorSemiWidth = false)
@@ -330,8 +328,6 @@ namespace MiriLia.NsModules.View
             }
             _unitàDiMisura = um;
             GetSignalPoints(th);
-            _origineX = offsetZero && _xs.Length > 0 ? _xs[0] : 0;
-            _xs = _xs.Select(x => x - _origineX).ToArray();
             if (!_signalsColor.TryGetValue(id, out var color) || misuraColor != null)
             {
                 color = misuraColor ?? _colorManagerPlot.NextColour();
@@ -343,8 +339,6 @@ namespace MiriLia.NsModules.View
             if (bandLabelX != null)
                 PlotCtl.XAxis.Label(bandLabelX);
             SetAxisLimits(th, true);
-            _minX -= _origineX;
-            _maxX -= _origineX;
             if (!preserveZoom && _xs.Length > 0)
                 PlotCtl.SetAxisLimits(_minX, _maxX, _minY, _maxY);
             if (showPuntiValore)
@@ -513,7 +507,7 @@ namespace MiriLia.NsModules.View
         public void SorgenteEdit(Sorgente s)
         {
             ClearHighlight(s.Id);
-            _evidenziazioni[s.Id] = s.Intervalli.Select(i => (IPlottable)PlotCtl.AddHorizontalSpan(i.Start.ToOADate() - _origineX, i.End.ToOADate() - _origineX)).ToList();
+            _evidenziazioni[s.Id] = s.Intervalli.Select(i => (IPlottable)PlotCtl.AddHorizontalSpan(i.Start.ToOADate(), i.End.ToOADate())).ToList();
             Control.Render(false);
         }
 
@@ -524,7 +518,7 @@ namespace MiriLia.NsModules.View
                 ClearHighlight();
             else
                 ClearHighlight(sorgente.Id);
-            _evidenziazioni[sorgente.Id] = sorgente.Sorgente.Intervalli.Select(i => (IPlottable)PlotCtl.AddHorizontalSpan(i.Start.ToOADate() - _origineX, i.End.ToOADate() - _origineX, Color.FromArgb(80, sorgente.Color))).ToList();
+            _evidenziazioni[sorgente.Id] = sorgente.Sorgente.Intervalli.Select(i => (IPlottable)PlotCtl.AddHorizontalSpan(i.Start.ToOADate(), i.End.ToOADate(), Color.FromArgb(80, sorgente.Color))).ToList();
             Control.Render(false);
         }
 
@@ -557,7 +551,7 @@ namespace MiriLia.NsModules.View
         public (DateTime Min, DateTime Max) GetCurrentMinMaxTime()
         {
             var limits = PlotCtl.GetAxisLimits();
-            return (DateTime.FromOADate(limits.XMin + _origineX), DateTime.FromOADate(limits.XMax + _origineX));
+            return (DateTime.FromOADate(limits.XMin), DateTime.FromOADate(limits.XMax));
         }
 
         /// <summary>The level range shown.</summary>

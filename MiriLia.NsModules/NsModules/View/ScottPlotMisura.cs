@@ -71,11 +71,8 @@ namespace MiriLia.NsModules.View
         /// <summary>Highlights the source's intervals and keeps them as zones (a mask's zones mask the plot).</summary>
         public override void HilightTimeHistory(NsSorgente sorgente, bool clear = true, bool spectral = false, bool enableDrag = true)
         {
-            if (clear)
-                _zoneMascherate.Clear();
-            _zoneMascherate.RemoveAll(z => z.SorgenteId == sorgente.Id);
-            _zoneMascherate.AddRange(sorgente.Sorgente.Intervalli.Select((i, n) => new ZoneMascherate { Zona = i, Id = $"{sorgente.Id}_{n}", SorgenteId = sorgente.Id, IsSorgente = !sorgente.Sorgente.Maschera }));
             base.HilightTimeHistory(sorgente, clear, spectral, enableDrag);
+            _zoneMascherate.AddRange(sorgente.Sorgente.Intervalli.Select((i, n) => new ZoneMascherate { Zona = i, Id = $"{sorgente.Id}_{n}", SorgenteId = sorgente.Id, IsSorgente = !sorgente.Sorgente.Maschera }));
         }
 
         public override void ClearHighlight(string? id = null, bool maschere = false)
@@ -138,9 +135,9 @@ namespace MiriLia.NsModules.View
             var intervallo = sorgente.Sorgente.Intervalli.Where((i, n) => $"{sorgente.Id}_{n}" == idIntervallo).FirstOrDefault();
             if (intervallo == null)
                 return;
-            var zona = new List<IPlottable> { PlotCtl.AddHorizontalSpan(intervallo.Start.ToOADate() - _origineX, intervallo.End.ToOADate() - _origineX, System.Drawing.Color.FromArgb(80, sorgente.Color)) };
+            var zona = new List<IPlottable> { PlotCtl.AddHorizontalSpan(intervallo.Start.ToOADate(), intervallo.End.ToOADate(), System.Drawing.Color.FromArgb(80, sorgente.Color)) };
             if (runningLeq?.Count > 0)
-                zona.Add(PlotCtl.AddScatterStep(runningLeq.Timestamps.Select(t => t.ToOADate() - _origineX).ToArray(), runningLeq.Values.Select(v => v.Length > 0 ? v[0] : double.NaN).ToArray(), sorgente.Color, 2, sorgente.Name));
+                zona.Add(PlotCtl.AddScatterStep(runningLeq.Timestamps.Select(t => t.ToOADate()).ToArray(), runningLeq.Values.Select(v => v.Length > 0 ? v[0] : double.NaN).ToArray(), sorgente.Color, 2, sorgente.Name));
             _evidenziazioni[idIntervallo] = zona;
             Control.Render(false);
         }
@@ -172,7 +169,7 @@ namespace MiriLia.NsModules.View
             if (show && fasce != null)
             {
                 var colori = Enumerable.Range(0, Math.Max(1, numFasce)).Select(_ => _colorManagerPlot.NextColour()).ToList();
-                _evidenziazioni[FASCE_ID] = fasce.Select((f, n) => (IPlottable)PlotCtl.AddHorizontalSpan(f.Start.ToOADate() - _origineX, f.End.ToOADate() - _origineX, System.Drawing.Color.FromArgb(60, colori[n % colori.Count]))).ToList();
+                _evidenziazioni[FASCE_ID] = fasce.Select((f, n) => (IPlottable)PlotCtl.AddHorizontalSpan(f.Start.ToOADate(), f.End.ToOADate(), System.Drawing.Color.FromArgb(60, colori[n % colori.Count]))).ToList();
             }
             Control.Render(false);
         }
@@ -183,7 +180,7 @@ namespace MiriLia.NsModules.View
             var id = $"{intervallo.Start.Ticks}_{intervallo.End.Ticks}";
             ClearHighlight(clear ? null : id);
             if (show)
-                _evidenziazioni[id] = new List<IPlottable> { PlotCtl.AddHorizontalSpan(intervallo.Start.ToOADate() - _origineX, intervallo.End.ToOADate() - _origineX, color) };
+                _evidenziazioni[id] = new List<IPlottable> { PlotCtl.AddHorizontalSpan(intervallo.Start.ToOADate(), intervallo.End.ToOADate(), color) };
             Control.Render(false);
         }
 

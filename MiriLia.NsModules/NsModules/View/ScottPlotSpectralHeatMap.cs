@@ -52,17 +52,17 @@ namespace MiriLia.NsModules.View
             for (var t = 0; t < n; t++)
                 for (var b = 0; b < nb; b++)
                     _intensità[nb - 1 - b, t] = b < th.Values[t].Length ? th.Values[t][b] : double.NaN;
-            _origineX = n > 0 ? th.Timestamps[0].ToOADate() : 0;
-            _xs = th.Timestamps.Select(ts => ts.ToOADate() - _origineX).ToArray();
+            _xs = th.Timestamps.Select(ts => ts.ToOADate()).ToArray();
             var cella = n > 1 ? _xs[1] - _xs[0] : TimeSpan.FromMilliseconds(th.Period).TotalDays;
             var valori = _intensità.Cast<double>().Where(double.IsFinite).ToList();
             (_minZ, _maxZ) = valori.Count > 0 ? (valori.Min(), valori.Max()) : (double.NaN, double.NaN);
             _heatmap = PlotCtl.AddHeatmap(_intensità, _colormap);
             _heatmap.CellWidth = cella;
+            _heatmap.OffsetX = n > 0 ? _xs[0] : 0;
             _colorbar = PlotCtl.AddColorbar(_colormap);
-            (_minX, _maxX, _minY, _maxY) = (0, n * cella, 0, nb);
+            (_minX, _maxX, _minY, _maxY) = (_heatmap.OffsetX, _heatmap.OffsetX + n * cella, 0, nb);
             PlotCtl.YAxis.ManualTickPositions(_bande.Select((b, i) => i + 0.5).ToArray(), SpectralVMBase.GetLabelView(_bande.Select(b => b.ToString()).ToArray(), nb < 32).ToArray());
-            PlotCtl.XAxis.TickLabelFormat(x => DateTime.FromOADate(x + _origineX).ToString("HH:mm:ss"));
+            PlotCtl.XAxis.TickLabelFormat(x => DateTime.FromOADate(x).ToString("HH:mm:ss"));
             DefaultAxisLimit2(_unitàDiMisura);
             foreach (var c in cursori?.Select(o => o is Model.NsCursor n ? n.Internal : o).OfType<Cursor>() ?? Enumerable.Empty<Cursor>())
                 AddCursor(c);
@@ -99,7 +99,7 @@ namespace MiriLia.NsModules.View
                 var t = Array.IndexOf(_xs, GetPointNearestX(cursor.X));
                 var nb = _bande.Count;
                 for (var b = 0; b < nb; b++)
-                    points.Add(new GraphicPoint(_xs[t] + _origineX, _intensità[nb - 1 - b, t], t, _bande[b].ToString()));
+                    points.Add(new GraphicPoint(_xs[t], _intensità[nb - 1 - b, t], t, _bande[b].ToString()));
                 if (HorizontalCursors.TryGetValue(0, out var h))
                     pointPrecisionX = Math.Clamp((int)Math.Floor(((HLine)h.Line).Y), 0, Math.Max(0, nb - 1));
             }
