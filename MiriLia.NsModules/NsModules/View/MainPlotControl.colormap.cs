@@ -12,13 +12,13 @@ namespace MiriLia.NsModules.View
         private ScottPlotSpectralHeatMapBase _heatMap;
 
         /// <summary>
-        /// The window's plot takes the axis settings. The window's measurement is spectral: its spectra are drawn on the colour map (the plotter of the colour
+        /// The colour map takes the axis settings. The window's measurement is spectral: its spectra are drawn on the colour map (the plotter of the colour
         /// map's view model, whose sources plot it owns), which is shown with the profile of its band. Once per window.
         /// </summary>
         private void SpectralColorMap_Loaded(object sender, RoutedEventArgs e)
         {
             var vm = ViewModel;
-            // The window's axis settings (its toolbars' axis buttons run PlotVM.SetAxisScale): asked in the dialog, given to its plot.
+            // The colour map's axis settings (its toolbar's axis button runs PlotVM.SetAxisScale): asked in the dialog, given to the colour map.
             if (vm?.Plot is { SetAxis: null } plotVM)
             {
                 plotVM.AxisSettings ??= (mainVM, par) =>
@@ -28,7 +28,7 @@ namespace MiriLia.NsModules.View
                     view.ViewModel?.SaveSettings();
                     return ok ? view.ViewModel : null;
                 };
-                plotVM.SetAxis = settings => (plotVM.ScottPlott as ScottPlotBase)?.SetAxis(settings) ?? false;
+                plotVM.SetAxis = settings => _heatMap?.SetAxis(settings) ?? false;
             }
             if (_heatMap != null || vm?.Plot == null || vm.VistaAttiva?.FirstMisuraAssociata is not { Metadata: OctaveMeasureDoc omd } misura)
                 return;

@@ -105,14 +105,14 @@ namespace MiriLia.NsModules.View
         }
 
         /// <summary>
-        /// Applies the axis settings: the level range when it is not empty and, on a time plot,
-        /// the width of the time window from its left edge. False without settings.
+        /// Applies the axis settings: the level range when it is not empty (not on a heat map, whose Y
+        /// holds the bands) and, on a time plot, the width of the time window from its left edge. False without settings.
         /// </summary>
         public virtual bool SetAxis(AxisSettingsVM settings)
         {
             if (settings == null)
                 return false;
-            if (settings.RangeAmplitude.End > settings.RangeAmplitude.Start)
+            if (settings.RangeAmplitude.End > settings.RangeAmplitude.Start && double.IsNaN(_minZ))
                 PlotCtl.SetAxisLimitsY(settings.RangeAmplitude.Start, settings.RangeAmplitude.End);
             if (settings.ShowTimeAxis && settings.SizeTempo is TimeSpan span && span > TimeSpan.Zero)
             {

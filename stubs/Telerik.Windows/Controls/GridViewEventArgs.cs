@@ -115,6 +115,12 @@ namespace Telerik.Windows.Controls
         public bool ShowGroupFooters { get; set; }
     }
 
+    public class GridViewDocumentExportOptions
+    {
+        public bool ShowColumnHeaders { get; set; } = true;
+        public bool ShowColumnFooters { get; set; }
+    }
+
     public class GridViewElementExportedEventArgs : RadRoutedEventArgs
     {
         public GridViewElementExportedEventArgs(ExportElement element, object context, TextWriter writer)

@@ -1,10 +1,11 @@
-// Stands in for Telerik UI for WPF: the grid itself - columns, header and footer rows, rows, editing, export to HTML.
+// Stands in for Telerik UI for WPF: the grid itself - columns, header and footer rows, rows, editing, export to HTML and .xlsx.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Reflection;
@@ -131,6 +132,32 @@ namespace Telerik.Windows.Controls.GridView
             }
             writer.Write("</table>");
             ElementExported?.Invoke(this, new GridViewElementExportedEventArgs(ExportElement.Table, null, writer));
+        }
+
+        /// <summary>Writes the grid (headers, one row per item, footers) as the only sheet of an .xlsx workbook, each cell as text.</summary>
+        public void ExportToXlsx(Stream stream, GridViewDocumentExportOptions options)
+        {
+            var columns = VisibleColumns.ToList();
+            var rows = new List<IEnumerable<string>>();
+            if (options.ShowColumnHeaders) rows.Add(columns.Select(c => TextOf(c.Header)));
+            foreach (var item in Items) rows.Add(columns.Select(c => Format(c, item)));
+            if (options.ShowColumnFooters) rows.Add(columns.Select(c => TextOf(c.FooterContent(Items))));
+            static string Column(int j) => (j < 26 ? "" : Column(j / 26 - 1)) + (char)('A' + j % 26);
+            var cells = string.Concat(rows.Select((row, r) => $"<row r=\"{r + 1}\">" + string.Concat(row.Select((text, j) =>
+                $"<c r=\"{Column(j)}{r + 1}\" t=\"inlineStr\"><is><t>{WebUtility.HtmlEncode(text)}</t></is></c>")) + "</row>"));
+            const string main = "http://schemas.openxmlformats.org/spreadsheetml/2006/main", rels = "http://schemas.openxmlformats.org/officeDocument/2006/relationships";
+            using var zip = new ZipArchive(stream, ZipArchiveMode.Create, leaveOpen: true);
+            void Entry(string name, string xml)
+            {
+                using var writer = new StreamWriter(zip.CreateEntry(name).Open(), new UTF8Encoding(false));
+                writer.Write("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>" + xml);
+            }
+            Entry("[Content_Types].xml", "<Types xmlns=\"http://schemas.openxmlformats.org/package/2006/content-types\"><Default Extension=\"rels\" ContentType=\"application/vnd.openxmlformats-package.relationships+xml\"/><Default Extension=\"xml\" ContentType=\"application/xml\"/>"
+                + "<Override PartName=\"/xl/workbook.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.sheet.main+xml\"/><Override PartName=\"/xl/worksheets/sheet1.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.worksheet+xml\"/></Types>");
+            Entry("_rels/.rels", $"<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\"><Relationship Id=\"rId1\" Type=\"{rels}/officeDocument\" Target=\"xl/workbook.xml\"/></Relationships>");
+            Entry("xl/workbook.xml", $"<workbook xmlns=\"{main}\" xmlns:r=\"{rels}\"><sheets><sheet name=\"Sheet1\" sheetId=\"1\" r:id=\"rId1\"/></sheets></workbook>");
+            Entry("xl/_rels/workbook.xml.rels", $"<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\"><Relationship Id=\"rId1\" Type=\"{rels}/worksheet\" Target=\"worksheets/sheet1.xml\"/></Relationships>");
+            Entry("xl/worksheets/sheet1.xml", $"<worksheet xmlns=\"{main}\"><sheetData>{cells}</sheetData></worksheet>");
         }
 
         public string ToHtml()

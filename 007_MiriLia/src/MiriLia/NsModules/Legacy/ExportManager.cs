@@ -925,7 +925,8 @@ namespace MiriLia.NsModules.Legacy
                 if (workbook != null) workbook.Close();
                 // A new Excel instance is started, quit and released for every inserted sheet.
                 xlApp.Quit();
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(xlApp);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(xlApp))
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(xlApp);
 
                 System.IO.Directory.Delete(outFolder, true);
             }

@@ -16,7 +16,8 @@
 //   {{shape LEFT TOP WIDTH HEIGHT}}TEXT{{/shape}}  a text box (points, invariant culture) with its own text and fields;
 //                                           where it stands in the file does not matter (SaveAs2 writes them at the end).
 //   {{object CLASS|FILE}}                   an embedded object (Selection.InlineShapes.AddOLEObject), or a pasted image
-//                                           ({{object Picture|}}).
+//                                           ({{object Picture|}}); followed by CONTENT{{/object}} when it embeds the
+//                                           text of its file.
 //   {{format color=wdColorRed}}TEXT{{/format color=wdColorRed}}  formatting written by the code: color, shading (WdColor
 //                                           names) and subscript (1).
 // Items nest as they do in the document; a tag the stand-in does not know stays text. The text itself may not hold "{{".
@@ -149,7 +150,10 @@ public class Document
                 case "object":
                     var source = arg.Split('|', 2);
                     s.Append(Story.InlineObject);
-                    story.Objects.Add(new InlineShape(new Range(story, s.Length - 1, s.Length), source[0], source.Length > 1 ? source[1] : null));
+                    int next = text.IndexOf("{{", i, StringComparison.Ordinal);
+                    string content = next >= 0 && text.AsSpan(next).StartsWith("{{/object}}") ? text[i..next] : null;
+                    if (content != null) i = next + "{{/object}}".Length;
+                    story.Objects.Add(new InlineShape(new Range(story, s.Length - 1, s.Length), source[0], source.Length > 1 ? source[1] : null, content));
                     break;
                 case "shape":
                     int end = text.IndexOf("{{/shape}}", i, StringComparison.Ordinal);
@@ -217,7 +221,7 @@ public class Document
                 Story.Paragraph => rowEnds.Contains(i) ? "{{/row}}\n" : "\n",
                 Story.CellEnd => "{{/cell}}",
                 Story.PageBreak => "{{page}}",
-                Story.InlineObject when objects.TryGetValue(i, out var o) => "{{object " + o.ClassType + "|" + o.FileName + "}}",
+                Story.InlineObject when objects.TryGetValue(i, out var o) => "{{object " + o.ClassType + "|" + o.FileName + "}}" + (o.Content == null ? "" : o.Content + "{{/object}}"),
                 _ => ch.ToString()
             });
         }

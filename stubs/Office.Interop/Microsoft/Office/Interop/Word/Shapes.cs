@@ -64,19 +64,21 @@ public class Shapes : IEnumerable<Shape>
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 }
 
-/// <summary>An embedded object: one object character in the text, with the object's class and source file.</summary>
+/// <summary>An embedded object: one object character in the text, with the object's class, source file and the text it embeds.</summary>
 public class InlineShape
 {
-    internal InlineShape(Range range, string classType, string fileName)
+    internal InlineShape(Range range, string classType, string fileName, string content = null)
     {
         Range = range;
         ClassType = classType;
         FileName = fileName;
+        Content = content;
     }
 
     public Range Range { get; }
     internal string ClassType { get; }
     internal string FileName { get; }
+    internal string Content { get; }
 }
 
 public class InlineShapes
@@ -88,13 +90,14 @@ public class InlineShapes
         _at = at;
     }
 
-    /// <summary>Puts the object in place of the range (the selection); the range ends up after it.</summary>
+    /// <summary>Puts the object in place of the range (the selection); the range ends up after it. Unless linked, it embeds the file's text.</summary>
     public InlineShape AddOLEObject(object ClassType = null, object FileName = null, object LinkToFile = null, object DisplayAsIcon = null,
         object IconFileName = null, object IconIndex = null, object IconLabel = null, object Range = null)
     {
         var at = Range as Range ?? _at;
         at.Text = Story.InlineObject.ToString();
-        var shape = new InlineShape(new Range(at.Story, at.Start, at.End), ClassType as string, FileName as string);
+        var file = FileName as string;
+        var shape = new InlineShape(new Range(at.Story, at.Start, at.End), ClassType as string, file, LinkToFile is not true && File.Exists(file) ? File.ReadAllText(file) : null);
         at.Story.Objects.Add(shape);
         at.SetSpan(at.End, at.End);
         return shape;

@@ -70,7 +70,7 @@ internal sealed class Story
         foreach (var f in Formats.Where(f => Within(f.Range)))
             clip.Formats.Add(new FormatSpan(Shift(clip, f.Range), f.Property, f.Value));
         foreach (var o in Objects.Where(o => Within(o.Range)))
-            clip.Objects.Add(new InlineShape(Shift(clip, o.Range), o.ClassType, o.FileName));
+            clip.Objects.Add(new InlineShape(Shift(clip, o.Range), o.ClassType, o.FileName, o.Content));
         foreach (var t in Tables.Where(t => start <= t.Start && t.End <= end))
             clip.Tables.Add(new Table(t.Rows_.Select(row => row.Select(cell => Shift(clip, cell)).ToList()).ToList()));
         return clip;
@@ -84,7 +84,7 @@ internal sealed class Story
         Range Shift(Range r) => new Range(this, r.Start + at, r.End + at);
         foreach (var f in clip.Fields) Fields.Add(new Field(Shift(f.Result), f.Code.Text));
         foreach (var f in clip.Formats) Formats.Add(new FormatSpan(Shift(f.Range), f.Property, f.Value));
-        foreach (var o in clip.Objects) Objects.Add(new InlineShape(Shift(o.Range), o.ClassType, o.FileName));
+        foreach (var o in clip.Objects) Objects.Add(new InlineShape(Shift(o.Range), o.ClassType, o.FileName, o.Content));
         foreach (var t in clip.Tables) Tables.Add(new Table(t.Rows_.Select(row => row.Select(Shift).ToList()).ToList()));
     }
 
