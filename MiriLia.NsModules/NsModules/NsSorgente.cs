@@ -45,9 +45,13 @@ namespace MiriLia.NsModules
         /// <summary>Id of the source that covers a whole measurement (it has no stored source).</summary>
         public const string ID_INTERA_MISURA = "#CCCCCCC#";
 
-        /// <summary>A source covering the whole measurement: its one interval is the measurement's.</summary>
+        /// <summary>
+        /// A source covering the whole measurement [first sample, last sample]: its one interval starts
+        /// just before the first sample, since a source's interval holds the samples Start &lt; t &lt;= End.
+        /// </summary>
         public static Sorgente GetSorgenteInteraMisura(IntervalloDateTime intervallo) =>
-            new Sorgente { Id = ID_INTERA_MISURA, Name = ResourceDictionaries.Utility.LoadString("SorgenteInteraMisura"), Intervalli = [intervallo] };
+            new Sorgente { Id = ID_INTERA_MISURA, Name = ResourceDictionaries.Utility.LoadString("SorgenteInteraMisura"),
+                Intervalli = [new IntervalloDateTime(intervallo) { Start = intervallo.Start.Ticks > 0 ? intervallo.Start.AddTicks(-1) : intervallo.Start }] };
 
         /// <summary>The whole-measurement source as a tree element, with no project.</summary>
         public static NsSorgente GetSorgenteInteraMisura2(IntervalloDateTime intervallo) => new(GetSorgenteInteraMisura(intervallo), null, false);

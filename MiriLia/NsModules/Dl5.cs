@@ -37,13 +37,18 @@ namespace MiriLia.NsModules
         /// <summary>The octave and third-octave measures of the session as measurement documents.</summary>
         public List<OctaveMeasureDoc> GetOctaveMeasureDocs()
         {
-            return new[] { octaveMeasures, thirdOctaveMeasures }.Where(m => m != null).SelectMany(m => m.config)
-                .Select(c => new OctaveMeasureDoc
+            return new[] { octaveMeasures, thirdOctaveMeasures }.Where(m => m != null).SelectMany(m => m.config, (m, c) => new OctaveMeasureDoc
                 {
                     Id = c.measureId,
                     measureId = c.measureId,
                     name = c.label,
                     period = c.period,
+                    ponderation = c.pond,
+                    unitOfMeasure = c.unitOfMeasure,
+                    integration = c.Integrazione(),
+                    type = c.Tipo(false),
+                    spectreType = c.Tipo(true),
+                    Third = m == thirdOctaveMeasures,
                     bands = c.bands.ToList(),
                     CloudMeasureId = c.CloudMeasureId,
                     CloudSessionId = id,

@@ -33,6 +33,9 @@ namespace MiriLia.NsUtility
         public IntervalloDateTime[] Rumore { get; set; }
         public bool Collapsed => Start == End;
 
+        /// <summary>The interval as it is shown: its start and end.</summary>
+        public override string ToString() => $"{Start} - {End}";
+
         /// <summary>
         /// Samples are stamped at the end of their period, so an instant belongs to the interval when
         /// Start &lt; instant &lt;= End (Start &lt;= instant when inclusoInizio).

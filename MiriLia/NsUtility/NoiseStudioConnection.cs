@@ -6,6 +6,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.FSharp.Control;
+using MiriLia.NsAnalysisBase.Sessions.Noise.NS.Output.OneSecond;
 using MiriLia.NsModules;
 using MiriLia.NsModules.F;
 using MiriLia.NsModules.Model.GraphQLCodeGen.Types;
@@ -98,8 +99,10 @@ namespace MiriLia.NsUtility
                 DateTime last = start.UnixTimeStampToDateTime(timeZone);
                 try
                 {
+                    // The slices of 006 end a tick before each hour and are cut to whole seconds: the
+                    // span ends a tick after end, so that the slices ask for the value at end too.
                     var responses = FSharpAsync.RunSynchronously(NsModules.F.DownloadMisura.AsyncDownloadMisura(
-                        _user.Token, SelectedWorkspace?.id, session.id, field, pointLimit, start.UnixTimeStampToDateTime().Ticks, end.UnixTimeStampToDateTime().Ticks), null, null);
+                        _user.Token, SelectedWorkspace?.id, session.id, field, pointLimit, start.UnixTimeStampToDateTime().Ticks, end.UnixTimeStampToDateTime().Ticks + 1), null, null);
                     var dl5 = Misurazioni.GetOrAdd(sessionId, _ => new Dl5
                     {
                         id = session.id,
@@ -207,7 +210,11 @@ namespace MiriLia.NsUtility
                 ZipFile.ExtractToDirectory(path, folder);
                 return Directory.GetFiles(folder, "*.dl5", SearchOption.AllDirectories).OrderBy(f => f).SelectMany(LocalParsing).ToList();
             }
-            return new[] { JsonConvert.DeserializeObject<Dl5>(File.ReadAllText(path)) };
+            var dl5 = JsonConvert.DeserializeObject<Dl5>(File.ReadAllText(path));
+            // The recording time, as the cloud path gives it: the range of the session's values.
+            SetRange(dl5, new IEnumerable<OneSecondValue>[] { dl5.singleMeasures?.values, dl5.octaveMeasures?.values, dl5.thirdOctaveMeasures?.values }
+                .Where(v => v != null).SelectMany(v => v).Select(v => v.timestamp));
+            return new[] { dl5 };
         }
 
         /// <summary>

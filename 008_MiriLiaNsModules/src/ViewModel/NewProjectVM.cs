@@ -239,10 +239,14 @@ namespace MiriLia.NsModules.ViewModel
     /// <summary>
     /// Appends each series of dl5 to old in place and returns old; a series old lacks is taken over
     /// by reference, not copied. Values are concatenated in arrival order, with no sorting or
-    /// duplicate removal, and min/max timestamps are left unchanged.
+    /// duplicate removal; the min/max timestamps become those of both.
     /// </summary>
     private Dl5 Dl5Merge(Dl5 old, Dl5 dl5)
     {
+      if (dl5.minTimestamp < old.minTimestamp)
+        old.minTimestamp = dl5.minTimestamp;
+      if (dl5.maxTimestamp > old.maxTimestamp)
+        old.maxTimestamp = dl5.maxTimestamp;
       if (dl5.singleMeasures != null)
       {
         if (old.singleMeasures != null)

@@ -228,7 +228,9 @@ namespace MiriLia.NsModules.ViewModel
                 if (_filter != null)
                 {
                     // Always passes -1, so a single-measure download never chains into the
-                    // following categories.
+                    // following categories. Reset as for a whole session, so that a measure
+                    // downloaded before is asked again.
+                    F.DownloadMisura.Reset();
                     DownloadMisura(soundSession, -1, false,MeasureType.SoundTimeMeasure);
                 }
             }

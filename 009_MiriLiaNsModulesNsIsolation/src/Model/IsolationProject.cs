@@ -25,6 +25,7 @@ namespace MiriLia.NsModules.NsIsolation.Model
         {
             this.Id = project.Id;
             this.Name = project.Name;
+            this.Module = project.Module;
             this.Descrizione = project.Descrizione;
             this.NsDocs = project.NsDocs;
             this.Reports = project.Reports;

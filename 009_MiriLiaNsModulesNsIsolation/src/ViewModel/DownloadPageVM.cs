@@ -73,6 +73,8 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
             {
                 if (rss.SoundMeasureCategory.Any(smc => smc.IsSelected))
                 {
+                    // A measure downloaded before is asked again.
+                    F.DownloadMisura.Reset();
                     foreach (var smc in rss.SoundMeasureCategory.Where(smc => smc.IsSelected))
                     {
                         var session = this.SoundSessions.FirstOrDefault(s => s.Internal.id == rss.Id);

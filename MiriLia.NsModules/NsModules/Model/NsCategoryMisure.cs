@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using MiriLia.NsUtility;
 
@@ -10,8 +11,18 @@ namespace MiriLia.NsModules.Model
     /// </summary>
     public class NsCategoryMisure : TreeViewElementBase
     {
-        public List<Misura> OctaveMeasures => Section(TreeViewItemType.Octave).Misure;
-        public List<Misura> ThirdOctaveMeasures => Section(TreeViewItemType.ThirdOctave).Misure;
+        public Collection<Misura> OctaveMeasures => new MisureSezione(Section(TreeViewItemType.Octave));
+        public Collection<Misura> ThirdOctaveMeasures => new MisureSezione(Section(TreeViewItemType.ThirdOctave));
+
+        /// <summary>The measurements of a section; one added to it gets the section as its parent, as Add gives it.</summary>
+        private class MisureSezione(NamedSection section) : Collection<Misura>(section.Misure)
+        {
+            protected override void InsertItem(int index, Misura item)
+            {
+                item.Parent = section;
+                base.InsertItem(index, item);
+            }
+        }
 
         private readonly List<NamedSection> _sections = new List<NamedSection>();
 

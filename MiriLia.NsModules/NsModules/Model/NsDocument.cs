@@ -151,15 +151,17 @@ namespace MiriLia.NsModules.Model
         }
 
         /// <summary>
-        /// Takes the section's measurements out of the document and stores it in session, or
-        /// deletes it when nothing is left; true when the document is left empty.
+        /// Takes the section's measurements out of the document and off the building's slots, and
+        /// stores the document in session, or deletes it when nothing is left; true when the
+        /// document is left empty.
         /// </summary>
         public bool RemoveMeasurmentsFromSection(NamedSection section, IDocumentSession session)
         {
             CategoryMisure.Remove(section);
+            section.Misure.ForEach(m => Project?.Building?.RemoveMisura(m.Metadata));
             bool vuoto = !Misure.Any();
             if (vuoto)
-                session.Delete(Internal);
+                session.Delete(session.Load<Document>(Internal.Id));
             else
                 session.Store(GetDbDocument());
             Status = ModifyStatus.Modified;

@@ -38,5 +38,26 @@ namespace MiriLia.NsAnalysisBase.Sessions.Noise.StandardAnalysis
         public string pond { get; set; }
         public double period { get; set; }
         public string unitOfMeasure { get; set; }
+
+        /// <summary>
+        /// The label after L and the weighting, upper case ("LAFMAX", pond A: "FMAX"; "LEQ": "EQ"): the
+        /// time constant (F, S, I) and eq, max or min, as OctaveMeasureDoc.SetLabel writes them.
+        /// </summary>
+        private string Simbolo()
+        {
+            string s = (label ?? string.Empty).ToUpperInvariant().TrimStart('L');
+            return !string.IsNullOrEmpty(pond) && s.StartsWith(pond.ToUpperInvariant()) ? s[pond.Length..] : s;
+        }
+
+        /// <summary>The time integration as the measures hold it: FAST, SLOW, IMPULSE, or LIN (equivalent level, or none).</summary>
+        public string Integrazione()
+        {
+            string s = Simbolo();
+            return s.Contains("EQ") ? "LIN" : s.StartsWith('F') ? "FAST" : s.StartsWith('S') ? "SLOW" : s.StartsWith('I') ? "IMPULSE" : "LIN";
+        }
+
+        /// <summary>MAX or MIN for a maximum or minimum level, AVG for an equivalent one when media, otherwise INST (the level of each period).</summary>
+        public string Tipo(bool media) =>
+            Simbolo().EndsWith("MAX") ? "MAX" : Simbolo().EndsWith("MIN") ? "MIN" : media && Simbolo().Contains("EQ") ? "AVG" : "INST";
     }
 }

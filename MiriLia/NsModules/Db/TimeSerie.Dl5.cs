@@ -26,6 +26,10 @@ public static partial class TimeSerie
             name = c.label,
             parameter = c.label,
             period = c.period,
+            ponderation = c.pond,
+            unitOfMeasure = c.unitOfMeasure,
+            integration = c.Integrazione(),
+            type = c.Tipo(false),
             CloudSessionId = dl5.id,
             CloudWorkspace = dl5.WorkspaceId,
             CloudLabel = c.measureId

@@ -89,9 +89,9 @@ public static partial class TimeSerie
         return th;
     }
 
-    /// <summary>The samples of the series that fall in the filter intervals (Start &lt; t &lt;= End).</summary>
+    /// <summary>The samples of the series that fall in the filter intervals (Start &lt;= t &lt;= End, as Raven's range reads them).</summary>
     public static TimeHistory GetTimeHistoryByDocId5(string docId, string name, List<IntervalloDateTime> filtro) =>
-        ToTimeHistory(name, Leggi(docId, name).Where(e => IntervalloDateTime.PointIn(filtro, e.Timestamp, false)), 0);
+        ToTimeHistory(name, Leggi(docId, name).Where(e => IntervalloDateTime.PointIn(filtro, e.Timestamp, true)), 0);
 
     /// <summary>
     /// One array of samples per interval, without the samples inside the masks.

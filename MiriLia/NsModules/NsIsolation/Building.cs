@@ -62,6 +62,17 @@ public class Building
             ?? equipments.SelectMany(e => e.Misure).FirstOrDefault(m => m.Misure.Any(md => md.Id == id));
     }
 
+    /// <summary>Takes the measurement off every position and equipment slot of the building.</summary>
+    public void RemoveMisura(MeasureDoc md)
+    {
+        var rooms = GetAllRoom(Apartments).ToList();
+        if (md is OctaveMeasureDoc omd)
+            foreach (var mp in rooms.SelectMany(r => r.Partitions).SelectMany(p => p.Posizioni).SelectMany(p => p.Misure))
+                mp.RemoveMisura(omd);
+        foreach (var mi in rooms.SelectMany(r => r.Impianti).SelectMany(e => e.Misure))
+            mi.RemoveMisura(md);
+    }
+
     /// <summary>A spectrum fits the partitions when its bands are those the building is surveyed in.</summary>
     public bool IsCompatibleSpectreForReverberation(OctaveMeasureDoc omd) => omd.Third != (SpectreType == SpectreType.Octave);
 
