@@ -75,12 +75,12 @@ public class BuildingPartition : IBuildingElement, IBuildingReport, IIndexesCont
     }
 
     /// <summary>
-    /// Puts the measurement in the source position it was taken at; a measurement of a position
-    /// the partition does not have is not added.
+    /// Puts the measurement in the source position it was taken at, which comes into being when the
+    /// partition does not have it yet.
     /// </summary>
     public void AddMeasure(OctaveMeasureDoc omd, MeasureType measureType, string sourcePosition)
     {
-        Posizioni.FirstOrDefault(p => p.Name == sourcePosition)?.AddMeasure(omd, measureType);
+        (Posizioni.FirstOrDefault(p => p.Name == sourcePosition) ?? AddPosition(sourcePosition)).AddMeasure(omd, measureType);
     }
 
     public string GetPath(string separator = null) =>

@@ -112,7 +112,7 @@ namespace MiriLia.NsUtility
                     });
                     foreach (var measure in responses.Select(r => r.Data?["viewer"]?["workspace"]?["soundSession"]?[field]).Where(m => m != null).SelectMany(m => m))
                     {
-                        long? lastTs = AddMeasure(dl5, category.kind, (string)measure["config"], (string)measure["values"]);
+                        long? lastTs = AddMeasure(dl5, category, (string)measure["config"], (string)measure["values"]);
                         if (lastTs.HasValue)
                         {
                             DateTime chunkEnd = lastTs.Value.UnixTimeStampToDateTime(timeZone);
@@ -132,9 +132,13 @@ namespace MiriLia.NsUtility
             return true;
         }
 
-        /// <summary>Adds the decoded values of one measure to the session; returns the last timestamp.</summary>
-        private static long? AddMeasure(Dl5 dl5, string kind, string config, string values)
+        /// <summary>
+        /// Adds the decoded values of one measure to the session, its spectra carrying the cloud
+        /// measure's id; returns the last timestamp.
+        /// </summary>
+        private static long? AddMeasure(Dl5 dl5, SoundMeasure category, string config, string values)
         {
+            string kind = category.kind;
             lock (dl5)
             {
                 if (kind == "SoundTimeSingleMeasure")
@@ -148,6 +152,8 @@ namespace MiriLia.NsUtility
                     config = JsonConvert.DeserializeObject<OctaveMeasureConfig[]>(config),
                     values = JsonConvert.DeserializeObject<OctaveMeasureValue[]>(values)
                 };
+                foreach (var c in octave.config)
+                    c.CloudMeasureId = category.id;
                 if (kind == "SoundTimeOctaveMeasure")
                     octave = dl5.octaveMeasures = Append(dl5.octaveMeasures, octave);
                 else

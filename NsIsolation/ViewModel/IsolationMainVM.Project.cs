@@ -75,6 +75,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
             var aperti = ProjectVM.Projects;
             var result = EditBuildingAction(building);
             ProjectVM.Projects = aperti;
+            BuildingTree.OnPropertyChanged(nameof(BuildingTree.TreeProjects));
             return result;
         }
 
@@ -95,6 +96,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
                 Building = building,
             };
             project.AddDocuments(Sessioni(building));
+            building.CollegaMisure(project.NsDocs.Select(d => d.Internal));
             // isorep: the project's report, whose settings the report tree edits and the report header shows
             project.Reports.Add(new NsReport(new Db.Report { CreationTime = DateTime.Now }, project, License.License));
             ApriProgetto(project);
@@ -114,6 +116,9 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
                 return;
             project.Building = building;
             project.AddDocuments(Sessioni(building));
+            building.CollegaMisure(project.NsDocs.Select(d => d.Internal));
+            // The tree was built from the old building.
+            project.BuildingTree = new BuildingTree(building);
             CloseAllPanesAction?.Invoke();
             ApriProgetto(project);
         }

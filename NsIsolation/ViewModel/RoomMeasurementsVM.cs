@@ -76,10 +76,13 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
 
         public new virtual bool CanAccept => SelectedSessions.Any() || Misurazioni.Count > 0;
 
-        /// <summary>Starts the download of a session with the role and position it was given; false when it cannot start.</summary>
+        /// <summary>
+        /// Starts the download of a session with the role and position it was given (the session of
+        /// the row when no workspace's sessions are read); false when it cannot start.
+        /// </summary>
         public bool DownloadRoomMeasure(RoomSoundSession rss)
         {
-            var session = SoundSessions?.FirstOrDefault(s => s.Internal.id == rss.Id);
+            var session = SoundSessions?.FirstOrDefault(s => s.Internal.id == rss.Id) ?? rss.Session;
             if (session == null)
                 return false;
             // The measure downloaded (one per download, as DownloadPageVM does): the one ticked, else

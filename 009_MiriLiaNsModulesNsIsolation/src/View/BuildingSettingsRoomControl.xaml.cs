@@ -45,6 +45,7 @@ public partial class BuildingSettingsRoomControl
         // bubbling up from combo boxes inside edited cells also reach OnSelectionChanged, which is
         // where noise type and adjacent room are kept consistent.
         Partitions.GridPartitions.AddHandler(Selector.SelectionChangedEvent, new SelectionChangedEventHandler(OnSelectionChanged));
+        Partitions.GridPartitions.CellEditEnded += GridPartitions_CellEditEnded;
     }
 
     private void HilightRoom(System.Drawing.Point? point)
@@ -219,10 +220,10 @@ public partial class BuildingSettingsRoomControl
     private void GridPartitions_CellEditEnded(object? sender, GridViewCellEditEndedEventArgs e)
     {
         if (DataContext is BuildingSettingsVM vm)
-            if (vm.AddPartitionCommand != null)
+            if (vm.PartitionPropertyChangedCommand != null)
             {
-                // The comparison result is discarded; this handler has no effect.
-                _ = e.Cell.Column.UniqueName == "R2";
+                // The type of a partition follows its rooms' floors once R2 is edited.
+                vm.PartitionPropertyChangedCommand.Execute(e);
             }
     }
 

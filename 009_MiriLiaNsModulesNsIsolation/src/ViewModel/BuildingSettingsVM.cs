@@ -727,8 +727,9 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         public Building GetBuilding()
         {
             // The selected measures are downloaded before the building is built, so the returned
-            // object already carries them.
+            // object already carries them, with the sessions dropped on its positions.
             var misure = DownloadPage.DownloadSelectedMeasures();
+            misure.AddRange(Building.GetAllPartitions(BuildingUnits).SelectMany(p => p.Posizioni).SelectMany(sp => sp.Misure).SelectMany(mp => mp.TempMeasurements.Values));
 
             if (_oldBuilding != null)
             {
@@ -970,7 +971,11 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         }
         private void AddBuildingUnitCommand_Execute(object obj)
         {
-            BuildingUnits.Add(new Apartment());
+            // A new unit starts with the classes of the reference standard, as InitClassi gives the others.
+            var unit = new Apartment();
+            if (RiferimentoNormativoSelected != null)
+                unit.InitClasseEdificio(RiferimentoNormativoSelected.TerritorialClasses);
+            BuildingUnits.Add(unit);
         }
 
         private bool AddBuildingUnitCommand_CanExecute(object obj)
@@ -1100,9 +1105,12 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         {
             if (!IsReadOnlyPartitions && SelectedRoom != null)
             {
-                // A new partition starts as a floor partition with the selected room as R1. It is
-                // not added to the room's own list until the row edit ends.
-                Partitions.Add(new BuildingPartition(PartitionType.Floor) { R1 = SelectedRoom });
+                // A new partition starts as a floor partition with the selected room as R1 and a
+                // first source position, which the measures page gives sessions to. It is not
+                // added to the room's own list until the row edit ends.
+                var bp = new BuildingPartition(PartitionType.Floor) { R1 = SelectedRoom };
+                bp.AddPosition("S1");
+                Partitions.Add(bp);
             }
         }
 

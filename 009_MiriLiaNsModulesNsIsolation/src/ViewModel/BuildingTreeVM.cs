@@ -65,6 +65,9 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
 			{
 				this.ProjectVM.Projects = new (value.Select(p => (NsProject)p));
 				base.OnPropertyChanged("TreeProjects");
+				// The wizard's tree control binds the main view model's tree, which reads the same projects.
+				if (_mainvM.BuildingTree != this)
+					_mainvM.BuildingTree.OnPropertyChanged("TreeProjects");
 			}
         }
         public RoomMeasurementsVM? RoomMeasurements { get; set; }

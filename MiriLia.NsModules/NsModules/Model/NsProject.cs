@@ -14,7 +14,7 @@ namespace MiriLia.NsModules.Model
     /// A project open in a program: its stored settings and building, its measurement documents
     /// (the root of the project tree), its sources and its reports.
     /// </summary>
-    public partial class NsProject : TreeViewElementBase
+    public partial class NsProject : TreeViewElementBase, IComparable
     {
         public NsProject() { }
 
@@ -33,6 +33,9 @@ namespace MiriLia.NsModules.Model
             Reports = project.Reports.Select(r => new NsReport(r, this, null)).ToList();
             NsDocs = project.Documenti.Select(d => new NsDocument(d, this)).ToList();
         }
+
+        /// <summary>Projects sort by name, the numbers in it by their value (as the building wizard's default names need).</summary>
+        public int CompareTo(object obj) => ConfrontoNomi.Confronta(Name, (obj as NsProject)?.Name);
 
         /// <summary>Id given to a project that is not stored yet.</summary>
         public string TempId { get; set; }

@@ -62,6 +62,34 @@ public class Building
             ?? equipments.SelectMany(e => e.Misure).FirstOrDefault(m => m.Misure.Any(md => md.Id == id));
     }
 
+    /// <summary>
+    /// The sessions given to positions in the building wizard, once documents, become the measures
+    /// of their positions: a session dropped on a position (kept in TempMeasurements) gives it the
+    /// octave and third-octave measures of its document; an assigned entry (cloud session and
+    /// measure ids, no stored series) is replaced by the documents' measures of the same cloud ids.
+    /// </summary>
+    public void CollegaMisure(IEnumerable<Document> documenti)
+    {
+        // The measures of the session's document added last (an edited building's project may hold an older one).
+        var docs = documenti.ToList();
+        IEnumerable<OctaveMeasureDoc> DellaSessione(string id) =>
+            docs.LastOrDefault(d => d.Misure.Any(m => m.CloudSessionId == id))?.Misure.OfType<OctaveMeasureDoc>() ?? [];
+        foreach (var mp in GetAllPartitions(Apartments).SelectMany(p => p.Posizioni).SelectMany(sp => sp.Misure))
+        {
+            foreach (var dl5 in mp.TempMeasurements.Values)
+                DellaSessione(dl5.id).ToList().ForEach(mp.AddOctave);
+            mp.TempMeasurements.Clear();
+            foreach (var assegnata in mp.Misure.Where(m => m.CloudSessionId != null && !docs.Any(d => d.Misure.Any(dm => dm.Id == m.Id))).ToList())
+            {
+                var scaricate = DellaSessione(assegnata.CloudSessionId).Where(m => m.CloudMeasureId == assegnata.CloudMeasureId).ToList();
+                if (scaricate.Count == 0)
+                    continue;
+                mp.RemoveMisura(assegnata);
+                scaricate.ForEach(mp.AddOctave);
+            }
+        }
+    }
+
     /// <summary>A spectrum fits the partitions when its bands are those the building is surveyed in.</summary>
     public bool IsCompatibleSpectreForReverberation(OctaveMeasureDoc omd) => omd.Third != (SpectreType == SpectreType.Octave);
 

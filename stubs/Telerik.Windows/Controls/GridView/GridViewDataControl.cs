@@ -67,6 +67,7 @@ namespace Telerik.Windows.Controls.GridView
         public event EventHandler<GridViewCellValidatingEventArgs> CellValidating;
         public event EventHandler<GridViewCellEditEndedEventArgs> CellEditEnded;
         public event EventHandler<GridViewRowValidatedEventArgs> RowValidated;
+        public event EventHandler<GridViewRowEditEndedEventArgs> RowEditEnded;
         public event EventHandler<GridViewRowDetailsEventArgs> RowDetailsVisibilityChanged;
         public event EventHandler<ColumnWidthChangingEventArgs> ColumnWidthChanging;
         public event EventHandler<ColumnWidthChangedEventArgs> ColumnWidthChanged;
@@ -191,6 +192,7 @@ namespace Telerik.Windows.Controls.GridView
         internal void OnCellValidating(GridViewCellValidatingEventArgs e) => CellValidating?.Invoke(this, e);
         internal void OnCellEditEnded(GridViewCellEditEndedEventArgs e) => CellEditEnded?.Invoke(this, e);
         internal void OnRowValidated(GridViewRowValidatedEventArgs e) => RowValidated?.Invoke(this, e);
+        internal void OnRowEditEnded(GridViewRowEditEndedEventArgs e) => RowEditEnded?.Invoke(this, e);
         internal void OnRowDetailsVisibilityChanged(GridViewRowDetailsEventArgs e) => RowDetailsVisibilityChanged?.Invoke(this, e);
 
         protected override DependencyObject GetContainerForItemOverride() => new GridViewRow();

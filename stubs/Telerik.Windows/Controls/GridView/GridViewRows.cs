@@ -225,6 +225,7 @@ namespace Telerik.Windows.Controls.GridView
             EndEdit();
             grid.OnCellEditEnded(new GridViewCellEditEndedEventArgs(this, editor));
             grid.OnRowValidated(new GridViewRowValidatedEventArgs(ParentRow));
+            grid.OnRowEditEnded(new GridViewRowEditEndedEventArgs(ParentRow));
         }
 
         private void EndEdit()
