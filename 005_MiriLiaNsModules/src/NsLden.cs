@@ -56,7 +56,7 @@ namespace MiriLia.NsModules
                         ));
 
                     LevelsForFascia levelsForFascia = new () { Fascia = fascia };
-                    levelsForFascia.InitFromSourceLevels(s2, parameterName, ((TimeSlot)fascia).Durata, isRaggruppata);
+                    levelsForFascia.InitFromSourceLevels(s2, parameterName, filtrata.Sum(f => f.Intervallo.Durata.Ticks), isRaggruppata);
                     // A zero Leq marks a band without data, so it adds no energy but is still
                     // listed in the results.
                     if (levelsForFascia.Leq != 0)

@@ -181,8 +181,9 @@ public class MainSettings2
     [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
     public List<NsUtility.StandardIndex> RiferimentiNormativiInsulation { get; set; } = NsUtility.NormativePredefinite.Riferimenti();
     public ReverberationSettings ReverberationSettings { get; set; } = new();
-    /// <summary>The environmental noise standards (territorial classes) that projects refer to.</summary>
-    public List<Normativa> Normative { get; set; } = new();
+    /// <summary>The environmental noise standards (territorial classes) that projects refer to, from NormativePredefinite until the settings file holds them.</summary>
+    [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
+    public List<Normativa> Normative { get; set; } = NsUtility.NormativePredefinite.Ambientali();
     public GraphicSettings GraphicSettings { get; set; } = new();
     /// <summary>The environment program's forms settings, by form.</summary>
     public FormsConfig FormsConfig { get; set; } = new();

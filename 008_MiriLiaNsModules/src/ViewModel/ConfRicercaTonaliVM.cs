@@ -235,8 +235,8 @@ namespace MiriLia.NsModules.ViewModel
         #region Private Methods
 
         /// <summary>
-        /// With no source selected, one interval covering the whole measure is used, from its first
-        /// to its last time stamp.
+        /// With no source selected, one interval covering the whole measure is used, from the start of
+        /// its first sample's period (samples are stamped at their end) to its last time stamp.
         /// </summary>
         private void SetIntervalli()
         {
@@ -246,7 +246,7 @@ namespace MiriLia.NsModules.ViewModel
                     SorgenteSelezionata.Intervalli.Select(i => i.Internal).ToList() :
                     new List<IntervalloDateTime>
                     {
-                        new IntervalloDateTime() { Start = _mainVM.VistaAttiva.FirstMisuraAssociata.FirstTimeStamp, End = _mainVM.VistaAttiva.FirstMisuraAssociata.LastTimeStamp }
+                        new IntervalloDateTime() { Start = _mainVM.VistaAttiva.FirstMisuraAssociata.FirstTimeStamp.AddSeconds(-_mainVM.VistaAttiva.FirstMisuraAssociata.PeriodInSeconds), End = _mainVM.VistaAttiva.FirstMisuraAssociata.LastTimeStamp }
                     };
             }
         }

@@ -22,7 +22,7 @@ public class LevelsForFascia
 
     /// <summary>
     /// Reads the Leq that SetLivelli stored for parameterName and spreads it from the source time over
-    /// durata (ticks): Leq + 10·lg(T_source / durata); L adds the slot's Lden penalty. isRaggruppata is
+    /// durata (ticks): Leq + 10·lg(T_source / durata); L adds the slot's Lden penalty (0 without data). isRaggruppata is
     /// kept for the callers: each source is taken as one group of intervals.
     /// </summary>
     public void InitFromSourceLevels(Sorgente s, string parameterName, long durata, bool isRaggruppata)
@@ -33,6 +33,6 @@ public class LevelsForFascia
         {
             Leq = l + 10 * Math.Log10((double)s.DurataComplessiva.Ticks / durata);
         }
-        L = Leq + (Fascia?.LdenModifier ?? 0);
+        L = Leq == 0 ? 0 : Leq + (Fascia?.LdenModifier ?? 0);
     }
 }

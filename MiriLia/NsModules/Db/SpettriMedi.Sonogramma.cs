@@ -46,9 +46,9 @@ public static partial class SpettriMedi
     /// <summary>
     /// Per band, the lowest level of the unmasked samples of each source interval over a window of
     /// Durata that ends at the sample (samples are stamped at the end of their period). With
-    /// UseAllTimeStamps the window slides to every sample; otherwise the interval is cut into
-    /// consecutive windows from its start. Only whole windows inside an interval give a spectrum,
-    /// stamped at the window's end.
+    /// UseAllTimeStamps the window slides to every sample (whole windows inside the interval); otherwise
+    /// the interval is cut into consecutive windows from its start, the last one cut at the interval's
+    /// end. Each spectrum is stamped at its window's end.
     /// </summary>
     public static TimeHistory CalcolaSonogrammaDeiMinimi(SpettroDeiMinimiParam par, List<IntervalloDateTime> maschere)
     {
@@ -62,13 +62,13 @@ public static partial class SpettriMedi
                 .ToList();
             var fini = par.UseAllTimeStamps
                 ? indici.Select(i => serie.Timestamps[i]).Where(t => t - par.Durata >= intervallo.Start)
-                : Enumerable.Range(1, (int)(intervallo.Durata.Ticks / par.Durata.Ticks)).Select(k => intervallo.Start + par.Durata * k);
+                : Enumerable.Range(1, (int)Math.Ceiling((double)intervallo.Durata.Ticks / par.Durata.Ticks)).Select(k => intervallo.Start + par.Durata * k);
             foreach (var fine in fini)
             {
                 var finestra = indici.Where(i => serie.Timestamps[i] > fine - par.Durata && serie.Timestamps[i] <= fine).ToList();
                 if (finestra.Count == 0)
                     continue;
-                timestamps.Add(fine);
+                timestamps.Add(fine < intervallo.End ? fine : intervallo.End);
                 values.Add(Enumerable.Range(0, serie.Values[finestra[0]].Length).Select(b => finestra.Min(i => serie.Values[i][b])).ToArray());
             }
         }

@@ -12,7 +12,8 @@ public class PeriodoMaggiorRumore
 
     /// <summary>
     /// Per time slot and day the slot opens on inside the series, the window of the given length
-    /// (the whole part when shorter) whose samples have the highest Leq = 10·lg(mean 10^(L/10)).
+    /// (the whole part when shorter) whose samples have the highest Leq = 10·lg(mean 10^(L/10)), L the
+    /// sample's broadband level (a spectrum's bands summed as energy).
     /// Samples are stamped at the end of their period; windows end on a sample.
     /// </summary>
     public static List<PeriodoMaggiorRumore> Calcola(TimeHistory serie, TimeSpan durata, List<FasciaOraria> fasce)
@@ -45,5 +46,5 @@ public class PeriodoMaggiorRumore
     }
 
     private static double LeqIntervallo(TimeHistory serie, IntervalloDateTime intervallo) =>
-        10 * Math.Log10(serie.Filtra(intervallo).Values.Average(v => Math.Pow(10, v[0] / 10)));
+        10 * Math.Log10(serie.Filtra(intervallo).Values.Average(v => v.Sum(b => Math.Pow(10, b / 10))));
 }
