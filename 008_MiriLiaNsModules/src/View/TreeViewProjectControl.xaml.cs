@@ -88,7 +88,7 @@ namespace MiriLia.NsModules.View
         /// </summary>
         private ConcurrentDictionary<String, Dl5> DlgGetMisurazioni()
         {
-            var dlg = new NoiseStudioView(this._mainVM);
+            var dlg = new NoiseStudioView(this._mainVM, false, this._mainVM);
             var misurazioni = new ConcurrentDictionary<String, Dl5>();
             if (dlg.ShowDialog(Window.GetWindow(this)).GetValueOrDefault())
             {

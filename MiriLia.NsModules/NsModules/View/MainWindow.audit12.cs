@@ -47,16 +47,17 @@ namespace MiriLia.NsModules.View
             TreeProjects._projectViewMenu.Items.Add(voce);
         }
 
-        /// <summary>The sessions downloaded in the cloud dialog become documents of the project, which is stored.</summary>
+        /// <summary>
+        /// The sessions downloaded in the cloud dialog become documents of the project, which is stored; those of a .dl5
+        /// file it uploads join the project when their download ends (ViewModel.Dl5ToLoad).
+        /// </summary>
         private void ImportaMisure(NsProject progetto)
         {
+            ViewModel.CurrentProject = progetto;
             var sessioni = ViewModel.GetMisurazioni?.Invoke();
             if (sessioni == null || sessioni.Count == 0)
                 return;
-            progetto.AddDocuments(sessioni);
-            ViewModel.CurrentProject = progetto;
-            ViewModel.SalvaProgetto();
-            ViewModel.TabRisultati.ComandiMisure.RefreshProject?.Invoke();
+            ViewModel.AggiungiSessioni(sessioni);
         }
 
         /// <summary>OK stores the document's project with the document's new name.</summary>
@@ -73,6 +74,9 @@ namespace MiriLia.NsModules.View
         private void ProprietàMisura(Misura misura)
         {
             var (colore, spessore) = (misura.Color, misura.LineWeight);
+            // The dialog starts from the colour the plot draws (a measurement's own colour is transparent until chosen).
+            if (ViewModel.Plots.Values.Select(p => p.ScottPlott).OfType<ScottPlotBase>().Select(p => p.Signals.GetValueOrDefault(misura.Id)).FirstOrDefault(d => d != null) is { } disegnata)
+                misura.Color = disegnata.Color;
             if (!new MisuraPropView(new MisuraPropVM(ViewModel, misura)).ShowDialog(this, ViewModel).GetValueOrDefault())
             {
                 (misura.Color, misura.LineWeight) = (colore, spessore);

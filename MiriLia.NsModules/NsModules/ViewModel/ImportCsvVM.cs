@@ -13,6 +13,8 @@ namespace MiriLia.NsModules.ViewModel
     /// </summary>
     public class ImportCsvVM : ViewModelBase
     {
+        public ImportCsvVM() => Parameters.PropertyChanged += (s, e) => OnPropertyChanged("CanAccept");
+
         public ImportCsvParameters Parameters { get; } = new ImportCsvParameters();
 
         /// <summary>The file's columns (but the timestamp), named by the header when it has one.</summary>

@@ -26,8 +26,8 @@ namespace MiriLia.NsModules.ViewModel
         /// <summary>The analysis windows open.</summary>
         public ObservableCollection<NsVistaBase> TabViste2 { get; } = new ObservableCollection<NsVistaBase>();
 
-        /// <summary>The analysis window active, null when none.</summary>
-        public NsVistaBase VistaAttiva2 { get => _vistaAttiva2; set { _vistaAttiva2 = value; OnPropertyChanged(nameof(VistaAttiva2)); } }
+        /// <summary>The analysis window active, null when none (the statistics details under the plot follow it).</summary>
+        public NsVistaBase VistaAttiva2 { get => _vistaAttiva2; set { _vistaAttiva2 = value; OnPropertyChanged(nameof(VistaAttiva2)); ComandiGrafici.OnPropertyChanged(nameof(PlotCommands.DistribuzioneDettaglioVisibility)); } }
 
         /// <summary>Set by the main window: closes the pane (by id) of an analysis window and its plots (by id).</summary>
         public Action<string, List<string>> RemoveVista { get; set; }

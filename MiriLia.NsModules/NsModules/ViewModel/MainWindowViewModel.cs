@@ -11,7 +11,7 @@ namespace MiriLia.NsModules.ViewModel
     /// from it. It holds what the screens share: the busy state, the messages to the user, the
     /// selected tree element.
     /// </summary>
-    public partial class MainWindowViewModel : MainVMBase
+    public partial class MainWindowViewModel : MainVMBase, ResourceDictionaries.Interface.INoiseStudioParent
     {
         private bool _isBusy;
         private string _busyMessage = ResourceDictionaries.Utility.LoadString("BusyMessageDef");
@@ -37,6 +37,22 @@ namespace MiriLia.NsModules.ViewModel
 
         /// <summary>Asks the user for measurements from the cloud (set by the project tree).</summary>
         public Func<ConcurrentDictionary<string, Dl5>> GetMisurazioni { get; set; }
+
+        /// <summary>The sessions downloaded become documents of the current project, which is stored and drawn again in the tree.</summary>
+        public void AggiungiSessioni(ConcurrentDictionary<string, Dl5> sessioni)
+        {
+            CurrentProject.AddDocuments(sessioni);
+            SalvaProgetto();
+            TabRisultati.ComandiMisure.RefreshProject?.Invoke();
+        }
+
+        /// <summary>The sessions of a .dl5 file that the tree's import dialog uploaded (this is its parent), once downloaded.</summary>
+        public System.Collections.ObjectModel.ObservableCollection<Dl5> Dl5ToLoad
+        {
+            get => _dl5ToLoad;
+            set { _dl5ToLoad = value; AggiungiSessioni(new(value.Select(d => KeyValuePair.Create(d.id, d)))); }
+        }
+        private System.Collections.ObjectModel.ObservableCollection<Dl5> _dl5ToLoad = new();
 
         /// <summary>Shows message (and content) to the user for duration seconds.</summary>
         public void ShowInfo(string message, object content = null, int duration = 5)

@@ -17,8 +17,14 @@ namespace MiriLia.NsModules.ViewModel
         private bool _showImpulse;
         private NsSorgente _sorgente;
 
-        /// <summary>The results panel: the views, measurements, sources and statistics of the projects open.</summary>
-        public TabProjectRisultatiVM TabRisultati => _tabRisultati ??= new TabProjectRisultatiVM(this);
+        /// <summary>
+        /// The results panel: the views, measurements, sources and statistics of the projects open; another item chosen
+        /// there takes the highlight off the other sources highlighted on the plot (their Show).
+        /// </summary>
+        public TabProjectRisultatiVM TabRisultati => _tabRisultati ??= new TabProjectRisultatiVM(this)
+        {
+            ClearHilightCursorsAction = () => _tabRisultati.SorgentiDisponibili.Where(s => s.Show && s != _tabRisultati.RisultatiSelected).ToList().ForEach(s => s.Show = false)
+        };
 
         /// <summary>The plotter of the active tab (a statistics plot for a statistics tab), null when none.</summary>
         public object TagTabAttiva => VistaAttiva2?.CurrentPlot;
@@ -111,6 +117,8 @@ namespace MiriLia.NsModules.ViewModel
             // The bar of the sources under the colour map, drawn once the control that asks for this has taken it (SpectralColorMapControl.PlotSorgentiControl_Loaded).
             var sorgenti = CurrentProject.Sorgenti.Where(s => VistaAttiva.SorgentiAssociate.Contains(s.Id)).ToDictionary(s => s.Id);
             System.Windows.Application.Current?.Dispatcher.InvokeAsync(() => ComandiSorgenti.DrawSorgentiAction?.Invoke(sorgenti, VistaAttiva?.IntervalloTempo, true));
+            // The impulse series' colour goes back to the document, where SetSorgentiDisponibili reads it.
+            TabRisultati.SorgentiDrawn(sorgenti);
         }
 
         /// <summary>

@@ -4,10 +4,11 @@ namespace MiriLia.NsModules.ViewModel
     {
         /// <summary>
         /// The details of a statistics plot show while the active tab is a heat map of spectral statistics per period
-        /// (its percentile, the spectrum and the band under the cursors) or has percentiles (their table).
+        /// (its percentile, the spectrum and the band under the cursors) or is a statistics tab with percentiles (their
+        /// table; only such a statistics tab has a plot in Plots).
         /// </summary>
         public System.Windows.Visibility DistribuzioneDettaglioVisibility =>
-            _mainVM.TagTabAttiva is View.ScottPlotStatisticHeatMapSpectral || (_mainVM.VistaAttiva2 != null && _mainVM.Plots.ContainsKey(_mainVM.VistaAttiva2.Id))
+            _mainVM.TagTabAttiva is View.ScottPlotStatisticHeatMapSpectral || (_mainVM.VistaStatAttiva != null && _mainVM.Plots.ContainsKey(_mainVM.VistaStatAttiva.Id))
                 ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
 
         private double? _percentilePerPeriodoSelected;
