@@ -92,8 +92,9 @@ public static class NormativePredefinite
     }
 
     /// <summary>
-    /// The plainest environmental standards: the reference times of the LAeq,TR (day 06-22, night 22-06) and the
-    /// Lden slots (day 06-20, evening 20-22, night 22-06, with 0, 5 and 10 dB).
+    /// The plainest environmental standards: the Lden slots (day 06-20, evening 20-22, night 22-06, with 0, 5 and
+    /// 10 dB; first, as the Lden takes the first standard when the project names none) and the reference times of
+    /// the LAeq,TR (day 06-22, night 22-06).
     /// </summary>
     public static List<NsModules.Normativa> Ambientali()
     {
@@ -101,8 +102,8 @@ public static class NormativePredefinite
             new() { Name = name, Start = DateTime.MinValue.AddHours(start), End = DateTime.MinValue.AddHours(end), LdenModifier = ldenModifier };
         return
         [
-            new() { Name = "Day/night", FasceOrarie = [Fascia("Day", 6, 22), Fascia("Night", 22, 6)] },
             new() { Name = "Lden", FasceOrarie = [Fascia("Day", 6, 20), Fascia("Evening", 20, 22, 5), Fascia("Night", 22, 6, 10)] },
+            new() { Name = "Day/night", FasceOrarie = [Fascia("Day", 6, 22), Fascia("Night", 22, 6)] },
         ];
     }
 }

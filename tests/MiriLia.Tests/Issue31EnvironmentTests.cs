@@ -81,13 +81,13 @@ public class Issue31EnvironmentTests
             Timestamps = ore.Select(h => d.AddHours(h)).ToArray(),
             Values = ore.Select(h => new[] { Livello(h) }).ToArray()
         };
-        var periodi = PeriodoMaggiorRumore.Calcola(misura, TimeSpan.FromHours(1), normative[0].FasceOrarie);
+        var periodi = PeriodoMaggiorRumore.Calcola(misura, TimeSpan.FromHours(1), normative[1].FasceOrarie);
         Assert.Equal([("Day", 65d, d.AddHours(6)), ("Night", 50d, d), ("Night", 50d, d.AddHours(22))],
             periodi.Select(p => (p.Fascia, p.Leq, p.Intervallo.Start)));
 
         // The Lden slots 06-20, 20-22 (+5), 22-06 (+10): 10·lg((14·10^6.5 + 2·10^6.3 + 8·10^6)/24) = 63.70 → 64.
         var s = new Sorgente { Name = "S", Intervalli = [new IntervalloDateTime(d, d.AddDays(1))] };
-        var r = Analisi.AnalisiLden.Lden(normative[1].FasceOrarie, misura, new IntervalloDateTime(d, d.AddDays(1)), "LAeq", s, Analisi.AnalisiSorgenti, UnitàDiMisura.dB, []);
+        var r = Analisi.AnalisiLden.Lden(normative[0].FasceOrarie, misura, new IntervalloDateTime(d, d.AddDays(1)), "LAeq", s, Analisi.AnalisiSorgenti, UnitàDiMisura.dB, []);
         Assert.Equal([65, 63, 60], r.Levels.Select(l => Math.Round(l.L, 6)));
         Assert.Equal(64, r.Lden.L);
     }

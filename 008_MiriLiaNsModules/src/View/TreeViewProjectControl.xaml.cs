@@ -90,9 +90,12 @@ namespace MiriLia.NsModules.View
         {
             var dlg = new NoiseStudioView(this._mainVM, false, this._mainVM);
             var misurazioni = new ConcurrentDictionary<String, Dl5>();
+            this._mainVM.AttesaDl5 = false;
             if (dlg.ShowDialog(Window.GetWindow(this)).GetValueOrDefault())
             {
-                misurazioni = dlg.Misurazioni;
+                // A .dl5 file is uploaded once the dialog closes; its sessions reach the project through Dl5ToLoad.
+                if (!(this._mainVM.AttesaDl5 = dlg.ViewModel.FromFile))
+                    misurazioni = dlg.Misurazioni;
             }
             return misurazioni;
         }

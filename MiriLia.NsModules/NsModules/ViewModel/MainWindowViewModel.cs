@@ -46,11 +46,22 @@ namespace MiriLia.NsModules.ViewModel
             TabRisultati.ComandiMisure.RefreshProject?.Invoke();
         }
 
-        /// <summary>The sessions of a .dl5 file that the tree's import dialog uploaded (this is its parent), once downloaded.</summary>
+        /// <summary>Set when the tree's import dialog (whose parent this is) closed on a .dl5 file to upload: its sessions, once downloaded, arrive in Dl5ToLoad.</summary>
+        public bool AttesaDl5 { get; set; }
+
+        /// <summary>The sessions the import dialog downloaded; after an upload (AttesaDl5) they become documents of the current project.</summary>
         public System.Collections.ObjectModel.ObservableCollection<Dl5> Dl5ToLoad
         {
             get => _dl5ToLoad;
-            set { _dl5ToLoad = value; AggiungiSessioni(new(value.Select(d => KeyValuePair.Create(d.id, d)))); }
+            set
+            {
+                _dl5ToLoad = value;
+                if (AttesaDl5)
+                {
+                    AttesaDl5 = false;
+                    AggiungiSessioni(new(value.Select(d => KeyValuePair.Create(d.id, d))));
+                }
+            }
         }
         private System.Collections.ObjectModel.ObservableCollection<Dl5> _dl5ToLoad = new();
 
