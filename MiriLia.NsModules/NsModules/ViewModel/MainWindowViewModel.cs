@@ -11,7 +11,7 @@ namespace MiriLia.NsModules.ViewModel
     /// from it. It holds what the screens share: the busy state, the messages to the user, the
     /// selected tree element.
     /// </summary>
-    public partial class MainWindowViewModel : MainVMBase
+    public partial class MainWindowViewModel : MainVMBase, ResourceDictionaries.Interface.INoiseStudioParent
     {
         private bool _isBusy;
         private string _busyMessage = ResourceDictionaries.Utility.LoadString("BusyMessageDef");
@@ -37,6 +37,33 @@ namespace MiriLia.NsModules.ViewModel
 
         /// <summary>Asks the user for measurements from the cloud (set by the project tree).</summary>
         public Func<ConcurrentDictionary<string, Dl5>> GetMisurazioni { get; set; }
+
+        /// <summary>The sessions downloaded become documents of the current project, which is stored and drawn again in the tree.</summary>
+        public void AggiungiSessioni(ConcurrentDictionary<string, Dl5> sessioni)
+        {
+            CurrentProject.AddDocuments(sessioni);
+            SalvaProgetto();
+            TabRisultati.ComandiMisure.RefreshProject?.Invoke();
+        }
+
+        /// <summary>Set when the tree's import dialog (whose parent this is) closed on a .dl5 file to upload: its sessions, once downloaded, arrive in Dl5ToLoad.</summary>
+        public bool AttesaDl5 { get; set; }
+
+        /// <summary>The sessions the import dialog downloaded; after an upload (AttesaDl5) they become documents of the current project.</summary>
+        public System.Collections.ObjectModel.ObservableCollection<Dl5> Dl5ToLoad
+        {
+            get => _dl5ToLoad;
+            set
+            {
+                _dl5ToLoad = value;
+                if (AttesaDl5)
+                {
+                    AttesaDl5 = false;
+                    AggiungiSessioni(new(value.Select(d => KeyValuePair.Create(d.id, d))));
+                }
+            }
+        }
+        private System.Collections.ObjectModel.ObservableCollection<Dl5> _dl5ToLoad = new();
 
         /// <summary>Shows message (and content) to the user for duration seconds.</summary>
         public void ShowInfo(string message, object content = null, int duration = 5)
