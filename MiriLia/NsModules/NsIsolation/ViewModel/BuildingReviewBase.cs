@@ -20,6 +20,8 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         public List<IndexDescription> Indexes { get; set; } = new();
         public Dictionary<IndexEnum, double> IndexValues { get; set; } = new();
         public Dictionary<IndexEnum, double?> IndexReferences { get; set; } = new();
+        public Dictionary<IndexEnum, double?> Differences { get; set; } = new();
+        public Dictionary<IndexEnum, PassFailEnum?> Compliances { get; set; } = new();
         public double ExpandedUncertainity { get; set; }
         public string Notes { get; set; }
         public int TipoAdattamento { get; protected set; }
@@ -46,6 +48,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
                 var key = value?.Key;
                 IndexValue = key != null && IndexValues.TryGetValue(key.Value, out var v) ? v : double.NaN;
                 IndexReference = key != null ? IndexReferences.GetValueOrDefault(key.Value) : null;
+                // From the limit, as a row whose SetReferences gives IndexReferences alone (equipment) is judged too.
                 var index = new IndexValues { Id = key ?? default, Value = IndexValue };
                 index.SetCompliance(double.IsNaN(IndexValue) ? null : IndexReference);
                 Difference = IndexValue - IndexReference;
@@ -60,14 +63,15 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         public abstract string Type { get; }
 
         /// <summary>
-        /// Takes, for each index of the row, the limit of the unit's class in the reference standard
-        /// (the selected index shows the difference of the value from it and the verdict: an insulation
-        /// index passes when it reaches the limit, a level index when it does not exceed it); selects the
-        /// first index with a limit.
+        /// Takes, for each index of the row, the limit of the unit's class in the reference standard,
+        /// the difference of the value from it and the verdict (an insulation index passes when it
+        /// reaches the limit, a level index when it does not exceed it); selects the first index with a limit.
         /// </summary>
         protected virtual void SetReferences()
         {
             IndexReferences.Clear();
+            Differences.Clear();
+            Compliances.Clear();
             var riferimento = Configurator.Instance.GetRiferimentoNormativoInsulation(RiferimentoNormativo);
             foreach (var value in IndexValues)
             {
@@ -75,7 +79,11 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
                     .Limits.FirstOrDefault(l => l.ClassId == Unit?.ClasseEdificioId)?.Value;
                 if (limit == null)
                     continue;
+                var index = new IndexValues { Id = value.Key, Value = value.Value };
+                index.SetCompliance(limit);
                 IndexReferences[value.Key] = limit;
+                Differences[value.Key] = value.Value - limit;
+                Compliances[value.Key] = index.Compliance;
             }
             IndexSelected = Indexes.FirstOrDefault(i => i.Key != null && IndexReferences.ContainsKey(i.Key.Value)) ?? Indexes.FirstOrDefault();
         }
