@@ -8,7 +8,8 @@ namespace MiriLia.NsModules.NsIsolation.View
 {
     /// <summary>
     /// The analysis panes and the active analysis follow each other: the pane brought to front
-    /// makes its partition or equipment (each analysis keeps its pane's Uid as Id) or its unit review (by the unit id in the pane's Tag) the active one,
+    /// makes its partition or equipment (each analysis keeps its pane's Uid as Id), its unit review (by the unit id in the pane's Tag),
+    /// its report preview (by the pane's Tag) or its measurement and plot the active one,
     /// and an analysis or unit review made active elsewhere (building tree, unit review) brings its pane to front.
     /// </summary>
     public partial class DocumentHostControl
@@ -36,7 +37,14 @@ namespace MiriLia.NsModules.NsIsolation.View
         private void TabElement_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (e.OriginalSource == _tabElement && _tabElement.SelectedItem is RadPane pane && DataContext is ViewModel.IsolationMainVM vm)
-                vm.AttivaPane(pane.Uid, pane.Tag);
+                vm.AttivaPane(pane.Uid, pane.Content switch
+                {
+                    // a measurement's panes name it by their content (the time-history pane's Tag is the measurement id alone)
+                    ProcessingPlotControl ppc => ppc.MisuraView?.Misura,
+                    ProcessingPlotSpectralControl ppsc => ppsc.Misura,
+                    ProcessingPlotSpectralGlobalsControl ppgc => ppgc.Misura,
+                    _ => pane.Tag,
+                });
         }
     }
 }

@@ -142,8 +142,10 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
             if (unit == null || br == null)
                 return;
             string key = unit.Id + br.Id;
-            if (!Reports.TryGetValue(key, out var report))
+            if (!Reports.TryGetValue(key, out var report) || report.Index?.Id != index?.Id)
             {
+                // the preview open for another index gives way to one of the index asked
+                report?.Close();
                 report = LoadReportView?.Invoke(unit, br, index);
                 if (report == null)
                     return;
