@@ -1,3 +1,5 @@
+using Newtonsoft.Json;
+
 namespace MiriLia.NsUtility;
 
 /// <summary>What a building standard is for: measuring, rating service equipment, or evaluating.</summary>
@@ -40,14 +42,17 @@ public class NormativaBuilding
     }
 
     /// <summary>
-    /// Takes the limits per class of the reference standard for the indexes it rates, adding those
-    /// this standard lacks; this standard's other indexes stay, with no limit.
+    /// This standard with the limits per class of the reference standard for the indexes it rates,
+    /// adding those this standard lacks; its other indexes stay, with no limit. A copy: the standard
+    /// itself (as the settings keep it) is left as it is.
     /// </summary>
-    public void InitLimits(StandardIndex riferimento)
+    public NormativaBuilding InitLimits(StandardIndex riferimento)
     {
-        foreach (var index in Indexes)
+        var copia = JsonConvert.DeserializeObject<NormativaBuilding>(JsonConvert.SerializeObject(this));
+        foreach (var index in copia.Indexes)
             index.Limits = riferimento?.Indexes.FirstOrDefault(i => i.EqualsCodeRaw(index.Code))?.Limits.ToList() ?? new();
-        Indexes.AddRange((riferimento?.Indexes ?? []).Where(i => !Indexes.Any(x => x.EqualsCodeRaw(i.Code)))
+        copia.Indexes.AddRange((riferimento?.Indexes ?? []).Where(i => !copia.Indexes.Any(x => x.EqualsCodeRaw(i.Code)))
             .Select(i => new IndexDescription { Code = i.Code, Description = i.Description, Type = i.Type, Limits = i.Limits.ToList() }).ToList());
+        return copia;
     }
 }

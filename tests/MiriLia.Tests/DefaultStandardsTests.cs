@@ -42,7 +42,7 @@ public class DefaultStandardsTests
         var configurator = new Configurator();
         var misura = configurator.GetNormativaBuilding("UNI EN ISO 16283");
 
-        misura.InitLimits(configurator.GetRiferimentoNormativoInsulation("DPCM 5/12/1997"));
+        misura = misura.InitLimits(configurator.GetRiferimentoNormativoInsulation("DPCM 5/12/1997"));
 
         Assert.Equal(55, misura.Indexes.Single(i => i.EqualsKey(IndexEnum.RPrime)).Limits.Single(l => l.ClassId == "D").Value);
         Assert.Empty(misura.Indexes.Single(i => i.EqualsKey(IndexEnum.DnT)).Limits);

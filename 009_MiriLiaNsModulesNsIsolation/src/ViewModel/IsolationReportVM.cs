@@ -72,7 +72,7 @@ public class IsolationReportVM : MainVMPartBase
         // partitions read normativa.Indexes limits in their constructors.
         if(building.Apartments?.Count>0 && rifNorm != null && normativa != null)
         {
-            normativa.InitLimits(rifNorm);
+            normativa = normativa.InitLimits(rifNorm);
             foreach (Apartment apartment in building.Apartments)
             {
                 ReportUnits.Add(new ReportApartment(apartment, normativa, rifNorm, MainVM));

@@ -184,7 +184,9 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel.Report
                 .ToDictionary(pair => pair.Key, pair => pair.Value.Third);
             Dictionary<double, double> refDictDLs2m = Configurator.GetReferenceByIndex(IndexEnum.Ln, bands)
                 .ToDictionary(pair => pair.Key, pair => pair.Value.Third);
-            NormativaBuilding? nb = Configurator.Instance.GetNormativaBuilding(MainVM.CurrentProject?.Building?.NormativaMisuraName);
+            // The limits are taken from the reference standard as it is now (the standards editor may have changed it).
+            NormativaBuilding? nb = Configurator.Instance.GetNormativaBuilding(MainVM.CurrentProject?.Building?.NormativaMisuraName)?
+                .InitLimits(Configurator.Instance.GetRiferimentoNormativoInsulation(MainVM.CurrentProject?.Building?.RiferimentoNormativoName));
             Unit.InitIndexes(INDEX_DESCRIPTION, refDict, refDictDLs2m, nb);
             // Plots are built for partitions, or for equipment only when the English equipment
             // standard is in use.
@@ -468,7 +470,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel.Report
             {
                 // Limits are filled from the normative reference only when the measurement
                 // standard has none, so limits already loaded are never overwritten.
-                normMeas.InitLimits(rifNorm); // questa riga mette i limiti prendendoli da una riferimento normativo
+                normMeas = normMeas.InitLimits(rifNorm); // questa riga mette i limiti prendendoli da una riferimento normativo
             }
             // With a single Index chosen, the normative index is matched by that index's Id;
             // otherwise by the standard index whose Type equals the report's noise type.
