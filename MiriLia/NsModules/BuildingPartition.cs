@@ -11,8 +11,10 @@ namespace MiriLia.NsModules;
 /// noise, with its source positions.
 /// </summary>
 [JsonObject(IsReference = true)]
-public class BuildingPartition : IBuildingElement, IBuildingReport, IIndexesContainer
+public class BuildingPartition : ViewModelBase, IBuildingElement, IBuildingReport, IIndexesContainer
 {
+    private List<IndexValues> _indexesReview = new();
+
     public BuildingPartition()
     {
     }
@@ -98,9 +100,9 @@ public class BuildingPartition : IBuildingElement, IBuildingReport, IIndexesCont
     /// <summary>The insulation indexes of all the positions together, in the measured bands and in octaves.</summary>
     public IndexesValues Indexes { get; set; } = new();
     public IndexesValues IndexesOct { get; set; } = new();
-    /// <summary>The indexes as the report gives them (InitIndexList).</summary>
+    /// <summary>The indexes as the report gives them (InitIndexList); the report tree's grid shows them.</summary>
     [JsonIgnore]
-    public List<IndexValues> IndexesReview { get; set; } = new();
+    public List<IndexValues> IndexesReview { get => _indexesReview; set { _indexesReview = value; OnPropertyChanged(nameof(IndexesReview)); } }
     [JsonIgnore]
     public ModifyStatus Status { get; set; }
 

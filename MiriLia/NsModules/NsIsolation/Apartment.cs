@@ -56,16 +56,17 @@ public class Apartment
         }
     }
 
+    /// <summary>Drops the indexes the report gave: new empty lists, so that the lists the report tree shows are not emptied.</summary>
     public void ClearIndexList()
     {
         foreach (var partition in Rooms.SelectMany(r => r.Partitions))
         {
-            partition.IndexesReview.Clear();
+            partition.IndexesReview = new();
             foreach (var p in partition.Posizioni)
-                p.IndexesReview.Clear();
+                p.IndexesReview = new();
         }
         foreach (var equipment in Rooms.SelectMany(r => r.Impianti))
-            equipment.IndexesReview.Clear();
+            equipment.IndexesReview = new();
     }
 
     public override string ToString() => Name;
