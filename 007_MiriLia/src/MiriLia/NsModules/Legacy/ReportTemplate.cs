@@ -1525,21 +1525,21 @@ namespace MiriLia.NsModules.Legacy
                              IndexLivelliAmbientali < LivelliAmbientali?.Count)
                         {
                             retText = LivelliAmbientali[IndexLivelliAmbientali].LA;
-                             }
                         // The colour comes from the entry's InputThresholdOver flag and not from
                         // comparing the value.
                         SetColorSoglia(out bgColor, out fgColor, retText, 0,
                             LivelliAmbientali[IndexLivelliAmbientali].InputThresholdOver);
+                             }
                         break;
                     case FIELD_LAEQ:
                         if (IndexLivelliAmbientali >= 0 &&
                              IndexLivelliAmbientali < LivelliAmbientali?.Count)
                         {
                             retText = LivelliAmbientali[IndexLivelliAmbientali].LAeq;
-                        }
                         // LAeq is coloured from EmissionThresholdOver.
                         SetColorSoglia(out bgColor, out fgColor, retText, 0,
                             LivelliAmbientali[IndexLivelliAmbientali].EmissionThresholdOver);
+                        }
                         break;
                     case FIELD_LARES:
                         if (IndexLivelliAmbientali >= 0 &&
