@@ -140,7 +140,7 @@ public class Configurator
 
     /// <summary>
     /// Stores a reference standard the editor gave back: an edited one is already in the list, a new
-    /// one replaces the standard with its reference or is added; the settings are saved.
+    /// one replaces the writable standard with its reference (a read-only one stays) or is added; the settings are saved.
     /// </summary>
     public void SetRiferimentoNormativoInsulation(NsUtility.StandardIndex riferimento)
     {
@@ -148,10 +148,10 @@ public class Configurator
         if (!riferimenti.Contains(riferimento))
         {
             int i = riferimenti.FindIndex(n => n.Reference == riferimento.Reference);
-            if (i >= 0)
-                riferimenti[i] = riferimento;
-            else
+            if (i < 0)
                 riferimenti.Add(riferimento);
+            else if (!riferimenti[i].IsReadOnly)
+                riferimenti[i] = riferimento;
         }
         Save();
     }

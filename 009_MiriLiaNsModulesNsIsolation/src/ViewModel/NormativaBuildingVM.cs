@@ -260,12 +260,15 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
 
         /// <summary>
         /// Flattens every index and limit pair into one grid row; the row copies the values, so
-        /// edits reach the standard only through GetNormativa.
+        /// edits reach the standard only through GetNormativa. A row keeps the value typed in the
+        /// grid for its index and class.
         /// </summary>
         private void InitLimiti()
         {
+            var digitati = this.Limiti;
             this.Limiti = new RadObservableCollection<LimitiForIndexAndClass>(
-                Normativa.Indexes.SelectMany(i => i.Limits.Select(c => new LimitiForIndexAndClass(i.Code, c, new IndexElement(i.Key, "", ""))))
+                Normativa.Indexes.SelectMany(i => i.Limits.Select(c => new LimitiForIndexAndClass(i.Code, c, new IndexElement(i.Key, "", ""))
+                    { Value = digitati.FirstOrDefault(l => l.IndexCode == i.Code && l.ClassCode == c.ClassId)?.Value ?? c.Value }))
                     .ToList());
         }
 
@@ -273,16 +276,19 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         public Func<ClasseTerritoriale, List<string>, bool, ClasseTerritoriale> EditClasseFunc { get; set; }
 
         /// <summary>
-        /// Rebuilds Normativa.Indexes from the selection each time it changes. The new entries have
-        /// only Code and Type set, so limits on earlier indexes are lost.
+        /// Rebuilds Normativa.Indexes from the selection each time it changes: each index with a
+        /// limit per class, as adding a class gives, and the grid's rows again, keeping the limits
+        /// typed for the indexes that stay selected.
         /// </summary>
         private void SelectedIndexes_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             Normativa.Indexes = SelectedIndexes.Select(i => new StandardIndexValue()
             {
                 Code = i.Index.ToDescription(),
-                Type = i.Index.ToNoiseType()
+                Type = i.Index.ToNoiseType(),
+                Limits = Classi.Select(c => new LimitForClass(c.Id, null)).ToList()
             }).ToList();
+            InitLimiti();
             OnPropertyChanged("CanAccept");
         }
     }
