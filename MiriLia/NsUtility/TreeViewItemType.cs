@@ -19,7 +19,8 @@ public enum TreeViewItemType
     RunningLeqStored = 1 << 8,
     Analysis = 1 << 9,
     Meter = 1 << 10,
-    Misura = 1 << 11,
+    /// <summary>The first commit's results list (TabProjectRisultatiVM.GetMisureBase) names the plain measures it types Measure so.</summary>
+    Misura = Measure,
     MisuraDerivata = 1 << 12,
     Octave = 1 << 13,
     ThirdOctave = 1 << 14,
@@ -27,11 +28,14 @@ public enum TreeViewItemType
     SpettroMinimiMobile = 1 << 16,
     ReportBasic = 1 << 17,
     ReportTemplate = 1 << 18,
-    MISURASINGOLA = 1 << 19,
-    MACROMISURAPADRE = 1 << 20,
-    MACROMISURATEMPORALE = 1 << 21,
+    // NsMisuraView.IsEnabled: the rows derived from these measures (a spectrum's bands, whose title row can't be
+    // checked) are enabled on their own; the others' (running Leq) when their original is shown.
+    MISURASINGOLA = Octave,
+    MACROMISURAPADRE = ThirdOctave,
+    MACROMISURATEMPORALE = Analysis,
     DOSE = 1 << 22,
-    CURSORI = 1 << 23,
+    /// <summary>The running Leq between the cursors (named TraCursoriName), enabled with two cursors at least.</summary>
+    CURSORI = RunningLeqStored,
     WaveForm = 1 << 24,
     PolarPlot = 1 << 25,
     ModalParam = 1 << 26,

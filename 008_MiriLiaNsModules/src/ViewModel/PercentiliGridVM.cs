@@ -102,9 +102,8 @@ namespace MiriLia.NsModules.ViewModel
                         if (Statistica.Entries.ContainsKey(livello))
                         {
                             percentile.Value = Statistica.Entries[livello];
-                            // Keys are the level truncated to int, so 95.5 and 95 share a key; Add
-                            // on an existing key throws and ends the whole refresh in the catch.
-                            Statistica.Percentili.Add((int)percentile.Level, percentile.Value);
+                            // Keys are the level truncated to int, so 95.5 and 95 share a key.
+                            Statistica.Percentili[(int)percentile.Level] = percentile.Value;
                         }
                     }
 
@@ -136,7 +135,7 @@ namespace MiriLia.NsModules.ViewModel
                                 }
                             }
                             perc.ColValueReadOnly = true;
-                            Statistica.Percentili.Add((int)perc.Level, perc.Value);
+                            Statistica.Percentili[(int)perc.Level] = perc.Value;
                         }
                         OnPropertyChanged("Percentili");
                     }

@@ -77,6 +77,10 @@ namespace MiriLia.NsModules.ViewModel
 
         private static void Disegna(IPlotter plot, Misura misura, UnitàDiMisura um, bool clear, bool offsetZero)
         {
+            // A band profile or a running Leq has no series stored: it is read from its original.
+            if ((misura.MainTimeHistory == null || misura.MainTimeHistory.Count == 0) && misura.MisuraOriginal != null)
+                misura.MainTimeHistory = TimeSerie.GetTimeHistoryDerivata(misura.SpectralOriginal ?? misura.MisuraOriginal.Metadata, misura.MisuraOriginal.Name,
+                    misura.SpectralOriginal != null ? misura.SpectralOriginalBand : null);
             if (misura.MainTimeHistory == null || misura.MainTimeHistory.Count == 0)
                 misura.LoadTimeHistory();
             if (misura.MainTimeHistory?.Count > 0)

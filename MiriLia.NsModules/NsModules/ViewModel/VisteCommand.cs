@@ -35,7 +35,7 @@ namespace MiriLia.NsModules.ViewModel
         {
             var (modificato, vistaId, misuraId) = ((bool, string, string))parametro;
             var vista = GetVista(vistaId);
-            var misura = _mainVM.CurrentProject?.GetAllMisure(m => m.Id == misuraId).FirstOrDefault();
+            var misura = Misura.MisureConDettaglio(_mainVM.CurrentProject?.GetAllMisure())?.FirstOrDefault(m => m.Id == misuraId);
             if (vista == null || misura == null || vista.MisureAssociate.Any(m => m.Id == misuraId))
                 return;
             vista.MisureAssociate.Add(misura);

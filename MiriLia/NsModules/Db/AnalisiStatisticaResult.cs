@@ -93,8 +93,8 @@ public class AnalisiStatisticaResult
     public Dictionary<decimal, double> EntriesAssolute { get; set; } = new();
     public int NumCampioni { get; set; }
     public decimal ClassRange => Parameters?.ClassRange ?? 0;
-    /// <summary>Level LN by N.</summary>
-    public Dictionary<int, double> Percentili { get; set; } = new();
+    /// <summary>Level LN by N, in ascending N (PercentiliLevelToString shows them so).</summary>
+    public SortedDictionary<int, double> Percentili { get; set; } = new();
     public AnalisiStatisticaResult ProbabilitàCumulativa { get; set; }
     public List<TimeHistory> SpectralAnalysisPerPeriod { get; set; }
     public List<double> Bande { get; set; }
