@@ -12,6 +12,8 @@ public class FasciaOraria : TimeSlot
     public string LdenModifierLabel { get; set; }
     /// <summary>Days of the week the slot opens on.</summary>
     public WeekDays WeekDays { get; set; } = WeekDays.All;
+    /// <summary>The slot's legal limit for each territorial class of its standard.</summary>
+    public List<LimiteDiLegge> LimitiDiLegge { get; set; } = new();
 
     /// <summary>10·lg(T_R / 1 s) of the slot's reference time T_R, taken off the events' energy sum in its LAeq,TR (16 h: 47.6 dB).</summary>
     public double LaeqTrConstant => 10 * Math.Log10(TimeSpan.FromTicks(Durata).TotalSeconds);

@@ -66,8 +66,8 @@ namespace MiriLia.NsUtility
         ];
 
         /// <summary>
-        /// The union of the two lists, overlapping or touching intervals joined into one; with
-        /// intersezione, only the time covered by both lists.
+        /// The union of the two lists, overlapping or touching intervals joined into one (keeping the
+        /// highest maximum); with intersezione, only the time covered by both lists.
         /// </summary>
         public static IEnumerable<IntervalloDateTime> MergeIntervalli(List<IntervalloDateTime> a, List<IntervalloDateTime> b, bool intersezione)
         {
@@ -81,6 +81,8 @@ namespace MiriLia.NsUtility
                 {
                     if (i.End > ret[^1].End)
                         ret[^1].End = i.End;
+                    if (i.Max > ret[^1].Max)
+                        (ret[^1].Max, ret[^1].MaxTimestamp) = (i.Max, i.MaxTimestamp);
                 }
                 else
                     ret.Add(new IntervalloDateTime(i.Start, i.End) { Id = i.Id, Max = i.Max, MaxTimestamp = i.MaxTimestamp, Rumore = i.Rumore });

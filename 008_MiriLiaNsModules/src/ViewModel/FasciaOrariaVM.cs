@@ -24,6 +24,7 @@ namespace MiriLia.NsModules.ViewModel
                 ModificatoreLden = fascia.LdenModifier;
                 ModificatoreLdenLabel = fascia.LdenModifierLabel;
                 WeekDays = fascia.WeekDays;
+                LimitiDiLegge = new ObservableCollection<LimiteDiLegge>(fascia.LimitiDiLegge);
             }
             else if (fascePresenti?.Count > 0)
             {
@@ -139,7 +140,7 @@ namespace MiriLia.NsModules.ViewModel
         /// Builds a fresh FasciaOraria on every read, so each access returns a separate instance
         /// from the current values.
         /// </summary>
-        public FasciaOraria FasciaOraria => new FasciaOraria() { Start = Start, End = End, Name = Name, LdenModifier = ModificatoreLden, LdenModifierLabel = ModificatoreLdenLabel, WeekDays = WeekDays };
+        public FasciaOraria FasciaOraria => new FasciaOraria() { Start = Start, End = End, Name = Name, LdenModifier = ModificatoreLden, LdenModifierLabel = ModificatoreLdenLabel, WeekDays = WeekDays, LimitiDiLegge = LimitiDiLegge.ToList() };
 
         #endregion
 

@@ -35,7 +35,7 @@ public class ProjectSettingsVM : AppSettingsVM
             };
             ClassiTerritorialiDisponibili = ElementoSelected?.ClassiTerritoriali ?? new List<ClasseTerritoriale>();
             // The standard is matched by name. An unknown name leaves ElementoSelected null.
-            ElementoSelected = Configurator.Instance.MainSettings2.Normative.FirstOrDefault(n => n.Name == config.NormativaDiRiferimentoName);
+            ElementoSelected = Elementi.FirstOrDefault(n => n.Name == config.NormativaDiRiferimentoName);
             ModalitàCalcoloTonaliAssegnata = config.MetodoCalcoloTonale;
             NormativaIsofonica = config.NormativaIsofoniche;
             NoCodeAsResidual= config.NoCodeAsResidual;

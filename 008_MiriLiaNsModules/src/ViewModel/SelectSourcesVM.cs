@@ -49,8 +49,12 @@ namespace MiriLia.NsModules.ViewModel
 					}
 					else
 					{
+						// With no active source nothing is preselected.
 						NsSorgente s = Elementi.FirstOrDefault(s => s == sorgente);
-						ElementiSelected.Add(s);
+						if (s != null)
+						{
+							ElementiSelected.Add(s);
+						}
 					}
 				}
 				// Subscribed after preselection so the initial adds raise no change handling.

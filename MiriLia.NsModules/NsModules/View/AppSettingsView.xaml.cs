@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows;
 using MiriLia.NsModules.ViewModel;
 using MiriLia.NsUtility;
@@ -5,8 +6,8 @@ using MiriLia.NsUtility;
 namespace MiriLia.NsModules.View
 {
     /// <summary>
-    /// The application settings dialog over AppSettingsVM: the standards and the time bands of the
-    /// one selected, each band edited in FasciaOrariaView.
+    /// The application settings dialog over AppSettingsVM: the standards, the territorial classes and
+    /// the time bands of the one selected, each band (with its limit per class) edited in FasciaOrariaView.
     /// </summary>
     public partial class AppSettingsView : ResourceDictionaries.View.OkCancelWindow
     {
@@ -23,6 +24,10 @@ namespace MiriLia.NsModules.View
         private FasciaOraria EditFascia(FasciaOraria fascia)
         {
             var vm = new FasciaOrariaVM(VM.MainVM as MainWindowViewModel, VM.FasceOrarie, VM.IsReadOnly, fascia);
+            // One limit for each class of the standard.
+            foreach (var classe in VM.ElementoSelected?.ClassiTerritoriali ?? [])
+                if (!vm.LimitiDiLegge.Any(l => l.ClassId == classe.Id))
+                    vm.LimitiDiLegge.Add(new LimiteDiLegge { ClassId = classe.Id, Classe = classe });
             return new FasciaOrariaView { DataContext = vm }.ShowDialog(this, VM.MainVM).GetValueOrDefault() ? vm.FasciaOraria : null;
         }
 

@@ -76,17 +76,8 @@ namespace MiriLia.NsModules.ViewModel
         {
             foreach (var sorgente in sorgenti)
                 foreach (var fascia in normativa.FasceOrarie)
-                    Reports.Add(new LivelliAmbientaliReportVM(MainVM, new CalcolaLivelloCorrettoParameters
-                    {
-                        s = sorgente,
-                        md = parametro,
-                        fo = fascia,
-                        durataSorgente = Sorgente.DurataIntervalli(sorgente.Intervalli),
-                        maschere = maschere,
-                        loadedSerie = serie,
-                        normativa = normativa,
-                        bonusTempoParziale = bonusTempoParziale
-                    }));
+                    Reports.Add(new LivelliAmbientaliReportVM(MainVM,
+                        CalcolaLivelloCorrettoParameters.PerFascia(sorgente, parametro, fascia, serie, normativa, maschere, bonusTempoParziale)));
         }
     }
 }

@@ -9,8 +9,8 @@ using Telerik.Windows.Data;
 namespace MiriLia.NsModules.ViewModel
 {
     /// <summary>
-    /// The application settings: the environmental standards (the one selected is ElementoSelected)
-    /// with their time bands; OK stores them in the user's settings.
+    /// The application settings: the environmental standards (the one selected is ElementoSelected, with its classes)
+    /// with their time bands, edited as copies; OK stores them in the user's settings, Cancel leaves them.
     /// </summary>
     public class AppSettingsVM : CrudElementBase<Normativa>, IAppSettingsVM
     {
@@ -20,7 +20,8 @@ namespace MiriLia.NsModules.ViewModel
         {
             MainVM = mainVM;
             Internal = new AppSettingsBaseVM();
-            Elementi = new RadObservableCollection<Normativa>(Configurator.Instance.MainSettings2.Normative);
+            // Copies: the standards Configurator holds change only on OK.
+            Elementi = new RadObservableCollection<Normativa>(Configurator.Instance.MainSettings2.Normative.Copy());
             AggiungiElementFunc = (normative, readOnly) => new Normativa { Name = ResourceDictionaries.Utility.LoadString("NuovaNormativa") + " " + (normative.Count + 1) };
             PropertyChanged += (s, e) =>
             {

@@ -93,6 +93,23 @@ public class CalcolaLivelloCorrettoParameters
     public Normativa normativa { get; set; }
     /// <summary>Applies the partial-time term (-5 dB up to 15 min, -3 dB up to 60 min).</summary>
     public bool bonusTempoParziale { get; set; }
+
+    /// <summary>
+    /// The inputs for source s in slot fo: the source's time inside the slot (its Leq is over that part), the
+    /// partial-time term only in the day reference period (DM 16/3/1998), the slot that holds midday.
+    /// </summary>
+    public static CalcolaLivelloCorrettoParameters PerFascia(Sorgente s, MeasureDoc md, FasciaOraria fo, TimeHistory serie,
+        Normativa normativa, List<IntervalloDateTime> maschere, bool bonusTempoParziale) => new()
+    {
+        s = s,
+        md = md,
+        fo = fo,
+        durataSorgente = Sorgente.DurataIntervalli(s.Intervalli?.SelectMany(i => fo.Maschera(i)).Select(m => m.Intervallo).ToList()),
+        maschere = maschere,
+        loadedSerie = serie,
+        normativa = normativa,
+        bonusTempoParziale = bonusTempoParziale && (TimeSpan.FromHours(12) - fo.Start.TimeOfDay + TimeSpan.FromDays(1)).Ticks % TimeSpan.TicksPerDay < fo.Durata
+    };
 }
 
 public class RiepilogoLivelliAmbientali

@@ -1,0 +1,72 @@
+using MiriLia.NsModules;
+using MiriLia.NsModules.Db;
+using MiriLia.NsModules.Interfaces;
+using MiriLia.NsModules.Model;
+using MiriLia.NsUtility;
+using Newtonsoft.Json;
+
+namespace MiriLia.Tests;
+
+/// <summary>
+/// The environment program's corrected levels and settings (issue 28): the environmental level of a source in each
+/// time slot over its time inside the slot, the partial-time term in the day period alone; the classes and limits of
+/// an environmental standard kept in the settings.
+/// </summary>
+public class Issue28EnvironmentalLevelsTests
+{
+    static readonly DateTime Giorno = new(2026, 1, 1);
+    static DateTime Ora(int h) => new(1, 1, 1, h, 0, 0);
+
+    [Theory]
+    // A source 30 min at 65 dB by day and 30 min at 55 dB by night. Day: LA = 65 + 10·lg(30 min / 16 h) = 49.95,
+    // LC = LA − 3 (30 min of source). Night: LA = 55 + 10·lg(30 min / 8 h) = 42.96, LC = LA (no partial-time term).
+    [InlineData("Diurno", 49.949, 46.949)]
+    [InlineData("Notturno", 42.959, 42.959)]
+    public void Levels_of_a_source_running_in_two_time_slots(string nomeFascia, double la, double lc)
+    {
+        Analisi.LoadModules();
+        var serie = new TimeHistory { Name = "LAeq", Period = 60000 };
+        var giorno = Enumerable.Range(1, 30).Select(i => Giorno.AddHours(10).AddMinutes(i));
+        var notte = Enumerable.Range(1, 30).Select(i => Giorno.AddHours(23).AddMinutes(i));
+        serie.Timestamps = giorno.Concat(notte).ToArray();
+        serie.Values = serie.Timestamps.Select(t => new[] { t.Hour == 10 ? 65.0 : 55.0 }).ToArray();
+        var s = new Sorgente
+        {
+            Name = "S",
+            Intervalli = [new IntervalloDateTime(Giorno.AddHours(10), Giorno.AddHours(10.5)), new IntervalloDateTime(Giorno.AddHours(23), Giorno.AddHours(23.5))]
+        };
+        var normativa = new Normativa
+        {
+            FasceOrarie = [new FasciaOraria { Name = "Diurno", Start = Ora(6), End = Ora(22) }, new FasciaOraria { Name = "Notturno", Start = Ora(22), End = Ora(6) }]
+        };
+        var fascia = normativa.FasceOrarie.Single(f => f.Name == nomeFascia);
+
+        var r = Analisi.AnalisiSorgenti.CalcolaLivelloCorretto(CalcolaLivelloCorrettoParameters.PerFascia(
+            s, new MeasureDoc { Id = "doc", parameter = "LAeq", period = 60000 }, fascia, serie, normativa, [], true));
+
+        Assert.Equal(la, r.LA, 2);
+        Assert.Equal(lc, r.LC, 2);
+    }
+
+    [Fact]
+    public void A_standards_classes_keep_their_ids_and_its_time_slots_their_limits_in_the_settings()
+    {
+        var configurator = new Configurator();
+        var classi = new List<ClasseTerritoriale> { new() { Name = "Classe III" }, new() { Name = "Classe IV" } };
+        configurator.MainSettings2.Normative.Add(new Normativa
+        {
+            Name = "DPCM 14/11/1997",
+            ClassiTerritoriali = classi,
+            FasceOrarie = [new FasciaOraria { Name = "Diurno", Start = Ora(6), End = Ora(22), LimitiDiLegge = classi.Select((c, i) => new LimiteDiLegge { ClassId = c.Id, Classe = c, Value = 60 + 5 * i }).ToList() }]
+        });
+
+        // As Configurator.Save writes the settings and the next start reads them.
+        var riletta = JsonConvert.DeserializeObject<Configurator>(JsonConvert.SerializeObject(configurator, Formatting.Indented)).MainSettings2.Normative.Single();
+
+        // ProjectSettingsVM finds the project's class again only when it has an id.
+        Assert.All(riletta.ClassiTerritoriali, c => Assert.False(string.IsNullOrEmpty(c.Id)));
+        Assert.Equal(2, riletta.ClassiTerritoriali.Select(c => c.Id).Distinct().Count());
+        var quarta = riletta.ClassiTerritoriali.Single(c => c.Name == "Classe IV");
+        Assert.Equal(65, riletta.FasceOrarie.Single().LimitiDiLegge.Single(l => l.ClassId == quarta.Id).Value);
+    }
+}
