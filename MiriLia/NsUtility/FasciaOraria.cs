@@ -18,6 +18,9 @@ public class FasciaOraria : TimeSlot
     /// <summary>10·lg(T_R / 1 s) of the slot's reference time T_R, taken off the events' energy sum in its LAeq,TR (16 h: 47.6 dB).</summary>
     public double LaeqTrConstant => 10 * Math.Log10(TimeSpan.FromTicks(Durata).TotalSeconds);
 
+    /// <summary>True for the day reference period (DM 16/3/1998): the slot that holds midday.</summary>
+    public bool Diurna => (TimeSpan.FromHours(12) - Start.TimeOfDay + TimeSpan.FromDays(1)).Ticks % TimeSpan.TicksPerDay < Durata;
+
     /// <summary>End of the slot that opens on the given day.</summary>
     public DateTime DayEnd(DateTime giorno) => giorno.Date + Start.TimeOfDay + TimeSpan.FromTicks(Durata);
 

@@ -69,4 +69,32 @@ public class Issue28EnvironmentalLevelsTests
         var quarta = riletta.ClassiTerritoriali.Single(c => c.Name == "Classe IV");
         Assert.Equal(65, riletta.FasceOrarie.Single().LimitiDiLegge.Single(l => l.ClassId == quarta.Id).Value);
     }
+
+    [Theory]
+    // DM 16/3/1998: Ki = 3 dB when the impulses repeat at least 10 times in an hour by day, 2 at night.
+    [InlineData("Diurno", 10, 3)]
+    [InlineData("Diurno", 9, 0)]
+    [InlineData("Notturno", 2, 3)]
+    public void An_impulsive_sources_penalty_reaches_its_corrected_level(string nomeFascia, int impulsi, double ki)
+    {
+        Analisi.LoadModules();
+        var inizio = nomeFascia == "Diurno" ? Giorno.AddHours(10) : Giorno.AddHours(23);
+        var serie = new TimeHistory { Name = "LAeq", Period = 60000, Timestamps = Enumerable.Range(1, 30).Select(i => inizio.AddMinutes(i)).ToArray() };
+        serie.Values = serie.Timestamps.Select(_ => new[] { 60.0 }).ToArray();
+        var s = new Sorgente { Name = "S", Intervalli = [new IntervalloDateTime(inizio, inizio.AddMinutes(30))] };
+        var sorgenteImpulsi = new Sorgente { Name = TimeSerie.NAME_SERIE_IMPULSE, Intervalli = Enumerable.Range(0, impulsi).Select(i => new IntervalloDateTime(inizio.AddMinutes(2 * i + 1), inizio.AddMinutes(2 * i + 1).AddMilliseconds(200))).ToList() };
+        var normativa = new Normativa
+        {
+            FasceOrarie = [new FasciaOraria { Name = "Diurno", Start = Ora(6), End = Ora(22) }, new FasciaOraria { Name = "Notturno", Start = Ora(22), End = Ora(6) }]
+        };
+        var fascia = normativa.FasceOrarie.Single(f => f.Name == nomeFascia);
+
+        // As AnalisiLivelliAmbientaliVM.Calcola gives the source its penalties before the levels.
+        s.Impulsi = normativa.FasceOrarie.Select(f => ImpulsiSorgente.Penalità(s, sorgenteImpulsi, f)).Where(i => i != null).ToList();
+        var r = Analisi.AnalisiSorgenti.CalcolaLivelloCorretto(CalcolaLivelloCorrettoParameters.PerFascia(
+            s, new MeasureDoc { Id = "doc", parameter = "LAeq", period = 60000 }, fascia, serie, normativa, [], false));
+
+        Assert.Equal(ki, r.Ki);
+        Assert.Equal(r.LA + ki, r.LC, 6);
+    }
 }

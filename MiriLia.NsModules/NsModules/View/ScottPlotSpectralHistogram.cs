@@ -247,7 +247,7 @@ namespace MiriLia.NsModules.View
 
         /// <summary>
         /// Wires the histogram's toolbar in control: rotate, lowest and highest spectrum, add to the
-        /// project's measurements.
+        /// project's measurements, confirm the tonal component shown.
         /// </summary>
         public void SetBindings(FrameworkElement control)
         {
@@ -259,6 +259,8 @@ namespace MiriLia.NsModules.View
                 massimo.Click += (s, e) => ShowSpettroMedio(SpettriMediEnum.SpettroMassimoPerFrequenza, massimo.IsChecked == true);
             if (control.FindName("AddToProjectMeasurements") is ButtonBase aggiungi)
                 aggiungi.Click += (s, e) => _spectralVM?.AddToProjectMeasurementsAction?.Invoke(_mainVM, _spectralVM);
+            if (control.FindName("ButtonConfermaTonale") is ButtonBase conferma)
+                conferma.Click += (s, e) => _spectralVM?.ConfermaTonale();
         }
     }
 }

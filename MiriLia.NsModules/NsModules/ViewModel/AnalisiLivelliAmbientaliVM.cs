@@ -64,20 +64,26 @@ namespace MiriLia.NsModules.ViewModel
         {
             var misura = ParametriAnalisi.Caricata(ParametroSelezionato);
             Calcola(SorgentiSelezionate.Select(s => s.Sorgente), misura.Metadata, misura.MainTimeHistory,
-                MainVM.CurrentProject.Config.NormativaDiRiferimento ?? new Normativa(), [], true);
+                MainVM.CurrentProject.Config.NormativaDiRiferimento ?? new Normativa(), [], true, misura.Document?.SorgenteImpulsi?.Sorgente);
         }
 
         public MainWindowViewModel MainVM { get; }
         public ObservableCollection<LivelliAmbientaliReportVM> Reports { get; } = new();
 
-        /// <summary>Adds the levels of each source in each slot of the standard over the measured parameter.</summary>
+        /// <summary>
+        /// Adds the levels of each source in each slot of the standard over the measured parameter, with the
+        /// impulsive-noise penalty of the slots where the impulses (of the impulse source given) repeat.
+        /// </summary>
         public void Calcola(IEnumerable<Sorgente> sorgenti, MeasureDoc parametro, TimeHistory serie, Normativa normativa,
-            List<IntervalloDateTime> maschere, bool bonusTempoParziale)
+            List<IntervalloDateTime> maschere, bool bonusTempoParziale, Sorgente impulsi = null)
         {
             foreach (var sorgente in sorgenti)
+            {
+                sorgente.Impulsi = normativa.FasceOrarie.Select(f => ImpulsiSorgente.Penalità(sorgente, impulsi, f)).Where(i => i != null).ToList();
                 foreach (var fascia in normativa.FasceOrarie)
                     Reports.Add(new LivelliAmbientaliReportVM(MainVM,
                         CalcolaLivelloCorrettoParameters.PerFascia(sorgente, parametro, fascia, serie, normativa, maschere, bonusTempoParziale)));
+            }
         }
     }
 }

@@ -104,12 +104,25 @@ namespace MiriLia.NsModules.ViewModel
 
         public void Refresh() => RefreshAction?.Invoke();
 
+        /// <summary>The tonal component last shown by HilightTonale, which the toolbar's ButtonConfermaTonale confirms.</summary>
+        public Interfaces.SingolaTonale Tonale { get; private set; }
+
         /// <summary>Shows the band of tonale with a cursor on its bar (nothing when the band is not shown).</summary>
         public void HilightTonale(Interfaces.SingolaTonale tonale)
         {
+            Tonale = tonale;
             var index = Bands.IndexOf(tonale.Band);
             if (index >= 0)
                 HilightBarAction?.Invoke(index);
+        }
+
+        /// <summary>Confirms the tonal component shown for its time slot of the project's standard.</summary>
+        public void ConfermaTonale()
+        {
+            if (Tonale == null || MainVM?.CurrentProject == null)
+                return;
+            Tonale.Conferma(MainVM.CurrentProject.Config?.NormativaDiRiferimento?.FasceOrarie);
+            MainVM.CurrentProject.Status = ModifyStatus.Modified;
         }
 
         /// <summary>Adds the spectrum shown to the project's measurements (set by the view that asks the user).</summary>

@@ -96,7 +96,7 @@ public class CalcolaLivelloCorrettoParameters
 
     /// <summary>
     /// The inputs for source s in slot fo: the source's time inside the slot (its Leq is over that part), the
-    /// partial-time term only in the day reference period (DM 16/3/1998), the slot that holds midday.
+    /// partial-time term only in the day reference period (DM 16/3/1998).
     /// </summary>
     public static CalcolaLivelloCorrettoParameters PerFascia(Sorgente s, MeasureDoc md, FasciaOraria fo, TimeHistory serie,
         Normativa normativa, List<IntervalloDateTime> maschere, bool bonusTempoParziale) => new()
@@ -108,7 +108,7 @@ public class CalcolaLivelloCorrettoParameters
         maschere = maschere,
         loadedSerie = serie,
         normativa = normativa,
-        bonusTempoParziale = bonusTempoParziale && (TimeSpan.FromHours(12) - fo.Start.TimeOfDay + TimeSpan.FromDays(1)).Ticks % TimeSpan.TicksPerDay < fo.Durata
+        bonusTempoParziale = bonusTempoParziale && fo.Diurna
     };
 }
 

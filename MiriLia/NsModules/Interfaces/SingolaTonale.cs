@@ -25,5 +25,12 @@ namespace MiriLia.NsModules.Interfaces
         public string FasciaOrariaName { get; set; }
         /// <summary>Seconds in which the component is active.</summary>
         public double DurataComplessiva => IntervalloAttivazione.Durata.TotalSeconds;
+
+        /// <summary>Confirms the component for the time slot of fasce it starts in, whose corrected level then takes its Kt (and Kb).</summary>
+        public void Conferma(List<FasciaOraria> fasce)
+        {
+            FasciaOrariaName = FasciaOraria.GetFasciaOraria(IntervalloAttivazione.Start, fasce)?.Name;
+            Confermata = true;
+        }
     }
 }
