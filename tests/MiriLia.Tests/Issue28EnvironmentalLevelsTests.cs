@@ -61,7 +61,7 @@ public class Issue28EnvironmentalLevelsTests
         });
 
         // As Configurator.Save writes the settings and the next start reads them.
-        var riletta = JsonConvert.DeserializeObject<Configurator>(JsonConvert.SerializeObject(configurator, Formatting.Indented)).MainSettings2.Normative.Single();
+        var riletta = JsonConvert.DeserializeObject<Configurator>(JsonConvert.SerializeObject(configurator, Formatting.Indented)).MainSettings2.Normative.Single(n => n.Name == "DPCM 14/11/1997");
 
         // ProjectSettingsVM finds the project's class again only when it has an id.
         Assert.All(riletta.ClassiTerritoriali, c => Assert.False(string.IsNullOrEmpty(c.Id)));
