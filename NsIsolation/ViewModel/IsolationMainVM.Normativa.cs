@@ -28,9 +28,9 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
                 JsonConvert.PopulateObject(standardPrima, standard, new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace });
             if (ok == true && owner?.DataContext is BuildingSettingsVM wizard)
             {
-                // the wizard it was opened from offers the stored standard at once, chosen
+                // the wizard it was opened from offers the stored standard at once, chosen (a read-only one of the same reference stays the one stored)
                 wizard.RiferimentiNormativi = Configurator.Instance.MainSettings2.RiferimentiNormativiInsulation.ToList();
-                wizard.RiferimentoNormativoSelected = (StandardIndex)view.Normativa;
+                wizard.RiferimentoNormativoSelected = Configurator.Instance.GetRiferimentoNormativoInsulation(((StandardIndex)view.Normativa).Reference);
             }
         });
     }
