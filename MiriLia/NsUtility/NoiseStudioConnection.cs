@@ -26,10 +26,14 @@ namespace MiriLia.NsUtility
         private readonly NoiseStudioUser _user;
         private readonly ConcurrentBag<string> _temporaryFolders = new ConcurrentBag<string>();
 
-        /// <summary>The download of 006 reads the process-wide endpoint: it becomes the user's.</summary>
+        /// <summary>
+        /// The download of 006 reads the process-wide endpoint: it becomes the user's. A new
+        /// connection (one per dialog) asks again for the measures an earlier one downloaded.
+        /// </summary>
         public NoiseStudioConnection(NoiseStudioUser user)
         {
             _user = user;
+            NsModules.F.DownloadMisura.Reset();
             if (!string.IsNullOrEmpty(user?.Client?.Url))
                 NoiseStudioConnection2.GRAPHQLENDPOINT = user.Client.Url;
         }

@@ -103,10 +103,10 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
             SalvaProgetto();
         }
 
-        /// <summary>The sessions the wizard downloaded, by name.</summary>
+        /// <summary>The sessions the wizard downloaded, once each (sessions of the same name are distinct).</summary>
         private static ConcurrentDictionary<string, Dl5> Sessioni(Building building) =>
             new ConcurrentDictionary<string, Dl5>(building.Misurazioni.Where(d => d?.name != null)
-                .GroupBy(d => d.name).Select(g => new KeyValuePair<string, Dl5>(g.Key, g.First())));
+                .GroupBy(d => d.id).Select(g => new KeyValuePair<string, Dl5>(g.Key, g.First())));
 
         private void ModificaEdificio()
         {
