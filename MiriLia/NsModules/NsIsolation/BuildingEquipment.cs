@@ -52,8 +52,7 @@ public class BuildingEquipment : ViewModelBase, IBuildingElement, IBuildingRepor
     [JsonIgnore]
     public double Area => 0;
     [JsonIgnore]
-    public NoiseType NoiseType => Tipologia is PlantClass.Bathtub or PlantClass.EmptingBath or PlantClass.FillingBath
-        or PlantClass.ShowerCabin or PlantClass.WaterCloset or PlantClass.WaterTap
+    public NoiseType NoiseType => Tipologia.ToEquipmentNoiseType() == EquipmentNoiseType.CalpestioImpiantiInDotazioniServizio
         ? NoiseType.AssoluteImpactNoiseLevel : NoiseType.AbsoluteContinuousNoiseLevel;
     [JsonIgnore]
     public IEnumerable<SourcePosition> Posizioni => Enumerable.Empty<SourcePosition>();

@@ -93,6 +93,9 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel.Indexes
                         // and to contain that frequency, otherwise the lookup throws and the catch
                         // logs it.
                         MainVM.PartitionAttiva.Indexes.Global.IndexValue = TableBase[ROW_SHIFTEDREFERENCE].Value.Values[Analisi.AnalisiIsolamento.ReferenceFrequency];
+                        // ISO 717-2 reads an octave curve at 500 Hz less 5 dB.
+                        if (indexIsHindex && !isThird)
+                            MainVM.PartitionAttiva.Indexes.Global.IndexValue -= 5;
                         // Each adaptation term is added to the rating to give the combined value.
                         // The two booleans choose the extended low band (50 Hz) and the extended
                         // high band (5000 Hz).
