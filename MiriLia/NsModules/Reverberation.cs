@@ -58,7 +58,8 @@ namespace MiriLia.NsModules
         /// the decay's start down to 10 dB under the maximum; an interrupted noise's decay starts at the
         /// end of its plateau, the last sample within 3 dB of the maximum, as IdentifyTypeDecay reads it)
         /// and the background noise (from where the level comes within 5 dB of the energy mean of the
-        /// last tenth of the series). Null when it never falls Scarto dB.
+        /// last tenth of the series); the Schroeder dynamics, where ReverbTableVM's walk starts, run from
+        /// the start to that background limit. Null when it never falls Scarto dB.
         /// </summary>
         public Decadimento GetSingleDecayIntervals(TimeHistory th, DecayType decayType)
         {
@@ -91,7 +92,11 @@ namespace MiriLia.NsModules
                 dec.Valori.Settori[SettoriDecadimento.EDT] = new IntervalloDateTime(th.Timestamps[iInizio], th.Timestamps[iEdt]);
             int iFondo = Primo(L, iStart, Fondo(L) + 5);
             if (iFondo >= 0)
+            {
                 dec.Valori.Settori[SettoriDecadimento.RumoreDiFondo] = new IntervalloDateTime(th.Timestamps[iFondo], th.Timestamps[^1]);
+                foreach (var schroeder in new[] { SettoriDecadimento.DinamicaReferencedSchroeder, SettoriDecadimento.DinamicaSchroeder })
+                    dec.Valori.Settori[schroeder] = new IntervalloDateTime(th.Timestamps[iStart], th.Timestamps[iFondo]);
+            }
             return dec;
         }
 

@@ -41,10 +41,11 @@ public class Issue23ReverberationTests
         var dec = rev.GetSingleDecayIntervals(th, DecayType.ConstantTime);
 
         Assert.Equal(t60, TempoSulSettore(rev, dec, th, SettoriDecadimento.EDT), 0);
-        // SetQualityIndexes: the T10 sector's Max is the background, the T20 and T30 sectors give the curvature.
+        // SetQualityIndexes: the T10 sector's Max is the background (read on the copy each dynamic
+        // takes, SetDecadimentiPerMisuraPerDinamica), the T20 and T30 sectors give the curvature.
         Analisi.LoadModules();
         var q = Analisi.ReverberationQualityIndex;
-        Assert.Equal(60.5, q.BKMax(dec.Valori.Max, dec.Valori.Settori[SettoriDecadimento.DeterminationT10].Max).Value, 6);
+        Assert.Equal(60.5, q.BKMax(dec.Valori.Max, dec.DeepCopy().Valori.Settori[SettoriDecadimento.DeterminationT10].Max).Value, 6);
         double t20 = TempoSulSettore(rev, dec, th, SettoriDecadimento.DeterminationT20), t30 = TempoSulSettore(rev, dec, th, SettoriDecadimento.DeterminationT30);
         Assert.Equal((t60, t60), (Math.Round(t20), Math.Round(t30)));
         Assert.True(q.Cu(t20 / 1000, t30 / 1000).IsValid);
@@ -54,12 +55,13 @@ public class Issue23ReverberationTests
     public void The_table_loops_walk_every_dynamic_of_a_decay_and_the_instrument_blocks_in_order()
     {
         // ReverbTableVM.SetRiverberiForMisura walks DinamicaSchroeder (DinamicaReferencedSchroeder for
-        // impulses) up to Dinamica; each dynamic is read on the decay sector of the same name.
+        // impulses) up to Dinamica; each dynamic is read on the decay sector of the same name, and the
+        // first one walked gives the position's reverberation time (SetReverberationTime).
         var percorse = new List<SettoriDecadimento>();
         for (SettoriDecadimento d = SettoriDecadimento.DinamicaReferencedSchroeder; d <= SettoriDecadimento.Dinamica; d++)
             percorse.Add(d);
         var dec = new Reverberation(5).GetSingleDecayIntervals(RumoreInterrotto(600), DecayType.ConstantTime);
-        var dinamiche = new[] { SettoriDecadimento.EDT, SettoriDecadimento.T10, SettoriDecadimento.T20, SettoriDecadimento.T30,
+        var dinamiche = new[] { SettoriDecadimento.DinamicaReferencedSchroeder, SettoriDecadimento.DinamicaSchroeder, SettoriDecadimento.EDT, SettoriDecadimento.T10, SettoriDecadimento.T20, SettoriDecadimento.T30,
             SettoriDecadimento.DeterminationT10, SettoriDecadimento.DeterminationT20, SettoriDecadimento.DeterminationT30 };
         Assert.Equal(dinamiche.Order(), dec.Valori.Settori.Keys.Where(percorse.Contains).Order());
         Assert.Equal((SettoriDecadimento)0, SettoriDecadimento.Decadimento);

@@ -83,7 +83,7 @@ public class ValoriDecadimento
     {
         Max = Max, Start = Start, T10 = T10, T20 = T20, T30 = T30, Tmax = Tmax, T60Rev = T60Rev, DinamicaMax = DinamicaMax,
         DinamicaValue = new(DinamicaValue),
-        Settori = Settori.ToDictionary(s => s.Key, s => new IntervalloDateTime(s.Value.Start, s.Value.End) { Id = s.Value.Id })
+        Settori = Settori.ToDictionary(s => s.Key, s => new IntervalloDateTime(s.Value))
     };
 }
 
