@@ -47,7 +47,8 @@ namespace MiriLia.NsModules
                     unitOfMeasure = c.unitOfMeasure,
                     integration = c.Integrazione(),
                     type = c.Tipo(false),
-                    spectreType = c.Tipo(true),
+                    // A decay (sampled faster than once a second, NoiseStudioConnection.GetMeasureType) is never an average.
+                    spectreType = c.Tipo(c.period >= 1000),
                     Third = m == thirdOctaveMeasures,
                     bands = c.bands.ToList(),
                     CloudMeasureId = c.CloudMeasureId,
