@@ -12,7 +12,8 @@ namespace MiriLia.NsModules.Model
         public NamedSection(TreeViewItemType tipo)
         {
             Tipo = tipo;
-            Name = tipo.ToString();
+            // By the kind's own name: ToString may give an alias of the same value (Misura, MISURASINGOLA, MACROMISURAPADRE).
+            Name = tipo switch { TreeViewItemType.Octave => nameof(TreeViewItemType.Octave), TreeViewItemType.ThirdOctave => nameof(TreeViewItemType.ThirdOctave), TreeViewItemType.Measure => nameof(TreeViewItemType.Measure), _ => tipo.ToString() };
         }
 
         /// <summary>The kind of the section's measurements.</summary>
