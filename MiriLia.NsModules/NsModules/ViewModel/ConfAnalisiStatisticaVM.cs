@@ -78,8 +78,9 @@ namespace MiriLia.NsModules.ViewModel
                 ClassRange = ClassRange,
                 TimeRange = DurataPeriodo,
                 TimeHistories = [misura.MainTimeHistory],
-                // Each percentile once, strictly between 0 and 100 (as the grid accepts them).
-                Percentili = PercentiliVM.Percentili.Select(p => p.Level).Where(l => 0 < l && l < 100).Distinct().ToList(),
+                // Each percentile once, strictly between 0 and 100 (as the grid accepts them), ascending: the result's
+                // Percentili come in that order and the spectral rows are named by these in turn.
+                Percentili = PercentiliVM.Percentili.Select(p => p.Level).Where(l => 0 < l && l < 100).Distinct().Order().ToList(),
                 IdMisura = misura.Id
             };
             var analisi = Tipo switch
