@@ -24,7 +24,7 @@ namespace MiriLia.NsModules.ViewModel
                 ModificatoreLden = fascia.LdenModifier;
                 ModificatoreLdenLabel = fascia.LdenModifierLabel;
                 WeekDays = fascia.WeekDays;
-                LimitiDiLegge = new ObservableCollection<LimiteDiLegge>(fascia.LimitiDiLegge);
+                LimitiDiLegge = new ObservableCollection<LimiteDiLegge>(fascia.LimitiDiLegge.Copy());
             }
             else if (fascePresenti?.Count > 0)
             {
