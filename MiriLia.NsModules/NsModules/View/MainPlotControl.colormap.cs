@@ -13,7 +13,7 @@ namespace MiriLia.NsModules.View
 
         /// <summary>
         /// The colour map takes the axis settings. The window's measurement is spectral: its spectra are drawn on the colour map (the plotter of the colour
-        /// map's view model, whose sources plot it owns), which is shown with the profile of its band. Once per window.
+        /// map's view model, whose sources plot it owns), which is shown with the profile of its band and the spectrum at the cursor. Once per window.
         /// </summary>
         private void SpectralColorMap_Loaded(object sender, RoutedEventArgs e)
         {
@@ -51,6 +51,12 @@ namespace MiriLia.NsModules.View
             vm.VistaAttiva.PlotId.Add(profilo.Id);
             (SpectralProfile.Tag, SpectralProfile.Misura, SpectralProfile.Visibility) = (profilo, misura, Visibility.Visible);
             vm.ComandiGrafici.OnPropertyChanged("FrequencySelected");
+            // The spectrum at the time cursor beside them (the plot's SpectralHistogramVM, where the tonal component shown is confirmed by ButtonConfermaTonale).
+            var istogramma = new ScottPlotSpectralHistogram(SpectralHistogram.HistogramStandard, this, SpectralHistogram.HistogramGlobals, misura.Document?.Id ?? string.Empty);
+            (vm.Plot.SpectralHistogramVM ??= new SpectralHistogramVM(vm, ModulesEnum.NS3)).ScottPlott = istogramma;
+            (SpectralHistogram.Tag, SpectralHistogram.Misura, SpectralHistogram.Visibility) = (istogramma, misura, Visibility.Visible);
+            istogramma.SetBindings(SpectralHistogram);
+            SpectralHistogram.SetBinding(SpectralHistogramControl.TimeStampProperty, "TabCursori.CursorV0DT");
         }
     }
 }
