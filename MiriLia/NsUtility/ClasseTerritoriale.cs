@@ -3,8 +3,7 @@ namespace MiriLia.NsUtility;
 /// <summary>A building class of a reference standard (e.g. a class of DPCM 5/12/1997 or UNI 11367).</summary>
 public class ClasseTerritoriale
 {
-    /// <summary>A new class's own id (a project's settings find their class again only when it has one).</summary>
-    public string Id { get; set; } = Guid.NewGuid().ToString();
+    public string Id { get; set; }
     public string Name { get; set; }
 
     public override string ToString() => Name;

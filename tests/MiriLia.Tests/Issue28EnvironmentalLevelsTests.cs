@@ -49,10 +49,11 @@ public class Issue28EnvironmentalLevelsTests
     }
 
     [Fact]
-    public void A_standards_classes_keep_their_ids_and_its_time_slots_their_limits_in_the_settings()
+    public void A_standards_time_slots_keep_their_limit_for_each_class_in_the_settings()
     {
         var configurator = new Configurator();
-        var classi = new List<ClasseTerritoriale> { new() { Name = "Classe III" }, new() { Name = "Classe IV" } };
+        // The classes as the settings' editor adds them, each with its own id.
+        var classi = new List<ClasseTerritoriale> { new() { Id = Guid.NewGuid().ToString(), Name = "Classe III" }, new() { Id = Guid.NewGuid().ToString(), Name = "Classe IV" } };
         configurator.MainSettings2.Normative.Add(new Normativa
         {
             Name = "DPCM 14/11/1997",
@@ -63,9 +64,6 @@ public class Issue28EnvironmentalLevelsTests
         // As Configurator.Save writes the settings and the next start reads them.
         var riletta = JsonConvert.DeserializeObject<Configurator>(JsonConvert.SerializeObject(configurator, Formatting.Indented)).MainSettings2.Normative.Single(n => n.Name == "DPCM 14/11/1997");
 
-        // ProjectSettingsVM finds the project's class again only when it has an id.
-        Assert.All(riletta.ClassiTerritoriali, c => Assert.False(string.IsNullOrEmpty(c.Id)));
-        Assert.Equal(2, riletta.ClassiTerritoriali.Select(c => c.Id).Distinct().Count());
         var quarta = riletta.ClassiTerritoriali.Single(c => c.Name == "Classe IV");
         Assert.Equal(65, riletta.FasceOrarie.Single().LimitiDiLegge.Single(l => l.ClassId == quarta.Id).Value);
     }

@@ -31,6 +31,10 @@ namespace MiriLia.NsModules.View
             return new FasciaOrariaView { DataContext = vm }.ShowDialog(this, VM.MainVM).GetValueOrDefault() ? vm.FasciaOraria : null;
         }
 
+        /// <summary>A class added to the standard gets its own id (a project's settings find their class again by it).</summary>
+        private void NuovaClasse(object sender, System.Windows.Controls.InitializingNewItemEventArgs e) =>
+            ((ClasseTerritoriale)e.NewItem).Id = System.Guid.NewGuid().ToString();
+
         private void AggiungiFascia_Click(object sender, RoutedEventArgs e)
         {
             if (VM.FasceOrarie != null && EditFascia(null) is FasciaOraria fascia)
