@@ -140,8 +140,8 @@ namespace MiriLia.NsUtility
         }
 
         /// <summary>
-        /// Adds the decoded values of one measure to the session, its spectra carrying the cloud
-        /// measure's id; returns the last timestamp.
+        /// Adds the decoded values and the configuration of one measure to the session (a measure of a
+        /// kind already there joins its list), its spectra carrying the cloud measure's id; returns the last timestamp.
         /// </summary>
         private static long? AddMeasure(Dl5 dl5, SoundMeasure category, string config, string values)
         {
@@ -150,7 +150,9 @@ namespace MiriLia.NsUtility
             {
                 if (kind == "SoundTimeSingleMeasure")
                 {
-                    dl5.singleMeasures ??= new Singlemeasures { config = JsonConvert.DeserializeObject<SingleMeasureConfig[]>(config) };
+                    dl5.singleMeasures ??= new Singlemeasures();
+                    var configs = JsonConvert.DeserializeObject<SingleMeasureConfig[]>(config);
+                    dl5.singleMeasures.config = dl5.singleMeasures.config.Concat(configs.Where(c => dl5.singleMeasures.config.All(o => o.measureId != c.measureId))).ToArray();
                     dl5.singleMeasures.values = dl5.singleMeasures.values.Concat(JsonConvert.DeserializeObject<SingleMeasureValue[]>(values)).ToArray();
                     return SetRange(dl5, dl5.singleMeasures.values.Select(v => v.timestamp));
                 }
@@ -173,6 +175,7 @@ namespace MiriLia.NsUtility
         {
             if (old == null)
                 return added;
+            old.config = old.config.Concat(added.config.Where(c => old.config.All(o => o.measureId != c.measureId))).ToArray();
             old.values = old.values.Concat(added.values).ToArray();
             return old;
         }
