@@ -254,7 +254,7 @@ public partial class BuildingSettingsRoomControl
                                     // A partition whose adjacent room is the external room gets an
                                     // empty Room when its type changes, so the external link is
                                     // dropped unless the new type is ground transmission.
-                                    var emptyRoomSeletected = selectedPartition.R2.Id == Room.ID_EXTERN_ROOM
+                                    var emptyRoomSeletected = selectedPartition.R2?.Id == Room.ID_EXTERN_ROOM
                                         ? new Room()
                                         : selectedPartition.R2;
                                     // Ground transmission always pairs with the external room

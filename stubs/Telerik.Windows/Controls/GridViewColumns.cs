@@ -175,6 +175,7 @@ namespace Telerik.Windows.Controls
                 UpdateSourceTrigger = UpdateSourceTrigger.Explicit
             };
             var (editor, property) = CreateEditorElement(item);
+            editor.DataContext = item;
             editor.SetBinding(property, binding);
             return (editor, property);
         }
@@ -203,14 +204,22 @@ namespace Telerik.Windows.Controls
 
     public class GridViewDataColumn : GridViewBoundColumnBase { }
 
-    /// <summary>Shows the bound value; edits it by picking from ItemsSource.</summary>
+    /// <summary>
+    /// Shows the bound value; edits it by picking from ItemsSource (bindable, against the grid's DataContext) in a
+    /// RadComboBox. The value is the picked item, or its SelectedValueMemberPath when that is set.
+    /// </summary>
     public class GridViewComboBoxColumn : GridViewBoundColumnBase
     {
-        public IEnumerable ItemsSource { get; set; }
+        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register(nameof(ItemsSource),
+            typeof(IEnumerable), typeof(GridViewComboBoxColumn));
+
+        public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public string DisplayMemberPath { get; set; }
+        public string SelectedValueMemberPath { get; set; }
 
         internal override (FrameworkElement, DependencyProperty) CreateEditorElement(object item)
-            => (new ComboBox { ItemsSource = ItemsSource, DisplayMemberPath = DisplayMemberPath }, Selector.SelectedItemProperty);
+            => (new RadComboBox { ItemsSource = ItemsSource, DisplayMemberPath = DisplayMemberPath, SelectedValuePath = SelectedValueMemberPath },
+                SelectedValueMemberPath == null ? Selector.SelectedItemProperty : Selector.SelectedValueProperty);
     }
 
     /// <summary>Shows the bound value (an image source or its path) as an image.</summary>

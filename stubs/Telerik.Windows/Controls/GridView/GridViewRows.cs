@@ -141,13 +141,14 @@ namespace Telerik.Windows.Controls.GridView
     }
 
     /// <summary>
-    /// A data cell. BeginEdit swaps in the column's editor; Enter or leaving it validates (CellValidating)
-    /// and writes the value back, Escape gives up the edit.
+    /// A data cell. BeginEdit swaps in the column's editor; Enter or leaving it (focus in its drop-down stays in it) validates (CellValidating)
+    /// and writes back a changed value (a picked item, not the empty pick of a value the list lacks), Escape gives up the edit.
     /// </summary>
     public class GridViewCell : GridViewCellBase
     {
         private FrameworkElement _editor;
         private DependencyProperty _editorValue;
+        private object _startValue;
 
         internal GridViewCell(GridViewColumn column, GridViewRow row)
         {
@@ -182,6 +183,7 @@ namespace Telerik.Windows.Controls.GridView
 
             _editor = editor;
             _editorValue = valueProperty;
+            _startValue = editor.GetValue(valueProperty);
             BindingOperations.ClearBinding(this, ContentProperty);
             ContentTemplate = null;
             ContentStringFormat = null;
@@ -189,7 +191,7 @@ namespace Telerik.Windows.Controls.GridView
             grid.CurrentColumn = Column;
             grid.OnPreparingCellForEdit(new GridViewPreparingCellForEditEventArgs(Column, editor, ParentRow));
             editor.PreviewKeyDown += OnEditorKeyDown;
-            editor.LostKeyboardFocus += (s, e) => CommitEdit();
+            editor.LostKeyboardFocus += (s, e) => { if (!editor.IsKeyboardFocusWithin) CommitEdit(); };
             Dispatcher.BeginInvoke(DispatcherPriority.Input, new System.Action(() => editor.Focus()));
             return true;
         }
@@ -221,7 +223,8 @@ namespace Telerik.Windows.Controls.GridView
                 return;
             }
             ClearValue(ToolTipProperty);
-            editor.GetBindingExpression(_editorValue)?.UpdateSource();
+            if (!Equals(editor.GetValue(_editorValue), _startValue))
+                editor.GetBindingExpression(_editorValue)?.UpdateSource();
             EndEdit();
             grid.OnCellEditEnded(new GridViewCellEditEndedEventArgs(this, editor));
             grid.OnRowValidated(new GridViewRowValidatedEventArgs(ParentRow));
