@@ -163,13 +163,16 @@ namespace MiriLia.NsUtility
             };
         }
 
-        /// <summary>Puts each time stamp on the period grid that starts at the first one (the nearest whole number of periods).</summary>
+        /// <summary>
+        /// Puts each time stamp on the period grid that starts at the first one (the nearest whole number of
+        /// periods), counted from DateTime.MinValue: the reverberation plot reads a decay's times so.
+        /// </summary>
         public void NormalizeTimeStamps()
         {
             if (Count == 0 || Period <= 0)
                 return;
             var inizio = Timestamps[0];
-            Timestamps = Timestamps.Select(t => inizio.AddMilliseconds(Math.Round((t - inizio).TotalMilliseconds / Period) * Period)).ToArray();
+            Timestamps = Timestamps.Select(t => DateTime.MinValue.AddMilliseconds(Math.Round((t - inizio).TotalMilliseconds / Period) * Period)).ToArray();
         }
 
         /// <summary>

@@ -555,7 +555,8 @@ namespace MiriLia.NsModules.NsIsolation.View
             if (DecayLine != null)
             {
                 ReverberationTime = DecayLine.TempoDiRiverbero;
-                ReverberationInterval = new IntervalloDateTime(DateTime.FromOADate(left), DateTime.FromOADate(right));
+                // On the base of the series, as AggiornaIntervalloDecadimento stores the edges.
+                ReverberationInterval = new IntervalloDateTime(DateTime.MinValue + DateTime.FromOADate(left).TimeOfDay, DateTime.MinValue + DateTime.FromOADate(right).TimeOfDay);
                 _decayLine = PlotCtl.AddLine(DecayLine.Slope, DecayLine.Offset, (firstTs, DecayLine.T60), Color.Red, 2);
 
                 if (showAnnotations)

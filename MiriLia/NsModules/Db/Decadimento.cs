@@ -65,24 +65,37 @@ public class ValoriDecadimento
     public double Max { get; set; }
     /// <summary>Level the decay starts from.</summary>
     public double Start { get; set; }
-    /// <summary>Levels that close the T10, T20, T30, T60 (60 dB below the start) and widest dynamic ranges.</summary>
+    /// <summary>Levels that close the T10, T20, T30, T60 (60 dB below the start) and widest (DinamicaMax below the start) dynamic ranges.</summary>
     public double T10 { get; set; }
     public double T20 { get; set; }
     public double T30 { get; set; }
     public double T60 => Start - 60;
-    public double Tmax { get; set; }
+    public double Tmax => Start - DinamicaMax;
     /// <summary>T60 level of the reverberation line.</summary>
     public double T60Rev { get; set; }
     /// <summary>Widest dynamic range available above the background noise (dB).</summary>
     public double DinamicaMax { get; set; }
-    /// <summary>Bottom level of each dynamic range.</summary>
-    public Dictionary<SettoriDecadimento, double> DinamicaValue { get; set; } = new();
+    /// <summary>
+    /// Bottom level of each dynamic range the decay has a sector for (the reverberation plot draws to it):
+    /// 10, 20, 30 dB below the start for T10, T20, T30 (and their Determination sectors), 10 dB below the
+    /// maximum for EDT, Tmax for the other dynamics (T60 when no widest range was found, as for an
+    /// instrument's decay, drawn down to T60).
+    /// </summary>
+    public Dictionary<SettoriDecadimento, double> DinamicaValue => Settori.Keys
+        .Where(s => SettoriDecadimento.DinamicaReferencedSchroeder <= s && s <= SettoriDecadimento.Dinamica)
+        .ToDictionary(s => s, s => s switch
+        {
+            SettoriDecadimento.T10 or SettoriDecadimento.DeterminationT10 => Start - 10,
+            SettoriDecadimento.T20 or SettoriDecadimento.DeterminationT20 => Start - 20,
+            SettoriDecadimento.T30 or SettoriDecadimento.DeterminationT30 => Start - 30,
+            SettoriDecadimento.EDT => Max - 10,
+            _ => DinamicaMax > 0 ? Tmax : T60,
+        });
     public Dictionary<SettoriDecadimento, IntervalloDateTime> Settori { get; set; } = new();
 
     public ValoriDecadimento Copia() => new(Scarto)
     {
-        Max = Max, Start = Start, T10 = T10, T20 = T20, T30 = T30, Tmax = Tmax, T60Rev = T60Rev, DinamicaMax = DinamicaMax,
-        DinamicaValue = new(DinamicaValue),
+        Max = Max, Start = Start, T10 = T10, T20 = T20, T30 = T30, T60Rev = T60Rev, DinamicaMax = DinamicaMax,
         Settori = Settori.ToDictionary(s => s.Key, s => new IntervalloDateTime(s.Value))
     };
 }
