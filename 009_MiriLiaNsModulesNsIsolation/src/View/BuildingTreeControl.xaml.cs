@@ -143,7 +143,8 @@ namespace MiriLia.NsModules.NsIsolation.View
                     {
                         if(f != null)
                         {
-                            var path = f.GetPath(null);
+                            // A unit sits under its project, the tree's root.
+                            var path = mainVM.CurrentProject + this.BuildingTree.PathSeparator + f.GetPath(null);
                             this.BuildingTree.ExpandItemByPath(path);
                         }
                     }

@@ -204,6 +204,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
     {
       if (AxisSettings != null)
         AxisSettings.LevelsSettings.AscissaFrequenza = DefaultLevelsAscissaFrequenza();
+      OnPropertyChanged(nameof(AxisSettings));
     }
 
     private bool ResetLevelsAscisseCommand_CanExecute(object obj)
@@ -229,6 +230,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
     {
       if (AxisSettings != null)
         AxisSettings.LevelsSettings.AmpiezzadB = DefaultLevelsAmpiezzadB();
+      OnPropertyChanged(nameof(AxisSettings));
     }
 
     private bool ResetLevelsAmpiezzeCommand_CanExecute(object obj)
@@ -261,6 +263,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         AxisSettings.ReverberationSettings.AscissaFrequenza = DefaultReverberationAscissaFrequenza();
         AxisSettings.ReverberationSettings.AscissaTempo = DefaultReverberationAscissaTempo();
       }
+      OnPropertyChanged(nameof(AxisSettings));
     }
 
     private bool ResetReverberationAscisseCommand_CanExecute(object obj)
@@ -289,6 +292,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         AxisSettings.ReverberationSettings.AmpiezzadBRelativa = DefaultReverberationAmpiezzadBRelativa();
         AxisSettings.ReverberationSettings.AmpiezzaTempo = DefaultReverberationAmpiezzaTempo();
       }
+      OnPropertyChanged(nameof(AxisSettings));
     }
 
     private bool ResetReverberationAmpiezzeCommand_CanExecute(object obj)

@@ -225,7 +225,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
                     var mis = this._mainvM.CurrentProject.GetAllMisure(null);
                     // An existing document is reused when one already carries the same measure id
                     // and workspace, so the same recording is not imported twice.
-                    var misura = mis?.FirstOrDefault(m => m.Metadata.CloudMeasureId == mId && m.Metadata.CloudSessionId == dl5.WorkspaceId);
+                    var misura = mis?.FirstOrDefault(m => m.Metadata.CloudMeasureId == mId && m.Metadata.CloudWorkspace == dl5.WorkspaceId);
                     NsDocument? misuraDoc = null;
 
                     if (misura is null)

@@ -153,9 +153,8 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         public RadObservableCollection<double> Bands
         {
             get { return _bands; }
-            // Listeners of UpdateValues receive the new band list; the label is not recomputed
-            // when the band count changes.
-            set { _bands = value; OnPropertyChanged("Bands"); UpdateValues?.Invoke(Bands.ToArray()); }
+            // Listeners of UpdateValues receive the new band list; the label follows the band count.
+            set { _bands = value; OnPropertyChanged("Bands"); UpdateValues?.Invoke(Bands.ToArray()); Label = OctaveMeasureDoc.SetLabel(Ponderazione, Bands.Count > 8, SpectreAverageWeight, SpectreAverageType); }
         }
         public RadObservableCollection<NsTablePlot> SpectralValues
         {

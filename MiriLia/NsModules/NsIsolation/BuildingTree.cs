@@ -25,6 +25,9 @@ public class ApartmentTree
 
     public Apartment Internal { get; }
 
+    /// <summary>The node's text in the tree's paths: the unit's name.</summary>
+    public override string ToString() => Internal.Name;
+
     /// <summary>The element when it is one of this unit's rooms, partitions, equipment or their measurement slots.</summary>
     public object GetTreeElement(object element)
     {
