@@ -332,9 +332,9 @@ public class NsAnalysisSources : BaseLogged, IAnalysisSources
                         if (ret.Tonale != null)
                         {
                             ret.Kt = pars.normativa.PenaltyTonale.Kt;
-                            // The low-frequency penalty is added only when the confirmed tone's
-                            // band is at or below the norm's low-frequency threshold.
-                            ret.Kb = ret.Tonale.Band <= pars.normativa.PenaltyTonale.SogliaBassaFrequenza ? pars.normativa.PenaltyTonale.Kb : 0;
+                            // The low-frequency penalty is added only at night (DM 16/3/1998), when the
+                            // confirmed tone's band is at or below the norm's low-frequency threshold.
+                            ret.Kb = ret.Tonale.Band <= pars.normativa.PenaltyTonale.SogliaBassaFrequenza && pars.fo?.Diurna == false ? pars.normativa.PenaltyTonale.Kb : 0;
                         }
                         // The corrected level is the environmental level for this slot plus the
                         // impulsive, tonal, low-frequency and partial-time terms. For example, 55

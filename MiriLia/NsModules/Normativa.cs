@@ -22,11 +22,11 @@ namespace MiriLia.NsModules
 
     public class PenaltyTonale
     {
-        /// <summary>Penalty of a tonal component (dB).</summary>
-        public double Kt { get; set; }
-        /// <summary>Extra penalty of a low-frequency tonal component (dB).</summary>
-        public double Kb { get; set; }
-        /// <summary>Highest band (Hz) that counts as low frequency.</summary>
-        public double SogliaBassaFrequenza { get; set; }
+        /// <summary>Penalty of a tonal component (dB; DM 16/3/1998: 3).</summary>
+        public double Kt { get; set; } = 3;
+        /// <summary>Extra penalty of a low-frequency tonal component, at night only (dB; DM 16/3/1998: 3).</summary>
+        public double Kb { get; set; } = 3;
+        /// <summary>Highest band (Hz) that counts as low frequency (DM 16/3/1998: 200).</summary>
+        public double SogliaBassaFrequenza { get; set; } = 200;
     }
 }

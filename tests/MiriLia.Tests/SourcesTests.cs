@@ -218,10 +218,10 @@ public class SourcesTests
         });
 
         // LAeq of 60, 70, 70, 60 = 67.40 dB; LA = LAeq + 10·lg(1 h / 16 h) = 55.36 dB;
-        // LC = LA + Ki 3 + Kt 3 + Kb 3 (125 Hz ≤ 200 Hz) − 5 (source time ≤ 15 min) = 59.36 dB.
+        // LC = LA + Ki 3 + Kt 3 (no Kb by day: DM 16/3/1998 gives it at night) − 5 (source time ≤ 15 min) = 56.36 dB.
         Assert.Equal(Leq(60, 70, 70, 60), r.LAeq, 6);
         Assert.Equal(Leq(60, 70, 70, 60) - 10 * Math.Log10(16), r.LA, 6);
-        Assert.Equal(Leq(60, 70, 70, 60) - 10 * Math.Log10(16) + 4, r.LC, 6);
+        Assert.Equal(Leq(60, 70, 70, 60) - 10 * Math.Log10(16) + 1, r.LC, 6);
         Assert.Equal(r.LC, s.LivelloCorretto["Diurno"]);
     }
 
