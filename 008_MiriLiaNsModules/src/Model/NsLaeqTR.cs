@@ -35,16 +35,17 @@ namespace MiriLia.NsModules.Model
             Dictionary<long, NsLaeqTRPerSorgenteGiorno> ret = [];
             if (sorgente?.IntervalliConLivelli?.Count > 0)
             {
-                // The first interval's calendar day opens the first group, so intervals are
-                // expected in ascending Start order.
-                var date = new DateTime(sorgente.IntervalliConLivelli[0].Start.Year, sorgente.IntervalliConLivelli[0].Start.Month, sorgente.IntervalliConLivelli[0].Start.Day);
+                // The day the first interval's time band opens on (a night 22-06 counts for the day it
+                // starts, as its reference time) opens the first group, so intervals are expected in
+                // ascending Start order.
+                var date = (sorgente.IntervalliConLivelli[0].Start - (FasciaOraria.GetFasciaOraria(sorgente.IntervalliConLivelli[0].Start, n.FasceOrarie)?.Start.TimeOfDay ?? TimeSpan.Zero)).Date;
                 
 
                 Dictionary<string,List<IntervalloSorgente>> intervaliPerGiorno = [];
                 foreach (var loop in sorgente.IntervalliConLivelli)
                 {
-                    var checkTime = new DateTime(loop.Start.Year, loop.Start.Month, loop.Start.Day);
                     var fascia = FasciaOraria.GetFasciaOraria(loop.Start, n.FasceOrarie);
+                    var checkTime = (loop.Start - (fascia?.Start.TimeOfDay ?? TimeSpan.Zero)).Date;
                     // A group is closed only when the date moves forward. Days with no intervals
                     // get no entry at all.
                     if (checkTime >= date.AddDays(1))
