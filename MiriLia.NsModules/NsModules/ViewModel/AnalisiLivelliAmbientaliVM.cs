@@ -16,7 +16,7 @@ namespace MiriLia.NsModules.ViewModel
         public AnalisiLivelliAmbientaliVM(MainWindowViewModel mainVM)
         {
             MainVM = mainVM;
-            Parametri = ParametriAnalisi.Elenca(mainVM.CurrentProject);
+            Parametri = ParametriAnalisi.Elenca(mainVM.CurrentProject, false);
             _parametroSelezionato = ParametriAnalisi.Iniziale(Parametri, mainVM.MisuraSelected);
             SorgentiDisponibili = mainVM.CurrentProject?.Sorgenti.Where(s => !s.Maschera).ToList() ?? [];
         }

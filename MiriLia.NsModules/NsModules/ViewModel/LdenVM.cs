@@ -20,7 +20,7 @@ namespace MiriLia.NsModules.ViewModel
         public LdenVM(MainWindowViewModel mainVM)
         {
             MainVM = mainVM;
-            Parametri = ParametriAnalisi.Elenca(mainVM.CurrentProject);
+            Parametri = ParametriAnalisi.Elenca(mainVM.CurrentProject, false);
             _parametroSelezionato = ParametriAnalisi.Iniziale(Parametri, mainVM.MisuraSelected);
             Sorgenti = mainVM.CurrentProject?.Sorgenti.Where(s => !s.Maschera).ToList() ?? [];
             Normative = Configurator.Instance.MainSettings2.Normative;

@@ -4,17 +4,18 @@ namespace MiriLia.NsModules.ViewModel
 {
     /// <summary>
     /// The measured parameters an analysis of the project can run on, as its settings list them: each
-    /// document's name as a title row (not selectable), then the document's measurements.
+    /// document's name as a title row (not selectable), then the document's measurements (without the spectra
+    /// when spettri is false: the levels of a source read one value per sample).
     /// </summary>
     public static class ParametriAnalisi
     {
-        public static List<NsMisuraView> Elenca(NsProject project)
+        public static List<NsMisuraView> Elenca(NsProject project, bool spettri = true)
         {
             var parametri = new List<NsMisuraView>();
             foreach (var documento in project?.NsDocs ?? [])
             {
                 parametri.Add(new NsMisuraView(documento.Id, documento.Name) { IsTitolo = true, IsSelezionabile = false });
-                parametri.AddRange(documento.Misure.Select(m => new NsMisuraView(m, null)));
+                parametri.AddRange(documento.Misure.Where(m => spettri || m.Metadata is not Db.OctaveMeasureDoc).Select(m => new NsMisuraView(m, null)));
             }
             return parametri;
         }
