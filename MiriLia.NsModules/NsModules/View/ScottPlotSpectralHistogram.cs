@@ -22,7 +22,7 @@ namespace MiriLia.NsModules.View
     {
         protected SpectralHistogramVM _spectralVM2;
         protected List<BarPlot> _bars = new List<BarPlot>();
-        protected Dictionary<SpettriMediEnum, Color> _coloriSpettri = new Dictionary<SpettriMediEnum, Color> { { SpettriMediEnum.SpettroMinimoPerFrequenza, Color.Green }, { SpettriMediEnum.SpettroMassimoPerFrequenza, Color.Red } };
+        protected Dictionary<SpettriMediEnum, Color> _coloriSpettri = new Dictionary<SpettriMediEnum, Color> { { SpettriMediEnum.SpettroMinimoPerFrequenza, Color.Green }, { SpettriMediEnum.SpettroMassimoPerFrequenza, Color.Red }, { SpettriMediEnum.SpettroMedioLogaritmico, Color.Blue }, { SpettriMediEnum.SpettroMedioAritmetico, Color.Orange } };
         /// <summary>Lowest and highest level shown.</summary>
         protected (double min, double max) _min_max;
         protected float _rightPad = 10, _bottomPad = 50, _topPad = 10;
@@ -179,7 +179,7 @@ namespace MiriLia.NsModules.View
         }
 
         /// <summary>
-        /// Shows (show) or takes away the lowest or highest level of each band over the
+        /// Shows (show) or takes away the lowest, mean or highest level of each band over the
         /// measurement, as a step line over the bars.
         /// </summary>
         public void ShowSpettroMedio(SpettriMediEnum spettro, bool show)
@@ -246,7 +246,7 @@ namespace MiriLia.NsModules.View
         }
 
         /// <summary>
-        /// Wires the histogram's toolbar in control: rotate, lowest and highest spectrum, add to the
+        /// Wires the histogram's toolbar in control: rotate, lowest, mean and highest spectrum, add to the
         /// project's measurements, confirm the tonal component shown.
         /// </summary>
         public void SetBindings(FrameworkElement control)
@@ -257,6 +257,10 @@ namespace MiriLia.NsModules.View
                 minimo.Click += (s, e) => ShowSpettroMedio(SpettriMediEnum.SpettroMinimoPerFrequenza, minimo.IsChecked == true);
             if (control.FindName("ButtonSpettroMassimo") is ToggleButton massimo)
                 massimo.Click += (s, e) => ShowSpettroMedio(SpettriMediEnum.SpettroMassimoPerFrequenza, massimo.IsChecked == true);
+            if (control.FindName("ButtonSpettroMedioLog") is ToggleButton medioLog)
+                medioLog.Click += (s, e) => ShowSpettroMedio(SpettriMediEnum.SpettroMedioLogaritmico, medioLog.IsChecked == true);
+            if (control.FindName("ButtonSpettroMedioAri") is ToggleButton medioAri)
+                medioAri.Click += (s, e) => ShowSpettroMedio(SpettriMediEnum.SpettroMedioAritmetico, medioAri.IsChecked == true);
             if (control.FindName("AddToProjectMeasurements") is ButtonBase aggiungi)
                 aggiungi.Click += (s, e) => _spectralVM?.AddToProjectMeasurementsAction?.Invoke(_mainVM, _spectralVM);
             if (control.FindName("ButtonConfermaTonale") is ButtonBase conferma)

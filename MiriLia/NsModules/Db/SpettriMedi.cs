@@ -6,13 +6,16 @@ public enum SpettriMediEnum
 {
     SpettroMinimoPerFrequenza,
     SpettroMassimoPerFrequenza,
+    SpettroMedioLogaritmico,
+    SpettroMedioAritmetico,
 }
 
 public static partial class SpettriMedi
 {
     /// <summary>
     /// Per band, the lowest and the highest value of the unmasked spectra, each with its instant
-    /// and the number of spectra read.
+    /// and the number of spectra read, and their energy (10·lg mean 10^(L/10)) and arithmetic means
+    /// (stamped at the last spectrum).
     /// </summary>
     public static Dictionary<SpettriMediEnum, List<(DateTime Timestamp, double Value, int durata)>> GetSpettri(
         List<double> bands, DateTime[] timestamps, double[][] values, UnitàDiMisura um, List<IntervalloDateTime> maschere)
@@ -31,6 +34,8 @@ public static partial class SpettriMedi
         {
             { SpettriMediEnum.SpettroMinimoPerFrequenza, min },
             { SpettriMediEnum.SpettroMassimoPerFrequenza, max },
+            { SpettriMediEnum.SpettroMedioLogaritmico, bands.Select((_, b) => (timestamps[indici[^1]], 10 * Math.Log10(indici.Average(i => Math.Pow(10, values[i][b] / 10))), indici.Count)).ToList() },
+            { SpettriMediEnum.SpettroMedioAritmetico, bands.Select((_, b) => (timestamps[indici[^1]], indici.Average(i => values[i][b]), indici.Count)).ToList() },
         };
     }
 }
