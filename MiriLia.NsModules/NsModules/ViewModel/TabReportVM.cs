@@ -26,7 +26,8 @@ namespace MiriLia.NsModules.ViewModel
         /// <summary>The global spectra table as a spreadsheet (set by SpettriGlobaliControl).</summary>
         public Func<byte[]> GetExcelSpettriGlobali { get; set; }
 
-        public ReportConfig Config { get; set; } = new();
+        /// <summary>The settings of the open project's report (which its documents' instruments follow), kept with the project.</summary>
+        public ReportConfig Config => MainVM.CurrentProject?.Reports.FirstOrDefault()?.Internal.Config ?? new();
         public List<StrumentoMisurazione> Strumentazione { get; set; } = new();
         /// <summary>The sections added to the report, in order.</summary>
         public List<ReportTemplate> Sezioni { get; } = new();
@@ -50,14 +51,17 @@ namespace MiriLia.NsModules.ViewModel
 
         private RelayCommand _proprietàCommand;
 
-        /// <summary>The report's properties and instruments in ReportPropertiesView (which reads the templates through this tab); OK keeps them for the export.</summary>
+        /// <summary>The report's properties and instruments in ReportPropertiesView (which reads the templates through this tab); OK keeps them for the export, the properties in the project's report.</summary>
         public RelayCommand ProprietàCommand => _proprietàCommand ??= new RelayCommand(_ =>
         {
             var view = new View.ReportPropertiesView(MainVM, Config);
             if (view.ShowDialog(System.Windows.Application.Current.MainWindow, MainVM) != true)
                 return;
             var proprietà = (ReportPropertiesVM)view.DataContext;
-            Config = proprietà.GetConfig();
+            if (MainVM.CurrentProject.Reports.Count == 0)
+                MainVM.CurrentProject.Reports.Add(new NsReport(new Report { CreationTime = DateTime.Now }, MainVM.CurrentProject, MainVM.License?.License));
+            MainVM.CurrentProject.Reports[0].Internal.Config = proprietà.GetConfig();
+            MainVM.CurrentProject.Status = ModifyStatus.Modified;
             Strumentazione = proprietà.Strumentazione.ToList();
         }, _ => MainVM.CurrentProject != null);
     }
