@@ -32,8 +32,8 @@ public class SourcePosition : IBuildingElement, IIndexesContainer
             AddMeasure(omd, MeasureType.Reverbation);
     }
 
-    /// <summary>The position that stands for all the positions of a partition together.</summary>
-    public static SourcePosition CreateGlobalPosition(string name) => new SourcePosition { Name = name, IsTotal = true };
+    /// <summary>The position that stands for all the positions of a partition together (IndexesVM selects it by this id).</summary>
+    public static SourcePosition CreateGlobalPosition(string name) => new SourcePosition { Id = "#TTTTTT#", Name = name, IsTotal = true };
 
     public string Id { get; set; } = Guid.NewGuid().ToString();
     public string Name { get; set; }
