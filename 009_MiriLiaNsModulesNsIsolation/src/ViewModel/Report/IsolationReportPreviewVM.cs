@@ -236,11 +236,10 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel.Report
 
         private async Task<List<IndexValues>> PlotIndexesForPosition(SourcePosition pos, List<IndexValues> indexes)
         {
-            // A preset Index replaces the given list, so each position plots and returns the same
-            // single index.
+            // A preset Index keeps, of the given list, the index of the same kind (each position plots its own).
             if (Index != null)
             {
-                indexes = new List<IndexValues> { Index };
+                indexes = indexes.Where(i => i.Id == Index.Id).ToList();
             }
             foreach (var indexVal in indexes)
             {
@@ -400,13 +399,13 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel.Report
                                     },
                                 }
                             };
-                            // When a single Index was passed in, every position reports only that
-                            // index instead of its own review list.
-                            var indexes = Index != null ? new List<IndexValues> { Index } : bp.IndexesReview;
+                            // When a single Index was passed in, the partition and every position report
+                            // only their own index of that kind instead of their whole review list.
+                            var indexes = Index != null ? bp.IndexesReview.Where(i => i.Id == Index.Id).ToList() : bp.IndexesReview;
                             GetReportPartitonIndexes(ret, normMeas, rifNorm, indexes, "Total");
                             foreach (SourcePosition item in bp.Posizioni)
                             {
-                                indexes = Index != null ? new List<IndexValues> { Index } : item.IndexesReview;
+                                indexes = Index != null ? item.IndexesReview.Where(i => i.Id == Index.Id).ToList() : item.IndexesReview;
                                 GetReportPartitonIndexes(ret, normMeas, rifNorm, indexes, item.Name);
                             }
                         }
