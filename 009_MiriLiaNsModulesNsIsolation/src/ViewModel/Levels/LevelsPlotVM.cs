@@ -71,10 +71,10 @@ public class LevelsPlotVM : SpectralVMBase
                 response = ResourceDictionaries.Utility.LoadString("PlotVisioneDInsiemeHeader");
                 break;
             case LevelsPlotEnum.Ricevente:
-                response = $"{ResourceDictionaries.Utility.LoadString("PlotRiceventeHeader")} - {partition.R2}";
+                response = $"{ResourceDictionaries.Utility.LoadString("PlotRiceventeHeader")} - {partition.R1}";
                 break;
             case LevelsPlotEnum.Sorgente:
-                response = $"{ResourceDictionaries.Utility.LoadString("PlotSorgenteHeader")} - {partition.R1}";
+                response = $"{ResourceDictionaries.Utility.LoadString("PlotSorgenteHeader")} - {partition.R2}";
                 break;
             case LevelsPlotEnum.Fondo:
                 response = ResourceDictionaries.Utility.LoadString("PlotFondoHeader");
