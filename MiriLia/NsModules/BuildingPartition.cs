@@ -160,11 +160,15 @@ public class BuildingPartition : ViewModelBase, IBuildingElement, IBuildingRepor
         Dictionary<double, double> riferimentoAereo, Dictionary<double, double> riferimentoImpatto, IEnumerable<(IndexEnum? Key, LimitForClass limit)> limiti)
     {
         var frequenza = indexes.Parameters.ReferenceFrequency ?? 500;
+        // Impact values in octaves (as InsulationIndexes rates them) meet the octave reference curve, read at 500 Hz less 5 dB
+        // (ISO 717-2); the airborne octave curve has the third-octave values at the octave bands.
+        bool ottave = indexes.Bands.Length <= 5;
         var list = new List<IndexValues>();
         foreach (var item in indexes.Values.Values.Where(v => !double.IsNaN(v.Value)))
         {
-            var riferimento = item.Id.ToNoiseType() == NoiseType.Impact ? riferimentoImpatto : riferimentoAereo;
-            var spostamento = riferimento != null && riferimento.TryGetValue(frequenza, out var r) ? item.Value - r : 0;
+            bool impatto = item.Id.ToNoiseType() == NoiseType.Impact;
+            var riferimento = ottave && impatto ? Configurator.GetReferenceByIndex(item.Id, indexes.Bands).ToDictionary(r => r.Key, r => r.Value.Octave) : impatto ? riferimentoImpatto : riferimentoAereo;
+            var spostamento = riferimento != null && riferimento.TryGetValue(frequenza, out var r) ? item.Value + (ottave && impatto ? 5 : 0) - r : 0;
             item.Description = descrizioni?.GetValueOrDefault(item.Id) ?? item.Description;
             item.Values = indexes.Bands.Zip(item.ValuesPerBand, (b, v) => new BandValue { Band = b, Value = v }).ToList();
             item.Reference = indexes.Bands.Select(b => riferimento != null && riferimento.TryGetValue(b, out var v) ? new BandValue { Band = b, Value = v } : null).ToList();
