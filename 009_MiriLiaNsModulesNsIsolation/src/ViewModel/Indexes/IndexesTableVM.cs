@@ -99,7 +99,8 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel.Indexes
                         // Each adaptation term is added to the rating to give the combined value.
                         // The two booleans choose the extended low band (50 Hz) and the extended
                         // high band (5000 Hz).
-                        var cValue = Analisi.AnalisiIsolamento.C1(MainVM.PartitionAttiva.Indexes.Global.IndexValue, input, referencePerBands, isThird, false, false, indexIsHindex);
+                        // CI of ISO 717-2 sums the levels up to 2500 Hz, as the unit review and the report take it.
+                        var cValue = Analisi.AnalisiIsolamento.C1(MainVM.PartitionAttiva.Indexes.Global.IndexValue, indexIsHindex ? input.Where(b => b.Key <= 2500).ToDictionary() : input, referencePerBands, isThird, false, false, indexIsHindex);
                         var cValue_50_3150 = Analisi.AnalisiIsolamento.C1(MainVM.PartitionAttiva.Indexes.Global.IndexValue, input, referencePerBands, isThird, true, false, indexIsHindex);
                         var ctr_50_5000 = Analisi.AnalisiIsolamento.C1(MainVM.PartitionAttiva.Indexes.Global.IndexValue, input, referencePerBands, isThird, true, true, indexIsHindex);
                         var ctr_100_5000 = Analisi.AnalisiIsolamento.C1(MainVM.PartitionAttiva.Indexes.Global.IndexValue, input, referencePerBands, isThird, false, true, indexIsHindex);
