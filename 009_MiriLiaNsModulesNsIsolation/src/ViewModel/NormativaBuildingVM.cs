@@ -191,11 +191,13 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         {
             if (ClassSelected != null)
             {
-                ClasseTerritoriale newClass = EditClasseFunc?.Invoke(this.ClassSelected, Classi.Select(c => c.Id).ToList(), false);
+                // The editor gets a copy, so that its Cancel leaves the class as it was.
+                ClasseTerritoriale newClass = EditClasseFunc?.Invoke(new ClasseTerritoriale { Id = ClassSelected.Id, Name = ClassSelected.Name }, Classi.Select(c => c.Id).ToList(), false);
                 if (newClass != null)
                 {
-                    Classi[Classi.IndexOf(ClassSelected)] = newClass;
+                    // The standard's list first: replacing the grid's row may clear ClassSelected.
                     Normativa.TerritorialClasses[Normativa.TerritorialClasses.IndexOf(ClassSelected)] = newClass;
+                    Classi[Classi.IndexOf(ClassSelected)] = newClass;
                 }
             }
         }
