@@ -222,14 +222,17 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         }
 
         /// <summary>
-        /// Removes the class from both lists; limits that refer to its id are left in place.
+        /// Removes the class from both lists, and its limits.
         /// </summary>
         void RemoveClassCommand_Execute(object obj)
         {
             if (ClassSelected != null)
             {
-                Classi.Remove(ClassSelected);
+                // The standard's list and limits first: removing the grid's row may clear ClassSelected.
                 Normativa.TerritorialClasses.Remove(ClassSelected);
+                Normativa.Indexes.ForEach(i => i.Limits.RemoveAll(l => l.ClassId == ClassSelected.Id));
+                Classi.Remove(ClassSelected);
+                InitLimiti();
             }
         }
         bool RemoveClassCommand_CanExecute(object obj)
