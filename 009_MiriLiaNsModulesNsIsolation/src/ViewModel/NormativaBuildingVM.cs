@@ -191,11 +191,13 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         {
             if (ClassSelected != null)
             {
-                ClasseTerritoriale newClass = EditClasseFunc?.Invoke(this.ClassSelected, Classi.Select(c => c.Id).ToList(), false);
+                // The editor gets a copy, so that its Cancel leaves the class as it was.
+                ClasseTerritoriale newClass = EditClasseFunc?.Invoke(new ClasseTerritoriale { Id = ClassSelected.Id, Name = ClassSelected.Name }, Classi.Select(c => c.Id).ToList(), false);
                 if (newClass != null)
                 {
-                    Classi[Classi.IndexOf(ClassSelected)] = newClass;
+                    // The standard's list first: replacing the grid's row may clear ClassSelected.
                     Normativa.TerritorialClasses[Normativa.TerritorialClasses.IndexOf(ClassSelected)] = newClass;
+                    Classi[Classi.IndexOf(ClassSelected)] = newClass;
                 }
             }
         }
@@ -220,14 +222,17 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         }
 
         /// <summary>
-        /// Removes the class from both lists; limits that refer to its id are left in place.
+        /// Removes the class from both lists, and its limits.
         /// </summary>
         void RemoveClassCommand_Execute(object obj)
         {
             if (ClassSelected != null)
             {
-                Classi.Remove(ClassSelected);
+                // The standard's list and limits first: removing the grid's row may clear ClassSelected.
                 Normativa.TerritorialClasses.Remove(ClassSelected);
+                Normativa.Indexes.ForEach(i => i.Limits.RemoveAll(l => l.ClassId == ClassSelected.Id));
+                Classi.Remove(ClassSelected);
+                InitLimiti();
             }
         }
         bool RemoveClassCommand_CanExecute(object obj)
