@@ -341,10 +341,10 @@ public class NsStatisticsAnalysis : IStatisticsAnalysis
         Double percentile = 0;
         int ixPercentile;
         int numCampioni = values.Length;
-        // The index into the ascending values is truncate((n+1)*(100-level)/100). With n = 99 and
-        // level 90, the index is 10. An index past the last value reads the top value; with no
+        // The rank (from 1) in the ascending values is truncate((n+1)*(100-level)/100). With n = 99 and
+        // level 90, the rank is 10, the index 9. A rank past the ends reads the end value; with no
         // values the result is 0.
-        ixPercentile = Math.Min(Convert.ToInt32(Math.Truncate((((numCampioni + 1) * (100 - level)) / 100))), numCampioni - 1);
+        ixPercentile = Math.Max(0, Math.Min(Convert.ToInt32(Math.Truncate((((numCampioni + 1) * (100 - level)) / 100))) - 1, numCampioni - 1));
         if (0 <= ixPercentile && ixPercentile < numCampioni)
         {
             percentile = values[ixPercentile];

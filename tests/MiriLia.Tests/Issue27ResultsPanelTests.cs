@@ -78,6 +78,6 @@ public class Issue27ResultsPanelTests
         // PercentiliLevelToString shows a SortedDictionary (L10, L50, L90); the table's edit sets a level again.
         var percentili = Assert.IsType<SortedDictionary<int, double>>(p.Percentili);
         Assert.Equal([10, 50, 90], percentili.Keys);
-        Assert.Equal([42.5, 41.6, 40.2], percentili.Values);
+        Assert.Equal([42.5, 41.3, 40.2], percentili.Values);
     }
 }

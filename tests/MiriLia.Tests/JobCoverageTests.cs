@@ -73,7 +73,7 @@ public class JobCoverageTests
 
     /// <summary>
     /// §1.7: a percentile typed in the table is read from the sorted samples (PercentiliGridVM):
-    /// L95 of the 19 levels 41 … 59 dB is the ascending sample at index trunc((19 + 1)(100 − 95)/100) = 1, 42 dB.
+    /// L95 of the 19 levels 41 … 59 dB is the ascending sample of rank trunc((19 + 1)(100 − 95)/100) = 1, 41 dB.
     /// </summary>
     [Fact]
     public void PercentileTypedInTheTableIsReadFromTheSortedSamples()
@@ -89,7 +89,7 @@ public class JobCoverageTests
 
         var ordinati = TimeHistory.SortTimeHistories2([serie]);
 
-        Assert.Equal(42, Analisi.SingoloPercentile(1m, null, 95m, ordinati));
+        Assert.Equal(41, Analisi.SingoloPercentile(1m, null, 95m, ordinati));
     }
 
     /// <summary>

@@ -50,10 +50,10 @@ public class StatisticsTests
         Assert.Equal(new Dictionary<decimal, double> { [40] = 100, [41] = 60, [42] = 20, [43] = 0 }, pc.Entries);
 
         var p = engine.CalcoloPercentili(pars, pc, s, "doc");
-        // LN is the ascending sample at index trunc((n + 1)(100 − N)/100): L50 → trunc(3.0) = 3 → 41.6,
-        // L90 → trunc(0.6) = 0 → 40.2; L10 → trunc(5.4) = 5 = n, past the last sample: the top one, 42.5.
+        // LN is the ascending sample of rank trunc((n + 1)(100 − N)/100) from 1: L50 → 3 → 41.3 (the median),
+        // L90 → 0, before the first sample: the lowest, 40.2; L10 → trunc(5.4) = 5 → the top one, 42.5.
         Assert.Equal(42.5, p.Percentili[10]);
-        Assert.Equal(41.6, p.Percentili[50]);
+        Assert.Equal(41.3, p.Percentili[50]);
         Assert.Equal(40.2, p.Percentili[90]);
     }
 
