@@ -67,6 +67,9 @@ namespace MiriLia.NsModules.View
 
                 _xs = xs.ToArray();
                 DrawSeries(stat);
+                // Each percentile's curve is a statistic of the tab (by its id), as the results panel lists and toggles them.
+                foreach (var percentile in NsStatisticaView.FromSpectralAnalisi(stat, mainVM.TabRisultati))
+                    Statistiche[percentile.Id] = percentile.Internal;
 
                 // Band labels go at the centre of each step, i + 0.5.
                 var xPos = _xs.Select(x => x + 0.5).ToArray();
