@@ -30,4 +30,23 @@ public class EnvJobs1AuditTests
         var percentili = (IDictionary<int, double>)riga.Sorgente.LivelliSingoli[parametro.Id][LivelliSorgente.Percentili];
         Assert.Equal([70.0, 60.0, 50.0], percentili.Values);
     }
+    /// <summary>
+    /// §1.2/§1.8: the statistics plot labels its y axis by the kind of the engine's result (ScottPlotStatistic.GetYLabel:
+    /// DensitàDiProbabilità, PercentileDeiLivelli) and the cursors name a curve by the result's name with the kind's
+    /// name (ProbabilityDensityFunction, CumulativeProbability) put short (TabProjectRisultatiVM.GetStatisticParameterName).
+    /// </summary>
+    [Fact]
+    public void Statistics_plots_meet_the_kinds_the_engine_gives()
+    {
+        Analisi.LoadModules();
+        var th = new TimeHistory { Period = 1000, Timestamps = [T0.AddSeconds(1), T0.AddSeconds(2)], Values = [[50], [60]] };
+        var s = new Sorgente { Name = "S", Intervalli = [new IntervalloDateTime(T0, T0.AddSeconds(2))] };
+        var pars = new StatisticParameters { ClassRange = 1m, TimeHistories = [th], Percentili = [50] };
+        var analisi = CalcoloAnalisiStatistica.Livelli("A", pars, s, "doc");
+        string Breve(string nome) => nome.Replace(StatisticType.ProbabilityDensityFunction.ToString(), "PD").Replace(StatisticType.CumulativeProbability.ToString(), "CP");
+
+        Assert.Equal(StatisticType.DensitàDiProbabilità, analisi.Distribuzioni[0].Type);
+        Assert.Equal(StatisticType.PercentileDeiLivelli, analisi.CalcoloPercentilii[0].Type);
+        Assert.Equal(["S PD", "S CP"], new[] { Breve(analisi.Distribuzioni[0].Name), Breve(analisi.ProbabilitàCumulative[0].Name) });
+    }
 }

@@ -10,12 +10,14 @@ public enum StatisticType
     ProbabilitàCumulativa,
     Percentili,
     PercentiliBandaTemporale,
-    DensitàDiProbabilità,
-    PercentileDeiLivelli,
-    SpettroTemporale,
-    CumulativeProbability,
-    ProbabilityDensityFunction,
-    DESCRITTIVA_SPETTRALE,
+    // The statistics plot labels (ScottPlotStatistic.GetYLabel) and the cursors' short names (GetStatisticParameterName)
+    // name the engine's distributions, cumulative probabilities and percentiles so.
+    DensitàDiProbabilità = DistribuzioneProbabilità,
+    PercentileDeiLivelli = Percentili,
+    SpettroTemporale = 7,
+    CumulativeProbability = ProbabilitàCumulativa,
+    ProbabilityDensityFunction = DistribuzioneProbabilità,
+    DESCRITTIVA_SPETTRALE = 10,
     Heatmap,
     SPECTRAL,
     // The results panel and the statistics views name the engine's spectral statistics per period and per band so.
