@@ -49,4 +49,27 @@ public class EnvJobs1AuditTests
         Assert.Equal(StatisticType.PercentileDeiLivelli, analisi.CalcoloPercentilii[0].Type);
         Assert.Equal(["S PD", "S CP"], new[] { Breve(analisi.Distribuzioni[0].Name), Breve(analisi.ProbabilitàCumulative[0].Name) });
     }
+    /// <summary>§1.9: the per-period summary's duration footers count a source's time once, not its whole row and its periods.</summary>
+    [Fact]
+    public void Per_period_summary_totals_count_each_second_once()
+    {
+        Analisi.LoadModules();
+        double[] campioni = [60, 60, 70, 70, 40, 40, 40, 40, 40, 40, 40, 40, 50, 56];
+        var serie = new TimeHistory
+        {
+            Period = 1000,
+            Timestamps = campioni.Select((_, i) => T0.AddSeconds(i + 1)).ToArray(),
+            Values = campioni.Select(l => new[] { l }).ToArray()
+        };
+        var parametro = new RiassuntoParametro { Id = "doc/LAEQ", Name = "LAEQ" };
+        var sorgente = new Sorgente { Id = "A", Name = "A", Intervalli = [new IntervalloDateTime(T0, T0.AddSeconds(4)), new IntervalloDateTime(T0.AddSeconds(12), T0.AddSeconds(14))] };
+
+        // The rows of SorgentiPerPeriodoVM: the source, then its 10 s periods.
+        var righe = sorgente.GetSorgentiMultiPeriodo(10000, TimeUnit.Ms, false, null, null, "A")
+            .Select(s => RiassuntoElement.Calcola(s, [(parametro, "LAEQ", serie)], null)).ToList();
+
+        // On for 4 s + 2 s.
+        Assert.Equal(3, righe.Count);
+        Assert.Equal(TimeSpan.FromSeconds(6), RiassuntoElement.Durata(righe, true));
+    }
 }

@@ -69,9 +69,10 @@ public class RiassuntoElement
         return massimo ? righe.MaxBy(r => r.Item1) : righe.MinBy(r => r.Item1);
     }
 
-    /// <summary>The total activation time (attivazioni) or the total duration of the rows.</summary>
+    /// <summary>The total activation time (attivazioni) or the total duration of the rows (a source's periods in place of its whole row).</summary>
     public static TimeSpan Durata(IEnumerable<RiassuntoElement> elementi, bool attivazioni) =>
-        TimeSpan.FromTicks(elementi.Sum(e => (attivazioni ? e.Sorgente.DurataAttivazioneNelPeriodo : e.Sorgente.DurataComplessiva).Ticks));
+        TimeSpan.FromTicks(elementi.Where(e => e.Sorgente.IsPartial || !elementi.Any(p => p.Sorgente.IsPartial && p.Sorgente.Id == e.Sorgente.Id))
+            .Sum(e => (attivazioni ? e.Sorgente.DurataAttivazioneNelPeriodo : e.Sorgente.DurataComplessiva).Ticks));
 
     /// <summary>
     /// A row of the summary: the levels of the source (Analisi.AnalisiSorgenti.SetLivelli) on each parameter
