@@ -102,8 +102,8 @@ public class NsStatisticsAnalysis : IStatisticsAnalysis
                 Math.Floor((double)pars.TimeRange!.Value.Ticks / (double)TimeSpan.FromMilliseconds(pars.TimeHistories[0].Period).Ticks));
 
             // One heatmap column per TimeRange slot across the whole span from the first to the
-            // last interval. Rows cover min..max of the series in ClassRange steps, plus one.
-            int dimCol = Convert.ToInt32(((pPlot.TimeEntries.Item1.End - pPlot.TimeEntries.Item1.Start).Ticks / pars.TimeRange!.Value.Ticks));
+            // last interval, the last partial one included. Rows cover min..max of the series in ClassRange steps, plus one.
+            int dimCol = Convert.ToInt32(Math.Ceiling((double)(pPlot.TimeEntries.Item1.End - pPlot.TimeEntries.Item1.Start).Ticks / pars.TimeRange!.Value.Ticks));
             int dimRow = (int)(Math.Ceiling(((minMax.Item2 - minMax.Item1) / (double)pars.ClassRange) + 1));
             pPlot.TimeEntries.Item3 = new double[dimRow, dimCol];
             int ixStartSanze = 0;
@@ -113,7 +113,7 @@ public class NsStatisticsAnalysis : IStatisticsAnalysis
                 {
                     var serieoneshot = new TimeHistory();
                     var ixStart = ixStartSanze;
-                    var ixEnd = ixStartSanze + nPeriodsRange < pars.TimeHistories[0].Count ? ixStartSanze + nPeriodsRange : pars.TimeHistories[0].Count - 1;
+                    var ixEnd = ixStartSanze + nPeriodsRange < pars.TimeHistories[0].Count ? ixStartSanze + nPeriodsRange : pars.TimeHistories[0].Count;
                     // The read window moves forward only for slots that lie inside the source.
                     // Slots outside it leave the column at zero and consume no samples, so the
                     // mapping assumes the series holds only in-source data.

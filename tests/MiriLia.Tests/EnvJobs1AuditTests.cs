@@ -72,4 +72,31 @@ public class EnvJobs1AuditTests
         Assert.Equal(3, righe.Count);
         Assert.Equal(TimeSpan.FromSeconds(6), RiassuntoElement.Durata(righe, true));
     }
+    /// <summary>
+    /// §1.8: the distribution in time (ProfiloTemporale) of a source reads the source's samples slot by slot, the last
+    /// slot whole and a last partial slot included.
+    /// </summary>
+    [Theory]
+    // Source (T0+6 s, T0+12 s], 3 s slots: 60, 60, 70 | 70, 60, 70 → 60 dB 2/3, then 1/3.
+    [InlineData(6, 3, new[] { 66.7, 33.3 })]
+    // Source (T0, T0+12 s], 5 s slots: 40 ×5 | 40, 60, 60, 70, 70 | 60, 70 → 40 dB 1, 1/5, 0.
+    [InlineData(0, 5, new[] { 100, 20.0, 0 })]
+    public void Distribution_in_time_reads_the_samples_of_the_source(int inizio, int slot, double[] quotaPiùBassa)
+    {
+        Analisi.LoadModules();
+        double[] campioni = [40, 40, 40, 40, 40, 40, 60, 60, 70, 70, 60, 70];
+        var th = new TimeHistory
+        {
+            Period = 1000,
+            Timestamps = campioni.Select((_, i) => T0.AddSeconds(i + 1)).ToArray(),
+            Values = campioni.Select(l => new[] { l }).ToArray()
+        };
+        var s = new Sorgente { Id = "A", Name = "A", Intervalli = [new IntervalloDateTime(T0.AddSeconds(inizio), T0.AddSeconds(12))] };
+        var pars = new StatisticParameters { ClassRange = 1m, TimeRange = TimeSpan.FromSeconds(slot), TimeHistories = [th] };
+
+        var mappa = CalcoloAnalisiStatistica.ProfiloTemporale("P", pars, s, "LAEQ", "doc").DistribuzioniTemporali[0].TimeEntries.Item3;
+
+        // The bottom row is the lowest level of the source's samples.
+        Assert.Equal(quotaPiùBassa, Enumerable.Range(0, mappa.GetLength(1)).Select(c => Math.Round(mappa[mappa.GetLength(0) - 1, c], 1)));
+    }
 }

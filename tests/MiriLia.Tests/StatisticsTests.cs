@@ -66,8 +66,7 @@ public class StatisticsTests
 
         var hm = engine.DistribuzioneProbabilitàTemporale(pars, Sorgente(th), "M", "doc");
         // 2 samples per 2 s column, rows 50..70 dB flipped (row = 70 − level): column 1 holds the
-        // third and fourth samples (60, 60) and column 2 the fifth (70; the last window stops one
-        // sample short of the end), each 100 %.
+        // third and fourth samples (60, 60) and column 2 the fifth and sixth (70, 70), each 100 %.
         Assert.Equal(100, hm.TimeEntries.Item3[10, 1]);
         Assert.Equal(100, hm.TimeEntries.Item3[0, 2]);
     }

@@ -25,6 +25,10 @@ namespace MiriLia.NsModules.Model
         /// <summary>Distribution of the levels of source s in each time slot of pars.TimeRange (a class × slot heat map).</summary>
         public static AnalisiStatistica ProfiloTemporale(string nome, StatisticParameters pars, Sorgente s, string misuraName, string documentId)
         {
+            // The engine reads its slots from the first sample on: it gets the samples of the source only.
+            var parti = pars.TimeHistories[0].Filtra2(s.Intervalli, false);
+            pars.TimeHistories = [new TimeHistory { Name = pars.TimeHistories[0].Name, Period = pars.TimeHistories[0].Period,
+                Timestamps = [.. parti.SelectMany(p => p.Timestamps)], Values = [.. parti.SelectMany(p => p.Values)] }];
             var analisi = Nuova(nome, pars, documentId);
             analisi.DistribuzioniTemporali = [Identificato(Analisi.AnalisiStatistiche.DistribuzioneProbabilitàTemporale(pars, s, misuraName, documentId))];
             return analisi;
