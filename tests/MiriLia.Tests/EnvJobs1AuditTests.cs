@@ -99,4 +99,21 @@ public class EnvJobs1AuditTests
         // The bottom row is the lowest level of the source's samples.
         Assert.Equal(quotaPiùBassa, Enumerable.Range(0, mappa.GetLength(1)).Select(c => Math.Round(mappa[mappa.GetLength(0) - 1, c], 1)));
     }
+    /// <summary>
+    /// §1.8: a statistic the engine gives has no colour yet, so the statistics plot gives each curve its own
+    /// (ScottPlotStatistic.SetColor and ScottPlotStatisticSpectral.DrawSeries draw an empty colour in the next one).
+    /// </summary>
+    [Fact]
+    public void Statistics_come_without_a_colour_for_the_plot_to_choose()
+    {
+        Analisi.LoadModules();
+        var th = new TimeHistory { Period = 1000, Timestamps = [T0.AddSeconds(1), T0.AddSeconds(2)], Values = [[50, 40], [60, 45]] };
+        var s = new Sorgente { Name = "S", Intervalli = [new IntervalloDateTime(T0, T0.AddSeconds(2))] };
+
+        var livelli = CalcoloAnalisiStatistica.Livelli("A", new StatisticParameters { ClassRange = 1m, TimeHistories = [th], Percentili = [50] }, s, "doc");
+        var spettrale = CalcoloAnalisiStatistica.Spettrale("B", new StatisticParameters { ClassRange = 1m, Percentili = [10, 90] }, s, "doc", new OctaveMeasureDoc { bands = [500, 1000] }, th);
+
+        Assert.All(new[] { livelli.Distribuzioni[0], livelli.ProbabilitàCumulative[0], spettrale.SpectralStatistics }.SelectMany(r => r.Color),
+            c => Assert.True(c.IsEmpty));
+    }
 }

@@ -72,11 +72,11 @@ public class AnalisiStatisticaResult
     {
     }
 
-    /// <summary>A result for the document, with plot settings for the given number of series.</summary>
+    /// <summary>A result for the document, with plot settings for the given number of series (no colour yet: the plot gives each its own).</summary>
     public AnalisiStatisticaResult(int numeroSerie, string documentId)
     {
         DocumentId = documentId;
-        Color = Enumerable.Repeat(System.Drawing.Color.Black, numeroSerie).ToList();
+        Color = Enumerable.Repeat(System.Drawing.Color.Empty, numeroSerie).ToList();
         Opacity = Enumerable.Repeat(255, numeroSerie).ToList();
         LineWeight = Enumerable.Repeat(1, numeroSerie).ToList();
     }
