@@ -28,9 +28,9 @@ namespace MiriLia.NsModules.ViewModel
         {
             MainVM = mainVM;
             Tipo = tipo;
-            // The spectral analyses run on band measurements only.
+            // The spectral analyses run on band measurements only, the others on levels (the engine reads a row's first value).
             Parametri = ParametriAnalisi.Elenca(mainVM.CurrentProject)
-                .Where(p => p.IsTitolo || !IsSpettrale || p.Misura.Metadata is OctaveMeasureDoc).ToList();
+                .Where(p => p.IsTitolo || IsSpettrale == (p.Misura.Metadata is OctaveMeasureDoc)).ToList();
             _parametroSelezionato = ParametriAnalisi.Iniziale(Parametri, mainVM.MisuraSelected);
             Sorgenti = mainVM.CurrentProject?.Sorgenti.Where(s => !s.Maschera).ToList() ?? [];
             PercentiliVM = new PercentiliGridVM(mainVM)
