@@ -98,6 +98,8 @@ public class ProjectSettingsVM : AppSettingsVM
             _config.NormativaDiRiferimentoName = ElementoSelected?.Name ?? "";
             _config.ClasseTerritoriale = ClasseTerritorialeAssegnata ?? new ClasseTerritoriale();
             _config.MetodoCalcoloTonale = ModalitàCalcoloTonaliAssegnata;
+            _config.NormativaIsofoniche = NormativaIsofonica;
+            _config.NoCodeAsResidual = NoCodeAsResidual;
             // Percentiles are written back in grid order.
             _config.Percentili = Internal.PercentiliVM.Percentili.Select(p => p.Level).ToList();
         }
