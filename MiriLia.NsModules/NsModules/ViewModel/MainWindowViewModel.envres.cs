@@ -83,10 +83,12 @@ namespace MiriLia.NsModules.ViewModel
 
         private static void Disegna(IPlotter plot, Misura misura, UnitàDiMisura um, bool clear, bool offsetZero)
         {
-            // A band profile or a running Leq has no series stored: it is read from its original.
+            // A band profile or a running Leq has no series stored: it is read from its original (between the plot's outer
+            // vertical cursors for the running Leq between the cursors).
+            var cursori = misura.ItemType == TreeViewItemType.CURSORI && plot is ScottPlotBase p && p.VerticalCursors.Count > 1 ? p.VerticalCursors.Values.Select(c => DateTime.FromOADate(c.X)).ToList() : null;
             if ((misura.MainTimeHistory == null || misura.MainTimeHistory.Count == 0) && misura.MisuraOriginal != null)
                 misura.MainTimeHistory = TimeSerie.GetTimeHistoryDerivata(misura.SpectralOriginal ?? misura.MisuraOriginal.Metadata, misura.MisuraOriginal.Name,
-                    misura.SpectralOriginal != null ? misura.SpectralOriginalBand : null);
+                    misura.SpectralOriginal != null ? misura.SpectralOriginalBand : null, cursori == null ? null : new IntervalloDateTime(cursori.Min(), cursori.Max()));
             if (misura.MainTimeHistory == null || misura.MainTimeHistory.Count == 0)
                 misura.LoadTimeHistory();
             if (misura.MainTimeHistory?.Count > 0)
