@@ -102,8 +102,8 @@ public class NsStatisticsAnalysis : IStatisticsAnalysis
                 Math.Floor((double)pars.TimeRange!.Value.Ticks / (double)TimeSpan.FromMilliseconds(pars.TimeHistories[0].Period).Ticks));
 
             // One heatmap column per TimeRange slot across the whole span from the first to the
-            // last interval. Rows cover min..max of the series in ClassRange steps, plus one.
-            int dimCol = Convert.ToInt32(((pPlot.TimeEntries.Item1.End - pPlot.TimeEntries.Item1.Start).Ticks / pars.TimeRange!.Value.Ticks));
+            // last interval, the last partial one included. Rows cover min..max of the series in ClassRange steps, plus one.
+            int dimCol = Convert.ToInt32(Math.Ceiling((double)(pPlot.TimeEntries.Item1.End - pPlot.TimeEntries.Item1.Start).Ticks / pars.TimeRange!.Value.Ticks));
             int dimRow = (int)(Math.Ceiling(((minMax.Item2 - minMax.Item1) / (double)pars.ClassRange) + 1));
             pPlot.TimeEntries.Item3 = new double[dimRow, dimCol];
             int ixStartSanze = 0;
@@ -113,7 +113,7 @@ public class NsStatisticsAnalysis : IStatisticsAnalysis
                 {
                     var serieoneshot = new TimeHistory();
                     var ixStart = ixStartSanze;
-                    var ixEnd = ixStartSanze + nPeriodsRange < pars.TimeHistories[0].Count ? ixStartSanze + nPeriodsRange : pars.TimeHistories[0].Count - 1;
+                    var ixEnd = ixStartSanze + nPeriodsRange < pars.TimeHistories[0].Count ? ixStartSanze + nPeriodsRange : pars.TimeHistories[0].Count;
                     // The read window moves forward only for slots that lie inside the source.
                     // Slots outside it leave the column at zero and consume no samples, so the
                     // mapping assumes the series holds only in-source data.
@@ -341,10 +341,10 @@ public class NsStatisticsAnalysis : IStatisticsAnalysis
         Double percentile = 0;
         int ixPercentile;
         int numCampioni = values.Length;
-        // The index into the ascending values is truncate((n+1)*(100-level)/100). With n = 99 and
-        // level 90, the index is 10. An index past the last value reads the top value; with no
+        // The rank (from 1) in the ascending values is truncate((n+1)*(100-level)/100). With n = 99 and
+        // level 90, the rank is 10, the index 9. A rank past the ends reads the end value; with no
         // values the result is 0.
-        ixPercentile = Math.Min(Convert.ToInt32(Math.Truncate((((numCampioni + 1) * (100 - level)) / 100))), numCampioni - 1);
+        ixPercentile = Math.Max(0, Math.Min(Convert.ToInt32(Math.Truncate((((numCampioni + 1) * (100 - level)) / 100))) - 1, numCampioni - 1));
         if (0 <= ixPercentile && ixPercentile < numCampioni)
         {
             percentile = values[ixPercentile];

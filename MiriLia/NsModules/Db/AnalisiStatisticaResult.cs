@@ -10,12 +10,14 @@ public enum StatisticType
     ProbabilitàCumulativa,
     Percentili,
     PercentiliBandaTemporale,
-    DensitàDiProbabilità,
-    PercentileDeiLivelli,
-    SpettroTemporale,
-    CumulativeProbability,
-    ProbabilityDensityFunction,
-    DESCRITTIVA_SPETTRALE,
+    // The statistics plot labels (ScottPlotStatistic.GetYLabel) and the cursors' short names (GetStatisticParameterName)
+    // name the engine's distributions, cumulative probabilities and percentiles so.
+    DensitàDiProbabilità = DistribuzioneProbabilità,
+    PercentileDeiLivelli = Percentili,
+    SpettroTemporale = 7,
+    CumulativeProbability = ProbabilitàCumulativa,
+    ProbabilityDensityFunction = DistribuzioneProbabilità,
+    DESCRITTIVA_SPETTRALE = 10,
     Heatmap,
     SPECTRAL,
     // The results panel and the statistics views name the engine's spectral statistics per period and per band so.
@@ -70,11 +72,11 @@ public class AnalisiStatisticaResult
     {
     }
 
-    /// <summary>A result for the document, with plot settings for the given number of series.</summary>
+    /// <summary>A result for the document, with plot settings for the given number of series (no colour yet: the plot gives each its own).</summary>
     public AnalisiStatisticaResult(int numeroSerie, string documentId)
     {
         DocumentId = documentId;
-        Color = Enumerable.Repeat(System.Drawing.Color.Black, numeroSerie).ToList();
+        Color = Enumerable.Repeat(System.Drawing.Color.Empty, numeroSerie).ToList();
         Opacity = Enumerable.Repeat(255, numeroSerie).ToList();
         LineWeight = Enumerable.Repeat(1, numeroSerie).ToList();
     }
