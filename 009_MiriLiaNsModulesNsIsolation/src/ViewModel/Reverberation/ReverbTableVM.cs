@@ -942,7 +942,7 @@ public partial class ReverbTableVM : BaseTableVM
                 var m = MainVM.AnalisiAttiva.PosizioneSorgente.Misure[3].Misure.FirstOrDefault(m => m.Label2 == misuraName);
                 if (m != null && selMisura != null)
                 {
-                    var sorgentiIntervalli = selMisura.Document?.Sorgenti.Where(s => s.Maschera).SelectMany(s => s.Intervalli.Select(i => i.Internal)).ToList();
+                    var sorgentiIntervalli = selMisura.Document?.Sorgenti.Where(s => s.Maschera).SelectMany(s => s.Intervalli.Select(i => SullaBaseDellaSerie(i.Internal, selMisura.FirstTimeStamp))).ToList();
                     if (th != null)
                     {
                         Dictionary<SettoriDecadimento, List<DinamicaSpectreValue>> tmpSingleSource = new();
@@ -1081,6 +1081,13 @@ public partial class ReverbTableVM : BaseTableVM
         }
         BaseLogged.log.Debug("End");
     }
+
+    /// <summary>
+    /// A mask of the document (on the recording's dates) on the base of the loaded decay series, which count from
+    /// DateTime.MinValue at the measure's first sample (TimeHistory.NormalizeTimeStamps).
+    /// </summary>
+    private static IntervalloDateTime SullaBaseDellaSerie(IntervalloDateTime maschera, DateTime inizio) =>
+        new(DateTime.MinValue.AddTicks(Math.Max(0, (maschera.Start - inizio).Ticks)), DateTime.MinValue.AddTicks(Math.Max(0, (maschera.End - inizio).Ticks)));
 
     private TimeHistory LoadSingleMeasure(OctaveMeasureDoc m)
     {
@@ -1337,7 +1344,7 @@ public partial class ReverbTableVM : BaseTableVM
         // For any other type this method adds nothing.
         if (typeDecay == DecayType.SchroederReferenced)
         {
-            List<IntervalloDateTime> sorgentiIntervalli = selMisura?.Document?.Sorgenti.Where(s => s.Maschera).SelectMany(s => s.Intervalli.Select(i => i.Internal)).ToList();
+            List<IntervalloDateTime> sorgentiIntervalli = selMisura?.Document?.Sorgenti.Where(s => s.Maschera).SelectMany(s => s.Intervalli.Select(i => SullaBaseDellaSerie(i.Internal, selMisura.FirstTimeStamp))).ToList();
             for (SettoriDecadimento currentDynamic = d; currentDynamic <= SettoriDecadimento.Dinamica; currentDynamic++)
             {
                 // A dynamic is processed only when the source pass has already filled at least
