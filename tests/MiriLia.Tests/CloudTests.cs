@@ -55,6 +55,30 @@ public sealed class CloudServiceFixture : IDisposable
         return user;
     }
 
+    /// <summary>
+    /// Downloads one measure category of the session of ws-rumore from start to end (Rome time) as the program's
+    /// download pages do, and waits for it.
+    /// </summary>
+    public NoiseStudioConnection Scarica(Func<SoundSession, SoundMeasure> categoria, DateTime start, DateTime end, out SoundSession session)
+    {
+        var user = SignedInUser();
+        session = NoiseStudioConnection2.loadSoundSession(user.Token, user.Client.Url, "ws-rumore", user.Client.UrlLogin, user.UserName,
+            NoiseStudioUser.GetPassword(), user.AuthenticationString).Single();
+        var nsc = new NoiseStudioConnection(user)
+        {
+            DateStart = start,
+            DateEnd = end,
+            TimeZoneId = "Europe/Rome",
+            SelectedWorkspace = new Workspace { id = "ws-rumore" },
+        };
+        var downloaded = new ManualResetEventSlim();
+        nsc.MeasureDownloaded = (measureEnd, dateEnd, index, misuraId, sessionId) => downloaded.Set();
+        DownloadMisura.Reset();
+        Assert.True(nsc.DownloadMisura(categoria(session), -1, session, false));
+        Assert.True(downloaded.Wait(30000));
+        return nsc;
+    }
+
     public void Dispose()
     {
         _app.StopAsync().Wait();

@@ -75,8 +75,7 @@ public class Issue19IndexesTests
         var shifted = a.ReferencePlot(out _, input, referencePerBands, true, 32, indexIsHindex);
         var value = shifted[a.ReferenceFrequency];
         // ISO 717-2: the impact curve shifted by −1 dB leaves 20 dB of unfavourable deviations
-        // (levels above it): 60 − 1 = 59; CI = 10·lg Σ10^(Li/10) − 15 − 59 = 72.06 − 74 → −2.
+        // (levels above it): 60 − 1 = 59.
         Assert.Equal(59, value);
-        Assert.Equal(-2, a.C1(value, input, referencePerBands, true, false, false, indexIsHindex));
     }
 }

@@ -17,12 +17,20 @@ public class Issue28EnvironmentalLevelsTests
     static readonly DateTime Giorno = new(2026, 1, 1);
     static DateTime Ora(int h) => new(1, 1, 1, h, 0, 0);
 
+    static Normativa GiornoENotte() => new()
+    {
+        FasceOrarie = [new FasciaOraria { Name = "Diurno", Start = Ora(6), End = Ora(22) }, new FasciaOraria { Name = "Notturno", Start = Ora(22), End = Ora(6) }]
+    };
+
     [Theory]
-    // A source 30 min at 65 dB by day and 30 min at 55 dB by night. Day: LA = 65 + 10·lg(30 min / 16 h) = 49.95,
-    // LC = LA − 3 (30 min of source). Night: LA = 55 + 10·lg(30 min / 8 h) = 42.96, LC = LA (no partial-time term).
-    [InlineData("Diurno", 49.949, 46.949)]
-    [InlineData("Notturno", 42.959, 42.959)]
-    public void Levels_of_a_source_running_in_two_time_slots(string nomeFascia, double la, double lc)
+    // A source 30 min at 65 dB by day and 30 min at 55 dB by night, a confirmed 100 Hz tone in each slot or none.
+    // Day: LA = 65 + 10·lg(30 min / 16 h) = 49.95, LC = LA (+ Kt 3) − 3 (30 min of source). Night: LA = 55 + 10·lg(30 min / 8 h)
+    // = 42.96, LC = LA (+ Kt 3 + Kb 3, DM 16/3/1998: Kb at night alone), no partial-time term.
+    [InlineData("Diurno", false, 49.949, 46.949, 0, 0)]
+    [InlineData("Notturno", false, 42.959, 42.959, 0, 0)]
+    [InlineData("Diurno", true, 49.949, 49.949, 3, 0)]
+    [InlineData("Notturno", true, 42.959, 48.959, 3, 3)]
+    public void Levels_of_a_source_running_in_two_time_slots(string nomeFascia, bool tono, double la, double lc, double kt, double kb)
     {
         Analisi.LoadModules();
         var serie = new TimeHistory { Name = "LAeq", Period = 60000 };
@@ -30,14 +38,15 @@ public class Issue28EnvironmentalLevelsTests
         var notte = Enumerable.Range(1, 30).Select(i => Giorno.AddHours(23).AddMinutes(i));
         serie.Timestamps = giorno.Concat(notte).ToArray();
         serie.Values = serie.Timestamps.Select(t => new[] { t.Hour == 10 ? 65.0 : 55.0 }).ToArray();
+        var normativa = GiornoENotte();
+        // A tone the search found and the histogram confirmed for the time band it starts in.
+        var toni = new[] { 10, 23 }.Where(_ => tono).Select(h => new SingolaTonale { Band = 100, IntervalloAttivazione = new IntervalloDateTime(Giorno.AddHours(h).AddMinutes(5), Giorno.AddHours(h).AddMinutes(15)) }).ToList();
+        toni.ForEach(t => t.Conferma(normativa.FasceOrarie));
         var s = new Sorgente
         {
             Name = "S",
-            Intervalli = [new IntervalloDateTime(Giorno.AddHours(10), Giorno.AddHours(10.5)), new IntervalloDateTime(Giorno.AddHours(23), Giorno.AddHours(23.5))]
-        };
-        var normativa = new Normativa
-        {
-            FasceOrarie = [new FasciaOraria { Name = "Diurno", Start = Ora(6), End = Ora(22) }, new FasciaOraria { Name = "Notturno", Start = Ora(22), End = Ora(6) }]
+            Intervalli = [new IntervalloDateTime(Giorno.AddHours(10), Giorno.AddHours(10.5)), new IntervalloDateTime(Giorno.AddHours(23), Giorno.AddHours(23.5))],
+            Tonali = new ComponentiTonali { TonaliSingole = toni }
         };
         var fascia = normativa.FasceOrarie.Single(f => f.Name == nomeFascia);
 
@@ -45,6 +54,7 @@ public class Issue28EnvironmentalLevelsTests
             s, new MeasureDoc { Id = "doc", parameter = "LAeq", period = 60000 }, fascia, serie, normativa, [], true));
 
         Assert.Equal(la, r.LA, 2);
+        Assert.Equal((kt, kb), (r.Kt, r.Kb));
         Assert.Equal(lc, r.LC, 2);
     }
 
@@ -81,10 +91,7 @@ public class Issue28EnvironmentalLevelsTests
         serie.Values = serie.Timestamps.Select(_ => new[] { 60.0 }).ToArray();
         var s = new Sorgente { Name = "S", Intervalli = [new IntervalloDateTime(inizio, inizio.AddMinutes(30))] };
         var sorgenteImpulsi = new Sorgente { Name = TimeSerie.NAME_SERIE_IMPULSE, Intervalli = Enumerable.Range(0, impulsi).Select(i => new IntervalloDateTime(inizio.AddMinutes(2 * i + 1), inizio.AddMinutes(2 * i + 1).AddMilliseconds(200))).ToList() };
-        var normativa = new Normativa
-        {
-            FasceOrarie = [new FasciaOraria { Name = "Diurno", Start = Ora(6), End = Ora(22) }, new FasciaOraria { Name = "Notturno", Start = Ora(22), End = Ora(6) }]
-        };
+        var normativa = GiornoENotte();
         var fascia = normativa.FasceOrarie.Single(f => f.Name == nomeFascia);
 
         // As AnalisiLivelliAmbientaliVM.Calcola gives the source its penalties before the levels.

@@ -24,21 +24,7 @@ public class Issue30WizardTests : IClassFixture<CloudServiceFixture>
     /// <summary>The session's octave spectra, downloaded as the wizard's pages download a session's category.</summary>
     private Dl5 Scarica(out string categoria)
     {
-        var user = _cloud.SignedInUser();
-        var session = NoiseStudioConnection2.loadSoundSession(user.Token, user.Client.Url, "ws-rumore", user.Client.UrlLogin, user.UserName,
-            NoiseStudioUser.GetPassword(), user.AuthenticationString).Single();
-        var nsc = new NoiseStudioConnection(user)
-        {
-            DateStart = new DateTime(2024, 5, 1, 12, 0, 0),
-            DateEnd = new DateTime(2024, 5, 1, 14, 0, 0),
-            TimeZoneId = "Europe/Rome",
-            SelectedWorkspace = new Workspace { id = "ws-rumore" },
-        };
-        var downloaded = new ManualResetEventSlim();
-        nsc.MeasureDownloaded = (measureEnd, dateEnd, index, misuraId, sessionId) => downloaded.Set();
-        DownloadMisura.Reset();
-        Assert.True(nsc.DownloadMisura(session.timeOctaveMeasures[0], -1, session, false));
-        Assert.True(downloaded.Wait(30000));
+        var nsc = _cloud.Scarica(s => s.timeOctaveMeasures[0], new DateTime(2024, 5, 1, 12, 0, 0), new DateTime(2024, 5, 1, 14, 0, 0), out var session);
         categoria = session.timeOctaveMeasures[0].id;
         return nsc.Misurazioni.Values.Single();
     }

@@ -179,22 +179,7 @@ public class CloudDataTests : IClassFixture<CloudServiceFixture>
     [InlineData(0, new[] { 55.2 })]
     public void OgniValoreDelloIntervalloChiestoArriva(int secondi, double[] attesi)
     {
-        var user = _cloud.SignedInUser();
-        var session = NoiseStudioConnection2.loadSoundSession(user.Token, user.Client.Url, "ws-rumore", user.Client.UrlLogin, user.UserName,
-            NoiseStudioUser.GetPassword(), user.AuthenticationString).Single();
-        var nsc = new NoiseStudioConnection(user)
-        {
-            DateStart = Noon,
-            DateEnd = Noon.AddSeconds(secondi),
-            TimeZoneId = "Europe/Rome",
-            SelectedWorkspace = new Workspace { id = "ws-rumore" },
-        };
-        var downloaded = new ManualResetEventSlim();
-        nsc.MeasureDownloaded = (measureEnd, dateEnd, index, misuraId, sessionId) => downloaded.Set();
-
-        DownloadMisura.Reset();
-        Assert.True(nsc.DownloadMisura(session.timeSingleMeasures[0], -1, session, false));
-        Assert.True(downloaded.Wait(30000));
+        var nsc = _cloud.Scarica(s => s.timeSingleMeasures[0], Noon, Noon.AddSeconds(secondi), out _);
 
         var valori = nsc.Misurazioni.Values.SingleOrDefault()?.singleMeasures?.values ?? [];
         Assert.Equal(attesi, valori.Select(v => v.data["LAEQ_A_1000"].Value));
