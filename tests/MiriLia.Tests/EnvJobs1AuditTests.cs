@@ -5,7 +5,6 @@ using MiriLia.NsUtility;
 namespace MiriLia.Tests;
 
 /// <summary>Audit of the environment program's jobs §1.1–§1.9 and §1.23: the faults found and mended.</summary>
-[Collection("TimeSerie.DatabaseFolder")]
 public class EnvJobs1AuditTests
 {
     static readonly DateTime T0 = new(2026, 1, 1, 10, 0, 0);
@@ -116,25 +115,5 @@ public class EnvJobs1AuditTests
 
         Assert.All(new[] { livelli.Distribuzioni[0], livelli.ProbabilitàCumulative[0], spettrale.SpectralStatistics }.SelectMany(r => r.Color),
             c => Assert.True(c.IsEmpty));
-    }
-    /// <summary>§1.2: the running Leq between the cursors (the row named TraCursoriName) starts at the first cursor.</summary>
-    [Fact]
-    public void Running_Leq_between_the_cursors_starts_at_the_first_cursor()
-    {
-        TimeSerie.DatabaseFolder = Path.Combine(Path.GetTempPath(), "MiriLiaTests", Guid.NewGuid().ToString());
-        var laeq = new MeasureDoc { Id = "doc/LAeq", parameter = "LAeq", period = 1000 };
-        double[] livelli = [50, 60, 50, 70, 40, 60];
-        using (var session = TimeSerie.OpenSession())
-        {
-            for (int i = 0; i < livelli.Length; i++)
-                session.TimeSeriesFor(laeq.Id, laeq.parameter).Append(T0.AddSeconds(i), [livelli[i]]);
-            session.SaveChanges();
-        }
-
-        var th = TimeSerie.GetTimeHistoryDerivata(laeq, "M", null, new IntervalloDateTime(T0.AddSeconds(1), T0.AddSeconds(3)));
-
-        // 60, then 10·lg((10^6 + 10^5)/2) = 57.40, then 10·lg((10^6 + 10^5 + 10^7)/3) = 65.68.
-        Assert.Equal(T0.AddSeconds(1), th.Timestamps[0]);
-        Assert.Equal([60, 57.4036, 65.682], th.Values.Select(v => Math.Round(v[0], 4)));
     }
 }

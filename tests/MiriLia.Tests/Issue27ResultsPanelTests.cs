@@ -6,7 +6,8 @@ namespace MiriLia.Tests;
 
 /// <summary>
 /// The environment program's results panel (issue 27): the kinds of measure its list and rows test, the series of a
-/// band profile and of a running Leq read from their originals, the percentiles in key order.
+/// band profile and of a running Leq (from the start or between the cursors) read from their originals; the
+/// percentiles in key order are checked in StatisticsTests.
 /// </summary>
 [Collection("TimeSerie.DatabaseFolder")]
 public class Issue27ResultsPanelTests
@@ -33,10 +34,13 @@ public class Issue27ResultsPanelTests
 
     [Theory]
     // A band profile is that band of the original's spectra over time (125 Hz: 40…45 from 10:00:00).
-    [InlineData(125.0, new[] { 40.0, 41, 42, 43, 44, 45 })]
+    [InlineData(125.0, null, new[] { 40.0, 41, 42, 43, 44, 45 })]
     // A running Leq is the energy mean of the LAeq from the start to each instant.
-    [InlineData(null, new[] { 50, 57.4036, 56.0206, 64.4716, 63.5064, 63.0856 })]
-    public void Derived_rows_read_their_series_from_the_stored_original(double? banda, double[] attesi)
+    [InlineData(null, null, new[] { 50, 57.4036, 56.0206, 64.4716, 63.5064, 63.0856 })]
+    // The running Leq between the cursors (the row named TraCursoriName) starts at the first cursor (10:00:01, to 10:00:03):
+    // 60, then 10·lg((10^6 + 10^5)/2) = 57.40, then 10·lg((10^6 + 10^5 + 10^7)/3) = 65.68.
+    [InlineData(null, 1, new[] { 60, 57.4036, 65.682 })]
+    public void Derived_rows_read_their_series_from_the_stored_original(double? banda, int? primoCursore, double[] attesi)
     {
         TimeSerie.DatabaseFolder = Path.Combine(Path.GetTempPath(), "MiriLiaTests", Guid.NewGuid().ToString());
         var laeq = new MeasureDoc { Id = "doc/LAeq", parameter = "LAeq", period = 1000 };
@@ -51,33 +55,11 @@ public class Issue27ResultsPanelTests
             }
             session.SaveChanges();
         }
+        var cursori = primoCursore is int c ? new IntervalloDateTime(T0.AddSeconds(c), T0.AddSeconds(c + 2)) : null;
 
-        var th = TimeSerie.GetTimeHistoryDerivata(banda == null ? laeq : terzi, "M", banda);
+        var th = TimeSerie.GetTimeHistoryDerivata(banda == null ? laeq : terzi, "M", banda, cursori);
 
-        Assert.Equal(T0, th.Timestamps[0]);
+        Assert.Equal(T0.AddSeconds(primoCursore ?? 0), th.Timestamps[0]);
         Assert.Equal(attesi, th.Values.Select(v => Math.Round(Assert.Single(v), 4)));
-    }
-
-    [Fact]
-    public void Percentiles_come_in_ascending_level_whatever_order_they_are_asked_in()
-    {
-        Analisi.LoadModules();
-        double[] livelli = [40.2, 40.7, 41.3, 41.6, 42.5];
-        var th = new TimeHistory
-        {
-            Period = 1000,
-            Timestamps = livelli.Select((_, i) => T0.AddSeconds(i + 1)).ToArray(),
-            Values = livelli.Select(l => new[] { l }).ToArray()
-        };
-        var s = new Sorgente { Name = "S", Intervalli = [new IntervalloDateTime(T0, th.Timestamps[^1])] };
-        var pars = new StatisticParameters { ClassRange = 1m, TimeHistories = [th], Percentili = [90, 10, 50] };
-        var pc = Analisi.AnalisiStatistiche.ProbabilitàCumulativa(Analisi.AnalisiStatistiche.DistribuzioneProbabilità(pars, s, "doc"), s, "doc");
-
-        var p = Analisi.AnalisiStatistiche.CalcoloPercentili(pars, pc, s, "doc");
-
-        // PercentiliLevelToString shows a SortedDictionary (L10, L50, L90); the table's edit sets a level again.
-        var percentili = Assert.IsType<SortedDictionary<int, double>>(p.Percentili);
-        Assert.Equal([10, 50, 90], percentili.Keys);
-        Assert.Equal([42.5, 41.3, 40.2], percentili.Values);
     }
 }

@@ -38,7 +38,7 @@ public class StatisticsTests
         var engine = Engine();
         var th = Serie(40.2, 40.7, 41.3, 41.6, 42.5);
         var s = Sorgente(th);
-        var pars = new StatisticParameters { ClassRange = 1m, TimeHistories = [th], Percentili = [10, 50, 90] };
+        var pars = new StatisticParameters { ClassRange = 1m, TimeHistories = [th], Percentili = [90, 10, 50] };
 
         var dp = engine.DistribuzioneProbabilità(pars, s, "doc");
         // Classes of 1 dB from 40: 40.2 and 40.7 → 40, 41.3 and 41.6 → 41, 42.5 → 42, border 43;
@@ -52,9 +52,9 @@ public class StatisticsTests
         var p = engine.CalcoloPercentili(pars, pc, s, "doc");
         // LN is the ascending sample of rank trunc((n + 1)(100 − N)/100) from 1: L50 → 3 → 41.3 (the median),
         // L90 → 0, before the first sample: the lowest, 40.2; L10 → trunc(5.4) = 5 → the top one, 42.5.
-        Assert.Equal(42.5, p.Percentili[10]);
-        Assert.Equal(41.3, p.Percentili[50]);
-        Assert.Equal(40.2, p.Percentili[90]);
+        // In ascending N whatever order they are asked in, as PercentiliLevelToString shows them (L10, L50, L90).
+        Assert.Equal([10, 50, 90], p.Percentili.Keys);
+        Assert.Equal([42.5, 41.3, 40.2], p.Percentili.Values);
     }
 
     [Fact]
