@@ -9,18 +9,20 @@ public class EnvJobs1AuditTests
 {
     static readonly DateTime T0 = new(2026, 1, 1, 10, 0, 0);
 
+    /// <summary>Samples stamped at the end of each 1 s period, from T0 + 1 s.</summary>
+    static TimeHistory Serie(params double[] campioni) => new()
+    {
+        Period = 1000,
+        Timestamps = campioni.Select((_, i) => T0.AddSeconds(i + 1)).ToArray(),
+        Values = campioni.Select(l => new[] { l }).ToArray()
+    };
+
     /// <summary>§1.9: the sources summary's Lxx columns (LivelliSingoli[Percentili]) count LN by hand.</summary>
     [Fact]
     public void Sources_summary_percentiles_are_the_levels_exceeded_N_percent_of_the_time()
     {
         Analisi.LoadModules();
-        double[] campioni = [50, 70, 60];
-        var serie = new TimeHistory
-        {
-            Period = 1000,
-            Timestamps = campioni.Select((_, i) => T0.AddSeconds(i + 1)).ToArray(),
-            Values = campioni.Select(l => new[] { l }).ToArray()
-        };
+        var serie = Serie(50, 70, 60);
         var parametro = new RiassuntoParametro { Id = "doc/LAEQ", Name = "LAEQ" };
         var sorgente = new Sorgente { Id = "A", Name = "A", Intervalli = [new IntervalloDateTime(T0, T0.AddSeconds(3))] };
 
@@ -54,13 +56,7 @@ public class EnvJobs1AuditTests
     public void Per_period_summary_totals_count_each_second_once()
     {
         Analisi.LoadModules();
-        double[] campioni = [60, 60, 70, 70, 40, 40, 40, 40, 40, 40, 40, 40, 50, 56];
-        var serie = new TimeHistory
-        {
-            Period = 1000,
-            Timestamps = campioni.Select((_, i) => T0.AddSeconds(i + 1)).ToArray(),
-            Values = campioni.Select(l => new[] { l }).ToArray()
-        };
+        var serie = Serie(60, 60, 70, 70, 40, 40, 40, 40, 40, 40, 40, 40, 50, 56);
         var parametro = new RiassuntoParametro { Id = "doc/LAEQ", Name = "LAEQ" };
         var sorgente = new Sorgente { Id = "A", Name = "A", Intervalli = [new IntervalloDateTime(T0, T0.AddSeconds(4)), new IntervalloDateTime(T0.AddSeconds(12), T0.AddSeconds(14))] };
 
@@ -84,13 +80,7 @@ public class EnvJobs1AuditTests
     public void Distribution_in_time_reads_the_samples_of_the_source(int inizio, int slot, double[] quotaPiùBassa)
     {
         Analisi.LoadModules();
-        double[] campioni = [40, 40, 40, 40, 40, 40, 60, 60, 70, 70, 60, 70];
-        var th = new TimeHistory
-        {
-            Period = 1000,
-            Timestamps = campioni.Select((_, i) => T0.AddSeconds(i + 1)).ToArray(),
-            Values = campioni.Select(l => new[] { l }).ToArray()
-        };
+        var th = Serie(40, 40, 40, 40, 40, 40, 60, 60, 70, 70, 60, 70);
         var s = new Sorgente { Id = "A", Name = "A", Intervalli = [new IntervalloDateTime(T0.AddSeconds(inizio), T0.AddSeconds(12))] };
         var pars = new StatisticParameters { ClassRange = 1m, TimeRange = TimeSpan.FromSeconds(slot), TimeHistories = [th] };
 
