@@ -10,7 +10,8 @@ namespace MiriLia.Tests;
 /// <summary>
 /// What ReverbTableVM builds its reverberation rows from (issue 23): the decay sectors of
 /// Reverberation.GetSingleDecayIntervals, the order of SettoriDecadimento its loops walk, the
-/// DecayType of an instrument's attachment and the decay line drawn from an instrument's time.
+/// DecayType of an instrument's attachment (the decay line drawn from an instrument's time is checked in
+/// ReverbTimePlotTests).
 /// </summary>
 public class Issue23ReverberationTests
 {
@@ -73,13 +74,5 @@ public class Issue23ReverberationTests
         var (definizione, righe) = NsInstrReverberationDefinition.FromReverberationAttachment(new SoundSessionAttachment { Attachment = Encoding.UTF8.GetBytes(testo) });
         Assert.Equal(definizione.Dinamiche, percorse.Where(definizione.Dinamiche.Contains));
         Assert.Equal([DecayType.ConstantTime, DecayType.SchroederReferenced], righe.Select(r => r.Type));
-    }
-
-    [Fact]
-    public void An_instrument_time_draws_a_line_60_dB_down_in_that_time()
-    {
-        // ParseAttachmentReverberation: a block's time (s) times 1000, then the decay of the band.
-        var decadimento = NsInstrDecdimento.CalcolaDecadimento(SettoriDecadimento.T20, 1000, 600, 5, RumoreInterrotto(600), 500, 0.99, 0.1);
-        Assert.Equal(600, decadimento.DecayLine[500].TempoDiRiverbero, 0);
     }
 }

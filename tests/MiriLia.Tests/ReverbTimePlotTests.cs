@@ -64,8 +64,10 @@ public class ReverbTimePlotTests
     [Fact]
     public void An_instrument_dynamic_ends_where_its_line_reaches_its_bottom_level()
     {
-        // ReverbTableVM.ParseAttachmentReverberation: the decay of an instrument's TBest time (600 ms).
+        // ReverbTableVM.ParseAttachmentReverberation: a block's time (s) times 1000, then the decay of the band;
+        // here an instrument's TBest time of 600 ms, whose line falls 60 dB in that time.
         var dec = NsInstrDecdimento.CalcolaDecadimento(SettoriDecadimento.TBest, 1000, 600, 5, SerieCaricata(), 500, 0.99, 0.1);
+        Assert.Equal(600, dec.DecayLine[500].TempoDiRiverbero, 0);
         Assert.Equal(dec.Valori.DinamicaValue[SettoriDecadimento.TBest], dec.DecayLine[500].Y(dec.Valori.Settori[SettoriDecadimento.TBest].End.ToOADate()), 6);
     }
 
