@@ -32,14 +32,9 @@ public class JobCoverageTests
     [Fact]
     public void TreeFindsTheSelectedSlotInItsUnit()
     {
-        var unita = new Apartment { Name = "A1" };
-        var ricevente = new Room(true) { Name = "Soggiorno", Parent = unita };
-        var emittente = new Room(true) { Name = "Camera", Parent = unita };
-        unita.Rooms.AddRange([ricevente, emittente]);
-        var parete = new BuildingPartition(PartitionType.Vertical) { R1 = ricevente, R2 = emittente, NoiseType = NoiseType.Airborne };
-        ricevente.Partitions.Add(parete);
-        var slot = parete.AddPosition("P1").Misure[1];
-        var tree = new BuildingTree(new Building { Apartments = [unita, new Apartment { Name = "A2" }] });
+        var parete = PositionMeasurementsTests.Parete();
+        var slot = parete.Posizioni[0].Misure[1];
+        var tree = new BuildingTree(new Building { Apartments = [parete.R1.Parent, new Apartment { Name = "A2" }] });
 
         Assert.Same(slot, tree.Apartments[0].GetTreeElement(slot));
         Assert.Null(tree.Apartments[1].GetTreeElement(slot));

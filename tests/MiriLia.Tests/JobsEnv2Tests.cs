@@ -1,7 +1,4 @@
-using MiriLia.NsModules;
 using MiriLia.NsModules.Db;
-using MiriLia.NsModules.Interfaces;
-using MiriLia.NsModules.Model;
 using MiriLia.NsUtility;
 
 namespace MiriLia.Tests;

@@ -114,13 +114,8 @@ public class MeasurementDataTests : IDisposable
     [Fact]
     public void LaMisuraRimossaLasciaLePosizioniEGliImpianti()
     {
-        var unita = new Apartment { Name = "A1" };
-        var ricevente = new Room(true) { Name = "Soggiorno", Parent = unita };
-        var emittente = new Room(true) { Name = "Camera", Parent = unita };
-        unita.Rooms.AddRange([ricevente, emittente]);
-        var parete = new BuildingPartition(PartitionType.Vertical) { R1 = ricevente, R2 = emittente, NoiseType = NoiseType.Airborne };
-        ricevente.Partitions.Add(parete);
-        parete.AddPosition("P1");
+        var parete = PositionMeasurementsTests.Parete();
+        var ricevente = parete.R1;
         var impianto = new BuildingEquipment(ricevente) { Name = "WC", Tipologia = PlantClass.WaterCloset };
         ricevente.Impianti.Add(impianto);
         var spettro = new OctaveMeasureDoc { Id = "doc-1/L2", measureId = "L2", Third = true, spectreType = "AVG", bands = [100, 125, 160] };
@@ -130,7 +125,7 @@ public class MeasurementDataTests : IDisposable
         {
             Name = "Collaudo",
             Module = Modules.NsIsolation,
-            Building = new Building { Id = "B1", Apartments = [unita] },
+            Building = new Building { Id = "B1", Apartments = [ricevente.Parent] },
             Documenti = [new Document { Id = "doc-1", Name = "Sessione 1", Misure = [spettro] }],
         };
         Salva(project);

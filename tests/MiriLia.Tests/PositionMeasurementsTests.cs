@@ -25,11 +25,8 @@ public class PositionMeasurementsTests : IDisposable
             Directory.Delete(_folder, true);
     }
 
-    private static OctaveMeasureDoc Spettro(string id, double period) =>
-        new() { Id = id, name = id, Third = true, period = period, spectreType = "AVG", bands = [100, 125, 160] };
-
-    [Fact]
-    public void MisureAssegnateAllaPosizioneSostituisconoLePrecedentiESonoSalvate()
+    /// <summary>A unit A1 whose living room has a partition (airborne) from its bedroom, with the source position P1.</summary>
+    internal static BuildingPartition Parete()
     {
         var unita = new Apartment { Name = "A1" };
         var ricevente = new Room(true) { Name = "Soggiorno", Parent = unita };
@@ -37,7 +34,18 @@ public class PositionMeasurementsTests : IDisposable
         unita.Rooms.AddRange([ricevente, emittente]);
         var parete = new BuildingPartition(PartitionType.Vertical) { R1 = ricevente, R2 = emittente, NoiseType = NoiseType.Airborne };
         ricevente.Partitions.Add(parete);
-        var posizione = parete.AddPosition("P1");
+        parete.AddPosition("P1");
+        return parete;
+    }
+
+    private static OctaveMeasureDoc Spettro(string id, double period) =>
+        new() { Id = id, name = id, Third = true, period = period, spectreType = "AVG", bands = [100, 125, 160] };
+
+    [Fact]
+    public void MisureAssegnateAllaPosizioneSostituisconoLePrecedentiESonoSalvate()
+    {
+        var parete = Parete();
+        var posizione = parete.Posizioni[0];
         posizione.AddMeasure(Spettro("L2-old", 1000), MeasureType.Receiver);
 
         // The types as the measurement list gives them: the document's own, or a decay for a
@@ -52,7 +60,7 @@ public class PositionMeasurementsTests : IDisposable
         foreach (var (doc, tipo) in scelte)
             posizione.AddMeasure(doc, tipo);
 
-        var project = new Project { Name = "Collaudo", Module = Modules.NsIsolation, Building = new Building { Id = "B1", Apartments = [unita] } };
+        var project = new Project { Name = "Collaudo", Module = Modules.NsIsolation, Building = new Building { Id = "B1", Apartments = [parete.R1.Parent] } };
         var session = TimeSerie.OpenSession();
         TimeSerie.SaveProject(project, true, session);
         TimeSerie.SaveChanges(session);
