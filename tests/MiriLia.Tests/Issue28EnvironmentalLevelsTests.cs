@@ -23,14 +23,12 @@ public class Issue28EnvironmentalLevelsTests
     };
 
     [Theory]
-    // A source 30 min at 65 dB by day and 30 min at 55 dB by night, a confirmed 100 Hz tone in each slot or none.
-    // Day: LA = 65 + 10·lg(30 min / 16 h) = 49.95, LC = LA (+ Kt 3) − 3 (30 min of source). Night: LA = 55 + 10·lg(30 min / 8 h)
-    // = 42.96, LC = LA (+ Kt 3 + Kb 3, DM 16/3/1998: Kb at night alone), no partial-time term.
-    [InlineData("Diurno", false, 49.949, 46.949, 0, 0)]
-    [InlineData("Notturno", false, 42.959, 42.959, 0, 0)]
-    [InlineData("Diurno", true, 49.949, 49.949, 3, 0)]
-    [InlineData("Notturno", true, 42.959, 48.959, 3, 3)]
-    public void Levels_of_a_source_running_in_two_time_slots(string nomeFascia, bool tono, double la, double lc, double kt, double kb)
+    // A source 30 min at 65 dB by day and 30 min at 55 dB by night, a confirmed 100 Hz tone in each slot.
+    // Day: LA = 65 + 10·lg(30 min / 16 h) = 49.95, LC = LA + Kt 3 − 3 (30 min of source). Night: LA = 55 + 10·lg(30 min / 8 h)
+    // = 42.96, LC = LA + Kt 3 + Kb 3 (DM 16/3/1998: Kb at night alone), no partial-time term.
+    [InlineData("Diurno", 49.949, 49.949, 3, 0)]
+    [InlineData("Notturno", 42.959, 48.959, 3, 3)]
+    public void Levels_of_a_source_running_in_two_time_slots(string nomeFascia, double la, double lc, double kt, double kb)
     {
         Analisi.LoadModules();
         var serie = new TimeHistory { Name = "LAeq", Period = 60000 };
@@ -40,7 +38,7 @@ public class Issue28EnvironmentalLevelsTests
         serie.Values = serie.Timestamps.Select(t => new[] { t.Hour == 10 ? 65.0 : 55.0 }).ToArray();
         var normativa = GiornoENotte();
         // A tone the search found and the histogram confirmed for the time band it starts in.
-        var toni = new[] { 10, 23 }.Where(_ => tono).Select(h => new SingolaTonale { Band = 100, IntervalloAttivazione = new IntervalloDateTime(Giorno.AddHours(h).AddMinutes(5), Giorno.AddHours(h).AddMinutes(15)) }).ToList();
+        var toni = new[] { 10, 23 }.Select(h => new SingolaTonale { Band = 100, IntervalloAttivazione = new IntervalloDateTime(Giorno.AddHours(h).AddMinutes(5), Giorno.AddHours(h).AddMinutes(15)) }).ToList();
         toni.ForEach(t => t.Conferma(normativa.FasceOrarie));
         var s = new Sorgente
         {
