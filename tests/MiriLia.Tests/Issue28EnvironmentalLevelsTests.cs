@@ -9,8 +9,8 @@ namespace MiriLia.Tests;
 
 /// <summary>
 /// The environment program's corrected levels and settings (issue 28): the environmental level of a source in each
-/// time slot over its time inside the slot, the partial-time term in the day period alone; the classes and limits of
-/// an environmental standard kept in the settings.
+/// time slot over its time inside the slot, the partial-time term in the day period alone, a confirmed tone's Kt and
+/// (at night) Kb, an impulsive source's Ki; the classes and limits of an environmental standard kept in the settings.
 /// </summary>
 public class Issue28EnvironmentalLevelsTests
 {
