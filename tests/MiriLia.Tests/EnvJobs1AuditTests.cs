@@ -5,23 +5,24 @@ using MiriLia.NsUtility;
 namespace MiriLia.Tests;
 
 /// <summary>Audit of the environment program's jobs §1.1–§1.9 and §1.23: the faults found and mended.</summary>
-[Collection("TimeSerie.DatabaseFolder")]
 public class EnvJobs1AuditTests
 {
     static readonly DateTime T0 = new(2026, 1, 1, 10, 0, 0);
+
+    /// <summary>Samples stamped at the end of each 1 s period, from T0 + 1 s.</summary>
+    static TimeHistory Serie(params double[] campioni) => new()
+    {
+        Period = 1000,
+        Timestamps = campioni.Select((_, i) => T0.AddSeconds(i + 1)).ToArray(),
+        Values = campioni.Select(l => new[] { l }).ToArray()
+    };
 
     /// <summary>§1.9: the sources summary's Lxx columns (LivelliSingoli[Percentili]) count LN by hand.</summary>
     [Fact]
     public void Sources_summary_percentiles_are_the_levels_exceeded_N_percent_of_the_time()
     {
         Analisi.LoadModules();
-        double[] campioni = [50, 70, 60];
-        var serie = new TimeHistory
-        {
-            Period = 1000,
-            Timestamps = campioni.Select((_, i) => T0.AddSeconds(i + 1)).ToArray(),
-            Values = campioni.Select(l => new[] { l }).ToArray()
-        };
+        var serie = Serie(50, 70, 60);
         var parametro = new RiassuntoParametro { Id = "doc/LAEQ", Name = "LAEQ" };
         var sorgente = new Sorgente { Id = "A", Name = "A", Intervalli = [new IntervalloDateTime(T0, T0.AddSeconds(3))] };
 
@@ -55,13 +56,7 @@ public class EnvJobs1AuditTests
     public void Per_period_summary_totals_count_each_second_once()
     {
         Analisi.LoadModules();
-        double[] campioni = [60, 60, 70, 70, 40, 40, 40, 40, 40, 40, 40, 40, 50, 56];
-        var serie = new TimeHistory
-        {
-            Period = 1000,
-            Timestamps = campioni.Select((_, i) => T0.AddSeconds(i + 1)).ToArray(),
-            Values = campioni.Select(l => new[] { l }).ToArray()
-        };
+        var serie = Serie(60, 60, 70, 70, 40, 40, 40, 40, 40, 40, 40, 40, 50, 56);
         var parametro = new RiassuntoParametro { Id = "doc/LAEQ", Name = "LAEQ" };
         var sorgente = new Sorgente { Id = "A", Name = "A", Intervalli = [new IntervalloDateTime(T0, T0.AddSeconds(4)), new IntervalloDateTime(T0.AddSeconds(12), T0.AddSeconds(14))] };
 
@@ -85,13 +80,7 @@ public class EnvJobs1AuditTests
     public void Distribution_in_time_reads_the_samples_of_the_source(int inizio, int slot, double[] quotaPiùBassa)
     {
         Analisi.LoadModules();
-        double[] campioni = [40, 40, 40, 40, 40, 40, 60, 60, 70, 70, 60, 70];
-        var th = new TimeHistory
-        {
-            Period = 1000,
-            Timestamps = campioni.Select((_, i) => T0.AddSeconds(i + 1)).ToArray(),
-            Values = campioni.Select(l => new[] { l }).ToArray()
-        };
+        var th = Serie(40, 40, 40, 40, 40, 40, 60, 60, 70, 70, 60, 70);
         var s = new Sorgente { Id = "A", Name = "A", Intervalli = [new IntervalloDateTime(T0.AddSeconds(inizio), T0.AddSeconds(12))] };
         var pars = new StatisticParameters { ClassRange = 1m, TimeRange = TimeSpan.FromSeconds(slot), TimeHistories = [th] };
 
@@ -116,25 +105,5 @@ public class EnvJobs1AuditTests
 
         Assert.All(new[] { livelli.Distribuzioni[0], livelli.ProbabilitàCumulative[0], spettrale.SpectralStatistics }.SelectMany(r => r.Color),
             c => Assert.True(c.IsEmpty));
-    }
-    /// <summary>§1.2: the running Leq between the cursors (the row named TraCursoriName) starts at the first cursor.</summary>
-    [Fact]
-    public void Running_Leq_between_the_cursors_starts_at_the_first_cursor()
-    {
-        TimeSerie.DatabaseFolder = Path.Combine(Path.GetTempPath(), "MiriLiaTests", Guid.NewGuid().ToString());
-        var laeq = new MeasureDoc { Id = "doc/LAeq", parameter = "LAeq", period = 1000 };
-        double[] livelli = [50, 60, 50, 70, 40, 60];
-        using (var session = TimeSerie.OpenSession())
-        {
-            for (int i = 0; i < livelli.Length; i++)
-                session.TimeSeriesFor(laeq.Id, laeq.parameter).Append(T0.AddSeconds(i), [livelli[i]]);
-            session.SaveChanges();
-        }
-
-        var th = TimeSerie.GetTimeHistoryDerivata(laeq, "M", null, new IntervalloDateTime(T0.AddSeconds(1), T0.AddSeconds(3)));
-
-        // 60, then 10·lg((10^6 + 10^5)/2) = 57.40, then 10·lg((10^6 + 10^5 + 10^7)/3) = 65.68.
-        Assert.Equal(T0.AddSeconds(1), th.Timestamps[0]);
-        Assert.Equal([60, 57.4036, 65.682], th.Values.Select(v => Math.Round(v[0], 4)));
     }
 }

@@ -114,13 +114,8 @@ public class MeasurementDataTests : IDisposable
     [Fact]
     public void LaMisuraRimossaLasciaLePosizioniEGliImpianti()
     {
-        var unita = new Apartment { Name = "A1" };
-        var ricevente = new Room(true) { Name = "Soggiorno", Parent = unita };
-        var emittente = new Room(true) { Name = "Camera", Parent = unita };
-        unita.Rooms.AddRange([ricevente, emittente]);
-        var parete = new BuildingPartition(PartitionType.Vertical) { R1 = ricevente, R2 = emittente, NoiseType = NoiseType.Airborne };
-        ricevente.Partitions.Add(parete);
-        parete.AddPosition("P1");
+        var parete = PositionMeasurementsTests.Parete();
+        var ricevente = parete.R1;
         var impianto = new BuildingEquipment(ricevente) { Name = "WC", Tipologia = PlantClass.WaterCloset };
         ricevente.Impianti.Add(impianto);
         var spettro = new OctaveMeasureDoc { Id = "doc-1/L2", measureId = "L2", Third = true, spectreType = "AVG", bands = [100, 125, 160] };
@@ -130,7 +125,7 @@ public class MeasurementDataTests : IDisposable
         {
             Name = "Collaudo",
             Module = Modules.NsIsolation,
-            Building = new Building { Id = "B1", Apartments = [unita] },
+            Building = new Building { Id = "B1", Apartments = [ricevente.Parent] },
             Documenti = [new Document { Id = "doc-1", Name = "Sessione 1", Misure = [spettro] }],
         };
         Salva(project);
@@ -179,22 +174,7 @@ public class CloudDataTests : IClassFixture<CloudServiceFixture>
     [InlineData(0, new[] { 55.2 })]
     public void OgniValoreDelloIntervalloChiestoArriva(int secondi, double[] attesi)
     {
-        var user = _cloud.SignedInUser();
-        var session = NoiseStudioConnection2.loadSoundSession(user.Token, user.Client.Url, "ws-rumore", user.Client.UrlLogin, user.UserName,
-            NoiseStudioUser.GetPassword(), user.AuthenticationString).Single();
-        var nsc = new NoiseStudioConnection(user)
-        {
-            DateStart = Noon,
-            DateEnd = Noon.AddSeconds(secondi),
-            TimeZoneId = "Europe/Rome",
-            SelectedWorkspace = new Workspace { id = "ws-rumore" },
-        };
-        var downloaded = new ManualResetEventSlim();
-        nsc.MeasureDownloaded = (measureEnd, dateEnd, index, misuraId, sessionId) => downloaded.Set();
-
-        DownloadMisura.Reset();
-        Assert.True(nsc.DownloadMisura(session.timeSingleMeasures[0], -1, session, false));
-        Assert.True(downloaded.Wait(30000));
+        var nsc = _cloud.Scarica(s => s.timeSingleMeasures[0], Noon, Noon.AddSeconds(secondi), out _);
 
         var valori = nsc.Misurazioni.Values.SingleOrDefault()?.singleMeasures?.values ?? [];
         Assert.Equal(attesi, valori.Select(v => v.data["LAEQ_A_1000"].Value));
