@@ -34,18 +34,18 @@ namespace MiriLia.NsModules.Model
         LevelsAndReverberation = Levels | Reverberation,
 
         /// <summary>
-        /// Misura di immissione (nell'ambiente ricevente).
+        /// Misura di immissione (nell'ambiente ricevente): i livelli dell'impianto, come la scelta delle misure li marca (Fast).
         /// </summary>
-        Immissione = 0x08,
+        Immissione = Levels,
 
         /// <summary>
-        /// Misura di emissione (presso l'impianto).
+        /// Misura di emissione: gli spettri riverberanti, come la scelta delle misure li marca (Reverberation).
         /// </summary>
-        Emissione = 0x10,
+        Emissione = Reverberation,
 
         /// <summary>
-        /// Misura con costante di tempo Fast.
+        /// Misura con costante di tempo Fast: la registrazione dei livelli dell'impianto.
         /// </summary>
-        Fast = 0x20,
+        Fast = Levels,
     }
 }
