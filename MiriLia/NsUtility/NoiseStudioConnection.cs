@@ -151,8 +151,7 @@ namespace MiriLia.NsUtility
                 if (kind == "SoundTimeSingleMeasure")
                 {
                     dl5.singleMeasures ??= new Singlemeasures();
-                    var configs = JsonConvert.DeserializeObject<SingleMeasureConfig[]>(config);
-                    dl5.singleMeasures.config = dl5.singleMeasures.config.Concat(configs.Where(c => dl5.singleMeasures.config.All(o => o.measureId != c.measureId))).ToArray();
+                    dl5.singleMeasures.config = Unisci(dl5.singleMeasures.config, JsonConvert.DeserializeObject<SingleMeasureConfig[]>(config));
                     dl5.singleMeasures.values = dl5.singleMeasures.values.Concat(JsonConvert.DeserializeObject<SingleMeasureValue[]>(values)).ToArray();
                     return SetRange(dl5, dl5.singleMeasures.values.Select(v => v.timestamp));
                 }
@@ -175,10 +174,14 @@ namespace MiriLia.NsUtility
         {
             if (old == null)
                 return added;
-            old.config = old.config.Concat(added.config.Where(c => old.config.All(o => o.measureId != c.measureId))).ToArray();
+            old.config = Unisci(old.config, added.config);
             old.values = old.values.Concat(added.values).ToArray();
             return old;
         }
+
+        /// <summary>The configurations of old with those of added whose measure is not there yet.</summary>
+        private static T[] Unisci<T>(T[] old, T[] added) where T : MiriLia.NsAnalysisBase.Sessions.Noise.StandardAnalysis.StandardAnalysisConfig =>
+            old.Concat(added.Where(c => old.All(o => o.measureId != c.measureId))).ToArray();
 
         private static long? SetRange(Dl5 dl5, IEnumerable<long> timestamps)
         {
