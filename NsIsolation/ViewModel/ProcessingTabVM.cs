@@ -73,6 +73,9 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
 
         private void ShowMeasurement(NsMisuraView misura)
         {
+            // A double click beside the rows hands the command no measurement.
+            if (misura == null)
+                return;
             string id = GetPlotId(misura.Misura);
             if (!Plots.TryGetValue(id, out var plot))
             {

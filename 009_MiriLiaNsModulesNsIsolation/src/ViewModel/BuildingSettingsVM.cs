@@ -487,7 +487,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
                 SelectedUnit = BuildingUnits[0];
             }
 
-            BuildingTree = new BuildingTreeVM(mainVM, RoomMeasurements, false);
+            BuildingTree = new BuildingTreeVM(mainVM, RoomMeasurements, false) { MisuraAggiunta = () => IsModified = true };
 
             Header = building == null ? Utility.LoadString("NewProjectBuildingHeader") : Utility.LoadString("ProjectBuildingSettingsHeader") + " " + building.Name;
             // The band lists must exist before the stored values are looked up in them. When no
@@ -1462,6 +1462,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
             {
                 AssegnaMisure(mp, selected);
             }
+            IsModified = true;
         }
 
         private void AssegnaMisure(SourcePosition sp)

@@ -71,6 +71,8 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
 			}
         }
         public RoomMeasurementsVM? RoomMeasurements { get; set; }
+        /// <summary>Set by the building's settings: a dropped session has reached a position.</summary>
+        public Action? MisuraAggiunta { get; set; }
         #region commands
         private RelayCommand? _PreviewDropCommand;
         public RelayCommand PreviewDropCommand
@@ -167,6 +169,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
                                     // Replacing the collection forces a refresh for bindings that
                                     // watch the property rather than the items.
                                     p.Misure2 = new ObservableCollection<OctaveMeasureDoc>(p.Misure2);
+                                    MisuraAggiunta?.Invoke();
                                 }));
                             }
                         }

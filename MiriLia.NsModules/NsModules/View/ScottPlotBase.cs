@@ -310,7 +310,7 @@ namespace MiriLia.NsModules.View
 
         /// <summary>
         /// Draws time history th as series id (parameter is its name in the legend) and places
-        /// cursori on it (X are OLE Automation dates). clear takes away what was drawn before;
+        /// cursori on it (X are OLE Automation dates), in place of an earlier series id. clear takes away what was drawn before;
         /// preserveZoom keeps the limits shown. Returns the index of the sample nearest to
         /// the first cursor (-1 without cursors) and the series' colour.
         /// </summary>
@@ -333,6 +333,8 @@ namespace MiriLia.NsModules.View
                 color = misuraColor ?? _colorManagerPlot.NextColour();
                 _signalsColor[id] = color;
             }
+            if (Signals.TryGetValue(id, out var prima))
+                PlotCtl.Remove(prima);
             var signal = PlotCtl.AddScatterStep(_xs, _ys, color, lineWeight, parameter);
             Signals[id] = signal;
             PlotCtl.YAxis.Label(bandLabelY ?? um.ToString());
@@ -511,13 +513,10 @@ namespace MiriLia.NsModules.View
             Control.Render(false);
         }
 
-        /// <summary>Highlights the intervals of source sorgente in its colour (clear: only these).</summary>
+        /// <summary>Highlights the intervals of source sorgente in its colour, in place of its earlier highlight (the other sources' stay).</summary>
         public virtual void HilightTimeHistory(NsSorgente sorgente, bool clear = true, bool spectral = false, bool enableDrag = true)
         {
-            if (clear)
-                ClearHighlight();
-            else
-                ClearHighlight(sorgente.Id);
+            ClearHighlight(sorgente.Id);
             _evidenziazioni[sorgente.Id] = sorgente.Sorgente.Intervalli.Select(i => (IPlottable)PlotCtl.AddHorizontalSpan(i.Start.ToOADate(), i.End.ToOADate(), Color.FromArgb(80, sorgente.Color))).ToList();
             Control.Render(false);
         }
