@@ -71,8 +71,8 @@ namespace MiriLia.NsModules.ViewModel
         public ObservableCollection<LivelliAmbientaliReportVM> Reports { get; } = new();
 
         /// <summary>
-        /// Adds the levels of each source in each slot of the standard over the measured parameter, with the
-        /// impulsive-noise penalty of the slots where the impulses (of the impulse source given) repeat.
+        /// Adds the levels of each source in each slot of the standard where it has time over the measured parameter, with
+        /// the impulsive-noise penalty of the slots where the impulses (of the impulse source given) repeat.
         /// </summary>
         public void Calcola(IEnumerable<Sorgente> sorgenti, MeasureDoc parametro, TimeHistory serie, Normativa normativa,
             List<IntervalloDateTime> maschere, bool bonusTempoParziale, Sorgente impulsi = null)
@@ -80,9 +80,9 @@ namespace MiriLia.NsModules.ViewModel
             foreach (var sorgente in sorgenti)
             {
                 sorgente.Impulsi = normativa.FasceOrarie.Select(f => ImpulsiSorgente.Penalità(sorgente, impulsi, f)).Where(i => i != null).ToList();
-                foreach (var fascia in normativa.FasceOrarie)
-                    Reports.Add(new LivelliAmbientaliReportVM(MainVM,
-                        CalcolaLivelloCorrettoParameters.PerFascia(sorgente, parametro, fascia, serie, normativa, maschere, bonusTempoParziale)));
+                foreach (var pars in normativa.FasceOrarie.Select(fascia => CalcolaLivelloCorrettoParameters.PerFascia(sorgente, parametro, fascia, serie, normativa, maschere, bonusTempoParziale)))
+                    if (pars.durataSorgente > TimeSpan.Zero)
+                        Reports.Add(new LivelliAmbientaliReportVM(MainVM, pars));
             }
         }
     }

@@ -20,14 +20,19 @@ namespace MiriLia.NsModules.ViewModel
         /// <summary>The file's columns (but the timestamp), named by the header when it has one.</summary>
         public ObservableCollection<AssociazioneColonna> Colonne { get; } = new ObservableCollection<AssociazioneColonna>();
 
-        public bool CanAccept => File.Exists(Parameters.FileName) && Parameters.Periodo > 0 && Parameters.ColParameters.Count > 0;
+        /// <summary>A file, a period and chosen columns, each among those the file gives with the current settings.</summary>
+        public bool CanAccept => File.Exists(Parameters.FileName) && Parameters.Periodo > 0 && Parameters.ColParameters.Count > 0
+            && PrimaRiga() is var celle && Parameters.ColParameters.All(c => c.Index < celle.Length && c.Index != Parameters.ColTimeStamp);
+
+        /// <summary>The cells of the file's first row (after FirstRow), split as the settings say.</summary>
+        private string[] PrimaRiga() =>
+            (File.ReadLines(Parameters.FileName).Skip(Parameters.FirstRow).FirstOrDefault() ?? string.Empty).Split(Parameters.Separator);
 
         /// <summary>Reads the columns of the file's first row (after FirstRow).</summary>
         public void LeggiColonne()
         {
             Colonne.Clear();
-            string prima = File.ReadLines(Parameters.FileName).Skip(Parameters.FirstRow).FirstOrDefault() ?? string.Empty;
-            string[] celle = prima.Split(Parameters.Separator);
+            string[] celle = PrimaRiga();
             for (int i = 0; i < celle.Length; i++)
             {
                 if (i != Parameters.ColTimeStamp)

@@ -66,7 +66,8 @@ namespace MiriLia.NsModules.ViewModel
 
         /// <summary>
         /// Loads misura into the active view and draws it (its samples are read first when it has none) on the
-        /// view's plot, clearing the plot first when clear (a series hidden before is shown again).
+        /// view's plot, clearing the plot first when clear (a series hidden before is shown again; the running Leq
+        /// between the cursors is read again between the cursors where they are now).
         /// </summary>
         public void LoadMisura(Misura misura, bool clear, bool offsetZero)
         {
@@ -75,7 +76,7 @@ namespace MiriLia.NsModules.ViewModel
             if (!VistaAttiva.MisureAssociate.Any(m => m.Id == misura.Id))
                 VistaAttiva.MisureAssociate.Add(misura);
             MisuraMap ??= new NsMisuraView(misura, TabRisultati, true);
-            if (!clear && Plot?.ScottPlott is ScottPlotBase plot && plot.Signals.ContainsKey(misura.Id))
+            if (!clear && misura.ItemType != TreeViewItemType.CURSORI && Plot?.ScottPlott is ScottPlotBase plot && plot.Signals.ContainsKey(misura.Id))
                 Plot.ShowHideMisura(misura, true);
             else if (Plot?.ScottPlott != null)
                 Disegna(Plot.ScottPlott, misura, VistaAttiva.UnitàDiMisura, clear, offsetZero);
@@ -84,9 +85,9 @@ namespace MiriLia.NsModules.ViewModel
         private static void Disegna(IPlotter plot, Misura misura, UnitàDiMisura um, bool clear, bool offsetZero)
         {
             // A band profile or a running Leq has no series stored: it is read from its original (between the plot's outer
-            // vertical cursors for the running Leq between the cursors).
+            // vertical cursors for the running Leq between the cursors, each time it is drawn).
             var cursori = misura.ItemType == TreeViewItemType.CURSORI && plot is ScottPlotBase p && p.VerticalCursors.Count > 1 ? p.VerticalCursors.Values.Select(c => DateTime.FromOADate(c.X)).ToList() : null;
-            if ((misura.MainTimeHistory == null || misura.MainTimeHistory.Count == 0) && misura.MisuraOriginal != null)
+            if ((cursori != null || misura.MainTimeHistory == null || misura.MainTimeHistory.Count == 0) && misura.MisuraOriginal != null)
                 misura.MainTimeHistory = TimeSerie.GetTimeHistoryDerivata(misura.SpectralOriginal ?? misura.MisuraOriginal.Metadata, misura.MisuraOriginal.Name,
                     misura.SpectralOriginal != null ? misura.SpectralOriginalBand : null, cursori == null ? null : new IntervalloDateTime(cursori.Min(), cursori.Max()));
             if (misura.MainTimeHistory == null || misura.MainTimeHistory.Count == 0)
