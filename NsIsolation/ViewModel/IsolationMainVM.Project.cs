@@ -103,9 +103,9 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
             SalvaProgetto();
         }
 
-        /// <summary>The sessions the wizard downloaded, once each (sessions of the same name are distinct).</summary>
-        private static ConcurrentDictionary<string, Dl5> Sessioni(Building building) =>
-            new ConcurrentDictionary<string, Dl5>(building.Misurazioni.Where(d => d?.name != null)
+        /// <summary>The sessions the wizard downloaded, once each (sessions of the same name are distinct), but those already documents of project.</summary>
+        private static ConcurrentDictionary<string, Dl5> Sessioni(Building building, NsProject project = null) =>
+            new ConcurrentDictionary<string, Dl5>(building.Misurazioni.Where(d => d?.name != null && project?.NsDocs.Any(doc => doc.Internal.Misure.Any(m => m.CloudSessionId == d.id)) != true)
                 .GroupBy(d => d.id).Select(g => new KeyValuePair<string, Dl5>(g.Key, g.First())));
 
         private void ModificaEdificio()
@@ -115,7 +115,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
             if (building == null)
                 return;
             project.Building = building;
-            project.AddDocuments(Sessioni(building));
+            project.AddDocuments(Sessioni(building, project));
             building.CollegaMisure(project.NsDocs.Select(d => d.Internal));
             // The tree was built from the old building.
             project.BuildingTree = new BuildingTree(building);

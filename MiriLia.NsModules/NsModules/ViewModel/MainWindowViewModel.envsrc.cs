@@ -116,7 +116,7 @@ namespace MiriLia.NsModules.ViewModel
             }
             var um = VistaAttiva?.UnitàDiMisura ?? Db.UnitàDiMisura.dB;
             for (int i = 0; i < serie.Count; i++)
-                plot?.TimeHistory(serie[i], serie[i].Name, serie[i].Name, new List<Db.Cursor>(), serie[i].Period, um, clear: nuovaVista && i == 0);
+                plot?.TimeHistory(serie[i], Guid.NewGuid().ToString(), serie[i].Name, new List<Db.Cursor>(), serie[i].Period, um, clear: nuovaVista && i == 0);
         }
     }
 }
