@@ -120,9 +120,9 @@ namespace MiriLia.NsModules
             // infinity or NaN, which fails the check.
             var result = coefficiente1 * T * Math.Sqrt((1 + coefficiente2 / decayCount) / (posCount * B * T));
 
-            // Limit is scaled by 100, so LimitMaxSD 0.1 allows results below 10; a result of
+            // Result is in seconds, so LimitMaxSD 0.1 allows results below 0.1 s; a result of
             // exactly zero fails.
-            return new ReverberationQualityIndexResult(result, result < (LimitMaxSD * 100) && result > 0, index);
+            return new ReverberationQualityIndexResult(result, result < LimitMaxSD && result > 0, index);
         }
 
 
