@@ -201,7 +201,9 @@ namespace MiriLia.NsModules.F
                 JToken measureValues = ret.Data["viewer"]["workspace"]["soundSession"][soundMeasureName];
                 // Recording happens before the values are decoded, so a decode failure still
                 // leaves the query marked as fetched.
-                _queryList.Add(query);
+                lock (_queryList) {
+                    _queryList.Add(query);
+                }
                 // Elements are decoded one after another, not in parallel, and each one changes
                 // ret in place before ret is returned.
                 FSharpAsync<Unit> decodeAll = ExtraTopLevelOperators.DefaultAsyncBuilder.For<JToken>(measureValues, MessagePackValuesDecoder.DecoderInstance);
@@ -258,9 +260,16 @@ namespace MiriLia.NsModules.F
                 GraphQLHttpClient client = new GraphQLHttpClient(NoiseStudioConnection2.GRAPHQLENDPOINT, new NewtonsoftJsonSerializer());
                 // The token is formatted with %P, so its ToString text follows "Bearer ".
                 client.HttpClient.DefaultRequestHeaders.Add("Authorization", PrintfModule.PrintFormatToStringThen<string>(new PrintfFormat<string, Unit, string, string, TToken>("Bearer %P()", new object[] { token }, null)));
-                FSharpAsync<GraphQL.GraphQLResponse<JObject>> sendQuery = FSharpAsync.AwaitTask<GraphQL.GraphQLResponse<JObject>>(client.SendQueryAsync<JObject>(request));
+                FSharpAsync<GraphQL.GraphQLResponse<JObject>> sendQuery = FSharpAsync.AwaitTask<GraphQL.GraphQLResponse<JObject>>(SendAndDispose(client, request));
                 FSharpFunc<GraphQL.GraphQLResponse<JObject>, FSharpAsync<GraphQL.GraphQLResponse<JObject>>> handler = new ResponseHandler<TMeasureName>(soundMeasureName, query);
                 return AsyncPrimitives.MakeAsync<GraphQL.GraphQLResponse<JObject>>(new AsyncBinder(sendQuery, handler));
+            }
+
+            private static async Task<GraphQL.GraphQLResponse<JObject>> SendAndDispose(GraphQLHttpClient client, GraphQLHttpRequest request)
+            {
+                using (client) {
+                    return await client.SendQueryAsync<JObject>(request);
+                }
             }
         }
 
@@ -325,7 +334,11 @@ namespace MiriLia.NsModules.F
             // The dedup key is the full query text, so one workspace, session, measure and slice
             // bounds are fetched once. The text is recorded only after a response arrives, so a
             // query whose send faults is not recorded and is sent again on the next call.
-            if (_queryList.Contains(query)) {
+            bool alreadyFetched;
+            lock (_queryList) {
+                alreadyFetched = _queryList.Contains(query);
+            }
+            if (alreadyFetched) {
                 // A skipped query still yields a result, a fresh response with no data, so the
                 // parallel result array keeps one entry per slice. Callers must expect such
                 // entries with null Data.

@@ -13,7 +13,7 @@ public class GraphQLHttpRequest : GraphQLRequest
     }
 }
 
-public class GraphQLHttpClient
+public class GraphQLHttpClient : IDisposable
 {
     readonly Uri _endPoint;
     readonly NewtonsoftJsonSerializer _serializer;
@@ -36,4 +36,6 @@ public class GraphQLHttpClient
             throw new HttpRequestException($"{(int)answer.StatusCode} {answer.ReasonPhrase}: {body}", null, answer.StatusCode);
         return _serializer.DeserializeFromString<T>(body);
     }
+
+    public void Dispose() => HttpClient.Dispose();
 }
