@@ -1001,10 +1001,9 @@ namespace MiriLia.NsModules.Legacy
                 // Skips the two opening characters. For the example this gives
                 // "limite_livello_immissione".
                 string campo = fieldName.Substring(2, i - 2);
-                // With a "]]" ending, two characters are dropped after the key. Otherwise the
-                // suffix length is one character longer than that. For the example, length 36 and
-                // i 25 give 36-25-3 = 8, which is "diurno".
-                int suffixLen = fieldName.EndsWith("]") ? fieldName.Length - i - 3 : fieldName.Length - i - 2;
+                // With a "]]" or "]}" ending, two characters are dropped after the key. For the
+                // example, length 36 and i 25 give 36-25-3 = 8, which is "diurno".
+                int suffixLen = fieldName.Length - i - 3;
                 string key = fieldName.Substring(i + 1, suffixLen);
                 // The match is case-sensitive against the lowercase constants and uses the name as
                 // written in the template.
@@ -1394,9 +1393,9 @@ namespace MiriLia.NsModules.Legacy
                         {
                             TimeSpan t = (TimeSpan)obj;
 
-                            // The day part is shown only from two days upward. Shorter spans are
+                            // The day part is shown only from one day upward. Shorter spans are
                             // written as hh:mm:ss.
-                            retVal = t.Days > 1 ? t.ToString("dd\\.hh\\:mm\\:ss") : t.ToString("hh\\:mm\\:ss");
+                            retVal = t.Days >= 1 ? t.ToString("dd\\.hh\\:mm\\:ss") : t.ToString("hh\\:mm\\:ss");
                         }
                         else
                         {
