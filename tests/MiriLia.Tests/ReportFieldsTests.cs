@@ -53,6 +53,17 @@ public class ReportFieldsTests
         Assert.Equal(expected, Field(PartitionReport(), name, out _));
     }
 
+    /// <summary>A partition whose reviewed indexes miss the standard's one has no NormativaIndex (IsolationReportPreviewVM).</summary>
+    [Fact]
+    public void PartitionReport_WithoutTheStandardsIndex_AnswersTheOtherFields()
+    {
+        var report = PartitionReport();
+        report.Partition.NormativaIndex = null;
+
+        Assert.Equal("A1", Field(report, "unit_name", out _));
+        Assert.Null(Field(report, "normativa_index", out _));
+    }
+
     [Fact]
     public void PartitionReport_FillsIndexTablesByColumn()
     {

@@ -134,9 +134,9 @@ namespace SolvoDor
                 returnObj = base.GetField2(fieldName, ref bgColor, ref fgColor, ref exclude, lowFieldName);
 
                 // Worked out before the switch because every normativa field uses it. If Partition
-                // is null the result is null, but the dictionary lookup still throws when
-                // PositionName is not a key, and the catch below then turns every field into null.
-                LegacyIndex indexNc = Partition?.Indexes[PositionName].Select(i => i.Value).FirstOrDefault(i => i.Name == Partition.NormativaIndex.Name);
+                // is null, PositionName is not a key or no normativa index is set, the result is
+                // null and the other fields still resolve.
+                LegacyIndex indexNc = Partition?.Indexes.GetValueOrDefault(PositionName)?.Select(i => i.Value).FirstOrDefault(i => i.Name == Partition.NormativaIndex?.Name);
 
                 if (returnObj == null)
                 {
