@@ -20,6 +20,9 @@ namespace MiriLia.NsModules.Converter
             if (source != null)
             {
                 result = source.OfType<NsCursor>().FirstOrDefault<NsCursor>();
+                // The DateTime format gets the cursor's time.
+                if (format == typeof(System.DateTime).FullName)
+                    result = ((NsCursor)result)?.PositionXDT;
             }
             return result;
         }
