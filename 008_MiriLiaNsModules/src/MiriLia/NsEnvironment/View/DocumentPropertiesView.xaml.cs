@@ -9,6 +9,8 @@ namespace MiriLia.NsEnvironment.View
 	{
 		public DocumentPropertiesVM ViewModel => (DocumentPropertiesVM)DataContext;
 
+		private bool _modifiedOnOk;
+
 		public DocumentPropertiesView(NsDocument document)
 		{
 			InitializeComponent();
@@ -19,13 +21,14 @@ namespace MiriLia.NsEnvironment.View
 		{
 			// The name is written to the document before the base handler closes the dialog, so
 			// callers see the new name once it returns.
+			_modifiedOnOk = ViewModel.IsModifed;
 			ViewModel.Apply();
 			base.okButton_Click(sender, e);
 		}
 
 		internal bool IsModifiedDoc()
 		{
-			return ViewModel.IsModifed;
+			return _modifiedOnOk || ViewModel.IsModifed;
 		}
 	}
 }
