@@ -12,8 +12,8 @@ namespace MiriLia.NsModules.View
     public partial class RiassuntoSorgentiView : OkCancelWindow
     {
         /// <summary>
-        /// Casts DataContext on every read, so it throws if the window holds the other view model;
-        /// line 50 casts to object first to test the type without going through this getter's cast.
+        /// Casts DataContext on every read; the per-period view model derives from the summary one,
+        /// so this getter serves both.
         /// </summary>
         public RiassuntoSorgentiVM ViewModel { get { return (RiassuntoSorgentiVM)DataContext; } }
         public SorgentiPerPeriodoVM ViewModelPerPeriodo { get { return (SorgentiPerPeriodoVM)DataContext; } }
@@ -52,7 +52,7 @@ namespace MiriLia.NsModules.View
             // The per-period view model is stored whole; the summary one first copies its selected
             // sources and measurements into Id lists, apparently so they can be saved to the
             // configuration.
-            if ((object)ViewModel is SorgentiPerPeriodoVM svm)
+            if (DataContext is SorgentiPerPeriodoVM svm)
                 Configurator.Instance.MainSettings2.FormsConfig.SorgentiPerPeriodo = svm;
             else
             {
