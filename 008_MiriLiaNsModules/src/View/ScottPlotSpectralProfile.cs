@@ -54,7 +54,7 @@ namespace MiriLia.NsModules.View
             _spectralVM.Frequency = frequency;
             // One value more than the band count means the series carries an extra weighted
             // column, so the auxiliary weighting is taken from the document.
-            if (serie.Values.Length == omd.bands.Count + 1)
+            if (serie.Rank == omd.bands.Count + 1)
             {
                 _spectralVM.AuxiliaryPonderation = omd.auxiliaryPond;
             }
