@@ -150,11 +150,15 @@ namespace MiriLia.NsModules.View
         {
             List<GraphicPoint> gps = new List<GraphicPoint>();
             // Snaps the cursor to its band centre. Positions past the last band are clamped to it;
-            // negative positions are not clamped.
+            // negative positions are clamped to the first band.
             int pos = Convert.ToInt32(Math.Truncate(VerticalCursors[key].X));
             if (pos >= _bande.Count)
             {
                 pos = _bande.Count - 1;
+            }
+            if (pos < 0)
+            {
+                pos = 0;
             }
             VerticalCursors[key].X = pos + 0.5;
             // Relies on _barPlots preserving insertion order so that index i matches
