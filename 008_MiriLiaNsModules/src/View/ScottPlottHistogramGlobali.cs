@@ -256,7 +256,7 @@ namespace MiriLia.NsModules.View
                 {
                     PlotCtl.Layout(bottom: labelWidth, top: margin, padding: 0);
                     size.height = (int)(plotWidth + labelWidth + margin);
-                    PlotCtl.SetAxisLimitsY(0.5, numBarre + 0.5);
+                    PlotCtl.SetAxisLimitsY(-0.5, numBarre + 0.5);
                 }
             }
             return size;
