@@ -65,7 +65,7 @@ namespace MiriLia.NsModules.View
             // The owning view's measurement is used first, and Misura only when the histogram sits
             // in no view. The time history and the metadata are resolved separately, so they can
             // come from different sources.
-            var timeHistory = vista?.FirstMisuraAssociata.MainTimeHistory ?? Misura?.MainTimeHistory;
+            var timeHistory = vista?.FirstMisuraAssociata?.MainTimeHistory ?? Misura?.MainTimeHistory;
             var misura = vista?.FirstMisuraAssociata?.Metadata as OctaveMeasureDoc ?? Misura?.Metadata as OctaveMeasureDoc;
             if (misura != null && timeStamp != DateTime.MinValue && timeHistory != null)
             {
@@ -109,8 +109,8 @@ namespace MiriLia.NsModules.View
             if (misura != null && intervallo.Start > DateTime.MinValue)
             {
                 TimeHistory timeHistory = vista?.FirstMisuraAssociata.MainTimeHistory;
-                // The unit comes from the active view, not from the view that owns this histogram.
-                histogram.PlotSpectralHistogram(timeHistory, intervallo, misura, _mainVM.VistaAttiva.UnitàDiMisura, vista);
+                // The unit comes from the view that owns this histogram.
+                histogram.PlotSpectralHistogram(timeHistory, intervallo, misura, vista.UnitàDiMisura, vista);
             }
         }
         public Misura Misura { get; set;}
