@@ -381,6 +381,8 @@ namespace MiriLia.NsModules.ViewModel
                 {
                     System.Threading.Tasks.Task.Run(() =>
                     {
+                        try
+                        {
                         _mainVM.ProjectVM.EventProjectSaved.WaitOne();
                         HttpClientHandler clientHandler = new HttpClientHandler();
 
@@ -435,6 +437,15 @@ namespace MiriLia.NsModules.ViewModel
                                     Application.Current.Shutdown();
                                 });
                             }
+                        }
+                        }
+                        catch (Exception ex)
+                        {
+                            log.Error(ex);
+                            Application.Current.Dispatcher.Invoke(() =>
+                            {
+                                _mainVM.ComandiGrafici.WaitCursor(false);
+                            });
                         }
                     });
                 }
