@@ -118,8 +118,8 @@ namespace MiriLia.NsModules.ViewModel
                         var createdAt = DateTime.UtcNow;
                         _newProjectVM.BusyMessage = string.Format(Utility.LoadString("BusyMessageUploadDL5"), FilePath);
                         var ret = _nsc.UploadFile(FilePath, SelectedWorkSpace.Id, _mainVM.License.LoggedUser.Token);
-                        // An empty result means the upload returned no job id, and nothing further
-                        // is done.
+                        // An empty result means the upload returned no job id, and only the parent's
+                        // busy state is cleared.
                         if (!string.IsNullOrEmpty(ret))
                         {
                             SoundSessionsConvertJob job;
@@ -148,6 +148,10 @@ namespace MiriLia.NsModules.ViewModel
                                     SetNewProjectBusy(false);
                                 });
                             }
+                        }
+                        else
+                        {
+                            SetNewProjectBusy(false);
                         }
                     }
                 }
@@ -304,6 +308,7 @@ namespace MiriLia.NsModules.ViewModel
                     // session and is not asked again.
                     if (!_fromFile && !_onWsDownload)
                         _filter = GetDownloadFilter?.Invoke(this);
+                    _onWsDownload = false;
                     if (_filter != null)
                     {
                         // The previous cursor state is kept so the completion handler can restore
@@ -523,10 +528,20 @@ namespace MiriLia.NsModules.ViewModel
                 if (misura is not null)
                 {
                     var category = SelectedMeasure;
-                    // A non-negative index selects the category from the session; -1 keeps the
-                    // measure the user chose.
+                    // A non-negative index selects the first enabled category of the session from
+                    // that index on; -1 keeps the measure the user chose.
                     if (categoryIndex > -1)
-                        category = misura.SoundMeasureCategory[categoryIndex];
+                    {
+                        while (categoryIndex < misura.SoundMeasureCategory.Count && misura.SoundMeasureCategory[categoryIndex]?.DownloadEnable != true)
+                            categoryIndex++;
+                        category = categoryIndex < misura.SoundMeasureCategory.Count ? misura.SoundMeasureCategory[categoryIndex] : null;
+                        if (category is null)
+                        {
+                            _eventSoundSessionDownloaded.Set();
+                            _onMisuraDownload = false;
+                            MainVM?.ComandiGrafici.WaitCursor(_waitCursor);
+                        }
+                    }
 
                     _currentCategory = category;
 
