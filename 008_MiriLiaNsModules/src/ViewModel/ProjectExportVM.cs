@@ -40,7 +40,7 @@ namespace MiriLia.NsModules.ViewModel
                     XmlDocument xmlDoc = JsonConvert.DeserializeXmlNode(ProjectJson);
 
                     string full = "<html><xml id=pippo>" + xmlDoc.InnerXml + "</pippo></xml></html>";
-                    ProjectBytes = Encoding.ASCII.GetBytes(full);
+                    ProjectBytes = Encoding.UTF8.GetBytes(full);
                 }
             }
 
