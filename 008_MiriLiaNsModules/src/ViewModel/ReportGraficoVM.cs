@@ -101,7 +101,7 @@ namespace MiriLia.NsModules.ViewModel
 
         private bool ExportImageCommand_CanExecute(object obj)
         {
-            return true;
+            return Bitmap != null;
         }
     }
 }
