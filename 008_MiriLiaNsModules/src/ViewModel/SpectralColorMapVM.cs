@@ -309,9 +309,10 @@ namespace MiriLia.NsModules.ViewModel
                         return tonali;
                     }).ContinueWith((task) =>
                     {
-                        // task.Result rethrows any exception from the search, so the busy flag
-                        // below would not be reset in that case.
-                        ComponentiTonali t = task.Result;
+                        // A failed search is logged and treated as one that found nothing, so the
+                        // busy flag below is still reset.
+                        if (task.IsFaulted) BaseLogged.log.Error(task.Exception);
+                        ComponentiTonali t = task.IsFaulted ? null : task.Result;
                         // Results are stored only when at least one single tonal component was
                         // found; an empty result keeps the cleared state.
                         if (t?.TonaliSingole?.Count > 0)
@@ -650,7 +651,7 @@ namespace MiriLia.NsModules.ViewModel
                 // Modifica algoritmo con shif + T oppure Ctrl + T
                 if (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.LeftCtrl))
                 {                       
-                   MainVM.CurrentProject.Config.MetodoCalcoloTonale = SelectMetodoCalcoloTonaleFunc?.Invoke(MainVM.CurrentProject.Config.MetodoCalcoloTonale) ?? default(MetodoCalcoloTonale);
+                   MainVM.CurrentProject.Config.MetodoCalcoloTonale = SelectMetodoCalcoloTonaleFunc?.Invoke(MainVM.CurrentProject.Config.MetodoCalcoloTonale) ?? MainVM.CurrentProject.Config.MetodoCalcoloTonale;
                 }
 
                 switch (MainVM.CurrentProject.Config.MetodoCalcoloTonale)
