@@ -1,11 +1,11 @@
 namespace MiriLia.NsModules.NsIsolation.Converter
 {
     using System;
-    using System.Drawing;
+    using System.Windows.Media;
     using System.Globalization;
     using System.Windows.Data;
 
-    [ValueConversion(typeof(double), typeof(System.Drawing.Brush))]
+    [ValueConversion(typeof(double), typeof(System.Windows.Media.Brush))]
     class DifferenceToForeground : IValueConverter
     {
         /// <summary>
