@@ -164,7 +164,7 @@ public class ProjectModelTests : IDisposable
     {
         var testo = "{\"band-number\":3,\"band-order\":1,\"band-start\":500,\"dynamics\":[\"T20\",\"edt\",\"x\"],"
             + "\"correlation\":true,\"linearity\":false,\"metafields\":[\"Time\",\"Type\",\"Tag\",\"Position\"]}\n"
-            + "Time,Type,Tag,Position,500,1000,2000\n1000,INT_IMPULSE,a,P1,0.61,0.55,n/d\n";
+            + "Time,Type,Tag,Position,500,1000,2000\n1000,INT_IMPULSE,a,P1,0.61,0.55,n/d\n2000,INT_SOURCE,,P2,0.7,,0.5\n";
         var allegato = new SoundSessionAttachment { Attachment = System.Text.Encoding.UTF8.GetBytes(testo) };
 
         var (definizione, righe) = NsInstrReverberationDefinition.FromReverberationAttachment(allegato);
@@ -174,8 +174,11 @@ public class ProjectModelTests : IDisposable
         Assert.Equal(2000, definizione.last_band);
         Assert.Equal(2, definizione.Factor);
         Assert.Equal([SettoriDecadimento.T20, SettoriDecadimento.EDT, SettoriDecadimento.T10], definizione.Dinamiche);
-        var riga = Assert.Single(righe);
-        Assert.Equal((1000L, DecayType.Impulse, "a", "P1"), (riga.Time, riga.Type, riga.Tag, riga.MeasPos));
-        Assert.Equal([0.61, 0.55, null], riga.Values);
+        Assert.Equal(2, righe.Count);
+        Assert.Equal((1000L, DecayType.Impulse, "a", "P1"), (righe[0].Time, righe[0].Type, righe[0].Tag, righe[0].MeasPos));
+        Assert.Equal([0.61, 0.55, null], righe[0].Values);
+        // an empty cell keeps its column: no tag, and no value at 1000 Hz
+        Assert.Equal(("", "P2"), (righe[1].Tag, righe[1].MeasPos));
+        Assert.Equal([0.7, null, 0.5], righe[1].Values);
     }
 }

@@ -104,7 +104,7 @@ namespace MiriLia.NsModules.NsIsolation.Model
                         ret.definition.last_band = ret.definition.bands.Last();
                         var temp = txt.Substring(index2 + 1).Split(new char[] { '\n', '\r' }, System.StringSplitOptions.RemoveEmptyEntries).ToList();
                         temp.RemoveAt(0);
-                        var array = temp.Select((x) => x.Split(new char[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries)).ToArray();
+                        var array = temp.Select((x) => x.Split(new char[] { ',' }, System.StringSplitOptions.None)).ToArray();
                         ret.lines = array.Select((x) => new NsInstrValueLine(x, ret.definition.metafields)).ToList();
                     }
                 }
