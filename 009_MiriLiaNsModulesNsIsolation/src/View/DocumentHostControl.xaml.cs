@@ -217,8 +217,7 @@ namespace MiriLia.NsModules.NsIsolation.View
         void CloseReportPreview(ViewModel.Report.IsolationReportPreviewVM vM)
         {
             var tabControl = ResourceDictionaries.Utility.GetChildOfType<RadTabControl>(this);
-            if (tabControl != null 
-                && vM.BuildingReport is BuildingPartition bp)
+            if (tabControl != null)
             {
                 string id = ReportTag(vM.Unit, vM.BuildingReport);
                 var item = tabControl.Items
@@ -313,6 +312,14 @@ namespace MiriLia.NsModules.NsIsolation.View
 
                         if (plot is ViewModel.IsolationPlotVM iplot)
                             iplot.CloseAction = this.ClosePlot;
+                    }
+                    else if (pane.PaneGroup == null)
+                    {
+                        _tabElement.AddItem(pane, DockPosition.Bottom);
+                    }
+                    else if (pane.IsHidden)
+                    {
+                        pane.IsHidden = false;
                     }
                     
                     if(pane.Content is ProcessingPlotControl ppc)

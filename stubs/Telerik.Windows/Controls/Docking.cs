@@ -248,6 +248,9 @@ namespace Telerik.Windows.Controls
             set => SetValue(CanUserCloseProperty, value);
         }
 
+        /// <summary>The group that holds the pane, null once it is taken out of it.</summary>
+        public RadPaneGroup PaneGroup => Parent as RadPaneGroup;
+
         /// <summary>What identifies a pane in a saved layout: its Name, else its Uid, else its header text.</summary>
         internal static string KeyOf(RadPane pane)
             => !string.IsNullOrEmpty(pane.Name) ? pane.Name : !string.IsNullOrEmpty(pane.Uid) ? pane.Uid : pane.Header?.ToString();
