@@ -93,11 +93,12 @@ public partial class IndexParametersControl
     {
         if (DataContext is AnalisiNavigationItem ani)
         {
-            // The ItemsSource check makes this run only once: later DataContext changes keep the
-            // first partition's Normativa binding.
-            if (sender is RadComboBox combo && ani.MainVM.PartitionAttiva != null && combo.ItemsSource == null)
+            // The ItemsSource is set only once; the Normativa binding follows the active partition
+            // on every DataContext change.
+            if (sender is RadComboBox combo && ani.MainVM.PartitionAttiva != null)
             {
-                combo.ItemsSource = Configurator.Instance.MainSettings2.NormativeBuilding;
+                if (combo.ItemsSource == null)
+                    combo.ItemsSource = Configurator.Instance.MainSettings2.NormativeBuilding;
                 combo.SetBinding(RadComboBox.SelectedItemProperty, new Binding()
                     {
                         Path = new PropertyPath($"MainVM.Partitions[{ani.MainVM.PartitionAttiva.Partition.Id}].Partition.Normativa"
