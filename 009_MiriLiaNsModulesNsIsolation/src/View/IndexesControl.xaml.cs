@@ -238,7 +238,7 @@ public partial class IndexesControl : UserControl
         if (nav.MainVM?.PartitionAttiva != null)
         {
           var text1 = new Binding($"MainVM.Partitions[{nav.MainVM.PartitionAttiva.Partition.Id}].Indexes.IndiceSelected.Name") { Source = DataContext };
-          tb.SetBinding(TextBlock.TextProperty, text1);
+          tb.SetBinding(System.Windows.Documents.Run.TextProperty, text1);
         }
       }
     }
@@ -263,7 +263,7 @@ public partial class IndexesControl : UserControl
             UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
           };
 
-          BindingOperations.SetBinding(tb, TextBlock.TextProperty, binding);
+          BindingOperations.SetBinding(tb, System.Windows.Documents.Run.TextProperty, binding);
         }
       }
     }
