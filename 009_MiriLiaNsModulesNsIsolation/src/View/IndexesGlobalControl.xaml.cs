@@ -32,8 +32,8 @@ public partial class IndexesGlobalControl : UserControl
         var tb = sender as TextBlock;
         if (tb != null)
         {
-          // Adds Runs to the TextBlock without clearing it, so every DataContext change that
-          // passes the checks appends another copy of the name.
+          // Replaces the Runs of the TextBlock, so every DataContext change that passes the
+          // checks rebuilds the name once.
           DefineRun(nav, tb);
         }
       }
@@ -135,6 +135,7 @@ public partial class IndexesGlobalControl : UserControl
   {
     if(nav.MainVM.PartitionAttiva!=null)
     {
+      tb.Inlines.Clear();
       AddRun(tb, nav.MainVM.PartitionAttiva, ".Name",-1);
       AddRun(tb, nav.MainVM.PartitionAttiva, ".Superscript",15);
       AddRun(tb, nav.MainVM.PartitionAttiva, ".Subscript",15);
@@ -168,6 +169,7 @@ public partial class IndexesGlobalControl : UserControl
   /// </summary>
   private static Run AddRunValue(TextBlock tb, AnalisiVM partitionAttiva, string postfix)
   {
+    tb.Inlines.Clear();
     var run = new Run();
     run.SetBinding(Run.TextProperty, new Binding()
     {
