@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
@@ -18,7 +19,12 @@ public partial class IndexesTableControl
     public IndexesTableControl()
     {
         InitializeComponent();
+        Loaded += (s, e) => { _detachTable?.Invoke(); _attachTable?.Invoke(); };
+        Unloaded += (s, e) => _detachTable?.Invoke();
     }
+
+    private Action _attachTable;
+    private Action _detachTable;
 
     private RadGridView _grid = null;
 
@@ -55,6 +61,8 @@ public partial class IndexesTableControl
     {
         if (sender is RadGridView grid)
         {
+            _detachTable?.Invoke();
+            _detachTable = _attachTable = null;
             if (DataContext is AnalisiNavigationItem ani && ani.MainVM.PartitionAttiva != null)
             {
                 // The grid has the item to select, we use this in a DataTrigger
@@ -63,9 +71,12 @@ public partial class IndexesTableControl
                     Path = new PropertyPath ($"MainVM.Partitions[{ani.MainVM.PartitionAttiva.Partition.Id}].Indexes.Table.TableBase"
                     )}
                 );
-                // Each DataContext change with an active partition adds one more InitColumns
-                // handler to TableChanged; none is ever removed.
-                ani.MainVM.PartitionAttiva.Indexes.Table.TableChanged.Add(InitColumns);
+                // One InitColumns handler is kept on TableChanged: removed when the DataContext
+                // changes or the control unloads, added again when it loads.
+                var tableChanged = ani.MainVM.PartitionAttiva.Indexes.Table.TableChanged;
+                _attachTable = () => tableChanged.Add(InitColumns);
+                _detachTable = () => tableChanged.Remove(InitColumns);
+                _attachTable();
                 _grid = grid;
             }
         }
