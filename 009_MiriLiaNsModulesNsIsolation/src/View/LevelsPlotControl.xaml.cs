@@ -42,8 +42,14 @@ namespace MiriLia.NsModules.NsIsolation.View
 
         public void Load()
         {
-            // Runs on every Loaded, including reloads after Unloaded, and hands the existing plot
-            // back to the view model that Dispose detached it from.
+            // Runs on every Loaded, including reloads after Unloaded, and wires the existing plot
+            // to the view model and the cursor commands again, which Dispose detached it from.
+            OnPartitionAttivaChanged(null);
+            if (_comandiCursori != null)
+            {
+                _comandiCursori.RiposizionaCursoreAction -= RiposizionaCursore;
+                _comandiCursori.RiposizionaCursoreAction += RiposizionaCursore;
+            }
             _plot?.SetTabAttivo();
             if (_plotVM != null)
             {
@@ -169,10 +175,16 @@ namespace MiriLia.NsModules.NsIsolation.View
             if (viewModel != null)
             {
                 // The histogram is built once, only after the active partition has plots; later
-                // partition changes leave the existing _plot and _plotVM in place.
-                if (viewModel.PartitionAttiva?.Levels.Plots?.Count > 0 && _plot == null)
+                // partition changes keep _plot and wire the new partition's _plotVM to it.
+                if (viewModel.PartitionAttiva?.Levels.Plots?.Count > 0)
                 {
-                    _plot = new ScottPlotSpectralHistogram(Plot, viewModel, PlotType);
+                    _plot ??= new ScottPlotSpectralHistogram(Plot, viewModel, PlotType);
+                    if (_plotVM != null)
+                    {
+                        _plotVM.SetSpectralValues = null;
+                        _plotVM.SetSpectralValuesSet.Reset();
+                        _plotVM.ScottPlott = null;
+                    }
                     _plotVM = viewModel.PartitionAttiva.Levels.Plots
                                                        .FirstOrDefault(p => p.LevelPlotType == PlotType);
                     if (_plotVM != null)
