@@ -44,6 +44,7 @@ public partial class ReverbDecayPlotControl : UserControl, IDisposable
 		// Dispose, or one before Loaded, leaves any handler in place.
 		if (_plot is not null)
 		{
+			_plot.Dispose();
 			_plot = null;
 
 			if (_comandiCursori is not null)
@@ -174,9 +175,10 @@ public partial class ReverbDecayPlotControl : UserControl, IDisposable
 		{
 			if (DataContext is AnalisiNavigationItem analisi)
 			{
-				// Only the active partition supplies the copy command; with an equipment active
-				// and no partition the command stays null.
-				btnExport.Command = analisi.MainVM.PartitionAttiva?.Reverberation.DecayPlot.CopyBitmapCommand;
+				// The active partition supplies the copy command; with an equipment active
+				// and no partition the equipment's command is used.
+				btnExport.Command = analisi.MainVM.PartitionAttiva?.Reverberation.DecayPlot.CopyBitmapCommand
+					?? analisi.MainVM.EquipmentAttivo?.Reverberation.DecayPlot.CopyBitmapCommand;
 			}
 		}
 	}
