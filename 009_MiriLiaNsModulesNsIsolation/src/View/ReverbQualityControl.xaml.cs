@@ -135,7 +135,7 @@ namespace MiriLia.NsModules.NsIsolation.View
 					<Rectangle Width='22' Height='14'
 						Margin='0'
 						HorizontalAlignment='Stretch'
-						ToolTip='{{Binding Values[{item}].Value, , Converter={{StaticResource DoubleToString}}}}'>
+						ToolTip='{{Binding Values[{item}].Value, Converter={{StaticResource DoubleToString}}}}'>
 						<Rectangle.Style>
 							<Style TargetType='Rectangle'>
 								<Style.Triggers>
