@@ -1043,7 +1043,7 @@ namespace MiriLia.NsModules.NsIsolation.View
             {
                 // A Shift right-click sets the right edge and a plain right-click sets the left
                 // edge. Either is ignored if it would cross the other edge.
-                if (Keyboard.GetKeyStates(Key.LeftShift) == KeyStates.Down || Keyboard.GetKeyStates(Key.RightShift) == KeyStates.Down)
+                if (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift))
                 {
                     if (position.Item1 > _leftEdge.X)
                     {
