@@ -89,14 +89,22 @@ public abstract partial class ScottPlotSpectralBase : ScottPlotBase, IDisposable
     #region Public methods
 
     /// <summary>
-    /// Dispose only marks the tab inactive. It does not unsubscribe from SincronizzaCursori.
+    /// Dispose marks the tab inactive and unsubscribes from SincronizzaCursori.
     /// </summary>
     public void Dispose() {
         _isTabAttivo = false;
+        if (_cursorTab != null) {
+            _cursorTab.SincronizzaCursori -= SetCursorPosition;
+        }
     }
 
     public void SetTabAttivo() {
         _isTabAttivo = true;
+        // A tab active again follows the cursors again, once.
+        if (_cursorTab != null) {
+            _cursorTab.SincronizzaCursori -= SetCursorPosition;
+        }
+        AddSetCursorPositionDelegate();
     }
 
     public void AddSetCursorPositionDelegate() {
@@ -314,8 +322,8 @@ public abstract partial class ScottPlotSpectralBase : ScottPlotBase, IDisposable
                 if (isMedium) {
                     _spettroMedioId = val.Id;
                 }
-                else if (!string.IsNullOrEmpty(_spettroMedioId)) {
-                    PlotCtl.MoveFirst(_spettri[_spettroMedioId]);
+                else if (!string.IsNullOrEmpty(_spettroMedioId) && _spettri.TryGetValue(_spettroMedioId, out ScatterPlot? spettroMedio)) {
+                    PlotCtl.MoveFirst(spettroMedio);
                 }
 
                 _spettro.LineStyle = lineStyle;
