@@ -66,6 +66,17 @@ public class JobCoverageTests
         Assert.Equal((attesoInizio, attesoFine), (assi.ReverberationSettings.AmpiezzadB.Start, assi.ReverberationSettings.AmpiezzadB.End));
     }
 
+    /// <summary>The relative level range runs downward from 0 to min − max (AxisSettingsVM); one typed inside it is taken.</summary>
+    [Fact]
+    public void ReverberationRelativeLevelRangeTypedInsideTheLimits()
+    {
+        var assi = new AxisSettings();
+
+        assi.ReverberationSettings.OnAmpiezzadbRelativaChanged(new Intervallo<double> { Start = 0, End = -40 }, new Intervallo<double> { Start = 0, End = -60 });
+
+        Assert.Equal((0d, -40d), (assi.ReverberationSettings.AmpiezzadBRelativa.Start, assi.ReverberationSettings.AmpiezzadBRelativa.End));
+    }
+
     /// <summary>
     /// §1.7: a percentile typed in the table is read from the sorted samples (PercentiliGridVM):
     /// L95 of the 19 levels 41 … 59 dB is the ascending sample of rank trunc((19 + 1)(100 − 95)/100) = 1, 41 dB.

@@ -349,14 +349,14 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
       if (textBox.Name == "AmpiezzadBEnd")
         if (double.TryParse(textBox.Text, CultureInfo.InvariantCulture, out valore))
           AxisSettings.ReverberationSettings.OnAmpiezzadbChanged(new Intervallo<double>() { Start = AxisSettings.ReverberationSettings.AmpiezzadB.Start, End = valore }, new Intervallo<double>() { Start = _minRev, End = _maxRev });
-      // The relative dB range is checked against the same absolute bounds as the absolute dB
-      // range.
+      // The relative dB range is checked against the default relative range, from 0 down to
+      // min minus max.
       if (textBox.Name == "AmpiezzadBRelativaStart")
         if (double.TryParse(textBox.Text, CultureInfo.InvariantCulture, out valore))
-          AxisSettings.ReverberationSettings.OnAmpiezzadbRelativaChanged(new Intervallo<double>() { Start = valore, End = AxisSettings.ReverberationSettings.AmpiezzadBRelativa.End }, new Intervallo<double>() { Start = _minRev, End = _maxRev });
+          AxisSettings.ReverberationSettings.OnAmpiezzadbRelativaChanged(new Intervallo<double>() { Start = valore, End = AxisSettings.ReverberationSettings.AmpiezzadBRelativa.End }, DefaultReverberationAmpiezzadBRelativa());
       if (textBox.Name == "AmpiezzadBRelativaEnd")
         if (double.TryParse(textBox.Text, CultureInfo.InvariantCulture, out valore))
-          AxisSettings.ReverberationSettings.OnAmpiezzadbRelativaChanged(new Intervallo<double>() { Start = AxisSettings.ReverberationSettings.AmpiezzadBRelativa.Start, End = valore }, new Intervallo<double>() { Start = _minRev, End = _maxRev });
+          AxisSettings.ReverberationSettings.OnAmpiezzadbRelativaChanged(new Intervallo<double>() { Start = AxisSettings.ReverberationSettings.AmpiezzadBRelativa.Start, End = valore }, DefaultReverberationAmpiezzadBRelativa());
     }
 
     private bool TextBoxChanged_CanExecute(object obj)

@@ -54,7 +54,8 @@ namespace MiriLia.NsModules.Model
         public Intervallo<double> AmpiezzadBRelativa { get; set; } = new();
         public Intervallo<double> AmpiezzaTempo { get; set; } = new();
 
-        /// <summary>Takes the level range typed when it runs upward inside the limits; otherwise keeps the one it has.</summary>
+        /// <summary>Takes the level range typed when it runs the way the limits run (upward; the relative one downward
+        /// from 0) inside them; otherwise keeps the one it has.</summary>
         public void OnAmpiezzadbChanged(Intervallo<double> valore, Intervallo<double> limiti)
         {
             if (Valido(valore, limiti))
@@ -67,7 +68,10 @@ namespace MiriLia.NsModules.Model
                 AmpiezzadBRelativa = valore;
         }
 
-        private static bool Valido(Intervallo<double> valore, Intervallo<double> limiti) =>
-            valore.Start < valore.End && valore.Start >= limiti.Start && valore.End <= limiti.End;
+        private static bool Valido(Intervallo<double> valore, Intervallo<double> limiti)
+        {
+            var verso = Math.Sign(limiti.End - limiti.Start);
+            return verso * (valore.End - valore.Start) > 0 && verso * (valore.Start - limiti.Start) >= 0 && verso * (limiti.End - valore.End) >= 0;
+        }
     }
 }
