@@ -1338,6 +1338,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
             {
                 var be = new BuildingEquipment(SelectedEquipment);
                 Equipments.Add(be);
+                SelectedRoom.Impianti.Add(be);
                 SelectedEquipment = be;
             }
         }
@@ -1829,16 +1830,16 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
 
         /// <summary>
         /// This keeps each unit within the building's floors. For example, with NumFloors 3, a unit
-        /// on floor 1 spanning 2 floors gives 1 + 2 &gt;= 3, so Floors becomes 3 - 1 + 1 = 3.
+        /// on floor 1 spanning 4 floors gives 1 + 4 &gt; 3, so Floors becomes 3 - 1 = 2.
         /// SubFloors is capped at NumSubFloors.
         /// </summary>
         private void RefreshUnitFloors()
         {
             foreach (var a in BuildingUnits)
             {
-                if (a.Floor + a.Floors >= NumFloors)
+                if (a.Floor + a.Floors > NumFloors)
                 {
-                    a.Floors = NumFloors - a.Floor + 1;
+                    a.Floors = NumFloors - a.Floor;
                 }
                 if (a.SubFloors > NumSubFloors)
                 {
