@@ -13,7 +13,7 @@ namespace MiriLia.NsModules.NsIsolation.View
         public EditIndexView(IsolationMainVM mainVM, IndexDescription index, List<string> classIds, List<string> indexCodes, bool isNew)
         {
             InitializeComponent();
-            DataContext = new EditIndexVM(mainVM, index, classIds, indexCodes, isNew) { IsNew = isNew };
+            DataContext = new EditIndexVM(mainVM, index, classIds, indexCodes, isNew);
         }
     }
 }

@@ -17,11 +17,12 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         RadObservableCollection<LimitForClass> _limits = new();
 
         /// <summary>
-        /// The isNew parameter is not stored; IsNew stays false unless it is set afterwards.
+        /// The isNew parameter initialises IsNew.
         /// </summary>
         public EditIndexVM(IsolationMainVM mainVM, IndexDescription index, List<string> classIds, List<string> indexCodes, bool isNew)
         {
             _mainVM = mainVM;
+            _isNew = isNew;
             this.Index = index;
             List<LimitForClass> limits = new();
             foreach (string id in classIds)
