@@ -123,6 +123,8 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel.EquipmentLevels
 
             OnPropertyChanged(nameof(Misure));
 
+            frequencies.AddRange(Misure.SelectMany(m => m.Bands).Except(frequencies).ToList());
+
             // Only bands inside the chosen range become columns; e.g. 50, 63, 80 with range 63..80
             // gives 63 and 80.
             frequencies = frequencies.Where(b => Analisi.FirstBand <= b && b <= Analisi.LastBand).ToList();
