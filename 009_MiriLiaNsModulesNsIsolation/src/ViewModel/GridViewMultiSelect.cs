@@ -32,7 +32,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
             // impedisce la selezione di item non selezionabili
             if (e.AddedItems.Count > 0 && e.AddedItems[0] is NsMisuraViewWithType)
             {
-                var gridElems = e.AddedItems.Cast<NsMisuraViewWithType>();
+                var gridElems = e.AddedItems.OfType<NsMisuraViewWithType>();
                 if (gridElems != null && gridElems.Count() > 0)
                     e.Cancel = gridElems.Any(m => !m.IsSelectable);
             }
