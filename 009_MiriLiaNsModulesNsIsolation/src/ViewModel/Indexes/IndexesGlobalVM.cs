@@ -39,8 +39,8 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel.Indexes
 
         public string IndexSuperscriptC_50_5000
         {
-            get { return _indexSuperscriptCtr_50_5000; }
-            set { _indexSuperscriptCtr_50_5000 = value; OnPropertyChanged(nameof(IndexSuperscriptC_50_5000)); }
+            get { return _indexSuperscriptC_50_5000; }
+            set { _indexSuperscriptC_50_5000 = value; OnPropertyChanged(nameof(IndexSuperscriptC_50_5000)); }
         }
 
         public string IndexSuperscriptCtr
@@ -167,9 +167,9 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel.Indexes
         public IndexElement? IndexC_50_5000
         {
             get { return _indexC_50_5000; }
-            // The subscript is formatted from the 50-3150 element, not the value just assigned,
-            // and the result goes into the Ctr 50-5000 subscript field.
-            set { _indexC_50_5000 = value; FormatIndex(_indexC_50_3150, ref _indexSubscriptCtr_50_5000); OnPropertyChanged(nameof(IndexC_50_5000)); }
+            // The subscript is formatted from the value just assigned,
+            // and the result goes into the C 50-5000 subscript field.
+            set { _indexC_50_5000 = value; FormatIndex(_indexC_50_5000, ref _indexSubscriptC_50_5000); OnPropertyChanged(nameof(IndexC_50_5000)); }
         }
 
         public IndexElement? IndexCtr
@@ -181,9 +181,9 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel.Indexes
         public IndexElement? IndexCtr_50_5000
         {
             get { return _indexCtr_50_5000; }
-            // The subscript here is also formatted from the 50-3150 element rather than the value
+            // The subscript here is also formatted from the value
             // just assigned.
-            set { _indexCtr_50_5000 = value; FormatIndex(_indexC_50_3150, ref _indexSubscriptCtr_50_5000); OnPropertyChanged(nameof(IndexCtr_50_5000)); }
+            set { _indexCtr_50_5000 = value; FormatIndex(_indexCtr_50_5000, ref _indexSubscriptCtr_50_5000); OnPropertyChanged(nameof(IndexCtr_50_5000)); }
         }
         /// <summary>
         /// Marks an index as weighted by appending "w" to its Subscript unless its full name
