@@ -89,6 +89,10 @@ public class LevelsTableVM : BaseTableVM
         catch (Exception e)
         {
             BaseLogged.log.Error(e);
+            if (_onRebinding)
+            {
+                OnRebinding = false;
+            }
         }
         BaseLogged.log.Debug("End");
     }
@@ -268,7 +272,7 @@ public class LevelsTableVM : BaseTableVM
                     {
                         //Return unbiased histories
                         singleHistory = _timeSerieService.GetTimeHistoryByDocId(misure[im].Id, misure[im].measureId, misure[im].period, true);
-                        _timeHistories.Add(misure[im].Id, singleHistory);
+                        _timeHistories[misure[im].Id] = singleHistory;
                     }
                     // Measurements with no history samples are left out of both the rows and the
                     // average.
