@@ -120,7 +120,9 @@ public class LoadedMeasurementsForEquipmentsVM : LoadedMeasurementsVM
         {
             misuraViews = doc.Misure.Where(mi =>
                     mi.Metadata is OctaveMeasureDoc &&
-                    MainVM.CurrentProject.Building.IsCompatibleSpectreForEquipment((OctaveMeasureDoc)mi.Metadata))
+                    (mType == MeasureType.Reverberation
+                        ? MainVM.CurrentProject.Building.IsCompatibleSpectreForReverberation((OctaveMeasureDoc)mi.Metadata)
+                        : MainVM.CurrentProject.Building.IsCompatibleSpectreForEquipment((OctaveMeasureDoc)mi.Metadata)))
                 .Select(mi => new NsMisuraViewWithType(mi, (id, b) => { })).ToList<NsMisuraView>();
         }
 
@@ -160,7 +162,12 @@ public class LoadedMeasurementsForEquipmentsVM : LoadedMeasurementsVM
         {
             if (mi.Id != misureImpianto.Id)
             {
-                docs.AddRange(GetSelectedDocs(misureImpianto));
+                foreach (var m in misureImpianto.Misure)
+                {
+                    var doc = MainVM?.CurrentProject?.NsDocs.FirstOrDefault(d => d.Name == m.Document?.Name);
+                    if (doc != null)
+                        docs.Add(doc);
+                }
             }
         }
 
@@ -320,8 +327,7 @@ public class LoadedMeasurementsForEquipmentsVM : LoadedMeasurementsVM
                     if (MainVM.CurrentProject.Building?.IsCompatibleSpectreForReverberation(s) == true)
                     {
                         // The owning document is looked up by measure id. A document with several
-                        // qualifying measures is added once per measure, so the result can hold
-                        // duplicates.
+                        // qualifying measures is added only once.
                         var doc = MainVM.CurrentProject.NsDocs.FirstOrDefault(e =>
                             e.Misure.Any(m => m.Id == s.Id));
                         if (doc != null)
@@ -334,7 +340,7 @@ public class LoadedMeasurementsForEquipmentsVM : LoadedMeasurementsVM
                                 // from filling two slots.
                                 if (doc.MeasureTypeForEquipment != TypeForEquipment.Fast)
                                 {
-                                    if (!outerDocs.Any(d => d.Id == doc.Id))
+                                    if (!outerDocs.Any(d => d.Id == doc.Id) && !docs.Contains(doc))
                                         docs.Add(doc);
                                 }
                             }
@@ -371,19 +377,20 @@ public class LoadedMeasurementsForEquipmentsVM : LoadedMeasurementsVM
                             if (doc.MeasureType != MeasureType.SoundSession &&
                                 doc.MeasureType != MeasureType.Reverberation)
                             {
-                                if (!misureAsOctave.Any(omd =>
+                                if (misureAsOctave.Any(omd =>
                                         omd != null && (MainVM.CurrentProject.Building
                                                             ?.IsCompatibleSpectreForEquipment(omd) ?? false)))
+                                {
+                                    // This assignment overwrites any flag left on the shared document
+                                    // by an earlier filtering pass before the reverberation flag is
+                                    // OR-ed in. The summaries read this flag and skip documents whose
+                                    // flag is None.
+                                    doc.MeasureTypeForEquipment = TypeForEquipment.Fast;
+                                    if (misureAsOctave.Any(omd => omd?.CouldBeReverberation ?? false))
+                                        doc.MeasureTypeForEquipment |= TypeForEquipment.Reverberation;
+                                    docs.Add(doc);
                                     continue;
-                                // This assignment overwrites any flag left on the shared document
-                                // by an earlier filtering pass before the reverberation flag is
-                                // OR-ed in. The summaries read this flag and skip documents whose
-                                // flag is None.
-                                doc.MeasureTypeForEquipment = TypeForEquipment.Fast;
-                                if (misureAsOctave.Any(omd => omd?.CouldBeReverberation ?? false))
-                                    doc.MeasureTypeForEquipment |= TypeForEquipment.Reverberation;
-                                docs.Add(doc);
-                                continue;
+                                }
                             }
                         }
                     }
