@@ -34,6 +34,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
             }
         }
         private AutoResetEvent _misuraDownloadEvent = new AutoResetEvent(true);
+        private readonly object _lockAssegnaMisure = new object();
         public string BusyMessage { get; set; } = string.Empty;
         public ObservableCollection<Dl5> Dl5ToLoad { get; set; } = new ObservableCollection<Dl5>();
 
@@ -147,27 +148,30 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
 
                 Task.Run(() =>
                 {
-                    // A fresh signalled event lets the first WaitOne pass at once; later
-                    // iterations wait until RoomMeasureDownloaded, or a failed start, sets it, so
-                    // only one download runs at a time.
-                    _misuraDownloadEvent = new AutoResetEvent(true);
-                    foreach (var rss in selected)
+                    lock (_lockAssegnaMisure)
                     {
-                        // Blocks this background thread until the previous session's download has
-                        // finished or failed to start.
+                        // A fresh signalled event lets the first WaitOne pass at once; later
+                        // iterations wait until RoomMeasureDownloaded, or a failed start, sets it, so
+                        // only one download runs at a time.
+                        _misuraDownloadEvent = new AutoResetEvent(true);
+                        foreach (var rss in selected)
+                        {
+                            // Blocks this background thread until the previous session's download has
+                            // finished or failed to start.
+                            _misuraDownloadEvent.WaitOne();
+                            _sessionOnDownload = rss;
+                            // The callback is reassigned before each download so that completion is
+                            // always routed back to this view model.
+                            RoomMeasurements.RoomMeasureDownloaded = RoomMeasureDownloaded;
+                            // When the download cannot start, no callback will arrive, so the event is
+                            // set here to keep the loop from blocking forever.
+                            if (!RoomMeasurements.DownloadRoomMeasure(rss))
+                                _misuraDownloadEvent.Set();
+                        }
+                        // Waits for the last download to complete before restoring the cursor; with
+                        // AutoResetEvent this consumes the final signal.
                         _misuraDownloadEvent.WaitOne();
-                        _sessionOnDownload = rss;
-                        // The callback is reassigned before each download so that completion is
-                        // always routed back to this view model.
-                        RoomMeasurements.RoomMeasureDownloaded = RoomMeasureDownloaded;
-                        // When the download cannot start, no callback will arrive, so the event is
-                        // set here to keep the loop from blocking forever.
-                        if (!RoomMeasurements.DownloadRoomMeasure(rss))
-                            _misuraDownloadEvent.Set();
                     }
-                    // Waits for the last download to complete before restoring the cursor; with
-                    // AutoResetEvent this consumes the final signal.
-                    _misuraDownloadEvent.WaitOne();
                     Application.Current.Dispatcher.Invoke(() =>
                     {
                         _mainVM.ComandiGrafici.WaitCursor(false);
