@@ -30,9 +30,9 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel.Reverberation
                 // KeyNotFoundException here.
                 Dictionary<SettoriDecadimento, List<TimeHistory>> kind = plotVM.Table.ShowImpulse? analisi.Reverberation.TableActive.ImpulseRiverberi: analisi.Reverberation.TableActive.Riverberi;
                 Dictionary<SettoriDecadimento, Dictionary<string, List<Decadimento>>> decadimenti = plotVM.Table.ShowImpulse? analisi.Reverberation.TableActive.DecadimentiImpulsePerDinamicaPerMisura: analisi.Reverberation.TableActive.DecadimentiPerDinamicaPerMisura;
-                // Matches by name prefix and takes the first hit, so a measurement whose name
-                // starts with another's may pick up the wrong time history.
-                TimeHistory mh = kind[detail.Dinamica].FirstOrDefault(r => r.Name.StartsWith(thName));
+                // Matches by name prefix and takes the shortest hit, so an exact name match is
+                // preferred over a longer name that merely starts with this one.
+                TimeHistory mh = kind[detail.Dinamica].Where(r => r.Name.StartsWith(thName)).OrderBy(r => r.Name.Length).FirstOrDefault();
                 int firstBandIndex = analisi.Reverberation.TableActive.FirstBandIndex;
                 if (mh != null)
                 {
