@@ -32,6 +32,7 @@ public partial class ReverbTableVM : BaseTableVM
     private bool _ricalcola;
     protected BuildingEquipment _buildingEquipment;
     private double[] _overAllBands = new double[0];
+    private readonly object _overAllBandsLock = new object();
     private string _instanceId = Guid.NewGuid().ToString();
 
     public List<Task> BackwardIntegrationTasks { get; private set; } = new();
@@ -614,6 +615,7 @@ public partial class ReverbTableVM : BaseTableVM
                 else if (showSchroeder &&
                          DecadimentiImpulsePerDinamicaPerMisura.ContainsKey(Dinamica) &&
                          0 <= DetailSelectedIndex && DetailSelectedIndex < DecadimentiImpulsePerDinamicaPerMisura[Dinamica].Count &&
+                         DecadimentiImpulsePerDinamicaPerMisura[Dinamica].ContainsKey(misuraName) &&
                          band < DecadimentiImpulsePerDinamicaPerMisura[Dinamica][misuraName].Count &&
                          DecadimentiImpulsePerDinamicaPerMisura[Dinamica][misuraName][band].Valori.Settori.ContainsKey(Dinamica))
                 {
@@ -1230,10 +1232,11 @@ public partial class ReverbTableVM : BaseTableVM
                             indexSet.Set();
                             SetRiverberiForMisuraImpulse(posizioneSorgente, impulseDetails, force, typeDecay, currentMisuraIndex, th, m, misuraName, selMisura, bands, attachmentRev);
                         }));
-                        // Blocks the UI thread until the task started above has copied its index;
-                        // the integration itself still runs in the background and is tracked in
-                        // BackwardIntegrationTasks.
+                        // Blocks the UI thread until the task started above has copied its index,
+                        // then until its integration has finished, so the next recording does not
+                        // change shared dictionaries or FirstBandIndex while it runs.
                         indexSet.WaitOne();
+                        BackwardIntegrationTasks[BackwardIntegrationTasks.Count - 1].Wait();
                     }
                 }
             }
@@ -1695,17 +1698,20 @@ public partial class ReverbTableVM : BaseTableVM
 
     private void MergeBands(List<double> bands)
     {
-        var overAll = _overAllBands.ToList();
-        for (int i = 0; i < bands.Count; i++)
+        lock (_overAllBandsLock)
         {
-            // Adds only frequencies that are not yet known and then re-sorts, so _overAllBands
-            // stays an ascending union without duplicates. LoadSingleMeasure calls this from
-            // inside Parallel.For.
-            if (Array.IndexOf(_overAllBands, bands[i]) == -1)
-                overAll.Add(bands[i]);
+            var overAll = _overAllBands.ToList();
+            for (int i = 0; i < bands.Count; i++)
+            {
+                // Adds only frequencies that are not yet known and then re-sorts, so _overAllBands
+                // stays an ascending union without duplicates. LoadSingleMeasure calls this from
+                // inside Parallel.For.
+                if (Array.IndexOf(_overAllBands, bands[i]) == -1)
+                    overAll.Add(bands[i]);
+            }
+            overAll.Sort();
+            _overAllBands = overAll.ToArray();
         }
-        overAll.Sort();
-        _overAllBands = overAll.ToArray();
     }
 
     private int GetFirstBand(List<Decadimento> decadimenti)
@@ -2014,8 +2020,11 @@ public partial class ReverbTableVM : BaseTableVM
                 {
                     // Allocated lazily and sized for all of th's bands, because several parallel
                     // band iterations write into the same row.
-                    if (impulseTh.Values[ts] == null || impulseTh.Values[ts].Length == 0)
-                        impulseTh.Values[ts] = new double[bands];
+                    lock (impulseTh)
+                    {
+                        if (impulseTh.Values[ts] == null || impulseTh.Values[ts].Length == 0)
+                            impulseTh.Values[ts] = new double[bands];
+                    }
 
                     impulseTh.Timestamps[ts] = th.Timestamps[ts];
                     // Samples beyond the integrated length are set to 0, so every timestamp of the
