@@ -395,7 +395,7 @@ public class ReverbTimePlotVM : SpectralVMBase
 
                 // Fewer decays than the selected band index gives null, and a null decay line is
                 // passed on to the plot.
-                Decadimento decadimento = decadimenti.Count > Table.BandSelected ? decadimenti[Table.BandSelected] : null;
+                Decadimento decadimento = Table.BandSelected >= 0 && decadimenti.Count > Table.BandSelected ? decadimenti[Table.BandSelected] : null;
 
                 Plot.DrawDecayLine(decadimento, Table.Dinamica, true, refreshTable);
             }
