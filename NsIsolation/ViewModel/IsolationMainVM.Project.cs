@@ -97,7 +97,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
             };
             project.AddDocuments(Sessioni(building));
             building.CollegaMisure(project.NsDocs.Select(d => d.Internal));
-            // isorep: the project's report, whose settings the report tree edits and the report header shows
+            // The project's report, whose settings the report tree edits and the report header shows
             project.Reports.Add(new NsReport(new Db.Report { CreationTime = DateTime.Now }, project, License.License));
             ApriProgetto(project);
             SalvaProgetto();

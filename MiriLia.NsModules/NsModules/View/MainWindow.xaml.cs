@@ -80,7 +80,7 @@ namespace MiriLia.NsModules.View
         }
 
         /// <summary>
-        /// s2-envres: joins the project tree (selection, double click opening a window on a measurement, expand and collapse
+        /// Joins the project tree (selection, double click opening a window on a measurement, expand and collapse
         /// from the View menu), the tabs of the analysis windows and the table view with the main view model.
         /// </summary>
         private void InitTabViste()

@@ -6,7 +6,7 @@ using MiriLia.NsUtility;
 
 namespace MiriLia.NsModules.ViewModel
 {
-    /// <summary>The members of the environment program's analysis screens (issue 13).</summary>
+    /// <summary>The members of the environment program's analysis screens.</summary>
     public partial class MainWindowViewModel
     {
         private TabReportVM _tabReport;

@@ -2,7 +2,7 @@ using MiriLia.NsModules.Db;
 
 namespace MiriLia.NsModules.ViewModel
 {
-    /// <summary>The axis settings of the plots (issue 10 point 1).</summary>
+    /// <summary>The axis settings of the plots.</summary>
     public partial class MainWindowViewModel
     {
         /// <summary>The view model of the axis settings dialog of this program's plots (the program's own kind of it).</summary>

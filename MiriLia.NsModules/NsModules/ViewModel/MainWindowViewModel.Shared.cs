@@ -5,7 +5,7 @@ using MiriLia.NsModules.Model;
 
 namespace MiriLia.NsModules.ViewModel
 {
-    /// <summary>The members of the main view model that both programs' screens share (issue 7 point 3): the project, document and measurement selected, the analysis windows open and the cursor tab.</summary>
+    /// <summary>The members of the main view model that both programs' screens share: the project, document and measurement selected, the analysis windows open and the cursor tab.</summary>
     public partial class MainWindowViewModel
     {
         private NsProject _currentProject;

@@ -13,7 +13,6 @@ namespace MiriLia.NsModules.ViewModel
     /// <summary>
     /// The projects open in the environment program (MainWindowViewModel.ProjectVM): closing the
     /// current one after asking the user, and the event set while no project is being saved.
-    /// Written by env (issue 12) for the About screen's update download, since ui had not yet.
     /// </summary>
     public partial class ProjectsVM : ViewModelBase
     {

@@ -21,7 +21,7 @@ public static partial class TimeSerie
         foreach (var dl5 in sessioni)
         {
             project.Documenti.Add(LoadDl5(project.Id, dl5.name, dl5));
-            // envan: the session's audio recordings become the project's audio source.
+            // The session's audio recordings become the project's audio source.
             if (SalvaAudio(project.Id, dl5) is { } audio)
                 project.Sorgenti.Add(audio);
         }

@@ -5,7 +5,7 @@ using MiriLia.NsModules.NsIsolation.ViewModel.Levels;
 
 namespace MiriLia.NsModules.NsIsolation.ViewModel
 {
-    /// <summary>The axis settings of the processing plots and the spectrum of a measurement opened alone (issue 10 points 1 and 3).</summary>
+    /// <summary>The axis settings of the processing plots and the spectrum of a measurement opened alone.</summary>
     public partial class IsolationMainVM
     {
         /// <summary>The axis dialog of the processing plots starts from the measurement selected and its histogram.</summary>

@@ -8,7 +8,7 @@ using MiriLia.NsUtility;
 
 namespace MiriLia.NsModules.ViewModel
 {
-    /// <summary>The members of the main view model that the project tree and the results panel use (issue 12 point 3).</summary>
+    /// <summary>The members of the main view model that the project tree and the results panel use.</summary>
     public partial class MainWindowViewModel
     {
         private TabProjectRisultatiVM _tabRisultati;

@@ -5,7 +5,7 @@ using MiriLia.NsModules.View;
 
 namespace MiriLia.NsModules.ViewModel
 {
-    /// <summary>s2-audit-env13: the Operations menu's automatic search of a source (ConfRicercaSorgentiAutoVM with its band thresholds) and tonal components.</summary>
+    /// <summary>The Operations menu's automatic search of a source (ConfRicercaSorgentiAutoVM with its band thresholds) and tonal components.</summary>
     public partial class MainWindowViewModel
     {
         private RelayCommand _ricercaSorgentiAutoCommand;

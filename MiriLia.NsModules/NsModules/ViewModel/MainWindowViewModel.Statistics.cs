@@ -6,7 +6,7 @@ using MiriLia.NsUtility;
 
 namespace MiriLia.NsModules.ViewModel
 {
-    /// <summary>The members of the main view model that the statistics analyses use (issue 13 point 1).</summary>
+    /// <summary>The members of the main view model that the statistics analyses use.</summary>
     public partial class MainWindowViewModel
     {
         private RelayCommand _analisiStatisticaCommand;

@@ -6,7 +6,7 @@ using MiriLia.NsUtility;
 
 namespace MiriLia.NsModules.ViewModel
 {
-    /// <summary>The sources screens of the environment program (issue 13 points 2, 3, 7): events table, summaries, source operations.</summary>
+    /// <summary>The sources screens of the environment program: events table, summaries, source operations.</summary>
     public partial class MainWindowViewModel
     {
         private RelayCommand _tabellaEventiCommand;
