@@ -2,10 +2,10 @@ using MiriLia.NsUtility;
 
 namespace MiriLia.Tests;
 
-/// <summary>NsIsolation's measurement jobs that need no window (issue 9).</summary>
+/// <summary>NsIsolation's measurement jobs that need no window.</summary>
 public class IsolationStartTests
 {
-    /// <summary>J6: a hand-entered spectrum read from CSV, one row per period from the start.</summary>
+    /// <summary>A hand-entered spectrum read from CSV, one row per period from the start.</summary>
     [Fact]
     public void ManualImportReadsBandsAndRowsFromCsv()
     {
@@ -26,7 +26,7 @@ public class IsolationStartTests
             File.Delete(path);
         }
     }
-    /// <summary>J2: the room picked on a floor plan is the area of the clicked colour up to its walls.</summary>
+    /// <summary>The room picked on a floor plan is the area of the clicked colour up to its walls.</summary>
     [Fact]
     public void RoomPickedOnThePlanStopsAtTheWalls()
     {

@@ -13,7 +13,7 @@ public class JobCoverageTests
 {
     static readonly DateTime T0 = new(2026, 1, 1, 10, 0, 0);
 
-    /// <summary>J1: the insulation program runs while its own module (Sis) is granted and not expired, whatever the environment module says.</summary>
+    /// <summary>The insulation program runs while its own module (Sis) is granted and not expired, whatever the environment module says.</summary>
     [Theory]
     [InlineData(true, "2027-01-01", true)]
     [InlineData(true, "2026-12-13", false)]
@@ -28,7 +28,7 @@ public class JobCoverageTests
         Assert.Equal(atteso, licenza.SisAttivo(new DateTime(2026, 12, 13)));
     }
 
-    /// <summary>J3: a slot picked in the tree is found under its own unit only; a partition with empty slots is greyed.</summary>
+    /// <summary>A slot picked in the tree is found under its own unit only; a partition with empty slots is greyed.</summary>
     [Fact]
     public void TreeFindsTheSelectedSlotInItsUnit()
     {
@@ -41,7 +41,7 @@ public class JobCoverageTests
         Assert.False(parete.IsComplete);
     }
 
-    /// <summary>J9: a mask drawn from before the measurement's first sample is stored from that sample on (IsolationPlotVM.AddMask).</summary>
+    /// <summary>A mask drawn from before the measurement's first sample is stored from that sample on (IsolationPlotVM.AddMask).</summary>
     [Fact]
     public void MaskIsCutToTheFirstSample()
     {
@@ -52,7 +52,7 @@ public class JobCoverageTests
         Assert.Equal((T0, T0), (primaDellaMisura.Start, primaDellaMisura.End));
     }
 
-    /// <summary>J15: the level range typed for the reverberation plot is taken when it runs upward inside the limits, else the old one stays.</summary>
+    /// <summary>The level range typed for the reverberation plot is taken when it runs upward inside the limits, else the old one stays.</summary>
     [Theory]
     [InlineData(20, 80, 20, 80)]
     [InlineData(90, 80, 0, 100)]
@@ -78,7 +78,7 @@ public class JobCoverageTests
     }
 
     /// <summary>
-    /// §1.7: a percentile typed in the table is read from the sorted samples (PercentiliGridVM):
+    /// A percentile typed in the table is read from the sorted samples (PercentiliGridVM):
     /// L95 of the 19 levels 41 … 59 dB is the ascending sample of rank trunc((19 + 1)(100 − 95)/100) = 1, 41 dB.
     /// </summary>
     [Fact]
@@ -99,7 +99,7 @@ public class JobCoverageTests
     }
 
     /// <summary>
-    /// J11 (and the levels and reverberation tables, which read the same way): a spectral measurement opened alone
+    /// A spectral measurement opened alone
     /// shows its first record band by band, read by the measure's own id as IsolationMainVM.SpettroMisura reads it,
     /// also when another session of the project has the same measure ids (it read nothing: the series are kept
     /// under the document, and the measure's id was its bare measure id).
@@ -122,7 +122,7 @@ public class JobCoverageTests
         Assert.Equal([70.0, 65, 60], th.Values[0]);
     }
 
-    /// <summary>J17: the equipment's reverberation is read at a position of its own (AnalisiEquipmentVM.PosizioneFittizia) that takes the decays of its reverberation and background slot, not the averaged spectra.</summary>
+    /// <summary>The equipment's reverberation is read at a position of its own (AnalisiEquipmentVM.PosizioneFittizia) that takes the decays of its reverberation and background slot, not the averaged spectra.</summary>
     [Fact]
     public void EquipmentReverberationTakesTheDecaysOfItsSlot()
     {

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace MiriLia.Tests;
 
-/// <summary>The events of a source (issue 13 point 3): the levels of each interval that NsLaeqTR sums into the LAeq,TR.</summary>
+/// <summary>The events of a source: the levels of each interval that NsLaeqTR sums into the LAeq,TR.</summary>
 public class LaeqTRTests
 {
     [Fact]

@@ -5,7 +5,7 @@ using MiriLia.NsUtility;
 namespace MiriLia.Tests;
 
 /// <summary>
-/// The values the first commit compares measurement types and equipment slots by (issue 22): the
+/// The values the first commit compares measurement types and equipment slots by: the
 /// pickers test "untyped" as None and reverberation as Reverbation, and name an equipment slot by
 /// its Id (0 broadband, 1 spectrum, 2 reverberation, 3 background).
 /// </summary>

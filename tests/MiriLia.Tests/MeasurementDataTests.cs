@@ -12,7 +12,7 @@ using NsUtility;
 namespace MiriLia.Tests;
 
 /// <summary>
-/// Measurements as stored and read back (issue 25): the fields the analyses select on, the first
+/// Measurements as stored and read back: the fields the analyses select on, the first
 /// sample, a measurement removed from the project.
 /// </summary>
 [Collection("TimeSerie.DatabaseFolder")]
@@ -153,7 +153,7 @@ public class MeasurementDataTests : IDisposable
 }
 
 /// <summary>
-/// The cloud download and the local files (issue 21), against the local replacement: every value
+/// The cloud download and the local files, against the local replacement: every value
 /// of the span asked for, and the recording time of a .dl5 file.
 /// </summary>
 [Collection("TimeSerie.DatabaseFolder")]

@@ -5,7 +5,7 @@ using MiriLia.NsUtility;
 namespace MiriLia.Tests;
 
 /// <summary>
-/// The per-period summary of the sources (issue 13 point 2): the rows of each period of a source
+/// The per-period summary of the sources: the rows of each period of a source
 /// and the time history of a level along the periods.
 /// </summary>
 public class SourcesPerPeriodTests

@@ -8,12 +8,12 @@ using MiriLia.NsUtility;
 namespace MiriLia.Tests;
 
 /// <summary>
-/// What ReverbTableVM builds its reverberation rows from (issue 23): the decay sectors of
+/// What ReverbTableVM builds its reverberation rows from: the decay sectors of
 /// Reverberation.GetSingleDecayIntervals, the order of SettoriDecadimento its loops walk, the
 /// DecayType of an instrument's attachment (the decay line drawn from an instrument's time is checked in
 /// ReverbTimePlotTests).
 /// </summary>
-public class Issue23ReverberationTests
+public class ReverberationRowsTests
 {
     /// <summary>90 dB (±0.5 dB) held for 1 s, then a decay of 60 dB in t60 ms down to a 30 dB background, every 10 ms.</summary>
     static TimeHistory RumoreInterrotto(double t60) => new()

@@ -7,7 +7,7 @@ using Newtonsoft.Json;
 namespace MiriLia.Tests;
 
 /// <summary>NsIsolation's reports take the reference standard's limits as they are when the report is made.</summary>
-public class Issue20ReportsTests
+public class ReportLimitsTests
 {
     /// <summary>
     /// A reference standard asks R'w ≥ 50 dB in residences (A); the report tree takes its limits

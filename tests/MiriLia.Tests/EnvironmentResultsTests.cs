@@ -6,8 +6,8 @@ using Newtonsoft.Json;
 
 namespace MiriLia.Tests;
 
-/// <summary>Issue 31: the environment program's Lden, most disturbing period, tones and default standard.</summary>
-public class Issue31EnvironmentTests
+/// <summary>The environment program's Lden, most disturbing period, tones and default standard.</summary>
+public class EnvironmentResultsTests
 {
     static DateTime Ora(int h) => new DateTime(1, 1, 1, h, 0, 0);
     static readonly DateTime Giorno = new(2026, 1, 1);

@@ -5,11 +5,11 @@ using MiriLia.NsUtility;
 
 namespace MiriLia.Tests;
 
-/// <summary>Audit of NsIsolation's analysis jobs J12–J21: the steps of their view models that run on the model of MiriLia.</summary>
-public class JobsIsolation2Tests
+/// <summary>NsIsolation's analysis jobs: the steps of their view models that run on the model of MiriLia.</summary>
+public class IsolationAnalysisJobsTests
 {
     /// <summary>
-    /// J14: IndexesVM lists the partition's positions after the aggregate one (CreateGlobalPosition) and, once the
+    /// IndexesVM lists the partition's positions after the aggregate one (CreateGlobalPosition) and, once the
     /// indexes are computed, selects it back by the id "#TTTTTT#" (CalcoloIndici), so the Indexes pane shows the
     /// partition's indexes; an aggregate of another id left the pane without a position and empty.
     /// </summary>
@@ -29,7 +29,7 @@ public class JobsIsolation2Tests
     }
 
     /// <summary>
-    /// J20: the report's per-band table of an impact index measured in octave bands (the octave measurement standard)
+    /// The report's per-band table of an impact index measured in octave bands (the octave measurement standard)
     /// shows the ISO 717-2 octave reference curve, shifted so that it reads the single number at 500 Hz less 5 dB, as
     /// the rating did; with the third-octave values ReportPartition passes it showed 62, 62, 60, 57, 48 dB.
     /// </summary>

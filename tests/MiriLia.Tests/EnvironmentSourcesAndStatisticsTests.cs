@@ -4,8 +4,8 @@ using MiriLia.NsUtility;
 
 namespace MiriLia.Tests;
 
-/// <summary>Audit of the environment program's jobs §1.1–§1.9 and §1.23: the faults found and mended.</summary>
-public class EnvJobs1AuditTests
+/// <summary>The environment program's sources summaries and statistics plots.</summary>
+public class EnvironmentSourcesAndStatisticsTests
 {
     static readonly DateTime T0 = new(2026, 1, 1, 10, 0, 0);
 
@@ -17,7 +17,7 @@ public class EnvJobs1AuditTests
         Values = campioni.Select(l => new[] { l }).ToArray()
     };
 
-    /// <summary>§1.9: the sources summary's Lxx columns (LivelliSingoli[Percentili]) count LN by hand.</summary>
+    /// <summary>The sources summary's Lxx columns (LivelliSingoli[Percentili]) count LN by hand.</summary>
     [Fact]
     public void Sources_summary_percentiles_are_the_levels_exceeded_N_percent_of_the_time()
     {
@@ -33,7 +33,7 @@ public class EnvJobs1AuditTests
         Assert.Equal([70.0, 60.0, 50.0], percentili.Values);
     }
     /// <summary>
-    /// §1.2/§1.8: the statistics plot labels its y axis by the kind of the engine's result (ScottPlotStatistic.GetYLabel:
+    /// The statistics plot labels its y axis by the kind of the engine's result (ScottPlotStatistic.GetYLabel:
     /// DensitàDiProbabilità, PercentileDeiLivelli) and the cursors name a curve by the result's name with the kind's
     /// name (ProbabilityDensityFunction, CumulativeProbability) put short (TabProjectRisultatiVM.GetStatisticParameterName).
     /// </summary>
@@ -51,7 +51,7 @@ public class EnvJobs1AuditTests
         Assert.Equal(StatisticType.PercentileDeiLivelli, analisi.CalcoloPercentilii[0].Type);
         Assert.Equal(["S PD", "S CP"], new[] { Breve(analisi.Distribuzioni[0].Name), Breve(analisi.ProbabilitàCumulative[0].Name) });
     }
-    /// <summary>§1.9: the per-period summary's duration footers count a source's time once, not its whole row and its periods.</summary>
+    /// <summary>The per-period summary's duration footers count a source's time once, not its whole row and its periods.</summary>
     [Fact]
     public void Per_period_summary_totals_count_each_second_once()
     {
@@ -69,7 +69,7 @@ public class EnvJobs1AuditTests
         Assert.Equal(TimeSpan.FromSeconds(6), RiassuntoElement.Durata(righe, true));
     }
     /// <summary>
-    /// §1.8: the distribution in time (ProfiloTemporale) of a source reads the source's samples slot by slot, the last
+    /// The distribution in time (ProfiloTemporale) of a source reads the source's samples slot by slot, the last
     /// slot whole and a last partial slot included.
     /// </summary>
     [Theory]
@@ -90,7 +90,7 @@ public class EnvJobs1AuditTests
         Assert.Equal(quotaPiùBassa, Enumerable.Range(0, mappa.GetLength(1)).Select(c => Math.Round(mappa[mappa.GetLength(0) - 1, c], 1)));
     }
     /// <summary>
-    /// §1.8: a statistic the engine gives has no colour yet, so the statistics plot gives each curve its own
+    /// A statistic the engine gives has no colour yet, so the statistics plot gives each curve its own
     /// (ScottPlotStatistic.SetColor and ScottPlotStatisticSpectral.DrawSeries draw an empty colour in the next one).
     /// </summary>
     [Fact]

@@ -8,11 +8,11 @@ using Newtonsoft.Json;
 namespace MiriLia.Tests;
 
 /// <summary>
-/// The environment program's corrected levels and settings (issue 28): the environmental level of a source in each
+/// The environment program's corrected levels and settings: the environmental level of a source in each
 /// time slot over its time inside the slot, the partial-time term in the day period alone, a confirmed tone's Kt and
 /// (at night) Kb, an impulsive source's Ki; the classes and limits of an environmental standard kept in the settings.
 /// </summary>
-public class Issue28EnvironmentalLevelsTests
+public class EnvironmentalLevelsTests
 {
     static readonly DateTime Giorno = new(2026, 1, 1);
     static DateTime Ora(int h) => new(1, 1, 1, h, 0, 0);

@@ -5,12 +5,12 @@ using MiriLia.NsUtility;
 namespace MiriLia.Tests;
 
 /// <summary>
-/// The environment program's results panel (issue 27): the kinds of measure its list and rows test, the series of a
+/// The environment program's results panel: the kinds of measure its list and rows test, the series of a
 /// band profile and of a running Leq (from the start or between the cursors) read from their originals; the
 /// percentiles in key order are checked in StatisticsTests.
 /// </summary>
 [Collection("TimeSerie.DatabaseFolder")]
-public class Issue27ResultsPanelTests
+public class ResultsPanelSeriesTests
 {
     static readonly DateTime T0 = new(2026, 1, 1, 10, 0, 0);
 

@@ -6,11 +6,11 @@ using MiriLia.NsUtility;
 namespace MiriLia.Tests;
 
 /// <summary>
-/// Issue 19: the indexes of a partition when its reverberation times cover the building's range
+/// The indexes of a partition when its reverberation times cover the building's range
 /// (50–5000 Hz) and its levels the standard's (100–3150 Hz), as IndexesVM reads them; and the
 /// impact indexes rated as impact by the Indexes pane (IndexesTableVM).
 /// </summary>
-public class Issue19IndexesTests
+public class IndexesReverberationRangeTests
 {
     static readonly double[] BandeEdificio = [50, 63, 80, 100, 125, 160, 200, 250, 315, 400, 500, 630, 800, 1000, 1250, 1600, 2000, 2500, 3150, 4000, 5000];
     static readonly double[] BandeNorma = [100, 125, 160, 200, 250, 315, 400, 500, 630, 800, 1000, 1250, 1600, 2000, 2500, 3150];

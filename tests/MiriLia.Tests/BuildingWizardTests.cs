@@ -15,11 +15,11 @@ namespace MiriLia.Tests;
 /// AddDocuments, then Building.CollegaMisure).
 /// </summary>
 [Collection("TimeSerie.DatabaseFolder")]
-public class Issue30WizardTests : IClassFixture<CloudServiceFixture>
+public class BuildingWizardTests : IClassFixture<CloudServiceFixture>
 {
     private readonly CloudServiceFixture _cloud;
 
-    public Issue30WizardTests(CloudServiceFixture cloud) => _cloud = cloud;
+    public BuildingWizardTests(CloudServiceFixture cloud) => _cloud = cloud;
 
     /// <summary>The session's octave spectra, downloaded as the wizard's pages download a session's category.</summary>
     private Dl5 Scarica(out string categoria)

@@ -3,8 +3,8 @@ using MiriLia.NsUtility;
 
 namespace MiriLia.Tests;
 
-/// <summary>Audit of the environment program's jobs §1.10–§1.22: what the engines give the screens.</summary>
-public class JobsEnv2Tests
+/// <summary>What the environment program's engines give its screens.</summary>
+public class EnvironmentEngineResultsTests
 {
     static readonly DateTime Giorno = new(2026, 1, 1);
 
