@@ -383,61 +383,61 @@ namespace MiriLia.NsModules.ViewModel
                     {
                         try
                         {
-                        _mainVM.ProjectVM.EventProjectSaved.WaitOne();
-                        HttpClientHandler clientHandler = new HttpClientHandler();
+                            _mainVM.ProjectVM.EventProjectSaved.WaitOne();
+                            HttpClientHandler clientHandler = new HttpClientHandler();
 
-                        // Passing handler to the client
-                        using (var client = new HttpClient(clientHandler))
-                        {
-                            Application.Current.Dispatcher.Invoke(() =>
+                            // Passing handler to the client
+                            using (var client = new HttpClient(clientHandler))
                             {
-                                _mainVM.ComandiGrafici.WaitCursor(true);
-                            });
-                            string url = $"{Configurator.Instance.MainSettings2.UrlBase}Update/Upgrade/update.php";
-                            System.Threading.Tasks.Task<byte[]> contents;
-                            if (_downloadForAdmin)
-                            {
-                                Log.Debug("Download for admin");
-                                if (preRelease)
-                                    url += "?preRelease=1";
-                                else
-                                    url += "?forAdmin=1";
-                            }
-                            else if (_version[0] == '2')
-                            {
-                                url += "?beta=1";
-                            }
-                            log.Info("url: " + url);
-                            contents = client.GetByteArrayAsync(url);
-                            string exe = Assembly.GetEntryAssembly()?.Location??string.Empty;
-                            exe = Path.ChangeExtension(exe, "exe");
-                            string? dir = Path.GetDirectoryName(exe);
-                            if (dir != null)
-                            {
-                                string zipPath = Path.Combine(dir, "update.zip");
-                                File.WriteAllBytes(zipPath, contents.Result);
-                                ZipFile.ExtractToDirectory(zipPath, dir, true);
-                                // Access Application.Current.Dispatcher giving back control to the 
-                                // main UI thread after the lengthy operation i.e. the Task.
                                 Application.Current.Dispatcher.Invoke(() =>
                                 {
-                                    Notifications.AddNotification(new NotificationEntry(NuoveVersioni, DateTime.Now, NotificationType.Update));
-                                    ProcessStartInfo info = new ProcessStartInfo()
-                                    {
-                                        FileName = Path.Combine(dir,"NsUpdater.exe"),
-                                    };
-                                    info.ArgumentList.Add("upgrade.zip");
-                                    info.ArgumentList.Add(Path.GetFileName(exe));
-                                    info.CreateNoWindow = true;
-                                    Process process = new Process()
-                                    {
-                                        StartInfo = info
-                                    };
-                                    process.Start();
-                                    Application.Current.Shutdown();
+                                    _mainVM.ComandiGrafici.WaitCursor(true);
                                 });
+                                string url = $"{Configurator.Instance.MainSettings2.UrlBase}Update/Upgrade/update.php";
+                                System.Threading.Tasks.Task<byte[]> contents;
+                                if (_downloadForAdmin)
+                                {
+                                    Log.Debug("Download for admin");
+                                    if (preRelease)
+                                        url += "?preRelease=1";
+                                    else
+                                        url += "?forAdmin=1";
+                                }
+                                else if (_version[0] == '2')
+                                {
+                                    url += "?beta=1";
+                                }
+                                log.Info("url: " + url);
+                                contents = client.GetByteArrayAsync(url);
+                                string exe = Assembly.GetEntryAssembly()?.Location??string.Empty;
+                                exe = Path.ChangeExtension(exe, "exe");
+                                string? dir = Path.GetDirectoryName(exe);
+                                if (dir != null)
+                                {
+                                    string zipPath = Path.Combine(dir, "update.zip");
+                                    File.WriteAllBytes(zipPath, contents.Result);
+                                    ZipFile.ExtractToDirectory(zipPath, dir, true);
+                                    // Access Application.Current.Dispatcher giving back control to the 
+                                    // main UI thread after the lengthy operation i.e. the Task.
+                                    Application.Current.Dispatcher.Invoke(() =>
+                                    {
+                                        Notifications.AddNotification(new NotificationEntry(NuoveVersioni, DateTime.Now, NotificationType.Update));
+                                        ProcessStartInfo info = new ProcessStartInfo()
+                                        {
+                                            FileName = Path.Combine(dir,"NsUpdater.exe"),
+                                        };
+                                        info.ArgumentList.Add("upgrade.zip");
+                                        info.ArgumentList.Add(Path.GetFileName(exe));
+                                        info.CreateNoWindow = true;
+                                        Process process = new Process()
+                                        {
+                                            StartInfo = info
+                                        };
+                                        process.Start();
+                                        Application.Current.Shutdown();
+                                    });
+                                }
                             }
-                        }
                         }
                         catch (Exception ex)
                         {

@@ -102,11 +102,11 @@ namespace MiriLia.NsModules.NsIsolation.View.ScottPlott
                 // The new cursor is registered in the cursor list under ReverberationGlobals, at
                 // the frequency of the band nearest to x.
                 if (band >= 0)
-                _isolationMainVM?.IsolationCursoriTab?.AddCursor(new CursorFrequency(typeId, CursorType.XFrequency, _spectralVM.Bands[band], -1, label),
-                                                             LevelsPlotEnum.ReverberationGlobals,
-                                                             _spectralVM.Bands,
-                                                             vm.PartitionAttiva?.Partition.Id,
-                                                             vm?.PartitionAttiva?.PosizioneSorgente?.Id);
+                    _isolationMainVM?.IsolationCursoriTab?.AddCursor(new CursorFrequency(typeId, CursorType.XFrequency, _spectralVM.Bands[band], -1, label),
+                                                                 LevelsPlotEnum.ReverberationGlobals,
+                                                                 _spectralVM.Bands,
+                                                                 vm.PartitionAttiva?.Partition.Id,
+                                                                 vm?.PartitionAttiva?.PosizioneSorgente?.Id);
             }
             return (key, label);
         }
