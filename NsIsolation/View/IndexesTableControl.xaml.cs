@@ -1,4 +1,3 @@
-using System;
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
@@ -19,12 +18,12 @@ public partial class IndexesTableControl
     public IndexesTableControl()
     {
         InitializeComponent();
-        Loaded += (s, e) => { _detachTable?.Invoke(); _attachTable?.Invoke(); };
-        Unloaded += (s, e) => _detachTable?.Invoke();
+        Loaded += (s, e) => { _tableChanged?.Remove(InitColumns); _tableChanged?.Add(InitColumns); };
+        Unloaded += (s, e) => _tableChanged?.Remove(InitColumns);
     }
 
-    private Action _attachTable;
-    private Action _detachTable;
+    /// <summary>The handlers of the table whose columns this grid shows.</summary>
+    private List<Action<IndexesTableVM>> _tableChanged;
 
     private RadGridView _grid = null;
 
@@ -61,8 +60,8 @@ public partial class IndexesTableControl
     {
         if (sender is RadGridView grid)
         {
-            _detachTable?.Invoke();
-            _detachTable = _attachTable = null;
+            _tableChanged?.Remove(InitColumns);
+            _tableChanged = null;
             if (DataContext is AnalisiNavigationItem ani && ani.MainVM.PartitionAttiva != null)
             {
                 // The grid has the item to select, we use this in a DataTrigger
@@ -73,10 +72,8 @@ public partial class IndexesTableControl
                 );
                 // One InitColumns handler is kept on TableChanged: removed when the DataContext
                 // changes or the control unloads, added again when it loads.
-                var tableChanged = ani.MainVM.PartitionAttiva.Indexes.Table.TableChanged;
-                _attachTable = () => tableChanged.Add(InitColumns);
-                _detachTable = () => tableChanged.Remove(InitColumns);
-                _attachTable();
+                _tableChanged = ani.MainVM.PartitionAttiva.Indexes.Table.TableChanged;
+                _tableChanged.Add(InitColumns);
                 _grid = grid;
             }
         }
