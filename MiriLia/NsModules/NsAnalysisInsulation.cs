@@ -981,6 +981,7 @@ namespace MiriLia.NsModules
                 // In impact mode a step that takes the sum past the limit is not kept.
                 if (!sfavorevoleSeEccede || sommaSfavorevoli <= maxScostamento) reference = candidato;
             }
+            sommaSfavorevoli = SommaSfavorevoli(reference, index, sfavorevoleSeEccede);
 
             return reference;
         }
@@ -994,8 +995,6 @@ namespace MiriLia.NsModules
             while (Double.IsFinite(sommaSfavorevoli) && (sfavorevoleSeEccede ? sommaSfavorevoli > maxScostamento : sommaSfavorevoli < maxScostamento))
             {
                 Dictionary<double, double> csopia = IncrementaRiferimento(reference, 1);
-                // The sum of the rejected candidate is what reaches the caller through the ref
-                // parameter.
                 sommaSfavorevoli = SommaSfavorevoli(csopia, index, sfavorevoleSeEccede); ;
 
                 if (sfavorevoleSeEccede || sommaSfavorevoli <= maxScostamento)
@@ -1003,6 +1002,8 @@ namespace MiriLia.NsModules
                     reference = csopia;
                 }
             }
+            // The caller gets the sum of the curve returned, not of a candidate that was not kept.
+            sommaSfavorevoli = SommaSfavorevoli(reference, index, sfavorevoleSeEccede);
 
             return reference;
         }

@@ -426,10 +426,10 @@ public class NsAnalysisSources : BaseLogged, IAnalysisSources
         {
             durataIntervallo = intervallo.End - intervallo.Start;
             var ts = misuraIntera.Filtra(intervallo);
-            if (ts?.Count > 0)
+            if (ts?.Count > 1)
             {
                 // The sample step is taken from the first two timestamps, so the filtered series
-                // needs at least two samples.
+                // needs at least two samples; with fewer there are no levels.
                 var dt = ts.Timestamps[1] - ts.Timestamps[0];
                 var energia = new List<double> { 0 };
                 energia = NsAnalysisBase.SommaLogaritmica(ts, energia, null, null);

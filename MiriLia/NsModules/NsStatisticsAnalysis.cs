@@ -53,9 +53,7 @@ public class NsStatisticsAnalysis : IStatisticsAnalysis
                 }
 
                 // Fills with zero every class step between the overall minimum and maximum that no
-                // sample reached. The loop starts at the minimum, so the keys line up with classes
-                // only when that minimum is a multiple of ClassRange away from each series' own
-                // start.
+                // sample reached.
                 AzzeraClassiRestanti(pars, classi, lastClass, firstClass);
 
                 // calcolo dei valori percentuali relativi
@@ -196,10 +194,12 @@ public class NsStatisticsAnalysis : IStatisticsAnalysis
 
                     TimeHistory serieoneshot = new();
                     int ixStart, ixEnd;
-                    // FirstOrDefault returns default(DateTime) when no timestamp qualifies.
-                    // IndexOf then yields -1, which Skip treats as 0.
+                    // FirstOrDefault returns default(DateTime) when no timestamp qualifies, and
+                    // IndexOf then yields -1: the window then runs to the end of the samples.
                     ixStart = pars.TimeHistories[0].Timestamps.ToList().IndexOf(pars.TimeHistories[0].Timestamps.FirstOrDefault(ts => ts >= timeStamp));
                     ixEnd = pars.TimeHistories[0].Timestamps.ToList().IndexOf(pars.TimeHistories[0].Timestamps.FirstOrDefault(ts => ts >= timeStamp + pars.TimeRange));
+                    if (ixStart < 0) ixStart = pars.TimeHistories[0].Timestamps.Length;
+                    if (ixEnd < 0) ixEnd = pars.TimeHistories[0].Timestamps.Length;
 
                     serieoneshot.Timestamps = pars.TimeHistories[0].Timestamps.Skip(ixStart).Take(ixEnd - ixStart).ToArray();
                     serieoneshot.Values = pars.TimeHistories[0].Values.Skip(ixStart).Take(ixEnd - ixStart).ToArray();
@@ -443,9 +443,9 @@ public class NsStatisticsAnalysis : IStatisticsAnalysis
 
     /// <summary>
     /// Sorts the masked first-channel values and counts them into classes of width ClassRange,
-    /// starting from the truncated minimum. firstClass is only ever lowered and lastClass only
-    /// raised, so the same pair can carry over several calls. Returns the number of masked samples,
-    /// or 0 when masking leaves nothing.
+    /// starting from the class at or below the truncated minimum. firstClass is only ever lowered
+    /// and lastClass only raised, so the same pair can carry over several calls. Returns the number
+    /// of masked samples, or 0 when masking leaves nothing.
     /// </summary>
     private int ValorizzaClassi(StatisticParameters pars, Intervallo<decimal> classiUtili, AnalisiStatisticaResult classi, ref decimal firstClass, ref decimal lastClass, TimeHistory serie)
     {
@@ -461,8 +461,9 @@ public class NsStatisticsAnalysis : IStatisticsAnalysis
 
             numValues = serie2.Count;
 
-            // individuazione dei valori della prima classe
-            decimal startClass = (decimal)Math.Truncate(values[0]);
+            // individuazione dei valori della prima classe: the class below the truncated minimum on
+            // the grid of ClassRange steps from 0, so the classes of every call line up.
+            decimal startClass = Math.Floor((decimal)Math.Truncate(values[0]) / pars.ClassRange) * pars.ClassRange;
 
             if (startClass < firstClass)
                 firstClass = startClass;
@@ -496,6 +497,9 @@ public class NsStatisticsAnalysis : IStatisticsAnalysis
                 // Aggiunta del bordo mancante (+ classRange per il bordo destro)
                 if (classi.Entries.Count > 0)
                     classi.Entries.Add(classi.Entries.Keys.Max() + pars.ClassRange, 0);
+                // The right end reaches at least that border, so no class below it is left out.
+                if (classi.Entries.Keys.Max() > lastClass)
+                    lastClass = classi.Entries.Keys.Max();
             }
         }
         return numValues;

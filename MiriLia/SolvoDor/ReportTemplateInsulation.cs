@@ -282,7 +282,7 @@ namespace SolvoDor
                             break;
                         // Per-band columns: 1 band name, 2 value, 3 reference, 4 shifted
                         // reference, 5 difference. The short table uses only name, value and
-                        // shifted reference, in columns 1 and 2 of its own table.
+                        // shifted reference, in columns 1, 2 and 3 of its own table.
                         case FIELD_INDEX_BANDNAME:
                             returnObj = Partition.Indexes[PositionName].Select(i => i.Value).ElementAt(this.IndexIndex).Bands
                                                                     .Select(b => new TableCell(col: 1, content: b, tableName: FIELD_INDEX_PERBAND)).ToList();
@@ -305,7 +305,7 @@ namespace SolvoDor
                             break;
                         case FIELD_INDEX_BANDSHIFTREF_SHORT:
                             returnObj = Partition.Indexes[PositionName].Select(i => i.Value).ElementAt(this.IndexIndex).BandShiftedReferences
-                                                                    .Select(bv => new TableCell(col: 2, content: bv.ToString("F1"), tableName: FIELD_INDEX_PERBAND_SHORT)).ToList();
+                                                                    .Select(bv => new TableCell(col: 3, content: bv.ToString("F1"), tableName: FIELD_INDEX_PERBAND_SHORT)).ToList();
                             break;
                         case FIELD_INDEX_BANDVALUE_FIXED:
                             // Each time this field is resolved, the shared cursor moves forward by

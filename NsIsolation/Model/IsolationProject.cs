@@ -266,10 +266,10 @@ namespace MiriLia.NsModules.NsIsolation.Model
                         NsDocs.Remove(doc);
                     }
                     // Project is saved before SaveChanges so both writes are committed together;
-                    // the status is reset only on this path.
+                    // the status is reset only once they are.
                     TimeSerie.SaveProject(GetDbProject(), true, session);
-                    Status = ModifyStatus.None;
                     TimeSerie.SaveChanges(session);
+                    Status = ModifyStatus.None;
                 }
             }
             catch (Exception e)

@@ -101,7 +101,7 @@ namespace MiriLia.NsModules.NsIsolation.View
 					{
 						foreach (RadGridView grid in _gridDetail)
 						{
-							InitColumns(grid, analisiNavItem.MainVM.AnalisiAttiva.Reverberation);
+							InitColumns(grid, analisiNavItem.MainVM.AnalisiAttiva.Reverberation, false);
 						}
 					}
 				}

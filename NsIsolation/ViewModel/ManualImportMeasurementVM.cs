@@ -146,6 +146,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
             {
                 _importPath = value;
                 OnPropertyChanged("ImportPath");
+                OnPropertyChanged("CanAccept");
                 SetValuesAndBand();
             }
         }
@@ -154,12 +155,12 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
         {
             get { return _bands; }
             // Listeners of UpdateValues receive the new band list; the label follows the band count.
-            set { _bands = value; OnPropertyChanged("Bands"); UpdateValues?.Invoke(Bands.ToArray()); Label = OctaveMeasureDoc.SetLabel(Ponderazione, Bands.Count > 8, SpectreAverageWeight, SpectreAverageType); }
+            set { _bands = value; OnPropertyChanged("Bands"); OnPropertyChanged("CanAccept"); UpdateValues?.Invoke(Bands.ToArray()); Label = OctaveMeasureDoc.SetLabel(Ponderazione, Bands.Count > 8, SpectreAverageWeight, SpectreAverageType); }
         }
         public RadObservableCollection<NsTablePlot> SpectralValues
         {
             get { return _spectralValues; }
-            set { _spectralValues = value; OnPropertyChanged("SpectralValues"); }
+            set { _spectralValues = value; OnPropertyChanged("SpectralValues"); OnPropertyChanged("CanAccept"); }
         }
 
         private RelayCommand? _BrowseImportFileCommand;
@@ -187,7 +188,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
                 Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) ?? Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Import.csv"));
             if (lastUsed != null)
             {
-                var res = ResourceDictionaries.Utility.GetOpenPath(ImportPath, lastUsed.Dir, ".csv", "", ResourceDictionaries.Utility.LoadString("FileJsonFilter")!, false);
+                var res = ResourceDictionaries.Utility.GetOpenPath(ImportPath, lastUsed.Dir, ".csv", "", ResourceDictionaries.Utility.LoadString("FileCsvFilter")!, false);
                 // Anything other than exactly one chosen file, including a cancelled dialog,
                 // leaves the path unchanged.
                 if (res?.Count == 1)
@@ -301,6 +302,10 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel
             catch (Exception e)
             {
                 BaseLogged.log.Error(e);
+                // A file that fails to parse leaves nothing of the one read before it.
+                _timeHistory = new TimeHistory();
+                this.Bands = new RadObservableCollection<double>();
+                this.SpectralValues = new RadObservableCollection<NsTablePlot>();
             }
         }
         public Action<double[]> UpdateValues { get; set; }

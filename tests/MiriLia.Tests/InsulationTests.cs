@@ -70,10 +70,12 @@ public class InsulationTests
 
     [Theory]
     // Airborne: unfavourable deviations 16 + 2k reach exactly 32 dB at k = 8.
-    [InlineData(34, false, 58)]
+    [InlineData(34, false, 58, 32)]
+    // 15 + 2k is 31 at k = 8; the next step (33 dB) is not kept, nor is its sum reported.
+    [InlineData(35, false, 58, 31)]
     // Impact, from above: 40 − k reaches 32 at k = 8.
-    [InlineData(90, true, 58)]
-    public void Reference_shift_sum_is_as_large_as_possible_but_not_more_than_32_dB(double indice500, bool calpestio, double atteso500)
+    [InlineData(90, true, 58, 32)]
+    public void Reference_shift_sum_is_as_large_as_possible_but_not_more_than_32_dB(double indice500, bool calpestio, double atteso500, double attesaSomma)
     {
         var riferimento = new Dictionary<double, InsulationReferenceValues>
         {
@@ -81,7 +83,8 @@ public class InsulationTests
             [1000] = new() { Third = 50 }
         };
         var indice = new Dictionary<double, double> { [500] = indice500, [1000] = 50 };
-        var curva = Engine().ReferencePlot(out _, indice, riferimento, true, 32, calpestio);
+        var curva = Engine().ReferencePlot(out var somma, indice, riferimento, true, 32, calpestio);
         Assert.Equal(atteso500, curva[500]);
+        Assert.Equal(attesaSomma, somma);
     }
 }

@@ -77,6 +77,8 @@ public class ReportFieldsTests
         var differences = Assert.IsType<List<TableCell>>(Field(report, "index_band_difference", out _));
         Assert.Equal(["-3.0", "-1.0", "1.0"], differences.Select(c => c.Value));
         Assert.All(differences, c => Assert.Equal((5, "table_index_perband"), (c.ColIndex, c.TableName)));
+        // The short table's values and shifted reference stand in columns of their own.
+        Assert.NotEqual(((List<TableCell>)Field(report, "index_band_value_short", out _))[0].ColIndex, ((List<TableCell>)Field(report, "index_band_shiftref_short", out _))[0].ColIndex);
     }
 
     [Fact]

@@ -177,6 +177,8 @@ public class SourcesTests
 
         // 60, 70, 70, 60 over 4 s: 67.40 dB under LeqPond, as NsMisuraViewWithType reads it (it read 0).
         Assert.Equal(Leq(60, 70, 70, 60), (double)livelli.GetValueOrDefault(LivelliSorgente.LeqPond, 0d), 6);
+        // An interval of one sample has no sample step: no levels, where it threw.
+        Assert.Empty(engine.GetLivelliPerIntervallo(new IntervalloDateTime(T0.AddSeconds(3), T0.AddSeconds(4)), Misura(Campioni)));
     }
 
     [Fact]

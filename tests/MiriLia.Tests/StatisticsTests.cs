@@ -1,3 +1,4 @@
+using MiriLia.NsModules;
 using MiriLia.NsModules.Db;
 using MiriLia.NsModules.Interfaces;
 using MiriLia.NsModules.Model;
@@ -69,5 +70,32 @@ public class StatisticsTests
         // third and fourth samples (60, 60) and column 2 the fifth and sixth (70, 70), each 100 %.
         Assert.Equal(100, hm.TimeEntries.Item3[10, 1]);
         Assert.Equal(100, hm.TimeEntries.Item3[0, 2]);
+    }
+
+    [Fact]
+    public void Classes_of_intervals_with_different_minima_line_up_when_the_width_does_not_divide_1_dB()
+    {
+        var engine = Engine();
+        var th = Serie(40.5, 40.5, 41.5, 41.5);
+        var s = new Sorgente { Name = "S", Intervalli = [new(T0, T0.AddSeconds(2)), new(T0.AddSeconds(2), T0.AddSeconds(4))] };
+        var pars = new StatisticParameters { ClassRange = 0.3m, TimeHistories = [th] };
+
+        var dp = engine.DistribuzioneProbabilità(pars, s, "doc");
+        // Classes from 39.9 in 0.3 dB steps: 40.5 in 40.2, 41.5 in 41.4; the cumulative walk found no 41.0 and threw.
+        var pc = engine.ProbabilitàCumulativa(dp, s, "doc");
+        Assert.Equal(50, dp.Entries[40.2m]);
+        Assert.Equal(50, pc.Entries[41.4m]);
+    }
+
+    [Fact]
+    public void Heat_map_by_source_interval_reads_the_last_window_up_to_the_last_sample()
+    {
+        var th = Serie(50, 50, 60, 60, 70);
+        var pars = new StatisticParameters { ClassRange = 1m, TimeHistories = [th], TimeRange = TimeSpan.FromSeconds(2) };
+        var s = new Sorgente { Name = "S", Intervalli = [new(T0, T0.AddSeconds(6))] };
+
+        var hm = new NsStatisticsAnalysis().DistribuzioneProbabilitàTemporale2(pars, s, "M", "doc");
+        // The window from T0 + 4 s holds 60 and 70 though no sample stands at its end; it was left empty.
+        Assert.Equal(100, Enumerable.Range(0, hm.TimeEntries.Item3.GetLength(0)).Sum(r => hm.TimeEntries.Item3[r, 2]));
     }
 }

@@ -183,9 +183,12 @@ namespace MiriLia.NsModules.Legacy
                 field = _doc.Fields.Add(_doc.Range(), fieldType, textField);
                 _ = field.Code.FormattedText;
             }
-            finally
+            catch
             {
+                // On success the document stays open, so the returned field can be used; the caller
+                // ends with CloseExportManager.
                 CloseExportManager();
+                throw;
             }
 
             return field;
@@ -204,6 +207,7 @@ namespace MiriLia.NsModules.Legacy
                     object fieldType = WdFieldType.wdFieldKeyWord;
                     object textField = "[[" + text + "]]";
                     field = _doc.Fields.Add(campoAltezza, fieldType, textField);
+                    _doc.SaveAs2(path);
                 }
             }
             finally
@@ -314,13 +318,13 @@ namespace MiriLia.NsModules.Legacy
             if (_template != null)
                 _template.Close(ref save, Type.Missing, Type.Missing);
 
-            // Word is quit and its COM object released. Every public method ends here, so each
-            // ExportManager serves one operation.
-            _word.Quit(ref save, Type.Missing, Type.Missing);
+            // Word is quit and its COM object released. Every public method but GetField ends here,
+            // so each ExportManager serves one operation.
+            _word?.Quit(ref save, Type.Missing, Type.Missing);
 
            
 
-            if (System.Runtime.InteropServices.Marshal.IsComObject(_word))
+            if (_word != null && System.Runtime.InteropServices.Marshal.IsComObject(_word))
                 System.Runtime.InteropServices.Marshal.ReleaseComObject(_word);
         }
 

@@ -42,8 +42,6 @@ public class NsStatistics : ViewModelBase
             var sorgente = NsSorgente.GetSorgenteInteraMisura(misura.Document.Id, misura.Document.Project);
             if (sorgente is not null)
             {
-                var statisticMin = statistics.Min(s => s.Values.Min());
-                var statisticMax = statistics.Max(s => s.Values.Max());
                 // The time step is the gap between the first two samples, so samples are taken as
                 // evenly spaced; a single sample spans the whole source duration.
                 var timeRange = statistics.Count > 1
@@ -55,6 +53,8 @@ public class NsStatistics : ViewModelBase
                 _ = ConvertToClassRange(statistics[0].Labels.Last(), out _, out var lastClass);
                 try
                 {
+                    var statisticMin = statistics.Min(s => s.Values.Min());
+                    var statisticMax = statistics.Max(s => s.Values.Max());
                     analisiStatisticaResult = new AnalisiStatisticaResult()
                     {
                         Name = misura.Name,

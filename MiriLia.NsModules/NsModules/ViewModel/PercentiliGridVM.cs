@@ -16,7 +16,13 @@ namespace MiriLia.NsModules.ViewModel
                 OnPropertyChanged();
             }
         }
-        public double Value { get; set; }
+        private double _value;
+        public double Value { get => _value; set
+            {
+                _value = value;
+                OnPropertyChanged();
+            }
+        }
         public string IdStatistica { get; set; }
         public bool ColValueReadOnly { get => _colValueReadOnly; set
             {

@@ -149,7 +149,7 @@ namespace MiriLia.NsModules.NsIsolation.View.ScottPlott
                         // rather than the raw cursor X.
                         double verticalCursorX = VerticalCursors[key].X;
                         var idx = _spectralVM.GetBandFromPosition(verticalCursorX);
-                        var detected = _spectralVM.GetBandFromY(verticalCursorX);
+                        var detected = _spectralVM.Log10Bands[idx];
 
                         toRet.Add(new GraphicPoint()
                         {

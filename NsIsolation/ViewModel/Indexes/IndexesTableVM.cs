@@ -112,13 +112,12 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel.Indexes
                              ctrValue_50_5000 = Analisi.AnalisiIsolamento.C2(MainVM.PartitionAttiva.Indexes.Global.IndexValue, input, referencePerBands, isThird, true, true, false);
                             ctrValue_100_3150 = Analisi.AnalisiIsolamento.C2(MainVM.PartitionAttiva.Indexes.Global.IndexValue, input, referencePerBands, isThird, false, true, false);
                         }
-                        // These assignments write C1 terms into the Ctr 50-5000 and 100-5000
-                        // fields. For indexes other than Hindex, those fields are then overwritten
-                        // by the C2 terms below.
+                        // The C1 terms go into the C fields (the 100-5000 one into C_100_3150,
+                        // the only C field that starts at 100 Hz); the C2 terms below into the Ctr fields.
                         MainVM.PartitionAttiva.Indexes.Global.IndexValueC = MainVM.PartitionAttiva.Indexes.Global.IndexValue + cValue;
                         MainVM.PartitionAttiva.Indexes.Global.IndexValueC_50_3150 = MainVM.PartitionAttiva.Indexes.Global.IndexValue + cValue_50_3150;
-                        MainVM.PartitionAttiva.Indexes.Global.IndexValueCtr_50_5000 = MainVM.PartitionAttiva.Indexes.Global.IndexValue + ctr_50_5000;
-                        MainVM.PartitionAttiva.Indexes.Global.IndexValueCtr_100_5000 = MainVM.PartitionAttiva.Indexes.Global.IndexValue + ctr_100_5000;
+                        MainVM.PartitionAttiva.Indexes.Global.IndexValueC_50_5000 = MainVM.PartitionAttiva.Indexes.Global.IndexValue + ctr_50_5000;
+                        MainVM.PartitionAttiva.Indexes.Global.IndexValueC_100_3150 = MainVM.PartitionAttiva.Indexes.Global.IndexValue + ctr_100_5000;
                         if (!indexIsHindex)
                         {
                             MainVM.PartitionAttiva.Indexes.Global.IndexValueCtr = MainVM.PartitionAttiva.Indexes.Global.IndexValue + ctrValue;

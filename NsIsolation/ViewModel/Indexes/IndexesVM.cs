@@ -336,8 +336,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel.Indexes
                             double[] riverberi = MainVM.PartitionAttiva.Partition.GetRiverberi(bands);
                             CalcoloIndici(normativa, bands, ref emittente, ref ricevente, ref fondo, ref riverberi);
                             // The order matters. CalcoloIndici fills Indexes (and their Bands),
-                            // which CalcoloIndiciOct reads to derive octave values. The ref arrays
-                            // also come back reassigned by the per-position loop.
+                            // which CalcoloIndiciOct reads to derive octave values.
                             CalcoloIndiciOct(bands, ref emittente, ref ricevente, ref fondo, ref riverberi);
                         }
                     }
@@ -408,14 +407,14 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel.Indexes
 
                     foreach (SourcePosition pos in MainVM.PartitionAttiva.Partition.Posizioni)
                     {
-                        emittente = BuildingPartition.FiltraBande(bands, pos.Lemittente, pos.BandeLivelli);
-                        ricevente = BuildingPartition.FiltraBande(bands, pos.Lricevente, pos.BandeLivelli);
-                        fondo = BuildingPartition.FiltraBande(bands, pos.Lfondo, pos.BandeLivelli);
-                        riverberi = BuildingPartition.FiltraBande(bands, pos.Riverberi, pos.ReverberationTime.Keys);
+                        var emittentePos = BuildingPartition.FiltraBande(bands, pos.Lemittente, pos.BandeLivelli);
+                        var riceventePos = BuildingPartition.FiltraBande(bands, pos.Lricevente, pos.BandeLivelli);
+                        var fondoPos = BuildingPartition.FiltraBande(bands, pos.Lfondo, pos.BandeLivelli);
+                        var riverberiPos = BuildingPartition.FiltraBande(bands, pos.Riverberi, pos.ReverberationTime.Keys);
 
                         InsulationIndexes.InitIndexes(
                             Analisi.AnalisiIsolamento!,
-                            pos, emittente, ricevente, fondo, riverberi, bands,
+                            pos, emittentePos, riceventePos, fondoPos, riverberiPos, bands,
                             MainVM.PartitionAttiva.Partition.Ricevente, MainVM.PartitionAttiva.Partition.Emittente,
                             MainVM.PartitionAttiva.Partition,
                             Configurator.Instance.AirborneReferences,
@@ -472,10 +471,10 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel.Indexes
 
                     foreach (SourcePosition pos in MainVM.PartitionAttiva.Partition.Posizioni)
                     {
-                        // The arrays here are whatever CalcoloIndici left in the ref parameters,
-                        // which is the last position's filtered bands, not this position's.
-                        SetOctaveIndex(indexes, pos, emittente,
-                            ricevente, fondo, riverberi,
+                        // Each position gets its own levels, filtered to the bands as CalcoloIndici does.
+                        SetOctaveIndex(indexes, pos, BuildingPartition.FiltraBande(bands, pos.Lemittente, pos.BandeLivelli),
+                            BuildingPartition.FiltraBande(bands, pos.Lricevente, pos.BandeLivelli), BuildingPartition.FiltraBande(bands, pos.Lfondo, pos.BandeLivelli),
+                            BuildingPartition.FiltraBande(bands, pos.Riverberi, pos.ReverberationTime.Keys),
                             MainVM.PartitionAttiva.Partition, Analisi.AnalisiIsolamento);
                     }
                 }
@@ -511,8 +510,7 @@ namespace MiriLia.NsModules.NsIsolation.ViewModel.Indexes
                     case IndexEnum.BARRIER_INS:
                     case IndexEnum.ISOLATION_OF_FACADE_SPACE:
                         // This case and DLS_2M_N_T work from the raw level arrays passed in, not
-                        // from the container's own third-octave values. Every position therefore
-                        // receives the partition-wide arrays.
+                        // from the container's own third-octave values.
                         container.IndexesOct.AddValue(IndexEnum.Dls2mn,
                             analisi.Dls_2m_n_Oct(Lemittente, Lricevente, Lfondo, riverberi, partition));
                         break;
