@@ -845,6 +845,8 @@ namespace MiriLia.NsModules
                             : AvvicinaDallAlto(maxScostamento, ret, index, ref sommaSfavorevoli, sfavorevoleSeEccede);
 
                     }
+                    // The caller gets the sum of the curve returned, not of a candidate that was not kept.
+                    sommaSfavorevoli = SommaSfavorevoli(ret, index, sfavorevoleSeEccede);
                 }
             }
 
@@ -981,7 +983,6 @@ namespace MiriLia.NsModules
                 // In impact mode a step that takes the sum past the limit is not kept.
                 if (!sfavorevoleSeEccede || sommaSfavorevoli <= maxScostamento) reference = candidato;
             }
-            sommaSfavorevoli = SommaSfavorevoli(reference, index, sfavorevoleSeEccede);
 
             return reference;
         }
@@ -1002,8 +1003,6 @@ namespace MiriLia.NsModules
                     reference = csopia;
                 }
             }
-            // The caller gets the sum of the curve returned, not of a candidate that was not kept.
-            sommaSfavorevoli = SommaSfavorevoli(reference, index, sfavorevoleSeEccede);
 
             return reference;
         }

@@ -498,8 +498,7 @@ public class NsStatisticsAnalysis : IStatisticsAnalysis
                 if (classi.Entries.Count > 0)
                     classi.Entries.Add(classi.Entries.Keys.Max() + pars.ClassRange, 0);
                 // The right end reaches at least that border, so no class below it is left out.
-                if (classi.Entries.Keys.Max() > lastClass)
-                    lastClass = classi.Entries.Keys.Max();
+                lastClass = Math.Max(lastClass, classi.Entries.Keys.Max());
             }
         }
         return numValues;
