@@ -635,7 +635,7 @@ public class NsAnalysisSources : BaseLogged, IAnalysisSources
     protected SorgenteResult FiltraPerSoglieAssolute(TimeHistory entries, SourceParameters pars)
     {
         SorgenteResult ret;
-        if (pars.BandsParameters.SoglieSuBanda?.Count > 0)
+        if (pars.BandsParameters?.SoglieSuBanda?.Count > 0)
         {
             ret = FiltraPerSoglieAssoluteSuBanda(entries, pars);
         }

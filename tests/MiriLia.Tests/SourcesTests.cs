@@ -94,6 +94,10 @@ public class SourcesTests
         Assert.Equal(68.4510, (double)livelli[LivelliSorgente.Leq][0], 4);
         Assert.Equal(73.2222, (double)livelli[LivelliSorgente.LeqSel][0], 4);
         Assert.Equal(70.0, livelli[LivelliSorgente.Lmax][0]);
+
+        // A level threshold with no band parameters is the same search (it failed: no source).
+        pars.BandsParameters = null;
+        Assert.Equal([new IntervalloDateTime(T0.AddSeconds(4), T0.AddSeconds(7))], engine.GetSources(Doc, pars)?.Intervalli, Same);
     }
 
     static SourceParameters Eventi(TimeHistory th, bool connesso) => new()
